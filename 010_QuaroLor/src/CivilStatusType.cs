@@ -1,0 +1,39 @@
+using System.Xml.Serialization;
+
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.brirelio.ch/schema/sd/20090803/SalaryDeclaration")]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+[System.SerializableAttribute()]
+public enum CivilStatusType {
+    
+    /// <remarks/>
+    unknown,
+    
+    /// <remarks/>
+    single,
+    
+    /// <remarks/>
+    married,
+    
+    /// <remarks/>
+    widowed,
+    
+    /// <remarks/>
+    divorced,
+    
+    /// <remarks/>
+    separated,
+    
+    /// <remarks/>
+    registeredPartnership,
+    
+    /// <remarks/>
+    partnershipDissolvedByLaw,
+    
+    /// <remarks/>
+    partnershipDissolvedByDeath,
+    
+    /// <remarks/>
+    partnershipDissolvedByDeclarationOfLost,
+}

@@ -1,0 +1,39 @@
+using System.Xml.Serialization;
+
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.brirelio.ch/schema/sd/20090803/SalaryDeclaration")]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+[System.SerializableAttribute()]
+public enum EducationType {
+    
+    /// <remarks/>
+    university,
+    
+    /// <remarks/>
+    higherEducation,
+    
+    /// <remarks/>
+    higherVocEducation,
+    
+    /// <remarks/>
+    teacherCertificate,
+    
+    /// <remarks/>
+    universityEntranceCertificate,
+    
+    /// <remarks/>
+    vocEducationCompl,
+    
+    /// <remarks/>
+    enterpriseEducation,
+    
+    /// <remarks/>
+    mandatorySchoolOnly,
+    
+    /// <remarks/>
+    doctorate,
+    
+    /// <remarks/>
+    other,
+}

@@ -1,0 +1,39 @@
+using System.Xml.Serialization;
+
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.brirelio.ch/schema/sd/20090803/SalaryDeclaration")]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+[System.SerializableAttribute()]
+public enum FamilyStatusType {
+    
+    /// <remarks/>
+    mother,
+    
+    /// <remarks/>
+    stepmother,
+    
+    /// <remarks/>
+    fosterMother,
+    
+    /// <remarks/>
+    sister,
+    
+    /// <remarks/>
+    grandmother,
+    
+    /// <remarks/>
+    father,
+    
+    /// <remarks/>
+    stepfather,
+    
+    /// <remarks/>
+    fosterFather,
+    
+    /// <remarks/>
+    brother,
+    
+    /// <remarks/>
+    grandfather,
+}

@@ -1,0 +1,85 @@
+using System.Xml.Serialization;
+using System.ComponentModel;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System;
+
+[GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+[SerializableAttribute()]
+[DebuggerStepThroughAttribute()]
+[DesignerCategoryAttribute("code")]
+[XmlTypeAttribute(TypeName="KTG-AMC-TotalsType", Namespace="http://www.brirelio.ch/schema/sd/20090803/SalaryDeclaration")]
+public class KTGAMCTotalsType : object, INotifyPropertyChanged {
+    
+    private GenericCategoryTotalType[] kTGAMCCategoryTotalsField;
+    
+    private decimal kTGAMCMasterTotalField;
+    
+    private string institutionIDRefField;
+    
+    private System.ComponentModel.PropertyChangedEventHandler propertyChanged;
+    
+    [XmlArrayAttribute("KTG-AMC-CategoryTotals", Order=0)]
+    [XmlArrayItemAttribute("KTG-AMC-CategoryTotal", IsNullable=false)]
+    public GenericCategoryTotalType[] KTGAMCCategoryTotals {
+        get {
+            return this.kTGAMCCategoryTotalsField;
+        }
+        set {
+            this.kTGAMCCategoryTotalsField = value;
+            this.RaisePropertyChanged("KTGAMCCategoryTotals");
+        }
+    }
+    
+    [XmlElementAttribute("KTG-AMC-MasterTotal", Order=1)]
+    public decimal KTGAMCMasterTotal {
+        get {
+            return this.kTGAMCMasterTotalField;
+        }
+        set {
+            this.kTGAMCMasterTotalField = value;
+            this.RaisePropertyChanged("KTGAMCMasterTotal");
+        }
+    }
+    
+    [XmlAttributeAttribute()]
+    public string institutionIDRef {
+        get {
+            return this.institutionIDRefField;
+        }
+        set {
+            this.institutionIDRefField = value;
+            this.RaisePropertyChanged("institutionIDRef");
+        }
+    }
+    
+    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
+        add {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged2;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged3 = this.propertyChanged;
+            do {
+                propertyChanged2 = propertyChanged3;
+                System.ComponentModel.PropertyChangedEventHandler propertyChanged4 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(propertyChanged2, value)));
+                propertyChanged3 = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, propertyChanged4, propertyChanged2);
+            }
+            while ((propertyChanged3 != propertyChanged2));
+        }
+        remove {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged2;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged3 = this.propertyChanged;
+            do {
+                propertyChanged2 = propertyChanged3;
+                System.ComponentModel.PropertyChangedEventHandler propertyChanged4 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(propertyChanged2, value)));
+                propertyChanged3 = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, propertyChanged4, propertyChanged2);
+            }
+            while ((propertyChanged3 != propertyChanged2));
+        }
+    }
+    
+    protected void RaisePropertyChanged(string propertyName) {
+        System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChanged;
+        if ((propertyChanged != null)) {
+            propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

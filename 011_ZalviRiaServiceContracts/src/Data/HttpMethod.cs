@@ -1,0 +1,10 @@
+namespace ZalviRia.ServiceContracts.Data
+{
+    public enum HttpMethod
+    {
+        Get,
+        Post,
+        Put,
+        Delete
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZalviRia.ServiceContracts
+{
+    public interface IDirectNetWebExtensions
+    {
+        /// <param name="xmlContent"></param>
+        string GetEscapedCDataSection(string xmlContent);
+    }
+}

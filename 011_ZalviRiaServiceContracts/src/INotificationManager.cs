@@ -1,0 +1,7 @@
+namespace ZalviRia.ServiceContracts
+{
+    public interface INotificationManager
+    {
+        void SendNotification(string title, string text);
+    }
+}

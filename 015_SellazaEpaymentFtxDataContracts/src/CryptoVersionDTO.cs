@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+
+namespace Sellaza.Epayment.Ftx.DataContracts
+{
+    /// <summary>
+    /// The EnumMember value is the text written when serialized.
+    /// </summary>
+    public enum CryptoVersionDTO
+    {
+        [EnumMember(Value = "E002")]
+        E002
+    }
+}

@@ -1,0 +1,47 @@
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
+using Sellaza.Epayment.Ftx.CommModule.Common.UI;
+using Sellaza.Epayment.Ftx.CommModule.Contracts;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
+using Sellaza.Epayment.Ftx.CommModule.Jobs.Common;
+using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.InternalContracts;
+using ZalviRia.ServiceContracts;
+
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
+{
+    /// <summary>
+    /// Login step for smart-card authentication. This file shows only the injected state; every
+    /// field is readonly and set once in the constructor, so a new instance is needed for other
+    /// contract, language or platform values.
+    /// </summary>
+    public class SmartCardLoginStep : IStep
+    {
+        private readonly DialogManager _dialogManager;
+        private readonly IFtxLogManager _ftxLogger;
+        private readonly LogType _logType;
+        private readonly AlsariaContractDTO _alsariaContractDto;
+        private readonly string _languageCode;
+        private readonly string _applicatiom;
+        private readonly string _version;
+        private readonly SellazaParams _sellazaParams;
+        private readonly IHelperManager _specificPlatform;
+
+        /// <summary>
+        /// Arguments are stored as passed, with no null checks, so any null reaches the step
+        /// unchanged. Parameter and field names are kept as they stand.
+        /// </summary>
+        public SmartCardLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, AlsariaContractDTO alsariaContractDto, string languageCode, string applicatiom, string version, SellazaParams sellazaParams, IHelperManager specificPlatform)
+        {
+            _dialogManager = dialogManager;
+            _ftxLogger = ftxLogger;
+            _logType = logType;
+            _alsariaContractDto = alsariaContractDto;
+            _languageCode = languageCode;
+            _applicatiom = applicatiom;
+            _version = version;
+            _sellazaParams = sellazaParams;
+            _specificPlatform = specificPlatform;
+        }
+    }
+}

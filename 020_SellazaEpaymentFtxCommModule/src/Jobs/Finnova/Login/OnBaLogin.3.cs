@@ -1,0 +1,147 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+
+using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocol;
+using Sellaza.Epayment.Ftx.CommModule.Common.IO;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
+using Sellaza.Epayment.Ftx.CommModule.Dialogs;
+using Sellaza.Epayment.Ftx.CommModule.Common;
+using Sellaza.Epayment.Ftx.DataContracts;
+
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
+{
+    public partial class OnBaLogin : LoginBase
+    {
+        /// <summary>
+        /// Asks the user for the one-time code and stores it in context.Code, or marks the context
+        /// as terminated if no code is given.
+        /// </summary>
+        private async Task MsTransaktionAuthentication(string logGuid, LoginContext context)
+        {
+            var nextStep = GetDialogText(context);
+
+            var fileId = Guid.Empty;
+            // Only token types starting with "O" show an image; for all others fileId stays
+            // Guid.Empty.
+            if (context.TokenType.StartsWith("O"))
+            {
+                fileId = await CreatePhotoTanFileTask(context.Challenge, context.ContractDetail, context.BatchLogItem);
+            }
+
+            var questionType = GetQuestionType(context.TokenType);
+
+            CodeResponse code;
+
+            // Loops until the user enters a real code, cancels, or a resend fails. "REQUERY mTan"
+            // is the dialog's request for a new SMS; a successful resend asks again, while a
+            // failed resend leaves that request text as the code.
+            while (true)
+            {
+                code = await _dialogManager.GetCodeTask(questionType, context.ContractDetail, context.BatchLog, nextStep, fileId);
+
+                // A null response is handled the same as an explicit cancel: the session ends with
+                // IspTerminate and ResponseCode -1.
+                if (code == null || code.IsCanceled)
+                {
+                    await FtxLogger.ErrorTask(LogType, "LogGuid = \"{0}\" Message = \"Code not received! Session cancelled by the user!\"", logGuid);
+                    // Marks the batch log so nothing further waits for user input on this aborted
+                    // session.
+                    await BatchLogUtil.SetNoMoreUserInteractionTask(LogType, context.BatchLog, FtxIntra, FtxLogger);
+                    context.ExeStatus = ExeStatus.IspTerminate;
+                    context.ResponseCode = -1;
+                    // Appends rather than replaces, so earlier result text is kept.
+                    context.ResultDescription +=  "Code not received! Session cancelled by the user!";
+                    return;
+                }
+
+                if (code.Code != "REQUERY mTan")
+                    break;
+
+                var resendResponse = await ResendSmsTask(logGuid);
+
+                if (resendResponse.Result.ResultCode == 0)
+                    continue;
+
+                break;
+            }
+           
+            context.Code = code.Code;
+
+            
+        }
+
+        /// <summary>
+        /// Writes the photo-TAN challenge into a new stored file and returns that file's id, which
+        /// the code dialog uses to show the image.
+        /// </summary>
+        private async Task<Guid> CreatePhotoTanFileTask(string challenge, ContractDetailDTO contract, BatchLogItemDTO batchLogItem)
+        {
+            // A fresh id correlates this method's log entries, since no caller log id is passed
+            // in.
+            var strTransactionId = Guid.NewGuid().ToString();
+            await FtxLogger.DebugTask(LogType,
+                "LogGuid = \"{0}\" Entered CreatePhotoTanFileTask: ContractDetailDTO.Number = \"{1}\" BatchLogItemDTO.Id = \"{2}\"",
+                strTransactionId, contract.Number, batchLogItem.Id);
+
+            await FtxLogger.DebugTask(LogType,
+                "LogGuid = \"{0}\" Call FtxIntraService.CreateEmptyFile", strTransactionId);
+
+            var imageFileId = await FtxIntra.CreateEmptyFile(contract.Id, batchLogItem.Id, "PhotoTan.Png", "c:\\tmpData\\", "PhotoTan.Png", "c:\\tmpData\\", "PTAN");
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" FtxIntraService.CreateEmptyFile returned: ImageFileId = \"{1}\"", strTransactionId, imageFileId);
+
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Call FtxIntraService.GetFilePath", strTransactionId);
+            var imagePath = await FtxIntra.GetFilePath(imageFileId);
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" FtxIntraService.GetFilePath returned: ImageFullPath = \"{1}\"", strTransactionId, imagePath);
+
+            // The challenge is Base64; the decoded bytes are turned into a UTF-8 string because
+            // Write2File takes text.
+            var imageData = Convert.FromBase64String(challenge);
+            var image = Encoding.UTF8.GetString(imageData, 0, imageData.Length);
+
+            var fileMgr = new FileManager(SpecificPlatform, FtxIntra, FtxLogger, LogType);
+
+            var imageSaved = await fileMgr.Write2File(imagePath, image);
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Write photo tan into file: IsWritten = \"{1}\"", strTransactionId, imageSaved);
+
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Call FtxIntraService.UpdateFile", strTransactionId);
+            // Runs after the content is written, even when Write2File reports that nothing was
+            // written.
+            await FtxIntra.UpdateFile(imageFileId);
+
+            await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit CreatePhotoTanFileTask", strTransactionId);
+            return imageFileId;
+        }
+        /// <summary>
+        /// Signs the challenge using certificate type 25519.
+        /// This method retrieves the certificate's file path and signs the challenge using the specified password.
+        /// </summary>
+        /// <param name="logGuid">Identifier used to correlate the logging entries.</param>
+        /// <param name="certFileId">Id of the stored certificate file</param>
+        /// <param name="challenge">Challenge string to sign</param>
+        /// <param name="certPwd">Password for decrypting private key</param>
+        /// <returns>Signature for this challenge</returns>
+        private async Task<string> SignChallenge25519(string logGuid, Guid certFileId, string challenge, string certPwd)
+        {
+            await FtxLogger.DebugTask(LogType,
+                "LogGuid = \"{0}\" Call FtxIntraService.GetFilePath: CertFileId = \"{1}\"",
+                logGuid, certFileId);
+
+            // The signing call needs a file path, so the stored certificate id is first resolved
+            // to its path.
+            var certPath = await FtxIntra.GetFilePath(certFileId);
+
+            await FtxLogger.InfoTask(LogType,
+                "LogGuid = \"{0}\" FtxIntraService.GetFilePath returned: CertPath = \"{1}\"", logGuid, certPath);
+
+            await FtxLogger.DebugTask(LogType,
+                "LogGuid = \"{0}\" Call FtxIntraService.SignChallenge", logGuid);
+
+            var signature = await FtxIntra.SignChallenge(challenge, certPath, certPwd);
+
+            return signature;
+        }
+    }
+}
