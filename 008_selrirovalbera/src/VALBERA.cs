@@ -12,7 +12,7 @@ namespace selriro_valbera {
         /// <summary>
         /// All downloads land in this subfolder of the user's temp path.
         /// </summary>
-        private string cTempFolder = Path.GetTempPath()+@"tordenex\";
+        private string cTempFolder = Path.GetTempPath()+"tordenex"+Path.DirectorySeparatorChar;
         public VALBERA_WS_PRINT.IFormMakerServiceservice oVALBERAPrint;
         public VALBERA_WS.IFmsWsServiceservice oVALBERA;
         public VALBERA() {
@@ -311,7 +311,7 @@ namespace selriro_valbera {
                 try {
                     File.Delete(cTargetFilePath);
                 } catch {
-                    cTargetFilePath = Path.GetDirectoryName(cTargetFilePath) + "\\" + this._UniqueFileName(false) + Path.GetExtension(cTargetFilePath);
+                    cTargetFilePath = Path.GetDirectoryName(cTargetFilePath) + Path.DirectorySeparatorChar + this._UniqueFileName(false) + Path.GetExtension(cTargetFilePath);
                 }
                 
                 oHTTPDown = new System.Net.WebClient();
