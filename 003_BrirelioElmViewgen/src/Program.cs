@@ -167,7 +167,7 @@ namespace Brirelio.Elm.Viewgen
 	public class Program 
 	{
 		// Store plugins globaly, so we have avoid double-loading of the assemblies (see findPlugins function)
-		private static readonly PluginServices.AvailablePlugin[] plugins = PluginServices.FindPlugins(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), typeof(IPlugin).Name); 
+		private static readonly PluginServices.AvailablePlugin[] plugins = PluginServices.FindPlugins(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), typeof(IPlugin).Name) ?? new PluginServices.AvailablePlugin[0]; 
 		
 
 		/// <summary>
@@ -383,6 +383,8 @@ namespace Brirelio.Elm.Viewgen
             // The alias is applied after parsing and matched ignoring case.
             if ("statisticsreport".Equals(options.Plugin.ToLower()))
             {
+                // DoMain parses the arguments again, so the alias is written into them as well.
+                args[Array.IndexOf(args, options.Plugin)] = "DocInfoReport";
                 options.Plugin = "DocInfoReport";
             }
             // During the run, Console output and errors go to console.log in the temp directory.

@@ -809,7 +809,7 @@ namespace lorrodex
             // "C:\labels" becomes "C:\labels\", while "C:\labels/" is left unchanged.
             if (!(new[] { "\\", "/" }).Contains(path.Substring(path.Length - 1, 1)))
             {
-                path += "\\";
+                path += Path.DirectorySeparatorChar;
             }
 
             // The extension is given without a leading dot. Passing ".pdf" would produce
@@ -1321,8 +1321,8 @@ namespace lorrodex
             if (string.IsNullOrEmpty(LogFolder))
             {
                 // LogFolder is joined to the file name without adding a separator, so a custom
-                // folder has to end with a backslash.
-                LogFolder = @"c:\temp\";
+                // folder has to end with a separator (a backslash on Windows).
+                LogFolder = Path.DirectorySeparatorChar == '\\' ? @"c:\temp\" : Path.GetTempPath();
             }
             if (!Directory.Exists(LogFolder))
             {

@@ -29,7 +29,7 @@ namespace ZalviRia.ServiceContracts
             string signedInfoXmlNs,
             IRSACryptoServiceProvider key,
             string sourceString,
-            out string targetString);
+            ref string targetString);
 
         string GetFileSignatureDataDoc(string toSignFilename, string partnerId, string userId, IRSACryptoServiceProvider key);
     }

@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
+using HttpMethod = ZalviRia.ServiceContracts.Data.HttpMethod;
 
 namespace ZalviRia
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using LogLevel = ZalviRia.ServiceContracts.LogLevel;
 
 namespace ZalviRia
 {

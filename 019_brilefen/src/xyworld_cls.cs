@@ -192,6 +192,7 @@ namespace brilefen
             Uri locationVia;
             locationVia = new Uri(this.BillerDownloadServiceVia);
             locationDestination.Via = locationVia;
+            MyBillerDownloadServices.Destination = locationDestination;
             MyBillerDownloadServices.RequestSoapContext.Security.Tokens.Add(token);
             // The request timestamp expires 60 seconds after creation, so a client clock far off
             // from the server's can get requests rejected.

@@ -5,6 +5,9 @@ namespace ZalviRia.ServiceContracts.Data
         Get,
         Post,
         Put,
-        Delete
+        Delete,
+        GET = Get,
+        POST = Post,
+        PUT = Put
     }
 }

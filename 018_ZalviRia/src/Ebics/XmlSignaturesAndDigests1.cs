@@ -15,7 +15,7 @@ namespace ZalviRia.Ebics {
     /// Checks the digest and RSA-SHA256 signature of an EBICS request's AuthSignature. The root
     /// Version attribute selects the namespace where AuthSignature is searched for.
     /// </summary>
-    internal class XmlSignaturesAndDigests1 {
+    internal partial class XmlSignaturesAndDigests1 {
 
         readonly private string defNs;
         const string SigNs = "http://www.w3.org/2000/09/xmldsig#";

@@ -344,21 +344,12 @@ namespace ZalviRia.Mbsip {
     /// not set it.
     /// </summary>
     public class MbsipResults01 : IMbsipResults01 {
-        public bool Success;
-        public string FileName;
     }
     public class MbsipResults02 : IMbsipResults02 {
-        public bool Success;
-        public byte[] FileBytes;
-        public string LastErrorCode;
     }
     public class MbsipResults03 : IMbsipResults03 {
-        public bool Success;
-        public List<string> FileNames;
-        public string sessionId;
     }
     public class MbsipResults04 : IMbsipResults04 {
-        public bool Success;
         public List<string> ListOfRecivedFileNames;
         public List<byte[]> ListOfRecivedFileBytes;
         public int NumberOfFilesDownloaded;

@@ -32,7 +32,7 @@ namespace ZalviRia.Mbsip {
             else {
                 // The folder is not created here. If it is missing, the write throws to the
                 // caller, since this method has no catch.
-                saveIn = @"C:\Tmp\";
+                saveIn = Path.DirectorySeparatorChar == '\\' ? @"C:\Tmp\" : Path.GetTempPath();
             }
 
             string fileNameTarget = Path.Combine(saveIn, tmpName);

@@ -94,8 +94,8 @@ namespace talnonix.Option
         /// instance passes the same file names. Two instances created in the same second get
         /// identical names.
         /// </summary>
-        private string _xmlResponseWritePathFilename = System.IO.Path.GetTempPath() + @"tordenex\webstamp\soap_response_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
-        private string _xmlRequestWritePathFilename = System.IO.Path.GetTempPath() + @"tordenex\webstamp\soap_request_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
+        private string _xmlResponseWritePathFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordenex", "webstamp", "soap_response_") + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
+        private string _xmlRequestWritePathFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordenex", "webstamp", "soap_request_") + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
 
         /// <summary>
         /// The parameterless constructor keeps this default factory. LoadProxy assigns the Url

@@ -51,7 +51,7 @@ namespace talnonix.Order
         /// The name holds only the date, fixed when the instance is created, so instances created
         /// on the same day log to the same file.
         /// </summary>
-        private string _logPathFileName = System.IO.Path.GetTempPath() + @"tordenex\webstamp\log_" + System.DateTime.Today.ToString("yyyyMMdd") + ".txt";
+        private string _logPathFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordenex", "webstamp", "log_") + System.DateTime.Today.ToString("yyyyMMdd") + ".txt";
 
         /// <summary>
         /// Retourner les logs via une chaine de caractère
@@ -128,8 +128,8 @@ namespace talnonix.Order
         /// The timestamp is fixed at construction, so every call on this instance passes the same
         /// file names.
         /// </summary>
-        private string _xmlResponseWritePathFilename = System.IO.Path.GetTempPath() + @"tordenex\webstamp\soap_response_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
-        private string _xmlRequestWritePathFilename = System.IO.Path.GetTempPath() + @"tordenex\webstamp\soap_request_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
+        private string _xmlResponseWritePathFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordenex", "webstamp", "soap_response_") + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
+        private string _xmlRequestWritePathFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordenex", "webstamp", "soap_request_") + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
 
         protected ProxyFactory pf = new ProxyFactory();
         protected wsws_identification identification = new wsws_identification();

@@ -14,8 +14,8 @@ namespace talnonix.Util {
         /// The date is taken when the factory is created, so one file per day is overwritten by
         /// each later call that day.
         /// </summary>
-        private string _xmlResponseWritePathFilename = Path.GetTempPath() + "tordenex\\webstamp\\soap_response_" + DateTime.Today.ToString("yyyyMMdd") + ".xml";
-        private string _xmlRequestWritePathFilename = Path.GetTempPath() + "tordenex\\webstamp\\soap_resquest_" + DateTime.Today.ToString("yyyyMMdd") + ".xml";
+        private string _xmlResponseWritePathFilename = Path.Combine(Path.GetTempPath(), "tordenex", "webstamp", "soap_response_") + DateTime.Today.ToString("yyyyMMdd") + ".xml";
+        private string _xmlRequestWritePathFilename = Path.Combine(Path.GetTempPath(), "tordenex", "webstamp", "soap_resquest_") + DateTime.Today.ToString("yyyyMMdd") + ".xml";
 
         public string XmlResponseWritePathFilename {
             get { return _xmlResponseWritePathFilename; }
