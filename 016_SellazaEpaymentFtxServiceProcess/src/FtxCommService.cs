@@ -8,7 +8,6 @@ using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.EntityContracts;
 using Sellaza.Epayment.Ftx.ServiceContracts;
 using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
-using Sellaza.Epayment.Ftx.Service.Helpers.ProcessLogic;
 using Sellaza.Epayment.SystemAccess.Service.DataContracts;
 using Sellaza.Epayment.SystemAccess.Service.ServiceContracts;
 using CSvc = Sellaza.Epayment.Common.Service;
@@ -77,7 +76,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
 		{
             // The factory captures the connection string and context as they are at this moment,
             // so both must be set before InitImpl runs.
-            var fhf = new Helpers.ProcessLogic.FtzalviRiaFactory(this.ConnectString, this.ServiceContext);
+            var fhf = new FtzalviRiaFactory(this.ConnectString, this.ServiceContext);
             _ftxCommImpl = new FtxCommImpl(fhf);
             _ftxBaseImpl = _ftxCommImpl;
         }

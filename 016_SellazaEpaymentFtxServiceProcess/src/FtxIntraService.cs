@@ -7,7 +7,6 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
 	using Sellaza.Epayment.Common.Service;
 	using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 	using Sellaza.Epayment.Ftx.InternalContracts;
-	using Sellaza.Epayment.Ftx.ProtocolHelper;
 
 	using ZalviRia;
 

@@ -8,6 +8,7 @@ using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.SystemAccess.Service.DataContracts;
 using ZalviRia;
 using ZalviRia.ServiceContracts;
+using ILogger = Sellaza.Epayment.DotNetExtensions.Interfaces.ILogger;
 
 namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
 {
@@ -81,7 +82,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
 
             // Each call returns a new entity provider. The caller owns it and no instance is
             // reused.
-            return new EntityProvider(_connectionString, content, _logger);
+            return new EntityProvider.Providers.EntityProvider(_connectionString, content, _logger);
         }
 
         /// <summary>

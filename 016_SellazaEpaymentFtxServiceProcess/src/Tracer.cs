@@ -118,7 +118,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
                         // into the file across all Tracer instances, so two lines never interleave
                         // or fight over the file handle.
                         await syncLock.WaitAsync();
-                        using (var stream = new StreamWriter(@"c:\temp\Ftx.Log", true))
+                        using (var stream = new StreamWriter(Path.Combine(Path.GetTempPath(), "Ftx.Log"), true))
                         {
                             stream.WriteLine(line);
                         }
