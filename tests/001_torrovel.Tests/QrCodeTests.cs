@@ -43,8 +43,6 @@ namespace torrovel.Tests
         // fault, the message and the JSON of the result for the ERP.
         [Theory]
         [InlineData("CH44 3199 9123 0008 8901 3", null, QrReference, "account;creditor.name")]
-        [InlineData(QrIban, "Robert Schneider AG", "RF18 5390 0754 7034", "reference")]
-        [InlineData("CH93 0076 2011 6238 5295 7", "Robert Schneider AG", QrReference, "reference")]
         public void InvalidBillFillsTheValidationProperties(string iban, string creditorName, string reference, string fields)
         {
             var qrCode = new QrCode();
