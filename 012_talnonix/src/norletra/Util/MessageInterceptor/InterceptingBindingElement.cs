@@ -28,11 +28,6 @@ namespace norletra.Util.MessageInterceptor
             this.interceptor = other.interceptor.Clone();
         }
 
-        public ChannelMessageInterceptor Interceptor
-        {
-            get { return interceptor; }
-        }
-
         public override BindingElement Clone()
         {
             return new InterceptingBindingElement(this);
