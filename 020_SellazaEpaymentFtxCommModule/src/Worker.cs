@@ -387,7 +387,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
 
                     //Set the Batch Log to cancelled since we cannot materialize its content into any viable job object.
                     batchLog.FinishedAt = DateTime.Now;
-                    await BatchLogUtil.SetBatchLogDTOStateTask(LogType.Application, ExecStateDTO.Cancelled, batchLog, _ftxIntraService, _ftxLog);
+                    await BatchLogUtil.SetBatchLogDTOStateTask(LogType.Application, ExecStateDTO.Failed, batchLog, _ftxIntraService, _ftxLog);
                 }
 
                 // Deletion is skipped when an exception occurs above, so the temporary log
@@ -428,7 +428,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
             }
 
             if (batchLogDto != null) {
-                await BatchLogUtil.SetBatchLogDTOStateTask(logType, ExecStateDTO.CompletedWithError, batchLogDto, _ftxIntraService, _ftxLog);
+                await BatchLogUtil.SetBatchLogDTOStateTask(logType, ExecStateDTO.Failed, batchLogDto, _ftxIntraService, _ftxLog);
             }
         }
 
@@ -489,7 +489,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
 
                 await WriteSummaryLogTask(LogType.LogByBatchLogId, batchLog, batchLogItems, null, string.Empty, batchLog.LogId);
 
-                await BatchLogUtil.SetBatchLogDTOStateTask(LogType.LogByBatchLogId, ExecStateDTO.CompletedWithError, batchLog, _ftxIntraService, _ftxLog);
+                await BatchLogUtil.SetBatchLogDTOStateTask(LogType.LogByBatchLogId, ExecStateDTO.Failed, batchLog, _ftxIntraService, _ftxLog);
                 return;
             }
 
@@ -511,7 +511,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
 
                 await WriteSummaryLogTask(LogType.LogByBatchLogId, batchLog, batchLogItems, contractInfo.Contract, string.Empty, batchLog.LogId);
 
-                await BatchLogUtil.SetBatchLogDTOStateTask(LogType.LogByBatchLogId, ExecStateDTO.CompletedWithError, batchLog, _ftxIntraService, _ftxLog);
+                await BatchLogUtil.SetBatchLogDTOStateTask(LogType.LogByBatchLogId, ExecStateDTO.Failed, batchLog, _ftxIntraService, _ftxLog);
                 return;
             }
 
@@ -531,7 +531,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
 
             // A failed start or login ends the run here. Terminate is told whether a login
             // succeeded so the job can decide whether a logout is needed.
-            if (batchLog.State == ExecStateDTO.CompletedWithError) {
+            if (batchLog.State == ExecStateDTO.Failed) {
                 await job.Terminate(_isLoginSuccessful, true, LogType.LogByBatchLogId);
                 await _ftxLog.DebugTask(LogType.LogByBatchLogId, "Exit Worker.ExecuteJob: BatchLogDTO.State = \"{0}\"", batchLog.State);
                 await WriteSummaryLogTask(LogType.LogByBatchLogId, batchLog, batchLogItems, contractInfo.Contract, job.GetSwVersion(), batchLog.LogId);
@@ -546,7 +546,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                     await
                           LoginTask(job, batchLog, batchLogItem, LogType.LogByBatchLogId);
 
-                    if (batchLog.State == ExecStateDTO.CompletedWithError) {
+                    if (batchLog.State == ExecStateDTO.Failed) {
                         await job.Terminate(_isLoginSuccessful, true, LogType.LogByBatchLogId);
                         await _ftxLog.DebugTask(LogType.LogByBatchLogId, "Exit Worker.ExecuteJob: BatchLogDTO.State = \"{0}\"", batchLog.State);
                         await WriteSummaryLogTask(LogType.LogByBatchLogId, batchLog, batchLogItems, contractInfo.Contract, job.GetSwVersion(), batchLog.LogId);
@@ -570,7 +570,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                     // calls to ExecuteBatchLogItem. For example, once the counter becomes 11 the
                     // item stops being retried.
                     if (++numberOfRetry <= 10) {
-                        if (batchLogItem.State == ItemExecStateDTO.Ready) {
+                        if (batchLogItem.State == ItemExecStateDTO.New) {
                             await _ftxLog.DebugTask(LogType.LogByBatchLogId, "Retry execution");
                         }
                     }
@@ -578,9 +578,9 @@ namespace Sellaza.Epayment.Ftx.CommModule
                         await _ftxLog.DebugTask(LogType.LogByBatchLogId, "Counter = \"{0}\" Message = \"Stop retrying\"", numberOfRetry);
                         // Forcing Error ends the do-while loop. This state is only set on the item
                         // object and is not saved here.
-                        batchLogItem.State = ItemExecStateDTO.Error;
+                        batchLogItem.State = ItemExecStateDTO.Failed;
                     }
-                } while (batchLogItem.State == ItemExecStateDTO.Ready);
+                } while (batchLogItem.State == ItemExecStateDTO.New);
             }
 
             // The second argument is false on a normal finish, unlike the true passed on the error
@@ -616,7 +616,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 _isLoginSuccessful = exeResult.Status == ExeStatus.IspContinue;
 
                 if (exeResult.Status != ExeStatus.IspContinue) {
-                    batchLog.State = ExecStateDTO.CompletedWithError;
+                    batchLog.State = ExecStateDTO.Failed;
                     batchLog.FinishedAt = DateTime.Now;
                     // On this path the item is saved before UpdateState copies the login result
                     // into it, while LoginTask saves it afterwards.
@@ -632,7 +632,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
             if (capturedException != null && capturedException.SourceException != null) {
                 await _ftxLog.FatalExceptionTask(logType, capturedException.SourceException, "Exception in  Worker.StartJobTask");
 
-                batchLogItem.State = ItemExecStateDTO.Error;
+                batchLogItem.State = ItemExecStateDTO.Failed;
                 batchLogItem.FinishedAt = DateTime.Now;
                 var msg = "Exception.Message = " + capturedException.SourceException.Message + " Exception.StackTrace = " + capturedException.SourceException.StackTrace;
                 // Error code 99 is used for unexpected exceptions during start or login, and the
@@ -640,7 +640,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 batchLogItem.DetailInfo = JobBase.GetDetailInfo(99, msg);
                 await job.SaveTask(batchLogItem, logType);
 
-                batchLog.State = ExecStateDTO.CompletedWithError;
+                batchLog.State = ExecStateDTO.Failed;
                 batchLog.FinishedAt = DateTime.Now;
                 await job.SaveTask(batchLog, logType);
             }
@@ -683,7 +683,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 if (result.Status != ExeStatus.IspContinue) {
                     // A failed login fails the whole batch log, not just this item. The caller
                     // then stops processing the remaining items.
-                    batchLog.State = ExecStateDTO.CompletedWithError;
+                    batchLog.State = ExecStateDTO.Failed;
                     batchLog.FinishedAt = DateTime.Now;
                     await job.SaveTask(batchLog, logType);
 
@@ -697,11 +697,11 @@ namespace Sellaza.Epayment.Ftx.CommModule
             if (capturedException != null && capturedException.SourceException != null) {
                 await _ftxLog.FatalExceptionTask(logType, capturedException.SourceException, "Exception in  Worker.Login");
 
-                batchLog.State = ExecStateDTO.CompletedWithError;
+                batchLog.State = ExecStateDTO.Failed;
                 batchLog.FinishedAt = DateTime.Now;
                 await job.SaveTask(batchLog, logType);
 
-                batchLogItem.State = ItemExecStateDTO.Error;
+                batchLogItem.State = ItemExecStateDTO.Failed;
                 batchLogItem.FinishedAt = DateTime.Now;
                 var msg = "Exception.Message = " + capturedException.SourceException.Message + " Exception.StackTrace = " + capturedException.SourceException.StackTrace;
                 batchLogItem.DetailInfo = JobBase.GetDetailInfo(99, msg);

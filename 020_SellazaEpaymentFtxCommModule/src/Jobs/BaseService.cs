@@ -103,7 +103,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 
                 // Unlike the step path, no status is set here; only ResultCode 99 signals the
                 // failure and Data stays at its default.
-                result = new DataResult<T>();
+                result = new DataResult<T> { Result = new Contracts.BankProtocols.Result() };
                 result.Result.ResultCode = 99;
                 // The LogGuid is repeated in the description so a returned failure can be matched
                 // to its fatal log entry.

@@ -175,13 +175,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 
         public async Task SetStateAttended(LogType logType, string logGuid)
         {
-            BatchLogDto.State = ExecStateDTO.Running;
+            BatchLogDto.State = ExecStateDTO.RunAttended;
             await SaveTask(BatchLogDto, logType);
         }
 
 		public async Task SetStateUnattended(LogType logType, string logGuid)
 		{
-			BatchLogDto.State = ExecStateDTO.WaitForResume;
+			BatchLogDto.State = ExecStateDTO.RunUnattended;
 			await SaveTask(BatchLogDto, logType);
 		}
 
@@ -199,9 +199,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 
             // A state of Confirmed or NotConfirmed is final: a second Terminate neither overwrites
             // it nor moves FinishedAt.
-            if (BatchLogDto.State != ExecStateDTO.Confirmed && BatchLogDto.State != ExecStateDTO.NotConfirmed)
+            if (BatchLogDto.State != ExecStateDTO.Done && BatchLogDto.State != ExecStateDTO.Failed)
             {
-                BatchLogDto.State = (failed) ? ExecStateDTO.NotConfirmed : ExecStateDTO.Confirmed;
+                BatchLogDto.State = (failed) ? ExecStateDTO.Failed : ExecStateDTO.Done;
                 BatchLogDto.FinishedAt = DateTime.Now;
 
                 await SaveTask(BatchLogDto, logType);
@@ -529,24 +529,24 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
                 // ZKB
                 switch (type)
                 {
-                    case SessionTypeDTO.ExchZkb:
+                    case SessionTypeDTO.InExch:
                         return new GetFileDefRc { Extension = "EXCH.ZKB", FileName = "ExchZkb.xml" };
 
-                    case SessionTypeDTO.DtaZkb:
+                    case SessionTypeDTO.InDtaPtk:
                         return new GetFileDefRc { Extension = "PTK.DTA.ZKB", FileName = "DtaZkb.xml" };
 
-                    case SessionTypeDTO.LsvZkb:
+                    case SessionTypeDTO.InLsvXml:
                         return new GetFileDefRc { Extension = "PTK.LSV.ZKB", FileName = "LsvZkb.xml" };
 
-                    case SessionTypeDTO.EdocContent02:
+                    case SessionTypeDTO.InEDoc:
                         return new GetFileDefRc { Extension = "EDOC.CONTENT.ZKB", FileName = "Content.xml" };
 
-                    case SessionTypeDTO.MultiZkb:
+                    case SessionTypeDTO.InProtMulti:
                         return new GetFileDefRc { Extension = "PTK.MULTI.ZKB", FileName = "MultiZkb.xml" };
                 }
             }
 
-            if (ContractDetailDto.Type == ContractTypeDTO.FD)
+            if (ContractDetailDto.Type == ContractTypeDTO.SellazaEBanking)
             {
                 if (ContractDetailDto.BankId == "4835" || ContractDetailDto.BankId == "5881")
                 {
@@ -561,45 +561,45 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
                 // UBS
                 switch (type)
                 {
-                    case SessionTypeDTO.ExchUpload:    // 0x64:  // Esher Upload
-                    case SessionTypeDTO.ExchDownload:  // 0x65:  // Esher Download
-                    case SessionTypeDTO.StartOrderUpl: // 0x69:  // StartOrderFile Upload
-                    case SessionTypeDTO.StartOrderDwl: // 0x72:  // StartOrderFile Download
+                    case SessionTypeDTO.OutDta:    // 0x64:  // Esher Upload
+                    case SessionTypeDTO.OutMt10X:  // 0x65:  // Esher Download
+                    case SessionTypeDTO.OutLsv: // 0x69:  // StartOrderFile Upload
+                    case SessionTypeDTO.OutDtaOhne: // 0x72:  // StartOrderFile Download
                         return new GetFileDefRc { Extension = "UBS.ACK", FileName = "Ack.txt" };
                 }
             }
             // Default values:
             switch (type)
             {
-                case SessionTypeDTO.Account:           // 0xC8: // Accountstatements 
+                case SessionTypeDTO.InMt940:           // 0xC8: // Accountstatements 
                     return new GetFileDefRc { Extension = "940", FileName = "MT940.txt" };
 
-                case SessionTypeDTO.Fin:               // 0xDC: // Financial statements Vermögenverwaltung   - intern   MT942 -
+                case SessionTypeDTO.InMt942Vm:               // 0xDC: // Financial statements Vermögenverwaltung   - intern   MT942 -
                     return new GetFileDefRc { Extension = "942.VM", FileName = "MT942Vm.txt" };
 
-                case SessionTypeDTO.AccountInt:        // 0xDA: // Accountstatements Internal Use            - intern   MT942 -
+                case SessionTypeDTO.InMt942Intra:        // 0xDA: // Accountstatements Internal Use            - intern   MT942 -
                     return new GetFileDefRc { Extension = "942.INT", FileName = "MT942Int.txt" };
 
-                case SessionTypeDTO.SinglePayments:    // 0xC9: // SingelOrders
-                case SessionTypeDTO.Swift:             // 0xf0: // Swift Mini-Statement (Payment Status Info) - Ax2.1 -
+                case SessionTypeDTO.InEsr:    // 0xC9: // SingelOrders
+                case SessionTypeDTO.InIpILsvXml:             // 0xf0: // Swift Mini-Statement (Payment Status Info) - Ax2.1 -
                     return new GetFileDefRc { Extension = "ESR", FileName = "ESRBVR.txt" };
 
-                case SessionTypeDTO.Collection:        // 0xCC: // Inkasso
+                case SessionTypeDTO.InMt571:        // 0xCC: // Inkasso
                     return new GetFileDefRc { Extension = "571", FileName = "MT571.txt" };
 
-                case SessionTypeDTO.SwiftSstUpl:       // 0xE4: // Swift Order (sst) Upload
+                case SessionTypeDTO.InMt513:       // 0xE4: // Swift Order (sst) Upload
                     return new GetFileDefRc { Extension = "513", FileName = "MT513.txt" };
 
-                case SessionTypeDTO.SwiftSstDwl:       // 0xE5: // Swift Order (sst) Download
+                case SessionTypeDTO.InMt515:       // 0xE5: // Swift Order (sst) Download
                     return new GetFileDefRc { Extension = "515", FileName = "MT515.txt" };
 
-                case SessionTypeDTO.DbaParam:          // 0xE6: // ESWDirect - Parametrisierung
+                case SessionTypeDTO.InMt535:          // 0xE6: // ESWDirect - Parametrisierung
                     return new GetFileDefRc { Extension = "535", FileName = "MT535.txt" };
 
-                case SessionTypeDTO.TrustParam:        // 0xE7: // ESWDirect - Trust Parametrisierung
+                case SessionTypeDTO.InMt536:        // 0xE7: // ESWDirect - Trust Parametrisierung
                     return new GetFileDefRc { Extension = "536", FileName = "MT536.txt" };
 
-                case SessionTypeDTO.TrustInvest:       // 0xE8: // ESWDirect - Trust Auftrag an Bank
+                case SessionTypeDTO.InMt537:       // 0xE8: // ESWDirect - Trust Auftrag an Bank
                     return new GetFileDefRc { Extension = "537", FileName = "MT537.txt" };
 
                 default:
@@ -637,19 +637,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 			{
 				case ExeStatus.IspTerminate:    // Fall thru
 				case ExeStatus.IspFatalError:
-					item.State = ItemExecStateDTO.FatalError;
+					item.State = ItemExecStateDTO.Failed;
 					break;
 
 				case ExeStatus.IspError:
-					item.State = ItemExecStateDTO.SomeError;
+					item.State = ItemExecStateDTO.DoneWithWarning;
 					break;
 
 				case ExeStatus.IspNoMoreData:
-					item.State = ItemExecStateDTO.NoData;
+					item.State = ItemExecStateDTO.DoneNoData;
 					break;
 
 				case ExeStatus.IspContinue:
-					item.State = ItemExecStateDTO.Successful;
+					item.State = ItemExecStateDTO.Done;
 					break;
 			}
 		}

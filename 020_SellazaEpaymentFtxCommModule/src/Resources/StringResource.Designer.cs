@@ -530,6 +530,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Resources {
             }
         }
         
+        internal static string JobKonntenNichtAusgefuehrtWerden {
+            get {
+                return ResourceManager.GetString("JobKonntenNichtAusgefuehrtWerden", resourceCulture);
+            }
+        }
+        
         internal static string LoginFailed {
             get {
                 return ResourceManager.GetString("LoginFailed", resourceCulture);

@@ -59,110 +59,110 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch (sessionType)
             {
                 //common traffic
-                case SessionTypeDTO.Mt940Stm:
+                case SessionTypeDTO.InMt940:
                     result.FileName = "MT940.txt";
                     return result;
-                case SessionTypeDTO.IsESrBvr:
+                case SessionTypeDTO.InEsr:
                     result.FileName = "ESRBVR.txt";
                     return result;
-                case SessionTypeDTO.IsDoResponse:
+                case SessionTypeDTO.InDdPf:
                     result.FileName = "DD-Response.txt";
                     return result;
-                case SessionTypeDTO.Mt571Stm:
+                case SessionTypeDTO.InMt571:
                     result.FileName = "MT571.txt";
                     return result;
-                case SessionTypeDTO.IsEuroESr:
+                case SessionTypeDTO.InEuroEsr:
                     result.FileName = "EuroESR.txt";
                     return result;
-                case SessionTypeDTO.Avis:
+                case SessionTypeDTO.InAvisPf:
                     result.FileName = "Avis.tar.gz";
                     return result;
-                case SessionTypeDTO.ExchRate:
+                case SessionTypeDTO.InExch:
                     result.FileName = "ExchRate.Del";
                     return result;
-                case SessionTypeDTO.Ptk:
+                case SessionTypeDTO.InDtaPtk:
                     result.FileName = "Ptk.txt";
                     return result;
-                case SessionTypeDTO.Mt942IntStm:
+                case SessionTypeDTO.InMt942Intra:
                     result.FileName = "MT942Int.txt";
                     return result;
-                case SessionTypeDTO.AccSets:
+                case SessionTypeDTO.InKtoXml:
                     result.FileName = "AccS.tar.gz";
                     return result;
-                case SessionTypeDTO.Mt942VmStm:
+                case SessionTypeDTO.InMt942Vm:
                     result.FileName = "MT942Vm.txt";
                     return result;
                 // Content.xml is the name for every EDoc contract type except the one checked
                 // below, which gets Content.pdf. The extension for EDoc can still be empty; see
                 // GetDefaultFileExtension.
-                case SessionTypeDTO.EDoc:
+                case SessionTypeDTO.InEDoc:
                     result.FileName = "Content.xml"; //default value
-                    if (contractDetail.Type == ContractTypeDTO.CreditSuisseWealthTrading)
+                    if (contractDetail.Type == ContractTypeDTO.Avaloq)
                     {
                         result.FileName = "Content.pdf";
                     }
                     return result;
-                case SessionTypeDTO.Mt513Stm:
+                case SessionTypeDTO.InMt513:
                     result.FileExtension = "513";
                     result.FileName = "MT513.txt";
                     return result;
-                case SessionTypeDTO.Mt514Stm:
+                case SessionTypeDTO.InMt515:
                     result.FileExtension = "515";
                     result.FileName = "MT514.txt";
                     return result;
-                case SessionTypeDTO.Mt535Stm:
+                case SessionTypeDTO.InMt535:
                     result.FileExtension = "535";
                     result.FileName = "MT535.txt";
                     return result;
-                case SessionTypeDTO.Mt536Stm:
+                case SessionTypeDTO.InMt536:
                     result.FileExtension = "536";
                     result.FileName = "MT536.txt";
                     return result;
-                case SessionTypeDTO.Mt940Ms:
+                case SessionTypeDTO.InMt940Multi:
                     result.FileExtension = "940";
                     result.FileName = "MT940Multi.txt";
                     return result;
-                case SessionTypeDTO.Mt942Ms:
+                case SessionTypeDTO.InMt942Multi:
                     result.FileExtension = "942";
                     result.FileName = "MT942Multi.txt";
                     return result;
-                case SessionTypeDTO.RecDataTypes:
+                case SessionTypeDTO.InRecBle:
                     result.FileExtension = "RDT";
                     result.FileName = "RecDataTypes.xml";
                     return result;
-                case SessionTypeDTO.DownlDocuments:
+                case SessionTypeDTO.InDocOv:
                     result.FileExtension = "DOV";
                     result.FileName = "DocOverwiew.xml";
                     return result;
-                case SessionTypeDTO.SentFiles:
+                case SessionTypeDTO.InSendFiles:
                     result.FileExtension = "SFL";
                     result.FileName = "SentFiles.xml";
                     return result;
-                case SessionTypeDTO.EbicsRPrintableInfos:
+                case SessionTypeDTO.InMailMsgs:
                     result.FileExtension = "ELINK.MSG";
                     result.FileName = "Message.txt";
                     return result;
-                case SessionTypeDTO.EbicsRPrintableMultInfos:
+                case SessionTypeDTO.InProtMulti:
                     result.FileExtension = "PTKMULTI";
                     result.FileName = "ProtMulti.xml";
                     return result;
-                case SessionTypeDTO.Pain002:
+                case SessionTypeDTO.InP002:
                     result.FileExtension = "PAIN.002";
                     result.FileName = "Pain002.xml";
                     return result;
-                case SessionTypeDTO.Camt053:
+                case SessionTypeDTO.InC053:
                     result.FileExtension = "CAMT.053";
                     result.FileName = "Camt053.xml";
                     return result;
-                case SessionTypeDTO.Camt054:
+                case SessionTypeDTO.InC054:
                     result.FileExtension = "CAMT.054";
                     result.FileName = "Camt054.xml";
                     return result;
-                case SessionTypeDTO.Camt052:
+                case SessionTypeDTO.InC052:
                     result.FileExtension = "CAMT.052";
                     result.FileName = "Camt052.xml";
                     return result;
-                case SessionTypeDTO.Ack:
+                case SessionTypeDTO.InAck:
                     result.FileExtension = "ACK";
                     result.FileName = "Ack.txt";
                     return result;
@@ -189,173 +189,130 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch (sessionType)
             {
                 //common traffic
-                case SessionTypeDTO.Mt940Stm:
+                case SessionTypeDTO.InMt940:
                     result = "940";
                     break;
-                case SessionTypeDTO.IsESrBvr:
+                case SessionTypeDTO.InEsr:
                     result = "ESR";
                     break;
-                case SessionTypeDTO.IsDoResponse:
+                case SessionTypeDTO.InDdPf:
                     result = "DDA";
                     break;
-                case SessionTypeDTO.Mt571Stm:
+                case SessionTypeDTO.InMt571:
                     result = "571";
                     break;
-                case SessionTypeDTO.IsEuroESr:
+                case SessionTypeDTO.InEuroEsr:
                     result = "EUROESR";
                     break;
-                case SessionTypeDTO.Avis:
+                case SessionTypeDTO.InAvisPf:
                     result = "AVIS.TAR.GZ";
                     break;
-                case SessionTypeDTO.ExchRate:
+                case SessionTypeDTO.InExch:
                     result = "EXCH";
                     break;
-                case SessionTypeDTO.Ptk:
+                case SessionTypeDTO.InDtaPtk:
                     result = "PTK";
                     break;
-                case SessionTypeDTO.Mt942IntStm:
+                case SessionTypeDTO.InMt942Intra:
                     result = "942.INT";
                     break;
-                case SessionTypeDTO.AccSets:
+                case SessionTypeDTO.InKtoXml:
                     result = "ACCSTMTS.XML.TAR.GZ";
                     break;
-                case SessionTypeDTO.Mt942VmStm:
+                case SessionTypeDTO.InMt942Vm:
                     result = "942.VM";
                     break;
-                case SessionTypeDTO.EDoc:
-                    // Contract types not named here, and the first two named ones, leave the
-                    // extension empty.
+                case SessionTypeDTO.InEDoc:
+                    // Contract types not named here leave the extension empty.
                     switch (contractDetail.Type)
                     {
-                        case ContractTypeDTO.CreditSuisseEBankingPostFinanceEDoc:
-                        case ContractTypeDTO.DeutscheBankEBanking:
-                            break;
-                        case ContractTypeDTO.CreditSuisseEDoc:
+                        case ContractTypeDTO.SellazaEBanking:
                             result = "EDOC.CONTENT.SELLAZA";
                             break;
-                        case ContractTypeDTO.PostFinanceEDoc:
+                        case ContractTypeDTO.EFinance:
                             result = "PF.PDF";
                             break;
-                        case ContractTypeDTO.CreditSuisseEBanking:
+                        case ContractTypeDTO.InterSystem:
                             // The cast throws InvalidCastException when contractDetail is not a
                             // ContractDTO, so this contract type needs the derived object.
                             result =  ((ContractDTO)contractDetail).BankId == "1" ? "PF.PDF" : "EDOC.CONTENT.CS";
                             break;
-                        case ContractTypeDTO.UBSWealthTrading:
+                        case ContractTypeDTO.DirectNet:
                             result = "DXI.PDF";
                             break;
-                        case ContractTypeDTO.CreditSuisseWealthTrading:
+                        case ContractTypeDTO.Avaloq:
                             result = "AQ.PDF";
                             break;
                     }
                     break;
-                case SessionTypeDTO.Mt513Stm:
+                case SessionTypeDTO.InMt513:
                     result = "513";
                     break;
-                case SessionTypeDTO.Mt514Stm:
+                case SessionTypeDTO.InMt515:
                     result = "515";
                     break;
-                case SessionTypeDTO.Mt535Stm:
+                case SessionTypeDTO.InMt535:
                     result = "535";
                     break;
-                case SessionTypeDTO.Mt536Stm:
+                case SessionTypeDTO.InMt536:
                     result = "536";
                     break;
-                case SessionTypeDTO.Mt940Ms:
+                case SessionTypeDTO.InMt940Multi:
                     result = "940";
                     break;
-                case SessionTypeDTO.Mt942Ms:
+                case SessionTypeDTO.InMt942Multi:
                     result = "942";
                     break;
-                case SessionTypeDTO.RecDataTypes:
+                case SessionTypeDTO.InRecBle:
                     result = "RDT";
                     break;
-                case SessionTypeDTO.DownlDocuments:
+                case SessionTypeDTO.InDocOv:
                     result = "DOV";
                     break;
-                case SessionTypeDTO.SentFiles:
+                case SessionTypeDTO.InSendFiles:
                     result = "SFL";
                     break;
-                case SessionTypeDTO.EbicsRPrintableInfos:
+                case SessionTypeDTO.InMailMsgs:
                     result = "ELINK.MSG";
                     break;
-                case SessionTypeDTO.EbicsRPrintableMultInfos:
+                case SessionTypeDTO.InProtMulti:
                     result = "PTKMULTI";
                     break;
-                case SessionTypeDTO.Pain002:
+                case SessionTypeDTO.InP002:
                     result = "PAIN.002";
                     break;
-                case SessionTypeDTO.Camt053:
+                case SessionTypeDTO.InC053:
                     result = "CAMT.053";
                     break;
-                case SessionTypeDTO.Camt054:
+                case SessionTypeDTO.InC054:
                     result = "CAMT.054";
                     break;
-                case SessionTypeDTO.Camt052:
+                case SessionTypeDTO.InC052:
                     result = "CAMT.052";
                     break;
-                case SessionTypeDTO.CaBVOut:
+                case SessionTypeDTO.InMt566:
                     result = "566";
                     break;
-                case SessionTypeDTO.DvOntlRecAvs:
+                case SessionTypeDTO.InMt320:
                     result = "320";
                     break;
-                case SessionTypeDTO.DvOntlRecBukaInst:
+                case SessionTypeDTO.InMt330:
                     result = "330";
                     break;
-                case SessionTypeDTO.DvOntlRecMktData:
+                case SessionTypeDTO.InMt350:
                     result = "350";
                     break;
-                case SessionTypeDTO.FaOtein:
+                case SessionTypeDTO.InMt590:
                     result = "590";
                     break;
-                case SessionTypeDTO.AvisZa:
+                case SessionTypeDTO.InMt900:
                     result = "900";
                     break;
-                case SessionTypeDTO.KtoMitt:
+                case SessionTypeDTO.InMt910:
                     result = "910";
                     break;
-                case SessionTypeDTO.KtoMittDta:
+                case SessionTypeDTO.InMt300:
                     result = "300";
-                    break;
-                case SessionTypeDTO.VmZmVmAvsOut:
-                case SessionTypeDTO.DvOutlRisk:
-                case SessionTypeDTO.CaBVOutGm:
-                case SessionTypeDTO.CaBVOutGmTT:
-                case SessionTypeDTO.CaBVOutTT:
-                case SessionTypeDTO.DtRefEleAuf:
-                case SessionTypeDTO.DvInlAuf:
-                case SessionTypeDTO.DvOutlAvsDv:
-                case SessionTypeDTO.DvOutlAvsInvGm:
-                case SessionTypeDTO.DvOutlAvsInvSi:
-                case SessionTypeDTO.DvOutlAvsSi:
-                case SessionTypeDTO.DvOutlRisk2:
-                case SessionTypeDTO.DvOutlRisk2Gm:
-                case SessionTypeDTO.DvOutlRisk2Si:
-                case SessionTypeDTO.DvOutlRiskGm:
-                case SessionTypeDTO.DvOutlRiskSi:
-                case SessionTypeDTO.None:
-                    // Only two contract types get a protocol extension for these session types;
-                    // all others get an empty string.
-                    switch (contractDetail.Type)
-                    {
-                        case ContractTypeDTO.CreditSuisseEDoc:
-                            result = "AUTO.PTK.SELLAZA";
-                            break;
-                        case ContractTypeDTO.CreditSuisseEBanking:
-                            result = "AUTO.PTK.IS";
-                            break;
-                        default:
-                            result = "";
-                            break;
-                    }
-                    break;
-                case SessionTypeDTO.CaBVOutTTGm:
-                case SessionTypeDTO.DvOutlRiskSiGm:
-                case SessionTypeDTO.FaOteinDta:
-                case SessionTypeDTO.FaTraceInfo:
-                case SessionTypeDTO.KtoMittDtag:
-                    result = "";
                     break;
             }
 

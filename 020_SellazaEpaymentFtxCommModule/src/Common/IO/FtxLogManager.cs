@@ -133,11 +133,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.INFO, message);
+                    return await WriteTempLogTask(LogLevel.Info, message);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.INFO, message);
+                    return await WriteLogTask(LogLevel.Info, message);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.INFO, message);
+                    return await WriteApplicationLogTask(LogLevel.Info, message);
             }
             throw new NotSupportedException();
         }
@@ -157,11 +157,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
                     // string.Format runs before the write, so a malformed message or too few
                     // arguments throws a FormatException to the caller, even when ThrowExceptions
                     // is false.
-                    return await WriteTempLogTask(LogLevel.INFO, string.Format(message, arguments));
+                    return await WriteTempLogTask(LogLevel.Info, string.Format(message, arguments));
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.INFO, string.Format(message, arguments));
+                    return await WriteLogTask(LogLevel.Info, string.Format(message, arguments));
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.INFO, string.Format(message, arguments));
+                    return await WriteApplicationLogTask(LogLevel.Info, string.Format(message, arguments));
             }
             throw new NotSupportedException();
         }
@@ -179,11 +179,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.DEBUG, message);
+                    return await WriteTempLogTask(LogLevel.Debug, message);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.DEBUG, message);
+                    return await WriteLogTask(LogLevel.Debug, message);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.DEBUG, message);
+                    return await WriteApplicationLogTask(LogLevel.Debug, message);
             }
             throw new NotSupportedException();
         }
@@ -200,11 +200,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.DEBUG, string.Format(message, arguments));
+                    return await WriteTempLogTask(LogLevel.Debug, string.Format(message, arguments));
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.DEBUG, string.Format(message, arguments));
+                    return await WriteLogTask(LogLevel.Debug, string.Format(message, arguments));
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.DEBUG, string.Format(message, arguments));
+                    return await WriteApplicationLogTask(LogLevel.Debug, string.Format(message, arguments));
             }
             throw new NotSupportedException();
         }
@@ -222,11 +222,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.ERROR, message);
+                    return await WriteTempLogTask(LogLevel.Error, message);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.ERROR, message);
+                    return await WriteLogTask(LogLevel.Error, message);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.ERROR, message);
+                    return await WriteApplicationLogTask(LogLevel.Error, message);
             }
             throw new NotSupportedException();
         }
@@ -243,11 +243,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.ERROR, string.Format(message, arguments));
+                    return await WriteTempLogTask(LogLevel.Error, string.Format(message, arguments));
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.ERROR, string.Format(message, arguments));
+                    return await WriteLogTask(LogLevel.Error, string.Format(message, arguments));
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.ERROR, string.Format(message, arguments));
+                    return await WriteApplicationLogTask(LogLevel.Error, string.Format(message, arguments));
             }
             throw new NotSupportedException();
         }
@@ -265,11 +265,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.FATAL, message);
+                    return await WriteTempLogTask(LogLevel.Fatal, message);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.FATAL, message);
+                    return await WriteLogTask(LogLevel.Fatal, message);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.FATAL, message);
+                    return await WriteApplicationLogTask(LogLevel.Fatal, message);
             }
             throw new NotSupportedException();
         }
@@ -286,11 +286,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.FATAL, string.Format(message, arguments));
+                    return await WriteTempLogTask(LogLevel.Fatal, string.Format(message, arguments));
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.FATAL, string.Format(message, arguments));
+                    return await WriteLogTask(LogLevel.Fatal, string.Format(message, arguments));
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.FATAL, string.Format(message, arguments));
+                    return await WriteApplicationLogTask(LogLevel.Fatal, string.Format(message, arguments));
             }
             throw new NotSupportedException();
         }
@@ -316,11 +316,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.FATAL, msg);
+                    return await WriteTempLogTask(LogLevel.Fatal, msg);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.FATAL, msg);
+                    return await WriteLogTask(LogLevel.Fatal, msg);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.FATAL, msg);
+                    return await WriteApplicationLogTask(LogLevel.Fatal, msg);
             }
             throw new NotSupportedException();
         }
@@ -345,11 +345,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             switch(logType)
             {
                 case LogType.Temporary:
-                    return await WriteTempLogTask(LogLevel.FATAL, msg);
+                    return await WriteTempLogTask(LogLevel.Fatal, msg);
                 case LogType.LogByBatchLogId:
-                    return await WriteLogTask(LogLevel.FATAL, msg);
+                    return await WriteLogTask(LogLevel.Fatal, msg);
                 case LogType.Application:
-                    return await WriteApplicationLogTask(LogLevel.FATAL, msg);
+                    return await WriteApplicationLogTask(LogLevel.Fatal, msg);
             }
             throw new NotSupportedException();
         }

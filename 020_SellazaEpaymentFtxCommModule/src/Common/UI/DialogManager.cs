@@ -193,12 +193,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.UI
                     result.Property1Label = "-";
                     // For these one-code questions, field 1 is marked unused and the code is
                     // entered in field 2. This is why the code-returning methods read Response2.
-                    if (contractAuthMode == AuthModeDTO.TWOSTEP)
+                    if (contractAuthMode == AuthModeDTO.HwTokenNotConnected)
                     {
                         result.Param2Semantic = "Code/Response";
                         result.Property2Label = StringResource.CodeDialogText;
                     }
-                    else if (contractAuthMode == AuthModeDTO.CRONTO)
+                    else if (contractAuthMode == AuthModeDTO.PhotoTan)
                     {
                         // In CRONTO mode the count is 0, while the field-2 semantic and label are
                         // still set.

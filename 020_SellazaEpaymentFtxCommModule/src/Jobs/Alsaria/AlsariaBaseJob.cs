@@ -35,7 +35,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
         {
             get
             {
-                return ExecStateDTO.WaitingForManualLogin;
+                return ExecStateDTO.RunAttended;
             }
         }
 
@@ -130,7 +130,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
             }
             // Session types are registered only after a successful login; a failed login leaves
             // them untouched.
-            if (loginResult.Status == ExeStatus.Success)
+            if (loginResult.Status == ExeStatus.IspContinue)
             {
                 //session sikeresen inicializálva, sikeres login
                 await SaveSessions(logGuid, _alsariaContractDto.Contract.BankId).ConfigureAwait(false);
@@ -155,7 +155,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
         {
             // The three session types registered after login; they match the cases
             // GetSessionHandler can serve.
-            var sessionTypes = new List<int> { (int)SessionTypeDTO.DtaUpload, (int)SessionTypeDTO.AccountDCNDownload, (int)SessionTypeDTO.EsrDownload };
+            var sessionTypes = new List<int> { (int)SessionTypeDTO.OutDta, (int)SessionTypeDTO.InMt940, (int)SessionTypeDTO.InEsr };
             await SaveSessions(sessionTypes, logGuid, LogType).ConfigureAwait(false);
         }
 
@@ -240,17 +240,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
             ISessionHandler sessionHandler = null;
             switch (type)
             {
-                case SessionTypeDTO.DtaUpload:
+                case SessionTypeDTO.OutDta:
                     // Each handler gets a fresh AlsariaParams, so proxy settings are re-read from the
                     // config file on every item.
                     sessionHandler = new DtaUploadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, GetSellazaParams(), type, _alsariaContractDto,
                         _loginResult, LanguageCode);
                     break;
-                case SessionTypeDTO.AccountDCNDownload:
+                case SessionTypeDTO.InMt940:
                     sessionHandler = new Mt940DownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, GetSellazaParams(), type, _alsariaContractDto,
                         _loginResult, LanguageCode);
                     break;
-                case SessionTypeDTO.EsrDownload:
+                case SessionTypeDTO.InEsr:
                     sessionHandler = new EsrDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, GetSellazaParams(), type, _alsariaContractDto,
                         _loginResult,
                         LanguageCode);

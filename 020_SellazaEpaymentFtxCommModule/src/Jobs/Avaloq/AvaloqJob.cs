@@ -26,7 +26,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Avaloq {
         public AvaloqJob(IHelperManager specificPlatform) : base(specificPlatform) {
         }
 
-        public override ExecStateDTO UserInteractionRequired => ExecStateDTO.LoginRequired;
+        public override ExecStateDTO UserInteractionRequired => ExecStateDTO.RunAttended;
 
         private string _vendorApp;
         private string _vendorVersion;
@@ -83,7 +83,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Avaloq {
             // Parameter.
             this.BatchLogItemDto = item;
             this.BatchLogItemDto.StartedAt = DateTime.Now;
-            this.BatchLogItemDto.State = ItemExecStateDTO.InProcess;
+            this.BatchLogItemDto.State = ItemExecStateDTO.Running;
             ExeResult result;
 
             // Only these five item types are handled: 100 and 111 upload, 200, 201 and 221

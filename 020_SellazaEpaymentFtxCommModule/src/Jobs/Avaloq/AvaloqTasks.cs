@@ -276,7 +276,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Avaloq
 
             if (!userCredentialResponse.IsCanceled)
             {
-                await Sellaza.Epayment.Ftx.CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Initialized, batchLog, FtxIntra, FtxLogger);
+                await Sellaza.Epayment.Ftx.CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.New, batchLog, FtxIntra, FtxLogger);
             }
 
             return userCredentialResponse;
@@ -304,15 +304,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Avaloq
 
             switch (item.Type)
             {
-                case SessionTypeDTO.Mt940:
+                case SessionTypeDTO.InMt940:
                     sessionType = "MT940";
                     break;
 
-                case SessionTypeDTO.Esr:
+                case SessionTypeDTO.InEsr:
                     sessionType = "ESR";
                     break;
 
-                case SessionTypeDTO.EDocument:
+                case SessionTypeDTO.InEDoc:
                     sessionType = "EDOC";
                     break;
             }

@@ -394,7 +394,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis
         /// </summary>
         public override ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.OkConfirmCancelOptional; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         internal override string GetSwCode()
@@ -432,7 +432,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis
 
             // Sessions are saved only when the login reports data available. Any other status
             // skips this, but the status is still returned to the caller.
-            if (baseLoginResult.Status == ExeStatus.IspOkDataAvailable)
+            if (baseLoginResult.Status == ExeStatus.IspContinue)
             {
                 await SaveSessions(logGuid);
             }

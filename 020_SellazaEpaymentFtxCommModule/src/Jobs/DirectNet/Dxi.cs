@@ -178,11 +178,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             {
                 // Both download types share DownloadFileTask; the type is checked there again and
                 // decides which list and file calls are used.
-                case SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_ESR_DOWNLOAD:
-                case SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_MT940_DOWNLOAD:
+                case SessionTypeDTO.InEsr:
+                case SessionTypeDTO.InMt940:
                     return await DownloadFileTask(contractDetail, batchLogItem);
 
-                case SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_EDOCS_FILENAMES:
+                case SessionTypeDTO.InEDoc:
                     return await new EDocsHandler(_ftxIntra
                         , _specificPlatform
                         , _ftxLogger
@@ -202,8 +202,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Entered Dxi.DownloadFileTask: BatchLogItemDTO.Id = \"{1}\" BatchLogItemDTO.Type = \"{2}\" TransactionIdCounter = \"{3}\"", logGuid, batchLogItem.Id, batchLogItem.Type, _sharedData.TransactionIdCounter);
 
             //Create new target file
-            if (batchLogItem.Type != SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_MT940_DOWNLOAD
-                && batchLogItem.Type != SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_ESR_DOWNLOAD)
+            if (batchLogItem.Type != SessionTypeDTO.InMt940
+                && batchLogItem.Type != SessionTypeDTO.InEsr)
             {
                 await _ftxLogger.FatalTask(LogType.Application, "LogGuid = \"{0}\" Exception in Dxi.DownloadFileTask: Message = \"BatchLogItemDTO.Type not supported!\"", logGuid);
                 throw new NotSupportedException("BatchLogItemDTO.Type not supported!");
@@ -217,7 +217,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             var exeResult = new ExeResult();
             DxiResponse<List<FileListEntry>> response;
 
-            if (batchLogItem.Type == SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_ESR_DOWNLOAD)
+            if (batchLogItem.Type == SessionTypeDTO.InEsr)
             {
                 response = await _dxiFileMng.GetEsrFileListTask(_sharedData.TransactionIdCounter);
 
@@ -260,13 +260,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                 //download file
                 switch (batchLogItem.Type)
                 {
-                    case SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_ESR_DOWNLOAD:
+                    case SessionTypeDTO.InEsr:
                         dxFile = await _dxiFileMng.GetEsrFileTask(file.Filename, file.AccountNumber, _sharedData.TransactionIdCounter);
 
                         // Increment Transaction counter
                         _sharedData.TransactionIdCounter = _sharedData.TransactionIdCounter + 1;
                         break;
-                    case SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_MT940_DOWNLOAD:
+                    case SessionTypeDTO.InMt940:
                         dxFile = await _dxiFileMng.GetMt940FileTask(file.Filename, file.AccountNumber, _sharedData.TransactionIdCounter);
 
                         // Increment Transaction counter
@@ -304,7 +304,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                     {
                         // file name of the downloaded file
 
-                        var fileName = (batchLogItem.Type == SessionTypeDTO.DIRECT_NET_BATCH_LOG_ITEM_TYPE_DNE_EBICS_ESR_DOWNLOAD)
+                        var fileName = (batchLogItem.Type == SessionTypeDTO.InEsr)
                              ? dxFile.Data.DxFiles[0].Filename
                              : file.Filename;
 
@@ -419,7 +419,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             // result-code handling.
             if (loginResult.Status != ExeStatus.IspContinue)
             {
-                await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Error, _batchLog, _ftxIntra, _ftxLogger);
+                await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
                 return loginResult;
             }
 
@@ -446,7 +446,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                     loginResult.RetryLogin = !string.IsNullOrEmpty(loginResult.SecureId);
                     if (string.IsNullOrEmpty(loginResult.SecureId))
                     {
-                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Error, _batchLog, _ftxIntra, _ftxLogger);
+                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
                         loginResult.Status = ExeStatus.IspTerminate;
 
@@ -472,7 +472,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                     loginResult.RetryLogin = loginResult.SelectedContractCollectionIndex >= 0;
                     if (loginResult.SelectedContractCollectionIndex < 0)
                     {
-                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Error, _batchLog, _ftxIntra, _ftxLogger);
+                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
                         loginResult.Status = ExeStatus.IspTerminate;
                         loginResult.Message = "Contract is not selected!";
@@ -496,7 +496,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 
                     if (string.IsNullOrEmpty(loginResult.NewPassword))
                     {
-                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Error, _batchLog, _ftxIntra, _ftxLogger);
+                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
                         loginResult.RetryLogin = false;
                         loginResult.Status = ExeStatus.IspTerminate;
@@ -505,7 +505,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                     {
                         // The batch log is set to Aborted before the login is repeated with the
                         // new password.
-                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Aborted, _batchLog, _ftxIntra, _ftxLogger);
+                        await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
                         //Repeat loging
                         loginResult.Status = ExeStatus.IspContinue;
@@ -517,7 +517,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                 default:
                     await _ftxLogger.FatalTask(_logType, "Error in Dxi.DoLoginTask ResultCode = \"{0}\" ResultCode cannot be handled!", loginResult.ResultCode);
 
-                    await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Error, _batchLog, _ftxIntra, _ftxLogger);
+                    await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
                     loginResult.RetryLogin = false;
                     loginResult.Status = ExeStatus.IspFatalError;

@@ -59,7 +59,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 
             // Express execution is chosen only for UploadExpress items. Every other type uploads
             // as normal execution.
-            bool isExpress = (item.Type == SessionTypeDTO.UploadExpress);
+            bool isExpress = (item.Type == SessionTypeDTO.OutDtaEil);
 
             DxiResponse<string> response = await this.DtaUpload(contractDetailDto, item, adviceTypeCode, isExpress);
 
@@ -84,10 +84,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
         {
             switch (sessionType)
             {
-                case SessionTypeDTO.DownloadBesr:
+                case SessionTypeDTO.InEsr:
                     return await this.UpdateEsrFileTask(transactionIdCounter, fileName, fileId);
 
-                case SessionTypeDTO.DownloadMt940:
+                case SessionTypeDTO.InMt940:
                     return await this.UpdateMt940FileTask(transactionIdCounter, fileName, fileId);
             }
 
@@ -467,7 +467,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             dtaUploadFileRequestParams.DtaContent = dtaContentString;
             
 
-            // Only SessionTypeDTO.UploadExpress sets isExpress. Every other upload runs as
+            // Only SessionTypeDTO.OutDtaEil sets isExpress. Every other upload runs as
             // "normal".
             dtaUploadFileRequestParams.DtaExecutionType = (isExpress) ? "express" : "normal";
 

@@ -41,7 +41,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         {
             get
             {
-                return ExecStateDTO.Executing_Completed;
+                return ExecStateDTO.Done;
             }
         }
 
@@ -164,7 +164,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
 
             // Session kinds are registered only after a successful login, so a failed login
             // records none.
-            if (result.Status == ExeStatus.IspOk)
+            if (result.Status == ExeStatus.IspContinue)
             {
                 // Save the related sessions to BD
                 await SaveEFinanceSessions(logGuid, _contract.Contract.BankId);
@@ -291,7 +291,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             // The start time and Started state are set on the shared item before the handler runs,
             // so they are saved together with the outcome.
             BatchLogItemDto.StartedAt = DateTime.Now;
-            BatchLogItemDto.State = ItemExecStateDTO.Started;
+            BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             var exeResult = new ExeResult();
             // The item starts as a terminate result so that, if no branch overwrites it, it is
@@ -309,7 +309,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             {
                 exeResult = await sessionHandler.ExecuteTask(logGuid, ContractDetailDto, BatchLogItemDto);
                 //After EZag/PAIN upload with Sign=true the SetSessionInactive is set to false!
-                if (sessionHandler.SetSessionInactive && exeResult.Result.ResultCode == (int)ExecStateDTO.Executing_Completed)
+                if (sessionHandler.SetSessionInactive && exeResult.Result.ResultCode == (int)ExecStateDTO.Done)
                 {
                     await SetSessionInactive(item.Type);
                 }
@@ -322,7 +322,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
                 exeResult.Status = ExeStatus.IspFatalError;
                 exeResult.Result = new Result()
                 {
-                    ResultCode = (int)ExecStateDTO.Executing_Failed,
+                    ResultCode = (int)ExecStateDTO.Failed,
                     ResultDescription = string.Format("LogGuid = \"{0}\" Not supported SessionTypeDTO!", logGuid)
                 };
             }

@@ -125,7 +125,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                                 // becomes Error and the bank text goes into the service message.
                                 if (transResponseParser.ProcessingPreparation(out retCodeText))
                                 {
-                                    _exeStatus = ExeStatus.Error;
+                                    _exeStatus = ExeStatus.IspError;
 
                                     ServiceMsgText = string.Format(Common.Globals.Lang.GetText("module_ebics_msg03"), retCodeText);
                                     break;
@@ -164,18 +164,18 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 }
                 else
                 {
-                    _exeStatus = ExeStatus.Error;
+                    _exeStatus = ExeStatus.IspError;
                 }
             }
             catch (Exception exc)
             {
                 // Every exception is kept for the caller and forces the Error status.
                 _exeException = exc;
-                _exeStatus = ExeStatus.Error;
+                _exeStatus = ExeStatus.IspError;
             }
 
             // Any status other than Error, including IspAbort, is reported as ISPContinue.
-            return (_exeStatus == ExeStatus.Error ? GenericUploadRc.Error : GenericUploadRc.ISPContinue);
+            return (_exeStatus == ExeStatus.IspError ? GenericUploadRc.Error : GenericUploadRc.ISPContinue);
         }
 
         private async Task<DisplayRespDetRc> DisplayResponseDetail(string orderType, ResponseTypeDwnldInitialisationData responseParser)
@@ -197,7 +197,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 {
                     await dialog.Display();
                     result = dialog.Result ? DisplayRespDetRc.OK : DisplayRespDetRc.Cancel;
-                    _exeStatus = dialog.Result ? ExeStatus.Error : ExeStatus.IspAbort; // Korrektur
+                    _exeStatus = dialog.Result ? ExeStatus.IspError : ExeStatus.IspTerminate; // Korrektur
                 }
             }
 
@@ -209,7 +209,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 {
                     await dialog.Display();
                     result = dialog.Result ? DisplayRespDetRc.OK : DisplayRespDetRc.Cancel;
-                    _exeStatus = dialog.Result ? ExeStatus.IspAbort : ExeStatus.Error; // Korrektur
+                    _exeStatus = dialog.Result ? ExeStatus.IspTerminate : ExeStatus.IspError; // Korrektur
                 }
             }
 
@@ -233,7 +233,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     using (dynamic dialog = new Globals.ReportMessage($"*** ED:D:11 Id: {transId}", headerReturnCode, headerReportText, _specificPlatform))
                     {
                         await dialog.Display();
-                        _exeStatus = ExeStatus.Error;
+                        _exeStatus = ExeStatus.IspError;
                     }
                 }
                 else

@@ -37,18 +37,18 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             {
                 switch (BatchLogItemDto.Type)
                 {
-                    case SessionTypeDTO.InternalJobIniAndHia:
+                    case SessionTypeDTO.XInitUpld:
                         await FtxLogger.InfoTask(LogType, "Start upload INI and HIA.");
                         BatchLogItemDto.State = batchlogitemdtostate = await SendIniAndHia(localLogGuid);
                         break;
-                    case SessionTypeDTO.InternalJobHpb:
+                    case SessionTypeDTO.XInitDnld:
                         await FtxLogger.InfoTask(LogType, "Start download HPB.");
                         BatchLogItemDto.State = batchlogitemdtostate = await SendHpbReq();
                         break;
-                    case SessionTypeDTO.InternalJobDta:
+                    case SessionTypeDTO.OutDta:
                         // The check is needed because LSV+ jumps here via goto; only a real DTA
                         // item sets the DTA type and source file.
-                        if (BatchLogItemDto.Type == SessionTypeDTO.InternalJobDta)
+                        if (BatchLogItemDto.Type == SessionTypeDTO.OutDta)
                         {
                             ebicsdatatype = DataType.Dta;
                             var sfresult = await GetSourceFile("DTA", LogType.LogByBatchLogId, localLogGuid);
@@ -86,7 +86,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                                 // The item is saved as WaitForInput during each delay so the batch
                                 // log shows it is waiting, and it is set back to Running before
                                 // the acknowledgement is fetched.
-                                BatchLogItemDto.State = ItemExecStateDTO.WaitForInput;
+                                BatchLogItemDto.State = ItemExecStateDTO.Running;
                                 var tmpdetailinfo = String.Format("Wait {0} seconds to \'Get ACK\' from UBS. Attempt {1} of {2}.", secondsdelay, numberofattempts+1, maxgetackretry);
                                 BatchLogItemDto.DetailInfo = GetDetailInfo(0, tmpdetailinfo, null, LogType);
                                 await FtxIntraService.SaveBatchLogItem(BatchLogItemDto);
@@ -107,28 +107,28 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         }
                         // Only a state still at NoState or Running is replaced by the upload
                         // result, so a state set while polling for the acknowledgement is kept.
-                        if (BatchLogItemDto.State == ItemExecStateDTO.NoState || BatchLogItemDto.State == ItemExecStateDTO.Running)
+                        if (BatchLogItemDto.State == ItemExecStateDTO.New || BatchLogItemDto.State == ItemExecStateDTO.Running)
                         {
                             if (rctup.Success)
-                                BatchLogItemDto.State = ItemExecStateDTO.Success;
+                                BatchLogItemDto.State = ItemExecStateDTO.Done;
                             else
-                                BatchLogItemDto.State = ItemExecStateDTO.Error;
+                                BatchLogItemDto.State = ItemExecStateDTO.Failed;
                             BatchLogItemDto.DetailInfo = GetDetailInfo(0, String.IsNullOrWhiteSpace(rctup.ErrMsg) ? "OK" : rctup.ErrMsg, null, LogType);
                         }
                         ubsack = null;
                         rctup = null;
                         break;
-                    case SessionTypeDTO.InternalJobLsvPlus:
+                    case SessionTypeDTO.OutLsv:
                         ebicsdatatype = DataType.LsvPlus;
                         var lsvresult = await GetSourceFile("DTA", LogType.LogByBatchLogId, Guid.NewGuid().ToString());
                         srcfilename = lsvresult.FileName;
                         await FtxLogger.InfoTask(LogType, "Start upload LSV+. ({0})", srcfilename);
                         // go on with the DTA case, because the following code is the same as for DTA
-                        goto case SessionTypeDTO.InternalJobDta;
-                    case SessionTypeDTO.InternalJobMT940:
+                        goto case SessionTypeDTO.OutDta;
+                    case SessionTypeDTO.InMt940:
                         // ESR, exchange-rate and FT63 items jump here via goto with their own data
                         // type set, so the MT940 type is assigned only for a real MT940 item.
-                        if (BatchLogItemDto.Type == SessionTypeDTO.InternalJobMT940)
+                        if (BatchLogItemDto.Type == SessionTypeDTO.InMt940)
                         {
                             ebicsdatatype = DataType.MT940;
                             await FtxLogger.InfoTask(LogType, "Start download MT940.");
@@ -139,29 +139,29 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         // Nodata is checked before Success, so an empty download is recorded as
                         // Size0 even when it succeeded.
                         if (rcdown.Nodata)
-                            BatchLogItemDto.State = ItemExecStateDTO.Size0;
+                            BatchLogItemDto.State = ItemExecStateDTO.DoneNoData;
                         else if (rcdown.Success)
-                            BatchLogItemDto.State = ItemExecStateDTO.Success;
+                            BatchLogItemDto.State = ItemExecStateDTO.Done;
                         else
-                            BatchLogItemDto.State = ItemExecStateDTO.Error;
+                            BatchLogItemDto.State = ItemExecStateDTO.Failed;
                         BatchLogItemDto.DetailInfo = GetDetailInfo(0, String.IsNullOrWhiteSpace(rcdown.ErrMsg) ? "OK" : rcdown.ErrMsg);
                         rcdown = null;
                         break;
-                    case SessionTypeDTO.InternalJobEsr:
+                    case SessionTypeDTO.InEsr:
                         ebicsdatatype = DataType.Esr;
                         await FtxLogger.InfoTask(LogType, "Start download ESR.");
-                        goto case SessionTypeDTO.InternalJobMT940;
-                    case SessionTypeDTO.InternalJobExchange:
+                        goto case SessionTypeDTO.InMt940;
+                    case SessionTypeDTO.InExch:
                         ebicsdatatype = DataType.Devisen;
                         await FtxLogger.InfoTask(LogType, "Start download Exchange rates.");
-                        goto case SessionTypeDTO.InternalJobMT940;
+                        goto case SessionTypeDTO.InMt940;
                     case SessionTypeDTO.InternalJobFipsPlus:
                         // FT63 downloads are allowed only for bank 230; any other bank ends as an
                         // error through the catch block.
                         if (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId != "230") throw new Exception("DTA Protokoll??");
                         ebicsdatatype = DataType.FT63;
                         await FtxLogger.InfoTask(LogType, "Start download FT63.");
-                        goto case SessionTypeDTO.InternalJobMT940;
+                        goto case SessionTypeDTO.InMt940;
                     default:
                         throw new NotImplementedException();
                 }
@@ -172,7 +172,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 // exception text.
                 if (String.IsNullOrWhiteSpace(item.DetailInfo))
                     BatchLogItemDto.DetailInfo = GetDetailInfo(1, "Fehler: Der Auftrag/Job konnte nicht ausgeführt werden:\r\n\r\n" + ex, null, LogType);
-                BatchLogItemDto.State = ItemExecStateDTO.Error;
+                BatchLogItemDto.State = ItemExecStateDTO.Failed;
             }
 
             // An item still at NoState or Running after the switch has no final result and is
@@ -180,9 +180,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             switch (BatchLogItemDto.State)
             {
                 // use default case for all other BatchLogItemDTOState
-                case ItemExecStateDTO.NoState:
+                case ItemExecStateDTO.New:
                 case ItemExecStateDTO.Running:
-                    BatchLogItemDto.State = ItemExecStateDTO.Error;
+                    BatchLogItemDto.State = ItemExecStateDTO.Failed;
                     break;
             }
 

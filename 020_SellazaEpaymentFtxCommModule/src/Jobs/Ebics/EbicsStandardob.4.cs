@@ -41,7 +41,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				if (result.Nodata) {
 					// no file available
 					if (lastAttempt) {
-						BatchLogItemDto.State = ItemExecStateDTO.Finished_Without_Data;
+						BatchLogItemDto.State = ItemExecStateDTO.DoneNoData;
 					} else {
 						// When no file is available yet and more attempts follow, the job state,
 						// detail info and job result are left untouched so a later attempt can
@@ -60,20 +60,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 						if (result.Ack.MsgConfirm == "ACK") {
 							if (string.IsNullOrWhiteSpace(errorMessage)) {
 								errMsg = "OK (Confirmed by UBS with 'ACK')";
-								BatchLogItemDto.State = ItemExecStateDTO.Finished;
+								BatchLogItemDto.State = ItemExecStateDTO.Done;
 							} else {
 								errMsg = errorMessage;
 								// An ACK with a mismatching sequence number does not finish the
 								// job; it goes back to waiting for submission, with the check's
 								// message as detail.
-								BatchLogItemDto.State = ItemExecStateDTO.Wait_for_Submission;
+								BatchLogItemDto.State = ItemExecStateDTO.DoneNoAck;
 							}
 						} else {
 							errMsg = "Rejected by UBS ('NAK'); Reason: " + result.Ack.ErrorCode;
-							BatchLogItemDto.State = ItemExecStateDTO.Finished_With_Error;
+							BatchLogItemDto.State = ItemExecStateDTO.Failed;
 						}
 					} else {
-						BatchLogItemDto.State = ItemExecStateDTO.Finished_With_Error;
+						BatchLogItemDto.State = ItemExecStateDTO.Failed;
 					}
 				}
 				
@@ -237,7 +237,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 					messageType: success ? (int)DatResult.SUCCESS : (int)DatResult.ERROR_BANK_RESP,
 					logMessage: technicalReport,
 					useLogType: LogType);
-				return success ? ItemExecStateDTO.Finished : ItemExecStateDTO.Finished_With_Error;
+				return success ? ItemExecStateDTO.Done : ItemExecStateDTO.Failed;
 			}
 			catch (Exception ex)
 			{
@@ -256,7 +256,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				
 				try {
 					BatchLogItemDto.DetailInfo = errMsg;
-					return ItemExecStateDTO.Finished_With_Error;
+					return ItemExecStateDTO.Failed;
 				}
 				catch (Exception ex) {
 					errMsg = ex.ToString();
@@ -267,7 +267,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			}
 
 			
-			return ItemExecStateDTO.Finished_With_Error;
+			return ItemExecStateDTO.Failed;
 		}
 	}
 }

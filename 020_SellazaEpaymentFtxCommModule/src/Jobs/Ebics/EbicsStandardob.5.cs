@@ -151,7 +151,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 BatchLogItemDto.DetailInfo = GetDetailInfo(success ? 0 : 1, details3, null, LogType);
                 // HIA is sent only after INI succeeded. On an INI failure the job ends here as
                 // Error, and the INI details stay as the batch log detail info.
-                if (!success) return ItemExecStateDTO.Error;
+                if (!success) return ItemExecStateDTO.Failed;
 
                 // jetzt HIA absetzen
                 var orderData2 = new OrderTypeHiaData(FtxLogger, FtxLogType, _specificPlatform, _hostId, _partnerId, _userId, config, _ebicsVersion);
@@ -185,7 +185,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 BatchLogItemDto.DetailInfo = GetDetailInfo(success ? 0 : 1, details3, null, LogType);
                 // Success returns Pending, not Done. Both transmissions went through, but the job
                 // is not yet marked finished.
-                return success ? ItemExecStateDTO.Pending : ItemExecStateDTO.Error;
+                return success ? ItemExecStateDTO.DoneNoAck : ItemExecStateDTO.Failed;
             }
             catch (Exception ex)
             {
@@ -196,7 +196,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 if (edi.SourceException != null) { await FtxLogger.FatalExceptionTask(LogType, edi.SourceException, "LogGuid = \"{0}\" Exception in SendIniAndHia", logGuid); }
             }
             BatchLogItemDto.DetailInfo = details3;
-            return ItemExecStateDTO.Error;
+            return ItemExecStateDTO.Failed;
         }
         public async Task GetHpvSession(string logGuid)
         {

@@ -37,7 +37,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             {
                 BatchLogItemDto.State = ItemExecStateDTO.DoneNoAck;
             }
-            else if (BatchLogItemDto.State == ItemExecStateDTO.Running || BatchLogItemDto.State == ItemExecStateDTO.Pending)
+            else if (BatchLogItemDto.State == ItemExecStateDTO.Running || BatchLogItemDto.State == ItemExecStateDTO.DoneNoAck)
             {
                 // A result code of exactly 1 means Done; every other value, including 0, means
                 // Failed.

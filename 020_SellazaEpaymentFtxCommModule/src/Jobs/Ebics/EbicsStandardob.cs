@@ -83,7 +83,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 await _fileManager.AppendLineTextFile(message);
                 await _ftxIntraService.AddLogHistory(Common.Constants.Constants.CLogLevelError, MethodBase.GetCurrentMethod().Name, message,
                     Assembly.GetExecutingAssembly().GetName().Name.ToUpper());
-                await SetExecState(ExecStateDTO.Cancel);
+                await SetExecState(ExecStateDTO.Failed);
                 throw new Exception(message);
             }
         }
@@ -101,7 +101,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         public override ExecStateDTO UserInteractionRequired
         {
             // Needing user interaction always maps to Interrupt.
-            get { return ExecStateDTO.Interrupt; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         public override async Task<ExeResult> ExecLogin(BatchLogItemDTO item)
@@ -232,7 +232,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         retCodes != null && retCodes.Count() > 0 ? retCodes.FirstOrDefault("value") : "NCODE", BatchLogItemDto.BatchLogItemGuid.ToString());
 
                     await _specificPlatform.Logger.WriteInfoLogAsync(message, GetLogFilePath);
-                    await SetExecState(ExecStateDTO.Cancel);
+                    await SetExecState(ExecStateDTO.Failed);
                     ((System.Threading.ManualResetEvent)_executionAllowed).Reset();
                     return false;
                 }
@@ -270,7 +270,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
         private async Task<ItemExecStateDTO> SendHpbReq()
         {
-            var res = new ItemExecStateDTO(ExecStateDTO.ErrorFinalized);
+            var res = new ItemExecStateDTO(ExecStateDTO.Failed);
             return res;
         }
 
@@ -308,7 +308,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
         private async Task<ItemExecStateDTO> SendIniAndHia(string logGuid)
         {
-            var res = new ItemExecStateDTO(ExecStateDTO.ErrorFinalized);
+            var res = new ItemExecStateDTO(ExecStateDTO.Failed);
             return res;
         }
 

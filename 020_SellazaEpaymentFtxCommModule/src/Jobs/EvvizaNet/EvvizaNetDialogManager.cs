@@ -11,8 +11,6 @@ using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using System.Collections.Generic;
-using Sellaza.Epayment.Common.DataContracts.Common;
-using Sellaza.Epayment.Ftx.ServiceContracts.Parameters;
 using Sellaza.Epayment.Ftx.CommModule.Common;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet

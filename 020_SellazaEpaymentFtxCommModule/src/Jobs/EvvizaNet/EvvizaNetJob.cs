@@ -69,7 +69,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 		{
 			get
 			{
-				return ExecStateDTO.Waiting;
+				return ExecStateDTO.RunAttended;
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 					BatchLogItemDto);
 
 				// Sessions are recorded only after a successful login.
-				if (loginResult.ExeResult.Status == ExeStatus.IspOk)
+				if (loginResult.ExeResult.Status == ExeStatus.IspContinue)
 				{
 					await SaveSessions(
 						correlationId.ToString(),
@@ -200,7 +200,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 				}
 
 				// A login that did not end in IspOk counts as not logged in.
-				return _loginResult.ExeResult.Status != ExeStatus.IspOk;
+				return _loginResult.ExeResult.Status != ExeStatus.IspContinue;
 			}
 			catch (Exception ex)
 			{
@@ -322,8 +322,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 			ISessionHandler sessionHandlerInterface = null;
 			switch(type)
 			{
-				case SessionTypeDTO.TransferAll:
-				case SessionTypeDTO.Pain001Upload:
+				case SessionTypeDTO.OutDta:
+				case SessionTypeDTO.OutP001:
 					// The comparison ignores letter case. "MAUTH" selects deferred signing; every
 					// other authentication type signs immediately.
 					if (_loginManager.AuthenticationType.ToUpper() == "MAUTH")
@@ -356,7 +356,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 					}
 					break;
 
-				case SessionTypeDTO.Camt053DocumentDownload:
+				case SessionTypeDTO.InC053:
 					sessionHandlerInterface = new DocumentDownloadHandler(
 						FtxIntraService,
 						SpecificPlatform,
@@ -371,7 +371,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 						"CAMT_053");
 					break;
 
-				case SessionTypeDTO.Camt054DocumentDownload:
+				case SessionTypeDTO.InC054:
 					sessionHandlerInterface = new DocumentDownloadHandler(
 						FtxIntraService,
 						SpecificPlatform,
@@ -386,7 +386,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 						"CAMT_054");
 					break;
 
-				case SessionTypeDTO.Mt940Download:
+				case SessionTypeDTO.InMt940:
 					sessionHandlerInterface = new DocumentDownloadHandler(
 						FtxIntraService,
 						SpecificPlatform,
@@ -456,8 +456,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 			await SaveSessions(
 				new List<int>()
 				{
-					(int)SessionTypeDTO.TransferAll,
-					(int)SessionTypeDTO.Pain001Upload,
+					(int)SessionTypeDTO.OutDta,
+					(int)SessionTypeDTO.OutP001,
 				},
 				logGuid,
 				LogType);

@@ -134,35 +134,35 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
 
             switch (type)
             {
-                case SessionTypeDTO.SendBvDtaChf:
+                case SessionTypeDTO.OutDta:
                     handler = new DtaUploadHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.SendBvPainChf:
+                case SessionTypeDTO.OutP001:
                     handler = new PainUploadHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.SendBvLsvChf:
+                case SessionTypeDTO.OutLsv:
                     handler = new LSVUploadHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType, FinnovaParams);
                     break;
                 // The handler class names do not match the enum names here. Go by this mapping,
                 // not by the names, when changing dispatch.
-                case SessionTypeDTO.GetAllCamt53:
+                case SessionTypeDTO.InMt940:
                     handler = new Mt940DownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.GetEs47A:
+                case SessionTypeDTO.InEsr:
                     handler = new EsrDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.GetAllAllOrderTypes:
+                case SessionTypeDTO.InMt571:
                     handler = new Mt571DownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.GetDocuments:
+                case SessionTypeDTO.InEDoc:
                     handler = new EDocDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams);
                     break;
-                case SessionTypeDTO.GetCamt53:
+                case SessionTypeDTO.InC053:
                     // The same downloader class serves both CAMT types; only the order name string
                     // passed to it differs.
                     handler = new CAMTDownloader(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams, "CAMT053GET");
                     break;
-                case SessionTypeDTO.GetCamt54:
+                case SessionTypeDTO.InC054:
                     handler = new CAMTDownloader(SpecificPlatform, FtxIntraService, FtxLogger, LogType, FinnovaParams, "CAMT054FILE");
                     break;
                 // These two types deliberately fall through to null, so ExecuteBatchLogItem

@@ -82,7 +82,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
             get
             {
                 // This job always reports UserData as the kind of user interaction it needs.
-                return ExecStateDTO.UserData;
+                return ExecStateDTO.RunAttended;
             }
         }
     }

@@ -48,7 +48,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
 
         public override ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.USRINT; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         public override async Task<ExeResult> ExecLogin(BatchLogItemDTO item)
@@ -71,7 +71,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
             }
             // Sessions are saved only when the login finished; other states, such as waiting for
             // user interaction, leave them untouched.
-            if (loginResult.Status == ExecStateDTO.FINISH)
+            if (loginResult.Status == ExecStateDTO.Done)
                 await SaveFinnovaSessions(logGuid, _contract.Contract.BankId);
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit FinnovaStandardJob.ExecLogin:  ExeStatus = \"{1}\"", logGuid, loginResult.Status);
             return new ExeResult{ Status = loginResult.Status, Result = loginResult.Result };

@@ -32,7 +32,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
 
         public override ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.Login; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         public override async Task SetData(IFtxIntraService ftxIntraService, IFtxLogManager ftxLogger, BatchLogDTO batchLog, BatchLogItemDTO batchLogItem, ContractDetailDTO contractDetailDto, string languageCode, LogType logType)
@@ -107,15 +107,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                     // holds.
                     BatchLogItemDto = item;
                     BatchLogItemDto.StartedAt = DateTime.Now;
-                    BatchLogItemDto.State = ItemExecStateDTO.Processing;
+                    BatchLogItemDto.State = ItemExecStateDTO.Running;
 
                     switch (item.Type)
                     {
-                        case SessionTypeDTO.P0001: //MBSIP
+                        case SessionTypeDTO.OutP001: //MBSIP
                             var exeResult = await _MbsipTasks.UploadDownlaodP0001(_contract.Contract, item);
                             // Success is set only after the P0001 session returns without
                             // throwing; if it throws, the item stays in Processing.
-                            item.State = ItemExecStateDTO.Success;
+                            item.State = ItemExecStateDTO.Done;
                             break;
 
                         // HELP and AMDNECHG are accepted with no session work, so these items keep
@@ -177,7 +177,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
         /// Session types are stored as int values of SessionTypeDTO, the same three types handled
         /// in ExecuteBatchLogItem.
         /// </summary>
-        List<int> _allowedSessions = new List<int>() { (int)SessionTypeDTO.HELP, (int)SessionTypeDTO.AMDNECHG, (int)SessionTypeDTO.P0001 };
+        List<int> _allowedSessions = new List<int>() { (int)SessionTypeDTO.HELP, (int)SessionTypeDTO.AMDNECHG, (int)SessionTypeDTO.OutP001 };
         async Task SavePossibleSessions(string logGuid)
         {
             var info = "Method MbsipJob.SavePossibleSessions";

@@ -11,7 +11,6 @@ using Sellaza.Epayment.Ftx.DataAccess;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Common.DataContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.InternalContracts.Resx;

@@ -48,7 +48,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet
 
             // Only the UP auth mode uses the user/password URL; every other mode takes the
             // certificate URL.
-            if (_payNetContractDto.Contract.AuthMethod.Type == AuthModeDTO.UP)
+            if (_payNetContractDto.Contract.AuthMethod.Type == AuthModeDTO.UseridPassword)
             {
                 payNetParams.Url = this.SpecificPlatform.ConfigManager.GetProfileValue("PayNet", "UserPasswordUrl", string.Empty, ".\\isclnt.config.txt");
             }
@@ -67,7 +67,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet
         {
             get
             {
-                return ExecStateDTO.WAIT_USER_INPUT;
+                return ExecStateDTO.RunAttended;
             }
         }
 
@@ -111,7 +111,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet
             // runs.
             this.BatchLogItemDto = item;
             this.BatchLogItemDto.StartedAt = DateTime.Now;
-            this.BatchLogItemDto.State = ItemExecStateDTO.IN_PROCESS;
+            this.BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             // Terminate with code 99 is the starting result, replaced by whatever the handler
             // returns.
@@ -163,15 +163,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet
             // over between items.
             switch (type)
             {
-                case SessionTypeDTO.P_DOWNLOAD_LIST:
+                case SessionTypeDTO.InShipList:
                     sessionHandler = new PayNetDownloadListHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _sellazaParams, type, _payNetContractDto, LanguageCode, new DialogManager(FtxIntraService, FtxLogger), BatchLogDto);
                     break;
 
-                case SessionTypeDTO.P_DOWNLOAD:
+                case SessionTypeDTO.InBill:
                     sessionHandler = new PayNetDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _sellazaParams, type, _payNetContractDto, LanguageCode, new DialogManager(FtxIntraService, FtxLogger), BatchLogDto);
                     break;
 
-                case SessionTypeDTO.P_UPLOAD:
+                case SessionTypeDTO.OutBill:
                     sessionHandler = new PayNetUpladHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _sellazaParams, type, _payNetContractDto, LanguageCode, new DialogManager(FtxIntraService, FtxLogger), BatchLogDto);
                     break;
 

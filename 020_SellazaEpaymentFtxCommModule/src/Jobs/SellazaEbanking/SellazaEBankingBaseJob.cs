@@ -60,52 +60,52 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
             switch (sessionType)
             {
                 // download sessions
-                case SessionTypeDTO.Sess200Mt940Download:
+                case SessionTypeDTO.InMt940:
                     sessionHandler = new Mt940DownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, SellazaEbankingParams);
                     break;
 
-                case SessionTypeDTO.Sess201EsrDownload:
+                case SessionTypeDTO.InEsr:
                     sessionHandler = new EsrDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, SellazaEbankingParams);
                     break;
 
                 // Both types are served by the same handler class.
-                case SessionTypeDTO.Sess223LsvPlusEsrDownload:
-                case SessionTypeDTO.Sess248EsrArchiveDownload:
+                case SessionTypeDTO.InMtXxx:
+                case SessionTypeDTO.InLsvPlusEsr:
                     sessionHandler = new LsvPlusEsrDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, SellazaEbankingParams);
                     break;
 
                 // upload sessions
-                case SessionTypeDTO.Sess114DtaPayments:
-                case SessionTypeDTO.Sess100DtaOrders:
+                case SessionTypeDTO.OutDtaOhne:
+                case SessionTypeDTO.OutDta:
                     // Only the upload handler receives the FileManager. Its constructor takes
                     // FtxIntraService before SpecificPlatform, unlike the download handlers.
                     sessionHandler = new DtaUploadHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType, FileManager, SellazaEbankingParams);
                     break;
 
                 // others sessions
-                case SessionTypeDTO.Sess221EinzahlungsDownload:
+                case SessionTypeDTO.InEDoc:
                     sessionHandler = new CommonDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, SellazaEbankingParams);
                     break;
 
-                case SessionTypeDTO.Sess204Pain002Download:
-                case SessionTypeDTO.Sess229LsvPlusAdminKontoStandDownload:
-                case SessionTypeDTO.Sess230LsvPlusAdminMutationenDownload:
-                case SessionTypeDTO.Sess231LsvPlusAdminPerDatumDownload:
-                case SessionTypeDTO.Sess245DtaBulkDownload:
-                case SessionTypeDTO.Sess246DtaOrderArchiveDownload:
-                case SessionTypeDTO.Sess249SttgDownload:
-                case SessionTypeDTO.Sess250Pain008Download:
-                case SessionTypeDTO.Sess252Camt054Download:
-                case SessionTypeDTO.Sess253Camt052Download:
-                case SessionTypeDTO.Sess254IsinDownload:
-                case SessionTypeDTO.Sess255ImportSettingsDownload:
-                case SessionTypeDTO.Sess256TemplatesDownload:
-                case SessionTypeDTO.Sess257ClientAlertsDownload:
+                case SessionTypeDTO.InMt571:
+                case SessionTypeDTO.InMt515:
+                case SessionTypeDTO.InMt535:
+                case SessionTypeDTO.InMt536:
+                case SessionTypeDTO.InBankdocCat:
+                case SessionTypeDTO.InMsgs:
+                case SessionTypeDTO.InMt566:
+                case SessionTypeDTO.InMt320:
+                case SessionTypeDTO.InMt330:
+                case SessionTypeDTO.InMt350:
+                case SessionTypeDTO.InMt590:
+                case SessionTypeDTO.InMt900:
+                case SessionTypeDTO.InMt910:
+                case SessionTypeDTO.InMt300:
                     sessionHandler = new CommonDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, SellazaEbankingParams);
                     break;
 
                 // The init handler does not receive the bank parameters.
-                case SessionTypeDTO.Sess910InitHandler:
+                case SessionTypeDTO.XInitUpld:
                     sessionHandler = new InitHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType);
                     break;
             }
@@ -139,7 +139,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
             // The item becomes the job's current item before the handler runs, because the handler
             // is passed BatchLogItemDto.
             BatchLogItemDto.StartedAt = DateTime.Now;
-            BatchLogItemDto.State = ItemExecStateDTO.Started;
+            BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             // * Default execution result (terminate)
             var exeResult = new ExeResult

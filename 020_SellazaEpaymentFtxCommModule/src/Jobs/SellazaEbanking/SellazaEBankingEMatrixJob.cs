@@ -33,7 +33,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
         /// <summary>
         /// Reports that this contract's sign-in needs user interaction.
         /// </summary>
-        public override ExecStateDTO UserInteractionRequired => ExecStateDTO.UserInteractionRequired;
+        public override ExecStateDTO UserInteractionRequired => ExecStateDTO.RunAttended;
 
         #endregion
 
@@ -87,7 +87,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
                 await FtxIntraService.SaveContract(_contract).ConfigureAwait(false);
             }
 
-            if (loginRslt.ExeResult.Status == ExecStateDTO.Success)
+            if (loginRslt.ExeResult.Status == ExecStateDTO.Done)
             {
                 // Sessions are saved only on Success; any other status leaves the stored sessions
                 // as they were.

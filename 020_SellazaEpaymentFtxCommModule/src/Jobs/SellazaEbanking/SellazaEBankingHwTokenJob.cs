@@ -22,7 +22,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
 		/// </summary>
 		public override ExecStateDTO UserInteractionRequired
 		{
-			get { return ExecStateDTO.WaitingForSmsTanMessage; }
+			get { return ExecStateDTO.RunAttended; }
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
 
 		public override ExecStateDTO UserInteractionRequired
 		{
-			get { return ExecStateDTO.WaitingForSmsTanMessage; }
+			get { return ExecStateDTO.RunAttended; }
 		}
 
 		public override async Task<ExeResult> ExecLogin(BatchLogItemDTO item)

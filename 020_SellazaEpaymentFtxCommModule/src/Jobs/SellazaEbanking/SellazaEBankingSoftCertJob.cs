@@ -69,7 +69,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEbanking
         /// </summary>
         public override ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.Information; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         /// <summary>

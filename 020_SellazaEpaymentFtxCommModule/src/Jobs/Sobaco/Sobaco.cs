@@ -4,6 +4,7 @@ using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
+using SessionSharedData = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco.SessionSharedData;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes;
@@ -131,11 +132,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
             ISessionHandler result = null;
             switch (batchLogItem.Type)
             {
-                case SessionTypeDTO.FileUploadFormat1:
+                case SessionTypeDTO.OutDta:
                     result = new DtaUploadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _fileManager,
                                                     _sobacoParams, _sharedData);
                     break;
-                case SessionTypeDTO.ListingDownloadFormat1:
+                case SessionTypeDTO.InMt940:
                     // The account list is read before the handler is built, and it is passed on
                     // whatever its status. The handler receives failure results as well and has to
                     // check them itself.
@@ -143,12 +144,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
                     result = new Mt940DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _fileManager,
                                                         _sobacoParams, _sharedData, accListResult1);
                     break;
-                case SessionTypeDTO.ListingDownloadFormat2:
+                case SessionTypeDTO.InEsr:
                     AccountListResult accListResult2 = await GetAccountList(batchLogItem);
                     result = new EsrDownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _fileManager,
                                                     _sobacoParams, _sharedData, accListResult2);
                     break;
-                case SessionTypeDTO.TestsConnection:
+                case SessionTypeDTO.XInitUpld:
                     result = new InitHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType);
                     break;
             }

@@ -57,7 +57,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
 
         public override ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.UserInteractionRequired; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         internal override string GetSwCode()
@@ -104,7 +104,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
             // state reflects the run even if ExecuteTask throws.
             BatchLogItemDto = item;
             BatchLogItemDto.StartedAt = DateTime.Now;
-            BatchLogItemDto.State = ItemExecStateDTO.InProgress;
+            BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             var result = await _sobaco.ExecuteTask(logGuid, BatchLogItemDto).ConfigureAwait(continueOnCapturedContext: false);
 

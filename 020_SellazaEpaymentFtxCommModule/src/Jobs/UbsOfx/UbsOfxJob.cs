@@ -87,7 +87,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
             get
             {
                 // This job always reports Error when user interaction would be needed.
-                return ExecStateDTO.Error;
+                return ExecStateDTO.Failed;
             }
         }
 
@@ -168,7 +168,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
 
             this.BatchLogItemDto = item;
             this.BatchLogItemDto.StartedAt = DateTime.Now;
-            this.BatchLogItemDto.State = ItemExecStateDTO.Executing;
+            this.BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             await this.FtxIntraService.SaveBatchLogItem(this.BatchLogItemDto);
 

@@ -122,7 +122,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
                 // 1: Login-POST
                 string postResult = await Post2Bank(logGuid, contractDetailDto.Number, userCredential?.Password, userCredential?.Code, batchLogItem);
                 loginResult = GetResponse(postResult);
-                loginResult.Status = loginResult.Result.ResultCode == 0 ? ExeStatus.IspSuccess : ExeStatus.IspError;
+                loginResult.Status = loginResult.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
             }
             catch (Exception ex)
             {

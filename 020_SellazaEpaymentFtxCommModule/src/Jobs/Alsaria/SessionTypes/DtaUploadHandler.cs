@@ -105,7 +105,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes
             exeResult.Result.ResultDescription = uploadResponse.Result.ResultDescription;
             // Any non-zero code counts as an error. That covers -1 for exceptions, 9 for an
             // unreadable reply, and the bank's own status number.
-            exeResult.Status = uploadResponse.Result.ResultCode != 0 ? ExeStatus.Error : ExeStatus.Complete;
+            exeResult.Status = uploadResponse.Result.ResultCode != 0 ? ExeStatus.IspError : ExeStatus.IspContinue;
 
             return exeResult;
         }

@@ -170,7 +170,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes {
             result.Result.ResultDescription = res.Result.ResultDescription;
             // Any nonzero code from the new download ends the session with IspTerminate. This code
             // can come from the service, from parsing (9) or from an exception (-1).
-            result.Status = res.Result.ResultCode == 0 ? ExeStatus.NoOp : ExeStatus.IspTerminate;
+            result.Status = res.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspTerminate;
 
             // A successful exchange that delivered no file is reported as -1 "No data" with
             // IspContinue, not as success. This is what tells the caller that nothing arrived.

@@ -66,7 +66,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login
                 // The next step is decided from the latest result alone, so the factory must
                 // return null once the sequence is complete or the loop never ends.
                 stepToExecute = _loginStapsFactory.GetStep(baseLoginResult);
-            } while ((baseLoginResult.Status == CallbackStatus.Ok) && (stepToExecute != null));
+            } while ((baseLoginResult.Status == ExeStatus.IspContinue) && (stepToExecute != null));
 
             return baseLoginResult;
         }

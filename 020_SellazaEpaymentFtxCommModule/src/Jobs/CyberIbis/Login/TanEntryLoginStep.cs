@@ -112,7 +112,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
                 result = GetResponse(response);
                 // Only ResultCode 0 counts as success; any other bank status, including the
                 // parser's own 9 and 99, yields IspError.
-                result.Status = result.Result.ResultCode == 0 ? ExeStatus.IspOk : ExeStatus.IspError;
+                result.Status = result.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
             }
             catch (Exception exception)
             {

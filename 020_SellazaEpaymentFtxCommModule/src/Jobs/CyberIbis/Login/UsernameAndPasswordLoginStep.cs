@@ -98,7 +98,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
                 loginResult.Status = (loginResult.Result.ResultCode == 0 ||
                                       loginResult.Result.ResultCode == 4711 ||
                                       loginResult.Result.ResultCode == 1) // pin is corrected so login repeat
-                    ? ExeStatus.Continue
+                    ? ExeStatus.IspContinue
                     : ExeStatus.IspTerminate;
             }
             catch (Exception ex)

@@ -72,7 +72,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
                 // Portal status 1 (no data available) is treated as a successful run with nothing
                 // to write; every other nonzero code, including 2 (already downloaded), 9 and 99,
                 // terminates the session.
-                exeResult.Status = response.Result.ResultCode == 1 ? ExeStatus.IspSuccess : ExeStatus.IspTerminate;
+                exeResult.Status = response.Result.ResultCode == 1 ? ExeStatus.IspContinue : ExeStatus.IspTerminate;
                 return exeResult;
             }
 

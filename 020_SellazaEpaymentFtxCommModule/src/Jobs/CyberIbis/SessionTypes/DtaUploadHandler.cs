@@ -140,7 +140,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
             exeResult.Result.ResultDescription = uploadResponse.ToString();
             // The status depends only on the bank code, so a reply that could not be attached
             // still counts as Processed when the code is 0.
-            exeResult.Status = (0 == uploadResponse.Result.ResultCode) ? ExeStatus.Processed : ExeStatus.Fail;
+            exeResult.Status = (0 == uploadResponse.Result.ResultCode) ? ExeStatus.IspContinue : ExeStatus.IspError;
 
             return exeResult;
         }
@@ -235,7 +235,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
                 return result;
             }
             // The parsed code is stored before the switch. Any non-zero value, including codes
-            // with no known text, therefore leads to ExeStatus.Fail in ExecuteTask.
+            // with no known text, therefore leads to ExeStatus.IspError in ExecuteTask.
             result.Result.ResultCode = iStatusCode;
 
             switch (iStatusCode)

@@ -76,7 +76,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
 				// Status 1 (no data) ends the job as Ok; any other nonzero code, including 2
 				// (already downloaded), 9, 99 and -1 from a caught exception, lets the job
 				// continue without writing a file.
-				exeResult.Status = downloadResponse.Result.ResultCode == 1 ? ExeStatus.Ok : ExeStatus.IspContinue;
+				exeResult.Status = downloadResponse.Result.ResultCode == 1 ? ExeStatus.IspContinue : ExeStatus.IspContinue;
 				return exeResult;
 			}
 

@@ -97,7 +97,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
                 // This overwrites any status GetResponse set; only result code 0 lets the login
                 // continue, and every other code, including the 99 parse failures, is treated as
                 // an error.
-                loginResult.Status = loginResult.Result.ResultCode == 0 ? ExeStatus.IspInProgress : ExeStatus.IspError;
+                loginResult.Status = loginResult.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
 
             }
             catch (Exception exp)

@@ -79,7 +79,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
                 baseLogin = GetContractAndPasswordResponse(xmlRes);
                 // The status is set here as well as in GetContractAndPasswordResponse. This way
                 // both the success and error paths carry a status.
-                baseLogin.Status = baseLogin.Result.ResultCode == 0 ? ExeStatus.IspLoggedIn : ExeStatus.IspError;
+                baseLogin.Status = baseLogin.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
             }
             catch (Exception ex)
             {

@@ -85,42 +85,42 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             // Unknown session types throw before any request is made.
             switch (_sessionType)
             {
-                case SessionTypeDTO.Session200_DTAUS_Collective_Debit:
+                case SessionTypeDTO.InMt940:
                     {
                         typePosition = 2;
                         onlyNewFiles = 8;
                         break;
                     }
 
-                case SessionTypeDTO.Session201_DD_Collective_Debit:
+                case SessionTypeDTO.InEsr:
                     {
                         typePosition = 0;
                         onlyNewFiles = -1;
                         break;
                     }
 
-                case SessionTypeDTO.Session203_Safe_Customer_File:
+                case SessionTypeDTO.InDdPf:
                     {
                         typePosition = 1;
                         onlyNewFiles = 0;
                         break;
                     }
 
-                case SessionTypeDTO.Session205_Debit_Advice:
+                case SessionTypeDTO.InEuroEsr:
                     {
                         typePosition = 0;
                         onlyNewFiles = 2;
                         break;
                     }
 
-                case SessionTypeDTO.Session219_DTAUS_Dispo_File:
+                case SessionTypeDTO.InKtoXml:
                     {
                         typePosition = 2;
                         onlyNewFiles = 4;
                         break;
                     }
 
-                case SessionTypeDTO.Session221_BUCHAVIS_14Tage_GZIP:
+                case SessionTypeDTO.InEDoc:
                     {
                         // Sessions 221 and 224 ask for several file kinds at once. They set the
                         // bitmap directly and leave typePosition at -1, so the switch below does
@@ -131,7 +131,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                         break;
                     }
 
-                case SessionTypeDTO.Session224_SEPA_DD_Collective_Debit_7_Days:
+                case SessionTypeDTO.InXmlDoc:
                     {
                         typePosition = -1;
                         typeByteMap = "0001110000";
@@ -139,14 +139,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                         break;
                     }
 
-                case SessionTypeDTO.Session241_Credit_Advice:
+                case SessionTypeDTO.InP002:
                     {
                         typePosition = 3;
                         onlyNewFiles = 7;
                         break;
                     }
 
-                case SessionTypeDTO.Session243_SIC_Customer_File:
+                case SessionTypeDTO.InC053:
                     {
                         typePosition = 2;
                         onlyNewFiles = 9;
@@ -599,23 +599,23 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             {
                 // MT940
                 case 0:
-                   fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session203_Safe_Customer_File, contractDetail);
+                   fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InDdPf, contractDetail);
                    break;
                 // MT910
                 case 1:
-                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session201_DD_Collective_Debit, contractDetail);
+                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InEsr, contractDetail);
                     break;
                 // MT900
                 case 2:
-                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session205_Debit_Advice, contractDetail);
+                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InEuroEsr, contractDetail);
                    break;
                 // I05
                 case 3:
-                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session221_BUCHAVIS_14Tage_GZIP, contractDetail);
+                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InEDoc, contractDetail);
                    break;
                 // I07
                 case 4:
-                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session207_Parameterized_Collective, contractDetail);
+                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InAvisPf, contractDetail);
                    break;
                 // TAR-GZ
                 case 5:
@@ -623,7 +623,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                    break;
                 // I19
                 case 6:
-                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.Session200_DTAUS_Collective_Debit, contractDetail);
+                    fileNameExtension = FileManager.GetDefaultFileExtension(SessionTypeDTO.InMt940, contractDetail);
                    break;
                 // PFISO.XML, FILE-EXT ist v.11 or g.11
                 case 7:

@@ -163,7 +163,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
             // Kept separate from the session result so that, if the session step fails, the method
             // still returns that failure through the common exit below.
             EvvizaLoginResult lastStepResult = evvizaLoginResult;
-            if (evvizaLoginResult.ExeResult.Status == ExeStatus.Success)
+            if (evvizaLoginResult.ExeResult.Status == ExeStatus.IspContinue)
             {
                 stateInfo.AuthType = evvizaLoginResult.AuthenticationType;
                 // Stored for the AuthenticationType property; it stays null until a session has
@@ -182,13 +182,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
                 // Any non-success status ends the chain; a null step means the algorithm has
                 // nothing more to run. GetNextStep receives the current step so it can decide what
                 // follows it.
-                while (lastStepResult.ExeResult.Status == ExeStatus.Success && step != null)
+                while (lastStepResult.ExeResult.Status == ExeStatus.IspContinue && step != null)
                 {
                     // Each step receives the previous step's result, so data returned by one
                     // authentication step is passed on to the next.
                     lastStepResult = await step.Execute(stateInfo, _contract, batchLogDto, batchLogItem, lastStepResult);
 
-                    if (lastStepResult.ExeResult.Status == ExeStatus.Success)
+                    if (lastStepResult.ExeResult.Status == ExeStatus.IspContinue)
                     {
                         // Подготовка для перехода к следующему callback-у, если предыдущий callback выполнен успешно
                         step = algorithm.GetNextStep(lastStepResult, step);
@@ -268,7 +268,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
                         
             MetaDataChoiceDTO.Item item;
             item = new MetaDataChoiceDTO.Item();
-            item.Key = Common.UI.MetaXchangeConverter.BUTTON_CANCEL_KEY;
+            item.Key = CommModule.Common.UI.MetaXchangeConverter.BUTTON_CANCEL_KEY;
             item.Name = StringResource.CancelDialogText;
             metaXchange.Buttons.Items.Add(item);
             // The same item object is both listed and set as Cancel, so the dialog identifies the
@@ -276,7 +276,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
             metaXchange.Buttons.Cancel = item;
 
             item = new MetaDataChoiceDTO.Item();
-            item.Key = Common.UI.MetaXchangeConverter.BUTTON_OK_KEY;
+            item.Key = CommModule.Common.UI.MetaXchangeConverter.BUTTON_OK_KEY;
             item.Name = "OK";
             metaXchange.Buttons.Items.Add(item);
             // OK is the default button, so confirming the dialog simply closes it.

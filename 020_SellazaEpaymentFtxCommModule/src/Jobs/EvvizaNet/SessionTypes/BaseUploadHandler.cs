@@ -84,10 +84,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			FileExtension fileExtension;
 			switch (batchLogItem.Type)
 			{
-				case SessionTypeDTO.DTA:
+				case SessionTypeDTO.OutDta:
 					fileExtension = FileExtension.DTA;
 					break;
-				case SessionTypeDTO.PAIN001:
+				case SessionTypeDTO.OutP001:
 					fileExtension = FileExtension.P001;
 					break;
 				default:
@@ -119,7 +119,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			var outputFileName = await _fileManager.GenerateResponseFileNameTask("EVVIZA", fileInfoExt.FtxFileInfo.OriginalName, "txt");
 			// Only DTA items pass this extra parameter when the response file is attached. PAIN001
 			// items pass an empty string.
-			var extraParameter = batchLogItem.Type == SessionTypeDTO.DTA ? "AUTO.PTK.DNT" : string.Empty;
+			var extraParameter = batchLogItem.Type == SessionTypeDTO.OutDta ? "AUTO.PTK.DNT" : string.Empty;
 			// Any upload outcome other than IspContinue stops here, but the bank's reply is still
 			// attached to the item first.
 			if (operationResult.ExeResult.Status != ExeStatus.IspContinue)
@@ -136,7 +136,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			// Signing is skipped when a PAIN001 upload returned 204, or when the reply text has no
 			// "link" in it. This is a plain substring test, not a parse. The 204 check comes
 			// first, so an empty PAIN001 reply never reaches Contains.
-			if ((operationResult.ExeResult.BankResponse.Code == "204" && batchLogItem.Type == SessionTypeDTO.PAIN001) || !operationResult.Data.Contains("link"))
+			if ((operationResult.ExeResult.BankResponse.Code == "204" && batchLogItem.Type == SessionTypeDTO.OutP001) || !operationResult.Data.Contains("link"))
 			{
 				if (!await _fileManager.AddFile2BatchLogItem(batchLogItem, contractDetail, outputFileName, operationResult.Data, extraParameter))
 				{
@@ -186,7 +186,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			uploadPaymentFileResult.ExeResult.BankResponse.Message = httpWebResponse.XmlData;
 
 			// An upload is accepted on 200 for either type. A 204 is accepted only for PAIN001.
-			if (httpWebResponse.StatusCode == HttpStatusCode.OK || (sessionTypeDto == SessionTypeDTO.PAIN001 && httpWebResponse.StatusCode == HttpStatusCode.NoContent))
+			if (httpWebResponse.StatusCode == HttpStatusCode.OK || (sessionTypeDto == SessionTypeDTO.OutP001 && httpWebResponse.StatusCode == HttpStatusCode.NoContent))
 			{
 				uploadPaymentFileResult.ExeResult.Status = ExeStatus.IspContinue;
 				uploadPaymentFileResult.ExeResult.Result.ResultCode = 0;
@@ -211,7 +211,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 
 		private async Task<XHttpWebResponse> UploadPaymentFileHttpPostTask(string logGuid, FileInfoExt fileInfoExt, SessionTypeDTO sessionTypeDto, string customerRef, string chargeNotification)
 		{
-			var fileType = (sessionTypeDto == SessionTypeDTO.DTA) ? "DTA" : "PAIN001";
+			var fileType = (sessionTypeDto == SessionTypeDTO.OutDta) ? "DTA" : "PAIN001";
 
 			var jsonpaymentFile = JsonConvert.SerializeObject(
 				new paymentFile
@@ -229,7 +229,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 
 			// Only PAIN001 uploads get the configured timeout. DTA passes null to
 			// CreateHttpRequest.
-			int? uploadFilesTimeout = sessionTypeDto == SessionTypeDTO.PAIN001 ? (int?)_sellazaParams.Pain001UploadTimeout : (int?)null;
+			int? uploadFilesTimeout = sessionTypeDto == SessionTypeDTO.OutP001 ? (int?)_sellazaParams.Pain001UploadTimeout : (int?)null;
 
 			var httpWebRequestPostPar = EvvizaNetJob.CreateHttpRequest(HttpMethod.POST, postPaymentFileUrlStr, uploadFilesTimeout, jsonpaymentFile, _sellazaParams);
 
@@ -278,7 +278,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			var result = new ExeResult();
 			// A confirmation counts as successful only with 200 for DTA or 204 for PAIN001. Any
 			// other pairing, such as 200 for PAIN001, is a fatal error.
-			if ((statusCode == (int)HttpStatusCode.OK && sessionType == SessionTypeDTO.DTA) || (statusCode == (int)HttpStatusCode.NoContent && sessionType == SessionTypeDTO.PAIN001))
+			if ((statusCode == (int)HttpStatusCode.OK && sessionType == SessionTypeDTO.OutDta) || (statusCode == (int)HttpStatusCode.NoContent && sessionType == SessionTypeDTO.OutP001))
 			{
 				if (!string.IsNullOrEmpty(bankResponse))
 				{
@@ -320,7 +320,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 						};
 					}
 				}
-				else if (statusCode == (int)HttpStatusCode.NoContent && sessionType == SessionTypeDTO.PAIN001)
+				else if (statusCode == (int)HttpStatusCode.NoContent && sessionType == SessionTypeDTO.OutP001)
 				{
 					result.Status = ExeStatus.IspContinue;
 					result.Result = new Result();

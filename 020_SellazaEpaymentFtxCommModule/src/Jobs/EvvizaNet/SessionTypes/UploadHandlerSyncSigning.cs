@@ -87,7 +87,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 
       XHttpWebResponse response = null;
       // [3] SendChallengeResponse
-      if (challengeResult.ExeResult.Status != ExeStatus.Ok)
+      if (challengeResult.ExeResult.Status != ExeStatus.IspContinue)
       {
         result.Data = null;
 

@@ -253,7 +253,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 						}
 						else if (context.TokenType == "OPTICAL_CHALLENGE")
 						{
-							var fileManager = new Common.IO.FileManager(SpecificPlatform, FtxIntra, FtxLogger, LogType);
+							var fileManager = new CommModule.Common.IO.FileManager(SpecificPlatform, FtxIntra, FtxLogger, LogType);
 							DxiDialogManager dxiDialogManager =
 								new DxiDialogManager(FtxIntra, SpecificPlatform, FtxLogger, LogType, batchLogDto, contractDetailDto, _dialogManager, fileManager);
 							ChallengeUserInput result2 = await dxiDialogManager.GetSecureSignResponseCode(context.Challenge, batchLogItem);

@@ -98,7 +98,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             if (downloadResponse.Result.ResultCode != 0)
             {
                 // Code 12 is reported as end of session rather than as a transaction error.
-                executeResult.Status = downloadResponse.Result.ResultCode == 12 ? ExeStatus.IspEos : ExeStatus.IspTransactError;
+                executeResult.Status = downloadResponse.Result.ResultCode == 12 ? ExeStatus.IspNoMoreData : ExeStatus.IspError;
 
                 return executeResult;
             }
@@ -189,9 +189,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             {
                 switch (sessionType)
                 {
-                    case SessionTypeDTO.Mt940All:
-                    case SessionTypeDTO.Camt053And054:
-                    case SessionTypeDTO.EdocDelta:
+                    case SessionTypeDTO.InMt940:
+                    case SessionTypeDTO.InC053:
+                    case SessionTypeDTO.InEDoc:
                     case SessionTypeDTO.Mt940All_Intersystems:
                     case SessionTypeDTO.Camt053And054_Intersystems:
                     case SessionTypeDTO.Camt054DebitAdvice_Intersystems:
@@ -388,13 +388,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             // returns code 0 with no data, even though HttpGetDownloadTask routes them here.
             switch (sessionType)
             {
-                case SessionTypeDTO.Camt053And054:
+                case SessionTypeDTO.InC053:
                     iniDownloadallKey = "GETBESR";
                     break;
-                case SessionTypeDTO.Mt940All:
+                case SessionTypeDTO.InMt940:
                     iniDownloadallKey = "GETKTO";
                     break;
-                case SessionTypeDTO.EdocDelta:
+                case SessionTypeDTO.InEDoc:
                     iniDownloadallKey = "GETEDOC";
                     break;
                 case SessionTypeDTO.Camt053And054_Intersystems:

@@ -67,7 +67,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 
 			var exeResult = new ExeResult();
 
-			bool isDtaOhne = (batchLogItem.Type == SessionTypeDTO.DtaOhne);
+			bool isDtaOhne = (batchLogItem.Type == SessionTypeDTO.OutDtaOhne);
 			adviceCode = BatchLogUtil.GetAdviceTypeCodeStr(batchLogItem);
 
 			string adviceText = GetAdviceText(adviceCode);
@@ -136,7 +136,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 
 			exeResult.Result.ResultCode = response.Result.ResultCode;
 			exeResult.Result.ResultDescription = response.ToString();
-			exeResult.Status = response.Result.ResultCode == 0 ? ExeStatus.Ok : ExeStatus.Error;
+			exeResult.Status = response.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
 
 			return exeResult;
 		}

@@ -164,7 +164,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     int eCode;
                     if (!int.TryParse(e.Detail.ErrorCode, out eCode))
                     {
-                        result.Result.ResultCode = (int)Common.Util.CommResponseCode.UnknownError;
+                        result.Result.ResultCode = (int)CommModule.Common.Util.CommResponseCode.UnknownError;
                         result.Result.ResultDescription = "<ErrorCode> Not an integer.";
                         return result;
                     }
@@ -231,7 +231,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     int eCode;
                     if (!int.TryParse(e.Detail.ErrorCode, out eCode))
                     {
-                        result.Result.ResultCode = (int)Common.Util.CommResponseCode.UnknownError;
+                        result.Result.ResultCode = (int)CommModule.Common.Util.CommResponseCode.UnknownError;
                         result.Result.ResultDescription = "<ErrorCode> Not an integer.";
                         return result;
                     }
@@ -325,7 +325,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     // rules, so it is reported as UnknownError.
                     if (!int.TryParse(e.Detail.ErrorCode, out eCode))
                     {
-                        result.Result.ResultCode = (int)Common.Util.CommResponseCode.UnknownError;
+                        result.Result.ResultCode = (int)CommModule.Common.Util.CommResponseCode.UnknownError;
                         result.Result.ResultDescription = "<ErrorCode> Not an integer.";
                         return result;
                     }

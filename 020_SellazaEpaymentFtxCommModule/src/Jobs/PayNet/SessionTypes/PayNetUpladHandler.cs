@@ -65,14 +65,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
             var uploadFile = payFile ?? await _fileManager.DownloadFileFromIntraServiceTask(batchLogItem, FileExtension.PDF);
 
             await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Message = \"Do upload\"", logGuid);
-            res.Result.ResultCode = (int)ExeStatus.Ok;
+            res.Result.ResultCode = (int)ExeStatus.IspContinue;
             res.Status = ExeStatus.IspContinue;
 
             // The Ok code and IspContinue status set just above are overwritten from the upload
             // response below, so they are only placeholders.
             var response = await DoUpload(logGuid, uploadFile); 
 
-            if (response.Result.ResultCode == (int)ExeStatus.Ok)
+            if (response.Result.ResultCode == (int)ExeStatus.IspContinue)
             {
                 await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Message = \"Upload is successful - out of the loop\"", logGuid);
             }
@@ -81,7 +81,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
             res.Result.ResultDescription = response.Result.ResultDescription;
             // Any result code other than Ok, including the 9 used for a non-numeric error code,
             // marks the task as Error.
-            res.Status = response.Result.ResultCode != (int)ExeStatus.Ok ? ExeStatus.Error : ExeStatus.Ok;
+            res.Status = response.Result.ResultCode != (int)ExeStatus.IspContinue ? ExeStatus.IspError : ExeStatus.IspContinue;
 
             return res;
         }
@@ -89,7 +89,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
         async Task<CommResponse> DoUpload(string logGuid, FileInfoExt fileInfoExt)
         {
             CommResponse response = new CommResponse();
-            response.Result = new Result { ResultCode = (int)ExeStatus.Ok };
+            response.Result = new Result { ResultCode = (int)ExeStatus.IspContinue };
 
             // Counts repeated authorization requests; it is passed to GetAuthorization together
             // with the last fault message.

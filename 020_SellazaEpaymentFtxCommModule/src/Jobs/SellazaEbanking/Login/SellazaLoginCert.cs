@@ -100,7 +100,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             exeResult.Result.ResultCode = result.ResultCode;
             exeResult.Result.ResultDescription = result.ResultDescription;
             // Only code 0 counts as success. Server codes, 99 and -1 all map to Error.
-            exeResult.Status = result.ResultCode == 0 ? ExeStatus.Success : ExeStatus.Error;
+            exeResult.Status = result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
 
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit SellazaLoginCert.Login - ExeResult: \"{1}\"", logGuid, exeResult);
 

@@ -124,10 +124,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                     {
                         // Any ChallengeId other than "mTAN", including a grid number or an empty
                         // string, is treated as a grid-card challenge.
-                        AuthModeDTO detectedAuthMode = login1Response.ChallengeId == "mTAN" ? AuthModeDTO.Tan : AuthModeDTO.Mtg;
+                        AuthModeDTO detectedAuthMode = login1Response.ChallengeId == "mTAN" ? AuthModeDTO.MTan : AuthModeDTO.EMatrix;
                         bool err = login1Response.ChallengeId == "mTAN" ?
-                            await this.IsAuthModeValid(this.LogType, logGuid, context, AuthModeDTO.Tan) :
-                            await this.IsAuthModeValid(this.LogType, logGuid, context, AuthModeDTO.GridCard);
+                            await this.IsAuthModeValid(this.LogType, logGuid, context, AuthModeDTO.MTan) :
+                            await this.IsAuthModeValid(this.LogType, logGuid, context, AuthModeDTO.EMatrix);
 
                         // IsAuthModeValid returns true when the modes match, so a false value here
                         // means a mismatch.
@@ -220,7 +220,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                             context.Status = ExeStatus.IspContinue;
                             // Login is complete, so the batch job is told that no further dialogs
                             // will follow.
-                            await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                            await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                         }
                         break;
 
@@ -233,7 +233,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 
                             context.RetryLogin = false;
                             context.Status = ExeStatus.IspContinue;
-                            await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                            await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                         }
                         break;
 
@@ -254,7 +254,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                             {
                                 await FtxLogger.FatalTask(LogType, "LogGuid = \"{0}\" Message = \"New password not received! Session cancelled by the user!\"", logGuid);
 
-                                await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                                await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                                 context.Status = ExeStatus.IspTerminate;
                             }
                             else
@@ -279,13 +279,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                                        logGuid, context.LoginAttemptNo, context.IsStep1Passed);
 
                                     context.RetryLogin = false;  // stop
-                                    await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                                    await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                                     context.Status = ExeStatus.IspFatalError;
                                 }
                                 else
                                 {
                                     context.LastLoginErrorMessage = context.ResultDescription;
-                                    await Common.BatchLogUtil.SetContinueUserInteractionTask(this.LogType, logGuid, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                                    await CommModule.Common.BatchLogUtil.SetContinueUserInteractionTask(this.LogType, logGuid, context.BatchLog, this._ftxIntra, this.FtxLogger);
                                     // Resetting this flag sends the next round back to step 1, so
                                     // contract and password are posted again before a new code is
                                     // requested.
@@ -303,7 +303,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                                     await this.FtxLogger.InfoTask(this.LogType, "LogGuid = \"{0}\" Message = \"Login failed\" LoginAttemptNo = \"{1}\" IsStep1Passed = \"{2}\"",
                                         logGuid, context.LoginAttemptNo, context.IsStep1Passed);
 
-                                    await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                                    await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                                     context.RetryLogin = false;  // stop
                                     context.Status = ExeStatus.IspFatalError;
                                 }
@@ -315,7 +315,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                                     // The bank's message is kept so that the next credential or
                                     // code dialog can show it.
                                     context.LastLoginErrorMessage = context.ResultDescription;
-                                    await Common.BatchLogUtil.SetContinueUserInteractionTask(this.LogType, logGuid, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                                    await CommModule.Common.BatchLogUtil.SetContinueUserInteractionTask(this.LogType, logGuid, context.BatchLog, this._ftxIntra, this.FtxLogger);
                                     context.RetryLogin = true;
                                 }
                             }
@@ -330,7 +330,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                                 logGuid, context.LoginAttemptNo, context.IsStep1Passed);
 
                             context.RetryLogin = false;  // stop
-                            await Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                            await CommModule.Common.BatchLogUtil.SetNoMoreUserInteractionTask(this.LogType, context.BatchLog, this._ftxIntra, this.FtxLogger);
                             context.Status = ExeStatus.IspFatalError;
                         }
                         break;
@@ -779,11 +779,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             }
             if (userCredentialResponse == null || userCredentialResponse.IsCanceled)
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Cancelled, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Failed, context.BatchLog, this._ftxIntra, this.FtxLogger);
             }
             else
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Completed, context.BatchLog, this._ftxIntra, this.FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Done, context.BatchLog, this._ftxIntra, this.FtxLogger);
             }
 
             await this.FtxLogger.DebugTask(this.LogType, "LogGuid = \"{0}\" Exit SellazaLoginCode.GetContractAndPasswordTask", logGuid);
@@ -818,11 +818,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             }
             if (codeResponse == null || codeResponse.IsCanceled)
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Cancelled, context.BatchLog, _ftxIntra, this.FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Failed, context.BatchLog, _ftxIntra, this.FtxLogger);
             }
             else
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Completed, context.BatchLog, _ftxIntra, this.FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(this.LogType, ExecStateDTO.Done, context.BatchLog, _ftxIntra, this.FtxLogger);
             }
 
             await this.FtxLogger.DebugTask(this.LogType, "LogGuid = \"{0}\" Exit SellazaLoginCode.GetCodeTask", thisguid);

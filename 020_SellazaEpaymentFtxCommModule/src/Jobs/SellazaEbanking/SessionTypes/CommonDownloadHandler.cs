@@ -60,7 +60,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             if (commResponse.Result.ResultCode != 0)
             {
                 result.Status = (commResponse.Result.ResultCode == 5000
-                        ? ExeStatus.IspFinalizeSession
+                        ? ExeStatus.IspNoMoreData
                         : ExeStatus.IspFatalError);
 
                 return result;

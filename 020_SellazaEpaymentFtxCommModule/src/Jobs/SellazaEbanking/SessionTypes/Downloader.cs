@@ -113,7 +113,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
 
             switch (sessionType)
             {
-                case SessionTypeDTO.DocCategoryRequest:
+                case SessionTypeDTO.InBankdocCat:
                     // ErrorCode 0 without a PARENT_CATE_CD node yields result code 5000 and no
                     // data.
                     if (String.IsNullOrEmpty(XmlUtil.GetFirstOrDefaultNodeValue(xml, "PARENT_CATE_CD", String.Empty)))
@@ -126,8 +126,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     }
                     break;
 
-                case SessionTypeDTO.MessageRequest:
-                case SessionTypeDTO.MessageRequestWithDocuments:
+                case SessionTypeDTO.InMsgs:
+                case SessionTypeDTO.InMailMsgs:
                     // ErrorCode 0 without a SHME_SUBJECT node yields result code 5000 and no data.
                     if (String.IsNullOrEmpty(XmlUtil.GetFirstOrDefaultNodeValue(xml, "SHME_SUBJECT", String.Empty)))
                     {
@@ -139,17 +139,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     }
                     break;
 
-                case SessionTypeDTO.MT515:
-                case SessionTypeDTO.MT535:
-                case SessionTypeDTO.MT536:
-                case SessionTypeDTO.MT566:
-                case SessionTypeDTO.MT320:
-                case SessionTypeDTO.MT330:
-                case SessionTypeDTO.MT350:
-                case SessionTypeDTO.MT590:
-                case SessionTypeDTO.MT900:
-                case SessionTypeDTO.MT910:
-                case SessionTypeDTO.MT300:
+                case SessionTypeDTO.InMt515:
+                case SessionTypeDTO.InMt535:
+                case SessionTypeDTO.InMt536:
+                case SessionTypeDTO.InMt566:
+                case SessionTypeDTO.InMt320:
+                case SessionTypeDTO.InMt330:
+                case SessionTypeDTO.InMt350:
+                case SessionTypeDTO.InMt590:
+                case SessionTypeDTO.InMt900:
+                case SessionTypeDTO.InMt910:
+                case SessionTypeDTO.InMt300:
 
                     String reportType;
                     String sellazaReportTypeString;
@@ -183,7 +183,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     response.Data = XmlUtil.GetFirstOrDefaultNodeValue(xml, "EXPORT_DATA", String.Empty);
                     response.Data = response.Data.Replace("&#13;", "\r");
 
-                    if (sessionType == SessionTypeDTO.ESR)
+                    if (sessionType == SessionTypeDTO.InEsr)
                     {
                         // For ESR every CR and LF first becomes '^'. A CRLF pair ("^^") then
                         // collapses to one "\r\n", and any single CR or LF left becomes "\r\n".
@@ -200,7 +200,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
 
             // Prüfen ob :25:/ gesetzt ist.
             //  :25:<ACCOUNT_NUMBER>/
-            if (sessionType == SessionTypeDTO.MT940)
+            if (sessionType == SessionTypeDTO.InMt940)
             {
                 // For bank ids 8334 and 769 only, an MT940 whose first :25: field has no slash
                 // before the end of its line gets ":25:<BankId>/" in place of every ":25:" in the
@@ -267,7 +267,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     url = String.Format(@"https://{0}root/datatransfer/{1}", _ebankingParams.Fqdn, query);
                     break;
                 case 4:
-                    string remoteFileFormat = (sessionType == SessionTypeDTO.DocCategoryRequest) ? @"https://{0}{1}/root/extras/{2}" : @"https://{0}{1}/root/datatransfer/{2}";
+                    string remoteFileFormat = (sessionType == SessionTypeDTO.InBankdocCat) ? @"https://{0}{1}/root/extras/{2}" : @"https://{0}{1}/root/datatransfer/{2}";
                     url = String.Format(remoteFileFormat, _ebankingParams.Fqdn, _ebankingParams.ClientPath, query);
                     break;
             }
@@ -311,7 +311,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             string queryString = String.Empty;
             switch (sessionType)
             {
-                case SessionTypeDTO.MT940:
+                case SessionTypeDTO.InMt940:
                     string mt940DataType = "newMT940";
                     if (useDownloadParameters)
                     {
@@ -335,7 +335,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     queryString = String.Format("mt940download?MT940AccountNumber=all&MT940DataType={0}&Download=Abholen&output=xml", mt940DataType);
                     break;
 
-                case SessionTypeDTO.ESR: 
+                case SessionTypeDTO.InEsr: 
                     // ESR reads downloadParameters even when useDownloadParameters is false. The
                     // dates are sent only when an explicit TypeValue is given.
                     string esrDataType = String.IsNullOrEmpty(downloadParameters.TypeValue) ? "newESR" : downloadParameters.TypeValue;
@@ -353,30 +353,30 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     }
 		            break;
 
-                case SessionTypeDTO.CreditAdvice:
+                case SessionTypeDTO.InP002:
                     queryString = "mt571download?CustodyAccountNumber=all&Download=Abholen&output=xml";
                     break;
 
-                case SessionTypeDTO.IPI:
+                case SessionTypeDTO.InIpi:
                     queryString = "ipidownload?IPIAccountNumber=all&IPIDataType=newIPI&Download=Abholen&output=xml";
                     break;
 
                 case SessionTypeDTO.MT940Extention: // Partial only.
                 case SessionTypeDTO.DTA4x: // Partial only.
-                case SessionTypeDTO.Swift: // Not running.
+                case SessionTypeDTO.InIpILsvXml: // Not running.
                     throw new Exception(String.Format("LogGuid = \"{0}\" SessionTypeDTO = \"{1}\" Message = \"Unknown Downloadtype\"", logGuid, sessionType));
 
-                case SessionTypeDTO.MT515:
-                case SessionTypeDTO.MT535:
-                case SessionTypeDTO.MT536:
-                case SessionTypeDTO.MT566:
-                case SessionTypeDTO.MT320:
-                case SessionTypeDTO.MT330:
-                case SessionTypeDTO.MT350:
-                case SessionTypeDTO.MT590:
-                case SessionTypeDTO.MT900:
-                case SessionTypeDTO.MT910:
-                case SessionTypeDTO.MT300:
+                case SessionTypeDTO.InMt515:
+                case SessionTypeDTO.InMt535:
+                case SessionTypeDTO.InMt536:
+                case SessionTypeDTO.InMt566:
+                case SessionTypeDTO.InMt320:
+                case SessionTypeDTO.InMt330:
+                case SessionTypeDTO.InMt350:
+                case SessionTypeDTO.InMt590:
+                case SessionTypeDTO.InMt900:
+                case SessionTypeDTO.InMt910:
+                case SessionTypeDTO.InMt300:
 
                     String reportType;
                     String sellazaReportTypeString;
@@ -385,16 +385,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     queryString = String.Format("mt5xxdownload?ReportType={0}&DownloadAccount=all&DataSelectionType=newMT5XX&Download=Abholen&output=xml", reportType);
                     break;
 
-                case SessionTypeDTO.LSV: 
+                case SessionTypeDTO.InLsvXml: 
                     queryString = "lsvdownload?LSVAccountNumber=all&LSVDataType=newLSV&Download=Abholen&LSVFormat=6&output=xml";
                     break;
 
-                case SessionTypeDTO.DocCategoryRequest:
+                case SessionTypeDTO.InBankdocCat:
                     queryString = "bankdoccategorylist";
                     break;
 
-                case SessionTypeDTO.MessageRequest:
-                case SessionTypeDTO.MessageRequestWithDocuments:
+                case SessionTypeDTO.InMsgs:
+                case SessionTypeDTO.InMailMsgs:
                     // EDocRequestMsgStatus is lower-cased for the query. Dates are added only when
                     // both start and end are set. MsgType is "B" for MessageRequest and "M" for
                     // MessageRequestWithDocuments.
@@ -404,7 +404,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     {
                         timeArgument = String.Format("&StartDate={0}&EndDate={1}", _ebankingParams.EDocRequestStartDate, _ebankingParams.EDocRequestEndDate);
                     }
-                    queryString = String.Format("messagedownload?MsgType={0}{1}&Download=Abholen{2}&output=xml", (sessionType == SessionTypeDTO.MessageRequest) ? "B" : "M", msgTypeArgument, timeArgument);
+                    queryString = String.Format("messagedownload?MsgType={0}{1}&Download=Abholen{2}&output=xml", (sessionType == SessionTypeDTO.InMsgs) ? "B" : "M", msgTypeArgument, timeArgument);
                     break;
 
                 default:
@@ -422,57 +422,57 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
         {
             switch (sessionType)
             {
-                case SessionTypeDTO.MT515:
+                case SessionTypeDTO.InMt515:
                     reportType = "MT515";
                     sellazaReportTypeString = "MT 515";
                     return;
 
-                case SessionTypeDTO.MT535:
+                case SessionTypeDTO.InMt535:
                     reportType = "MT535";
                     sellazaReportTypeString = "MT 535";
                     return;
 
-                case SessionTypeDTO.MT536:
+                case SessionTypeDTO.InMt536:
                     reportType = "MT536";
                     sellazaReportTypeString = "MT 536";
                     return;
 
-                case SessionTypeDTO.MT566:
+                case SessionTypeDTO.InMt566:
                     reportType = "MT566";
                     sellazaReportTypeString = "MT 566";
                     return;
 
-                case SessionTypeDTO.MT320:
+                case SessionTypeDTO.InMt320:
                     reportType = "MT320";
                     sellazaReportTypeString = "MT 320";
                     return;
 
-                case SessionTypeDTO.MT330:
+                case SessionTypeDTO.InMt330:
                     reportType = "MT330";
                     sellazaReportTypeString = "MT 330";
                     return;
 
-                case SessionTypeDTO.MT350:
+                case SessionTypeDTO.InMt350:
                     reportType = "MT350";
                     sellazaReportTypeString = "MT 350";
                     return;
 
-                case SessionTypeDTO.MT590:
+                case SessionTypeDTO.InMt590:
                     reportType = "MT590";
                     sellazaReportTypeString = "MT 590";
                     return;
 
-                case SessionTypeDTO.MT900:
+                case SessionTypeDTO.InMt900:
                     reportType = "MT900";
                     sellazaReportTypeString = "MT 900";
                     return;
 
-                case SessionTypeDTO.MT910:
+                case SessionTypeDTO.InMt910:
                     reportType = "MT910";
                     sellazaReportTypeString = "MT 910";
                     return;
 
-                case SessionTypeDTO.MT300:
+                case SessionTypeDTO.InMt300:
                     reportType = "MT300";
                     sellazaReportTypeString = "MT 300";
                     return;

@@ -108,7 +108,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             string adviceTypeWithDepreciationStr = BatchLogUtil.GetAdviceTypeCodeStr(batchLogItem);
             // Only the PaymentUploadDta__CLXEBanking session type counts as DTA data here. It
             // sends SignImmediate as "0"; every other type sends "1".
-            bool isDtaData = batchLogItem.Type == SessionTypeDTO.PaymentUploadDta__CLXEBanking;
+            bool isDtaData = batchLogItem.Type == SessionTypeDTO.OutDta;
 
             int tryCount = 0;
             // Holds the full multipart body returned by DoCorrection, boundary included. Retries
@@ -180,7 +180,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
 
             exeResult.Result.ResultCode = uploadResponse.Result.ResultCode;
             exeResult.Result.ResultDescription = uploadResponse.ToString();
-            exeResult.Status = uploadResponse.Result.ResultCode != 0 ? ExeStatus.Warning : ExeStatus.Success;
+            exeResult.Status = uploadResponse.Result.ResultCode != 0 ? ExeStatus.IspError : ExeStatus.IspContinue;
             return exeResult;
         }
 

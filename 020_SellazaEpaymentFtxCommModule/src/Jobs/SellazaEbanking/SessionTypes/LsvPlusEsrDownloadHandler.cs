@@ -30,7 +30,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
 
             // false and null mean no configured data type or date range is applied to this
             // download.
-            CommResponse commResponse = await DownloadTask(logGuid, SessionTypeDTO.DownloadIsrPlusEsr, false, null);
+            CommResponse commResponse = await DownloadTask(logGuid, SessionTypeDTO.InLsvPlusEsr, false, null);
             // A null response or a null Result cannot be mapped to a result code, so both are
             // treated as fatal.
             if (commResponse == null || commResponse.Result == null)

@@ -108,7 +108,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             if (downloadResponse.Result.ResultCode != 0)
             {
                 exeResult.Status = (downloadResponse.Result.ResultCode == 5000)
-                                       ? ExeStatus.IspSuccess
+                                       ? ExeStatus.IspContinue
                                        : ExeStatus.IspTerminate;
                 return exeResult;
             }

@@ -6,6 +6,7 @@ using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocols.Sobaco;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
+using SessionSharedData = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco.SessionSharedData;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using ZalviRia.ServiceContracts;
@@ -104,7 +105,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
             if (serverResponse.Result.ResultCode == 0 && (serverResponse.NextUrlCode == 1 || serverResponse.NextUrlCode == 4))
             {
                 //Step 5. Get the code from UI
-                string question = contract.Contract.AuthMethod.Type == AuthModeDTO.Mobile ? "Bitte geben Sie den mTAN ab SMS ein." : "RSAKEY";
+                string question = contract.Contract.AuthMethod.Type == AuthModeDTO.MTan ? "Bitte geben Sie den mTAN ab SMS ein." : "RSAKEY";
                 // Both token modes use the same QuestionType. Only the prompt text differs between
                 // mobile and hardware tokens.
                 CodeResponse response = await this._dialogManager.GetCodeTask(QuestionType.MatrixTan, contract.Contract, batchLog, question);
@@ -121,7 +122,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
                 }
 
                 //Step 6. Send the code: mobile token or hardware token
-                if (contract.Contract.AuthMethod.Type == AuthModeDTO.Mobile)
+                if (contract.Contract.AuthMethod.Type == AuthModeDTO.MTan)
                 {
                     // Passing false leaves out exitApplication=cancel, so the code is submitted
                     // rather than the session aborted.
@@ -188,7 +189,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
         {
             Response response = new Response();
             // Any mode other than Mobile is reported to the server as tokenType=hard.
-            string tokenType = authMode == AuthModeDTO.Mobile ? "mobile" : "hard";
+            string tokenType = authMode == AuthModeDTO.MTan ? "mobile" : "hard";
             string secureID = string.Empty;
 
             // The values are inserted into the form body without URL encoding, so a '&' or '=' in
@@ -316,11 +317,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
             // Cancel when the dialog was cancelled or returned null.
             if (response != null && !response.IsCanceled)
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Error, batchLog, FtxIntra, FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Failed, batchLog, FtxIntra, FtxLogger);
             }
             else
             {
-                await Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Cancel, batchLog, FtxIntra, FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Failed, batchLog, FtxIntra, FtxLogger);
             }
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit LoginManager.GetUserIdAndPasswordFromUITask", logGuid);
 

@@ -6,6 +6,7 @@ using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
+using SessionSharedData = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco.SessionSharedData;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
 {

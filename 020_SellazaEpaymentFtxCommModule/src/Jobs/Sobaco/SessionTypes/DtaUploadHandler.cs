@@ -14,9 +14,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
     using ZalviRia.ServiceContracts;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
+    using SessionSharedData = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco.SessionSharedData;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
     using Sellaza.Epayment.Ftx.DataContracts;
-    using Common.IO;
+    using CommModule.Common.IO;
 
     #endregion Using Directives
 
@@ -85,7 +86,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
                 result.Result.ResultDescription = result.Result.ResultDescription + "; Response file is NOT added to BatchLogItemDTO";
             }
 
-            result.Status = commResponse.Result.ResultCode == (int)ResultCode.Success ? ExeStatus.IspSuccesOk : ExeStatus.IspFatalError;
+            result.Status = commResponse.Result.ResultCode == (int)ResultCode.Success ? ExeStatus.IspContinue : ExeStatus.IspFatalError;
             return result;
         }
 

@@ -74,7 +74,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
             // When login fails, the accounts are not loaded, and _accounts keeps its earlier
             // value.
             ExeResult result = await _loginManager.LoginTask(_contract, batchLog);
-            if (result.Status != ExeStatus.Ok)
+            if (result.Status != ExeStatus.IspContinue)
             {
                 await FtxLogger.DebugTask(LogType, "Exit UbsOfx.LoginTask:  Status = \"{0}\" {1}", result.Status, result.Result);
                 return result;
@@ -217,24 +217,24 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
 
             switch (type)
             {
-                case SessionTypeDTO.DtaUpload: ret = new DtaUploadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData);
+                case SessionTypeDTO.OutDta: ret = new DtaUploadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData);
                     break;
 
-                case SessionTypeDTO.Mt940Download: ret = new Mt940DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
+                case SessionTypeDTO.InMt940: ret = new Mt940DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
                     break;
 
-                case SessionTypeDTO.ESRDownload: ret = new EsrDownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
+                case SessionTypeDTO.InEsr: ret = new EsrDownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
                     break;
                     
-                case SessionTypeDTO.Mt942DownloadInt:
+                case SessionTypeDTO.InMt942Intra:
                 case SessionTypeDTO.Mt942DownloadIntUpdate: ret = new Mt942DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
                     break;
 
-                case SessionTypeDTO.UploadStart:
+                case SessionTypeDTO.XInitUpld:
                     ret = new InitHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType);
                     break;
 
-                case SessionTypeDTO.Pain001Upload: ret = new Pain001UploadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData);
+                case SessionTypeDTO.OutP001: ret = new Pain001UploadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData);
                     break;
             }
 

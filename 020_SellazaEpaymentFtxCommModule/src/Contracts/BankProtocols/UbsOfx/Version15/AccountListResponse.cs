@@ -17,7 +17,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version
     /// </summary>
     public class AccountListResult
     {
-        public Result.Result Result { get; set; }
+        public Result Result { get; set; }
 
         public AccountListResponse Response { get; set; }
     }

@@ -36,7 +36,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
         // Changes the shared contract object's auth method in place, so later code reading the
         // contract sees PhotoTan.
         _evvizaNetContractDto.Contract.AuthMethod.Name = "PhotoTan";
-        _evvizaNetContractDto.Contract.AuthMethod.Type = AuthModeDTO.Photo;
+        _evvizaNetContractDto.Contract.AuthMethod.Type = AuthModeDTO.PhotoTan;
 
         return rstep;
       }

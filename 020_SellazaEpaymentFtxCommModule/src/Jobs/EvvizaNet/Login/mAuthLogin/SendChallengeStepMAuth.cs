@@ -69,13 +69,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
             {
                 // A missing or non-Ok dialog result stops the polling loop at its next check, so
                 // the poll task below can finish.
-                customDialogManager.QuitPooling = challengeUserInput == null || challengeUserInput.ExeResult.Status != ExeStatus.Ok;
+                customDialogManager.QuitPooling = challengeUserInput == null || challengeUserInput.ExeResult.Status != ExeStatus.IspContinue;
 
                 if (challengeUserInput == null)
                 {
                     await _ftxLogger.FatalTask(_logType, "Not possible to scan QR-code");                    
                 }
-                else if (challengeUserInput.ExeResult.Status != ExeStatus.Ok)
+                else if (challengeUserInput.ExeResult.Status != ExeStatus.IspContinue)
                 {
                     await _ftxLogger.DebugTask(_logType, "QR-code scan has been cancelled by the user.");
                 }
@@ -90,7 +90,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
                 await _ftxLogger.DebugTask(_logType, "Logging the entries from ");                
             }
 
-            if (loginResult.ExeResult.Status == ExeStatus.Ok)
+            if (loginResult.ExeResult.Status == ExeStatus.IspContinue)
             {
                 await this._ftxLogger.DebugTask(this._logType, "Authentication via mobile app was OK");
                 return loginResult;
@@ -107,7 +107,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
                     loginResult.ExeResult.Result.ResultCode = 99;
                     loginResult.ExeResult.Result.ResultDescription = "Not possible to scan QR-code.Error!";
                 }
-                else if (challengeUserInput.ExeResult.Status != ExeStatus.Ok)
+                else if (challengeUserInput.ExeResult.Status != ExeStatus.IspContinue)
                 {
                     // A cancelled or failed dialog replaces whatever result the poll produced, so
                     // the user's action is what gets reported.

@@ -105,7 +105,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.Login
                 exeResult.Result.ResultDescription = accountListResult.Result.ResultDescription;
                 // Request4NextStep only when the bank accepted the response code. Any other code,
                 // including 99 from a parse or transport error, is fatal.
-                exeResult.Status = accountListResult.Result.ResultCode == 0 ? ExeStatus.Request4NextStep : ExeStatus.IspFatalError;
+                exeResult.Status = accountListResult.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspFatalError;
                 // AccountList is null when no response was parsed, as after an exception or a page
                 // without OFX or STATUS. It is an empty list when the bank returned code 0 but no
                 // ACCTINFO blocks.

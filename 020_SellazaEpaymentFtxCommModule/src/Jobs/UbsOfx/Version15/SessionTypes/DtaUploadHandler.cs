@@ -103,7 +103,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
             exeResult.Result.ResultDescription = response.ToString();
             // Any nonzero code, whether from the bank, 99 for an unexpected reply or -1 for an
             // exception, becomes ReportedFatalError.
-            exeResult.Status = response.Result.ResultCode != 0 ? ExeStatus.ReportedFatalError : ExeStatus.Success;
+            exeResult.Status = response.Result.ResultCode != 0 ? ExeStatus.IspFatalError : ExeStatus.IspContinue;
             return exeResult;
         }
 

@@ -20,12 +20,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes {
     public class Mt94XDownloader {
         private readonly IFtxLogManager _ftxLogger;
         private readonly LogType _logType;
-        private readonly Common.IO.FileManager _fileManager;
+        private readonly CommModule.Common.IO.FileManager _fileManager;
         private readonly AccountManager _accountManager;
         private UbsOfxSessionSharedData _sharedData;
         private IFileFormat _ofxFormat;
 
-        public Mt94XDownloader(IFtxLogManager ftxLogger, LogType logType, Common.IO.FileManager fileManager, AccountManager accountManager, UbsOfxSessionSharedData sharedData) {
+        public Mt94XDownloader(IFtxLogManager ftxLogger, LogType logType, CommModule.Common.IO.FileManager fileManager, AccountManager accountManager, UbsOfxSessionSharedData sharedData) {
             _ftxLogger = ftxLogger;
             _logType = logType;
             _fileManager = fileManager;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login.Response;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login.Request
 {

@@ -1,6 +1,5 @@
 using System.Security;
 using System.Xml.Serialization;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login.Response;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login.Request
 {

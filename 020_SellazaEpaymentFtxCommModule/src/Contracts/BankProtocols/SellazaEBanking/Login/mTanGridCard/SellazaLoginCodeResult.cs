@@ -11,7 +11,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.SellazaEBankin
             // Sets ResultCode through ExeResult.Result, which assumes the ExeResult constructor
             // creates Result; otherwise this line throws.
             ExeResult = new ExeResult();
-            ExeResult.Result.ResultCode = XTransferResult.Success;
+            ExeResult.Result.ResultCode = FtxResultCode.Success;
         }
 
         public ExeResult ExeResult { get; set; }

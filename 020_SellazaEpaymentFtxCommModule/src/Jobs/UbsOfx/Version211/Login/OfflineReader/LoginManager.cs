@@ -92,7 +92,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineRe
                 // -1 is the code used when the bank's form itself reports an error. That case is
                 // classed as a server-side fatal error, and every other code as a local fatal
                 // error.
-                result.Status = resultWithOfflineReader.Result.ResultCode == -1 ? ExeStatus.IspFatalServerError : ExeStatus.IspFatalError;
+                result.Status = resultWithOfflineReader.Result.ResultCode == -1 ? ExeStatus.IspFatalError : ExeStatus.IspFatalError;
                 result.BankResponse = resultWithOfflineReader.Error;
                 return result;
             }
@@ -156,7 +156,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineRe
             result.Result.ResultDescription = login.Result.ResultDescription;
             // Any non-zero code from the challenge step counts as a non-fatal failure rather than
             // a fatal one.
-            result.Status = login.Result.ResultCode == 0 ? ExeStatus.IspSuccess : ExeStatus.IspNonFatal;
+            result.Status = login.Result.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspError;
             result.BankResponse = login.Error;
 
 

@@ -98,7 +98,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.DT
             exeResult.Result.ResultDescription = responseResult.ResultDescription;
             // Any non-zero code from the bank reply, including one with an unstored file, marks
             // the job as IspFatalError.
-            exeResult.Status = responseResult.ResultCode == 0 ? ExeStatus.Ok : ExeStatus.IspFatalError;
+            exeResult.Status = responseResult.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspFatalError;
             return exeResult;
         }
 

@@ -12,7 +12,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.MT
     using CommModule.Jobs.UbsOfx.Version211.SessionTypes.FileFormat;
     using DataContracts;
     using InternalContracts;
-    using ServiceContracts;
+    using ZalviRia.ServiceContracts;
 
     /// <summary>
     /// Session task that downloads end-of-day account statements in MT940 format for the given

@@ -11,7 +11,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.MT
     using CommModule.Jobs.UbsOfx.Version211.SessionTypes.FileFormat;
     using DataContracts;
     using InternalContracts;
-    using ServiceContracts;
+    using ZalviRia.ServiceContracts;
 
     /// <summary>
     /// Session task that downloads intraday account reports in MT942 format, sharing

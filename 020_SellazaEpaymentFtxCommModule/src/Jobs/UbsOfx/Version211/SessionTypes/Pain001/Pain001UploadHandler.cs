@@ -96,7 +96,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
             result.Result.ResultDescription = ack.ResultDescription;
             // Success only when the bank's acknowledgement code is 0; any other code is reported
             // as a fatal error.
-            result.Status = ack.ResultCode == 0 ? ExeStatus.Success : ExeStatus.IspFatalError;
+            result.Status = ack.ResultCode == 0 ? ExeStatus.IspContinue : ExeStatus.IspFatalError;
 
             return result;
         }

@@ -7,7 +7,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 
-namespace Sellaza.Epayment.Valnerel.CommModule.Common.Util
+namespace Sellaza.Epayment.Ftx.CommModule.Common.Util
 {
     /// <summary>
     /// Stateless helpers; each call builds its own serializer and parses its own document, so no

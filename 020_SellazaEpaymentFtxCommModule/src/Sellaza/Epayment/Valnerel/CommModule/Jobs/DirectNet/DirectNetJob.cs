@@ -1,20 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sellaza.Epayment.Valnerel.DataContracts;
-using Sellaza.Epayment.Valnerel.InternalContracts;
-using Sellaza.Epayment.Valnerel.ServiceContracts.Services;
-using Sellaza.Epayment.Valnerel.CommModule.Common;
-using Sellaza.Epayment.Valnerel.CommModule.Common.Util;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.Login;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.Logout;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Valnerel.CommModule.Jobs.ProductionLine;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.InternalContracts;
+using Sellaza.Epayment.Ftx.CommModule.Common;
+using Sellaza.Epayment.Ftx.CommModule.Common.Util;
+using Sellaza.Epayment.Ftx.CommModule.Contracts;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using ZalviRia.ServiceContracts;
 
-namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 {
     public class DirectNetJob : JobBase
     {
@@ -38,7 +35,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             _contract = contract;
         }
 
-        public override async Task SetData(IValnerelIntraService valnerelIntraService, IValnerelLogManager valnerelLogger,
+        public override async Task SetData(IFtxIntraService valnerelIntraService, IFtxLogManager valnerelLogger,
             BatchLogDTO batchLog, BatchLogItemDTO batchLogItem, ContractDetailDTO contractDetailDto, string languageCode, LogType logType)
         {
             // The base call must run first, because GetSwCode and GetSwVersion read the Parameter
@@ -70,13 +67,13 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             };
 
             var exeResult = await _dxi.LoginTask(loginRequest);
-            if (exeResult.Status == ExeStatus.Ok)
+            if (exeResult.Status == ExeStatus.IspContinue)
             {
                 // Sessions are registered and the contract is marked initialised only after a
                 // successful login; a failed login changes nothing stored.
                 await SavePossibleSessions(logGuidString);
             }
-            await ValnerelLogger.DebugTask(LogType, "Exit DirectNetJob.ExecLogin: {0}", exeResult);
+            await FtxLogger.DebugTask(LogType, "Exit DirectNetJob.ExecLogin: {0}", exeResult);
             return exeResult;
         }
 
@@ -92,9 +89,9 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             // write it again.
             if (_contract.Contract.InitState != InitStateDTO.Ok)
             {
-                await ValnerelLogger.DebugTask(LogType, "InitState = \"{0}\" Change into InitStateDTO.Ok - Call ValnerelIntraService.SaveContract", _contract.Contract.InitState);
+                await FtxLogger.DebugTask(LogType, "InitState = \"{0}\" Change into InitStateDTO.Ok - Call FtxIntraService.SaveContract", _contract.Contract.InitState);
                 _contract.Contract.InitState = InitStateDTO.Ok;
-                await ValnerelIntraService.SaveContract(_contract);
+                await FtxIntraService.SaveContract(_contract);
             }
         }
 
@@ -103,26 +100,26 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
         /// </summary>
         public override DataContracts.ExecStateDTO UserInteractionRequired
         {
-            get { return ExecStateDTO.Confirm; }
+            get { return ExecStateDTO.RunAttended; }
         }
 
         public override async Task ExecuteBatchLogItem(BatchLogItemDTO item)
         {
             if (item == null)
             {
-                await ValnerelLogger.FatalTask(LogType, "ArgumentNullException in ExecuteBatchLogItem: BatchLogItemDTO is mandatory!");
+                await FtxLogger.FatalTask(LogType, "ArgumentNullException in ExecuteBatchLogItem: BatchLogItemDTO is mandatory!");
                 throw new ArgumentNullException("item", "BatchLogItemDTO is mandatory!");
             }
 
             Guid logGuid = Guid.NewGuid();
             string logGuidString = logGuid.ToString();
 
-            await ValnerelLogger.DebugTask(LogType, "Entered ExecuteBatchLogItem: BatchLogDTO.Id = \"{0}\" BatchLogItemDTO.Id = \"{1}\" BatchLogItemDTO.Type = \"{2}\"", BatchLogDto.Id, item.Id, item.Type);
+            await FtxLogger.DebugTask(LogType, "Entered ExecuteBatchLogItem: BatchLogDTO.Id = \"{0}\" BatchLogItemDTO.Id = \"{1}\" BatchLogItemDTO.Type = \"{2}\"", BatchLogDto.Id, item.Id, item.Type);
             BatchLogItemDto = item;
             // The item is set to Executed before the bank call; UpdateState then replaces this
             // with the outcome.
             BatchLogItemDto.StartedAt = DateTime.Now;
-            BatchLogItemDto.State = ItemExecStateDTO.Executed;
+            BatchLogItemDto.State = ItemExecStateDTO.Running;
 
             ExeResult exeResult;
             switch (item.Type)
@@ -157,7 +154,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
                 default:
                     // An unsupported type does not throw; it gets a fatal result with code 9,
                     // which is stored like any other outcome.
-                    await ValnerelLogger.FatalTask(LogType, "LogGuid = \"{0}\" Message = \"Not supported SessionTypeDTO!\"", logGuidString);
+                    await FtxLogger.FatalTask(LogType, "LogGuid = \"{0}\" Message = \"Not supported SessionTypeDTO!\"", logGuidString);
                     exeResult = new ExeResult { Status = ExeStatus.IspFatalError, Result = new Result { ResultCode = 9 } };
                     break;
             }
@@ -166,7 +163,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             // and not the Executed placeholder.
             UpdateState(item, exeResult);
             await SaveTask(item, LogType);
-            await ValnerelLogger.DebugTask(LogType, "Exit ExecuteBatchLogItem: BatchLogItemDTO.State = \"{0}\" BatchLogItemDTO.DetailInfo = \"{1}\"", item.State, item.DetailInfo);
+            await FtxLogger.DebugTask(LogType, "Exit ExecuteBatchLogItem: BatchLogItemDTO.State = \"{0}\" BatchLogItemDTO.DetailInfo = \"{1}\"", item.State, item.DetailInfo);
         }
 
         internal override string GetSwCode()

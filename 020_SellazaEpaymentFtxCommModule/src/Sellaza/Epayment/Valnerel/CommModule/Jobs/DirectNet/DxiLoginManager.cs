@@ -4,22 +4,21 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ZalviRia.ServiceContracts;
-using Sellaza.Epayment.Valnerel.DataContracts;
-using Sellaza.Epayment.Valnerel.InternalContracts;
-using Sellaza.Epayment.Valnerel.CommModule.Common;
-using Sellaza.Epayment.Valnerel.CommModule.Common.UI;
-using Sellaza.Epayment.Valnerel.CommModule.Common.IO;
-using Sellaza.Epayment.Valnerel.CommModule.Common.Exceptions;
-using Sellaza.Epayment.Valnerel.CommModule.Common.Util;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.Login.Request;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.Login;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.UI;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.InternalContracts;
+using Sellaza.Epayment.Ftx.CommModule.Common;
+using Sellaza.Epayment.Ftx.CommModule.Common.UI;
+using Sellaza.Epayment.Ftx.CommModule.Common.IO;
+using Sellaza.Epayment.Ftx.CommModule.Common.Util;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login.Request;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using Newtonsoft.Json;
 
-namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 {
     /// <summary>
     /// This class exposes the login part of the DirectNet communication module. This class
@@ -36,8 +35,8 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
         private DxiHttpManager _httpRequestManager;
         private DialogManager _commonDialogManager;
         private DxiDialogManager _dxiDialogMng;
-        private IValnerelLogManager _valnerelLogger;
-        private IValnerelIntraService _valnerelIntra;
+        private IFtxLogManager _valnerelLogger;
+        private IFtxIntraService _valnerelIntra;
         private LogType _logType;
         private IHelperManager _specificPlatform;
 
@@ -47,7 +46,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
         #region constructor
 
         public DxiLoginManager(String languageCode, String vendorApp, String vendorVersion, DxiHttpManager httpRequestManager,
-            IValnerelIntraService valnerelIntra, IValnerelLogManager valnerelLogger, IHelperManager specificPlatform, LogType logType, BatchLogDTO batchLog, 
+            IFtxIntraService valnerelIntra, IFtxLogManager valnerelLogger, IHelperManager specificPlatform, LogType logType, BatchLogDTO batchLog, 
             ContractDetailDTO contract, FileManager fileManager)
         {
             this._languageCode = languageCode;
@@ -94,7 +93,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             {
                 // The batch moves to ConfirmPending only when the user actually entered
                 // credentials. A cancel leaves the state unchanged.
-                await BatchLogUtil.SetBatchLogDTOStateTask(this._logType, ExecStateDTO.ConfirmPending, batchLog, this._valnerelIntra, this._valnerelLogger);
+                await BatchLogUtil.SetBatchLogDTOStateTask(this._logType, ExecStateDTO.WaitInput, batchLog, this._valnerelIntra, this._valnerelLogger);
             }
 
             await this._valnerelLogger.DebugTask(this._logType, "LogGuid = \"{0}\" Exit DxiLoginManager.GetUserIdAndPasswordTask", logGuid);
@@ -112,7 +111,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             if (password.Length < 6 || password.Length > 30)
             {
                 response = new DxiResponse<List<Token>>();
-                response.Result = new Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.TransactionResult();
+                response.Result = new Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.TransactionResult();
                 response.Result.ResultDescription = "Invalid Pwd Length (correct length 6 to 30 characters)";
                 response.Result.ResultCode = 999;
                 response.Result.IsOk = false;
@@ -326,7 +325,7 @@ namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.DirectNet
             // newPassword throws before this check can return.
             if (newPassword.Length < 6 || newPassword.Length > 30)
             {
-                response.Result = new Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.DirectNet.TransactionResult();
+                response.Result = new Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.TransactionResult();
                 response.Result.ResultDescription = "Invalid Pwd Length (correct length 6 to 30 characters)";
                 response.Result.ResultCode = 999;
                 response.Data = null;

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.EvvizaNet;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.EvvizaNet;
 using Newtonsoft.Json;
 using System.Text;
 using System.Xml.Serialization;
 
-namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.EvvizaNet
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 {
     public class EvvizaNetMessageFactory
     {

@@ -1,10 +1,10 @@
-using Sellaza.Epayment.Valnerel.CommModule.Contracts.BankProtocols.UbsOfx.Version211.Login.OfflineReader;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version211.Login.OfflineReader;
 using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace Sellaza.Epayment.Valnerel.CommModule.Jobs.UbsOfx.Version211.Login.OfflineReader
+namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineReader
 {
     /// <summary>
     /// Reads the GuiElem tags of the dialog held in GuiXml (from PseudoDialogBase) to get the
