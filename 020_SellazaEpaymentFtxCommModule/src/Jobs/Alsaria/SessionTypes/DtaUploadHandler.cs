@@ -395,7 +395,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes
 
             var requestPar = new XHttpWebRequestPar
             {
-                Method = HttpMethod.PostHttp,
+                Method = HttpMethod.Post,
                 Url = url,
                 ProxyUrl = _sellazaParams.HttpProxy,
                 ProxyCredentials = proxyCredentials,
