@@ -4,9 +4,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
-using System.Threading.Tasks;
 using Sellaza.Epayment.SystemAccess.Service.DataContracts;
-using Sellaza.Epayment.SystemAccess.Service.ServiceContracts;
 
 namespace Sellaza.Epayment.SystemAccess.Service
 {
@@ -22,7 +20,7 @@ namespace Sellaza.Epayment.SystemAccess.Service
         UserTokenDTO Authenticate(string token);
     }
 
-    public class SystemTokenService : ISystemTokenService, ISystemTokenServiceHost
+    public class SystemTokenService : ISystemTokenServiceHost
     {
         /// <summary>
         /// A token "UserId@LoginDomainId" (the name the FTX service gives the signed-in user, such
@@ -37,11 +35,6 @@ namespace Sellaza.Epayment.SystemAccess.Service
                 return null;
             }
             return new UserTokenDTO { Token = token, UserId = userId, LoginDomainId = loginDomainId };
-        }
-
-        Task<UserTokenDTO> ISystemTokenService.Authenticate(string token)
-        {
-            return Task.FromResult(Authenticate(token));
         }
 
         /// <summary>

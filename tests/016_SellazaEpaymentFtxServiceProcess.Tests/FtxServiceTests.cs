@@ -9,7 +9,9 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
+using Sellaza.Epayment.Common.Database;
 using Sellaza.Epayment.Common.DataContracts;
+using Sellaza.Epayment.Ftx.Data;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
@@ -20,12 +22,17 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
 {
     // The services are created as WCF created them (parameterless constructors, the configuration
     // of this assembly: a SQLite file and a file folder), and all tests share that store, one
-    // after the other.
+    // after the other. The store gets the sample partners of examples/FtxHost, as an operator
+    // enters partners.
     public class FtxServiceTests
     {
         static FtxServiceTests()
         {
             File.Delete("ftx-tests.db");
+            using (var ctx = new FtxDbContext("Data Source=ftx-tests.db", new UserInfoContent(), null))
+            {
+                ctx.Execute(File.ReadAllText("sample-partners.sql"));
+            }
         }
 
         private static async Task<ContractDetailDTO> NewContract(string number)

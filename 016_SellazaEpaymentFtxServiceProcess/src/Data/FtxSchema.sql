@@ -166,15 +166,3 @@ INSERT OR IGNORE INTO authentication_method (type, name, needs_hardware_token, n
     (5, 'Key file (not persistent)', 0, 1, 1), (6, 'Key file (persistent)', 0, 1, 1),
     (7, 'User id and password', 0, 1, 0), (8, 'EBICS', 0, 1, 1), (9, 'E-Matrix', 0, 1, 0),
     (10, 'PhotoTAN', 0, 1, 0), (11, 'EBICS certificate', 0, 1, 1);
-
--- The partners (banks) the service offers to start with: sample entries, one per kind of
--- client the rules tell apart; an operator adds the real ones to these two tables.
-INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES
-    ('DEMOEBICS', 9001, 'DEMOCHZZ', 'Demo Bank EBICS', 'Zurich'),
-    ('DEMOEBANK', 9002, 'DEMOCHBB', 'Demo Bank E-Banking', 'Bern');
-
-INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
-    ('DEMOEBICS', 1, 8, 'EBICS', 0, 0),
-    ('DEMOEBICS', 1, 11, 'EBICS certificate', 1, 0),
-    ('DEMOEBANK', 8, 2, 'Matrix card', 0, 1),
-    ('DEMOEBANK', 8, 0, 'Soft certificate', 1, 1);
