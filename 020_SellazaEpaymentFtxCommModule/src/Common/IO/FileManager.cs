@@ -181,7 +181,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
         /// Returns an empty string for any session type not listed below, and for some contract
         /// types. Callers that pass the result to CreateFile4DownloadedContenTask get an
         /// ArgumentNullException when it is empty. contractDetail is dereferenced for EDoc and for
-        /// the grouped session types further down, so it must not be null for those.
+        /// no other session type, so it must not be null for EDoc.
         /// </summary>
         public static string GetDefaultFileExtension(SessionTypeDTO sessionType, ContractDetailDTO contractDetail)
         {
