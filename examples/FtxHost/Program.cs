@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Sellaza.Epayment.Common.DataContracts;
@@ -142,7 +143,8 @@ namespace FtxHost
                 host.AddServiceEndpoint(typeof(IFtxCallbackService), new BasicHttpBinding(), string.Empty);
                 host.Open();
                 Console.WriteLine("Callbacks at " + host.BaseAddresses[0]);
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }
