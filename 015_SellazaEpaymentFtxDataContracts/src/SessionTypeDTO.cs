@@ -91,6 +91,10 @@ namespace Sellaza.Epayment.Ftx.DataContracts
         XCtrLock = 906,
         XInitUpld = 910,
         XInitDnld = 920,
-        XInit = 950
+        XInit = 950,
+
+        // MBSIP items that need no session work
+        HELP = 960,
+        AMDNECHG = 961
     }
 }

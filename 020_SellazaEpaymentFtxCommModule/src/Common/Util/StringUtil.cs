@@ -4,7 +4,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.Util
 {
     public static class StringUtil
     {
-        public static string ExtractSubString(string str, string start, string end, int startIndex = 0)
+        public static string ExtractSubString(this string str, string start, string end, int startIndex = 0)
         {
             // Returns null when start is missing, when end is missing, or when end comes before
             // the text following start.

@@ -151,6 +151,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
             return result;
         }
 
+        /// <summary>
+        /// A login is required until ExecLogin has ended with IspContinue.
+        /// </summary>
+        public override async Task<bool> IsLoginRequiredTask()
+        {
+            return _loginResult == null || _loginResult.Status != ExeStatus.IspContinue;
+        }
+
         private async Task SaveSessions(string logGuid, object bankId)
         {
             // The three session types registered after login; they match the cases

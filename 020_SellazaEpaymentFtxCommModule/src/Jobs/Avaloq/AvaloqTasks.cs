@@ -7,7 +7,6 @@ using ZalviRia.ServiceContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Login;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.HttpRest;
 using Sellaza.Epayment.Ftx.InternalContracts;
 
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
@@ -20,7 +19,6 @@ using Sellaza.Epayment.Ftx.CommModule;
 using Sellaza.Epayment.Ftx.CommModule.Common;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
-using Sellaza.Epayment.Ftx.CommModule.Common.HttpRest;
 using Sellaza.Epayment.Ftx.ServiceContracts;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet;

@@ -3,7 +3,6 @@ using System;
 using System.Text;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.CyberIbis;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.FinnovaStandard;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes;
@@ -451,6 +450,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis
         }
 
         /// <summary>
+        /// A login is required until ExecLogin has ended with IspContinue.
+        /// </summary>
+        public override async System.Threading.Tasks.Task<bool> IsLoginRequiredTask()
+        {
+            return _loginResult == null || _loginResult.Status != ExeStatus.IspContinue;
+        }
+
+        /// <summary>
         /// Records the session types this job offers after a login, namely 100, 200 and 201.
         /// </summary>
         private async System.Threading.Tasks.Task SaveSessions(string logGuid)
@@ -567,16 +574,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis
 
             switch (type)
             {
-                case SessionType.DigitalArchive.CHPostBalance:
+                case SessionTypeDTO.InMt940:
                     // This is a hard cast. If _loginResult is null or not a CyberIbisLoginResult,
                     // the two download handlers throw here. The upload handler instead gets null
                     // through "as".
                     handler = new Mt940DownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, GetSellazaParams(), type, _cyberIbisContractDto, ((CyberIbisLoginResult)_loginResult).SecurityToken);
                     break;
-                case SessionType.DigitalArchive.FinvConfirmationSlips:
+                case SessionTypeDTO.InEsr:
                     handler = new BesrDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, GetSellazaParams(), type, _cyberIbisContractDto, ((CyberIbisLoginResult)_loginResult).SecurityToken);
                     break;
-                case SessionType.SwissPaymentStandards.UploadCH:
+                case SessionTypeDTO.OutDta:
                     handler = new DtaUploadHandler(FtxIntraService, SpecificPlatform, FtxLogger, LogType, GetSellazaParams(), _loginResult as CyberIbisLoginResult);
                     break;
                 default:

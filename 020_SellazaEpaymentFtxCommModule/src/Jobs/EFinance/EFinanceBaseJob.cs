@@ -108,7 +108,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             // this instance, while the login manager and ExecLogout each build their own.
             _params = GetSellazaParams();
 
-            _loginManager = new LoginManager(_contract, FtxIntraService, ftxLogger, logType, SpecificPlatform, languageCode, GetSwCode(), GetSwVersion(), GetSellazaParams());
+            _loginManager = new LoginManager(_contract, FtxIntraService, ftxLogger, logType, SpecificPlatform, LanguageCode, GetSwCode(), GetSwVersion(), GetSellazaParams());
 
             //Call the SetNoMoreUserInteractionTask 
             await BatchLogUtil.SetNoMoreUserInteractionTask(logType, batchLogDto, FtxIntraService, ftxLogger);
@@ -147,7 +147,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
 
             BatchLogItemDto = item;
 
-            var result = await _loginManager.LoginTask(logGuid, _contract.Password, _contract.Contract, BatchLogDto, BatchLogItemDto);
+            var result = await _loginManager.LoginTask(logGuid, _contract.Password, _contract.Contract, BatchLogDto, BatchLogItemDto, null, null);
 
             // A non-empty NewPassword means the login changed the password; it is written to the
             // contract and saved before anything else, so the next login uses the new value even
@@ -189,6 +189,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         }
 
         /// <summary>
+        /// A login is required until ExecLogin has ended with IspContinue.
+        /// </summary>
+        public override async Task<bool> IsLoginRequiredTask()
+        {
+            return _loginResult == null || _loginResult.Status != ExeStatus.IspContinue;
+        }
+
+        /// <summary>
         /// Registers every session kind that GetSessionHandler can serve; a kind added to one list
         /// should be added to the other, or items for it are either never offered or fail as
         /// unsupported.
@@ -197,25 +205,25 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         {
             List<int> valInts = new List<int>();
 
-            valInts.Add((int)SessionTypeDTO.EZag_Import);
-            valInts.Add((int)SessionTypeDTO.EZag_Import_SET);
-            valInts.Add((int)SessionTypeDTO.EZag_Release);
-            valInts.Add((int)SessionTypeDTO.EZag_Release_SET);
-            valInts.Add((int)SessionTypeDTO.PAIN_Import_XML);
+            valInts.Add((int)SessionTypeDTO.OutEzag);
+            valInts.Add((int)SessionTypeDTO.OutDdPf);
+            valInts.Add((int)SessionTypeDTO.OutEzagPrio);
+            valInts.Add((int)SessionTypeDTO.OutEzagExp);
+            valInts.Add((int)SessionTypeDTO.OutEzagLohn);
 
-            valInts.Add((int)SessionTypeDTO.PAIN_Import);
-            valInts.Add((int)SessionTypeDTO.PAIN_Release);
+            valInts.Add((int)SessionTypeDTO.OutP001);
+            valInts.Add((int)SessionTypeDTO.OutP008);
 
-            valInts.Add((int)SessionTypeDTO.Sammelauftraege_Download);
-            valInts.Add((int)SessionTypeDTO.LavDtaus_1_Download);
-            valInts.Add((int)SessionTypeDTO.LavDtaus_2_Download);
-            valInts.Add((int)SessionTypeDTO.PAIN_Download);
-            valInts.Add((int)SessionTypeDTO.Admin_Download);
-            valInts.Add((int)SessionTypeDTO.Admin_Upload);
-            valInts.Add((int)SessionTypeDTO.Profile_Download);
-            valInts.Add((int)SessionTypeDTO.Profile_Upload);
-            valInts.Add((int)SessionTypeDTO.EBill_Download);
-            valInts.Add((int)SessionTypeDTO.Account_Master_Data);
+            valInts.Add((int)SessionTypeDTO.InEsr);
+            valInts.Add((int)SessionTypeDTO.InMt940);
+            valInts.Add((int)SessionTypeDTO.InKtoXml);
+            valInts.Add((int)SessionTypeDTO.InXmlDoc);
+            valInts.Add((int)SessionTypeDTO.InEDoc);
+            valInts.Add((int)SessionTypeDTO.InEuroEsr);
+            valInts.Add((int)SessionTypeDTO.InDdPf);
+            valInts.Add((int)SessionTypeDTO.InP002);
+            valInts.Add((int)SessionTypeDTO.InEInv);
+            valInts.Add((int)SessionTypeDTO.InC053);
 
            await SaveSessions(valInts, logGuid, LogType);            
         }
@@ -297,7 +305,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             // The item starts as a terminate result so that, if no branch overwrites it, it is
             // never recorded as completed.
             exeResult.Status = ExeStatus.IspTerminate;
-            exeResult.Result.ResultCode = (int)ExecStateDTO.InternalStartingIntegrityCheckStarted;
+            exeResult.Result.ResultCode = (int)ExecStateDTO.New;
             exeResult.Result.ResultDescription = string.Empty;
 
             // A null handler means the session type is not mapped in GetSessionHandler; the else
@@ -347,33 +355,33 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             {
                 // Payment upload kinds for EZag and PAIN XML import share one handler; the type is
                 // passed on so it can tell them apart.
-                case SessionTypeDTO.EZag_Import:
-                case SessionTypeDTO.EZag_Import_SET:
-                case SessionTypeDTO.EZag_Release:
-                case SessionTypeDTO.EZag_Release_SET:
-                case SessionTypeDTO.PAIN_Import_XML:
+                case SessionTypeDTO.OutEzag:
+                case SessionTypeDTO.OutDdPf:
+                case SessionTypeDTO.OutEzagPrio:
+                case SessionTypeDTO.OutEzagExp:
+                case SessionTypeDTO.OutEzagLohn:
                     sessionHandler = new EZagUploadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _params, type, _contract, _sessionId);
                     break;
 
-                case SessionTypeDTO.PAIN_Import:
-                case SessionTypeDTO.PAIN_Release:
+                case SessionTypeDTO.OutP001:
+                case SessionTypeDTO.OutP008:
                     sessionHandler = new PainUploadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _params, type, _contract, _sessionId);
                     break;
 
-                case SessionTypeDTO.Sammelauftraege_Download:
-                case SessionTypeDTO.LavDtaus_1_Download:
-                case SessionTypeDTO.LavDtaus_2_Download:
-                case SessionTypeDTO.PAIN_Download:
-                case SessionTypeDTO.Admin_Download:
-                case SessionTypeDTO.Admin_Upload:
-                case SessionTypeDTO.Profile_Download:
-                case SessionTypeDTO.Profile_Upload:
-                case SessionTypeDTO.Account_Master_Data:
+                case SessionTypeDTO.InEsr:
+                case SessionTypeDTO.InMt940:
+                case SessionTypeDTO.InKtoXml:
+                case SessionTypeDTO.InXmlDoc:
+                case SessionTypeDTO.InEDoc:
+                case SessionTypeDTO.InEuroEsr:
+                case SessionTypeDTO.InDdPf:
+                case SessionTypeDTO.InP002:
+                case SessionTypeDTO.InC053:
                     sessionHandler = new DefaultDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _params, type, _contract, _sessionId);
                     break;
                 // E-bill download is the only kind that needs the login result as well as the
                 // session id.
-                case SessionTypeDTO.EBill_Download:
+                case SessionTypeDTO.InEInv:
                     sessionHandler = new EBillDownloadHandler(SpecificPlatform, FtxIntraService, FtxLogger, LogType, _params, type, _contract, _sessionId, _loginResult);
                     break;
             }

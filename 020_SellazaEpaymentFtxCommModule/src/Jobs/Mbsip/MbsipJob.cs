@@ -8,7 +8,6 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using ZalviRia.ServiceContracts;
-using Sellaza.Epayment.Ftx.CommModule.Utils;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
 {
@@ -159,8 +158,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             await _ftxLogger.InfoTask(LogType.LogByBatchLogId, info);
             await _ftxLogger.InfoTask(LogType.Application, info);
 
-            // This job always reports that no login is required.
-            return false;
+            // MbsipTasks always asks for the login, which opens the gateway session the upload needs.
+            return await _MbsipTasks.IsLoginRequiredTask();
         }
 
         internal override string GetSwCode()

@@ -27,5 +27,81 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             // Exceptions from the helper library are logged at fatal level, not at debug level.
             return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, message);
         }
+
+        public Task Debug<T>(IFormatProvider formatProvider, T value)
+        {
+            return _innerLogger.DebugTask(LogType.LogByBatchLogId, string.Format(formatProvider, "{0}", value));
+        }
+
+        public Task Info<T>(T value)
+        {
+            return _innerLogger.InfoTask(LogType.LogByBatchLogId, value.ToString());
+        }
+
+        public Task Info(string message, string objectDescription)
+        {
+            return _innerLogger.InfoTask(LogType.LogByBatchLogId, "{0}: {1}", message, objectDescription);
+        }
+
+        public Task Info<T>(IFormatProvider formatProvider, T value)
+        {
+            return _innerLogger.InfoTask(LogType.LogByBatchLogId, string.Format(formatProvider, "{0}", value));
+        }
+
+        public Task InfoException(string message, Exception exception)
+        {
+            return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, message);
+        }
+
+        // The comm module log has no warning level; warnings are written as information.
+        public Task Warn<T>(T value)
+        {
+            return _innerLogger.InfoTask(LogType.LogByBatchLogId, value.ToString());
+        }
+
+        public Task Warn<T>(IFormatProvider formatProvider, T value)
+        {
+            return _innerLogger.InfoTask(LogType.LogByBatchLogId, string.Format(formatProvider, "{0}", value));
+        }
+
+        public Task WarnException(string message, Exception exception)
+        {
+            return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, message);
+        }
+
+        public Task Error<T>(T value)
+        {
+            return _innerLogger.ErrorTask(LogType.LogByBatchLogId, value.ToString());
+        }
+
+        public Task Error<T>(IFormatProvider formatProvider, T value)
+        {
+            return _innerLogger.ErrorTask(LogType.LogByBatchLogId, string.Format(formatProvider, "{0}", value));
+        }
+
+        public Task ErrorException(string message, Exception exception)
+        {
+            return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, message);
+        }
+
+        public Task Fatal<T>(T value)
+        {
+            return _innerLogger.FatalTask(LogType.LogByBatchLogId, value.ToString());
+        }
+
+        public Task Fatal<T>(IFormatProvider formatProvider, T value)
+        {
+            return _innerLogger.FatalTask(LogType.LogByBatchLogId, string.Format(formatProvider, "{0}", value));
+        }
+
+        public Task FatalException(string message, Exception exception)
+        {
+            return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, message);
+        }
+
+        public Task Exception(Exception exception)
+        {
+            return _innerLogger.FatalExceptionTask(LogType.LogByBatchLogId, exception, exception.Message);
+        }
     }
 }

@@ -1,5 +1,5 @@
 using Sellaza.Epayment.Ftx.CommModule;
-using Sellaza.Epayment.Ftx.CommModule.Common.Helpers;
+using Sellaza.Epayment.Common.DataContracts;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
@@ -79,11 +79,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
             string logGuid = Guid.NewGuid().ToString();
             await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" Entered Sobaco.IsLoginRequiredTask", logGuid);
 
-            // A new login is required unless the last call was more than 3.5 minutes ago. For
-            // example, with LastCall at 10:00:00, the check returns true at 10:03:00 and false at
+            // A new login is required when the last call was more than 3.5 minutes ago. For
+            // example, with LastCall at 10:00:00, the check returns false at 10:03:00 and true at
             // 10:04:00. LastCall starts at, and is reset to, the year 2000, so right after
-            // construction or logout this returns false.
-            bool loginRequired = !(DateTime.Now - new TimeSpan(0, 3, 30) > _sharedData.LastCall);
+            // construction or logout this returns true.
+            bool loginRequired = DateTime.Now - new TimeSpan(0, 3, 30) > _sharedData.LastCall;
 
             await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" Exit Sobaco.IsLoginRequiredTask:  IsLoginRequired = \"{1}\"",
                 logGuid, loginRequired);

@@ -10,22 +10,13 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Alsaria;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
-using Sellaza.Epayment.Ftx.CommModule.IApplication;
-using Sellaza.Epayment.Ftx.CommModule.Installers;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Protocol;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Dkb.Login;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Protocol;
-using Sellaza.Epayment.Ftx.CommModule.Resources.I18N;
-using Sellaza.Epayment.Ftx.CommModule.Types.UI;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.ServiceContracts;
-using Sellaza.Epayment.Ftx.ServiceContracts.Http;
 using Newtonsoft.Json.Linq;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
-using ExceptionMessageResourceManager = Sellaza.Epayment.Ftx.ServiceContracts.ExceptionMessageResourceManager;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
 {

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts;
@@ -11,9 +12,9 @@ using ZalviRia.ServiceContracts;
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
 {
     /// <summary>
-    /// Login step for smart-card authentication. This file shows only the injected state; every
-    /// field is readonly and set once in the constructor, so a new instance is needed for other
-    /// contract, language or platform values.
+    /// Login step for smart-card authentication. The smart card is a device that is not rebuilt
+    /// here: this step is a plain stand-in that reports that no card is there, which ends the
+    /// login. Every field is readonly and set once in the constructor.
     /// </summary>
     public class SmartCardLoginStep : IStep
     {
@@ -42,6 +43,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
             _version = version;
             _sellazaParams = sellazaParams;
             _specificPlatform = specificPlatform;
+        }
+
+        public async Task<BaseLoginResult> Execute(string logGuid, string password, ContractDetailDTO contractDetailDto, BatchLogDTO batchLogDto,
+            BatchLogItemDTO batchLogItem, FileInfoDTO certInfo, string certPassword, BaseLoginResult lastLoginResult)
+        {
+            await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Message = \"No smart card found.\"", logGuid);
+            return new BaseLoginResult
+            {
+                Status = ExeStatus.IspTerminate,
+                Result = new Result { ResultCode = 9, ResultDescription = "No smart card found." }
+            };
         }
     }
 }

@@ -8,7 +8,6 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.CyberIbis;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.UI.Login;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.InternalContracts;

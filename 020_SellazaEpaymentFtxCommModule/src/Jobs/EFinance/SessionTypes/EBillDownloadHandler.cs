@@ -1,4 +1,3 @@
-using Sellaza.Epayment.Ftx.CommModule.Common.Exceptions;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
@@ -13,9 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
-using ZalviRia.ServiceContracts.Service;
 using System;
-using Sellaza.Epayment.Ftx.CommModule.Common.Resources;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
 {
@@ -119,7 +116,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                     // run; the freshly listed bills are added to them, so a bill still pending
                     // that the service lists again appears twice.
                     receiveFileList =
-                        XmlUtil.Deserialize<List<ReceiveFileItem>>(fileString);
+                        XmlUtil.Deserialize<List<ReceiveFileItem>>(fileString, string.Empty, string.Empty);
                 }
                 receiveFileList.AddRange(ParseRg2ReceiveFileList(resWebRead.Data));
 

@@ -108,7 +108,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
       // xcaFileInfo is set whenever execution reaches the upload.
       switch (_type)
       {
-        case SessionTypeDTO.EZAG_UPLOAD_DDZ:
+        case SessionTypeDTO.OutEzag:
           orderType = 0;
           layoutType = 0;
           showNotProcessed = 0;
@@ -117,7 +117,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileExtension.EZAG);
           break;
 
-        case SessionTypeDTO.EZAG_UPLOAD_QRD:
+        case SessionTypeDTO.OutDdPf:
           orderType = 0;
           layoutType = 0;
           showNotProcessed = 4;
@@ -130,7 +130,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileExtension.DD);
           break;
 
-        case SessionTypeDTO.EZAG_UPLOAD_3AZ:
+        case SessionTypeDTO.OutEzagPrio:
           orderType = 2;
           layoutType = 0;
           showNotProcessed = 0;
@@ -139,7 +139,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileExtension.EZAG);
           break;
 
-        case SessionTypeDTO.EZAG_UPLOAD_ISREZKF:
+        case SessionTypeDTO.OutEzagExp:
           orderType = 0;
           layoutType = 1;
           showNotProcessed = 0;
@@ -148,7 +148,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileExtension.EZAG);
           break;
 
-        case SessionTypeDTO.EZAG_UPLOAD_ISREZEU:
+        case SessionTypeDTO.OutEzagLohn:
           orderType = 2;
           layoutType = 1;
           showNotProcessed = 0;

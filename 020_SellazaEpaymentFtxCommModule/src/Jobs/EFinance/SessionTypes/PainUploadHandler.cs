@@ -64,7 +64,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
       // Only the two PAINMR session types are handled; any other throws before a download.
       switch (_type)
       {
-        case SessionTypeDTO.PAINMR_INST_UPLOAD_BLK:
+        case SessionTypeDTO.OutP001:
           // Process 5 goes with the P001 file and 8 with P008; the pair must change together.
           process = 5;
 
@@ -72,7 +72,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileExtension.P001);
           break;
 
-        case SessionTypeDTO.PAINMR_REJECT2_UPLOAD_BLK:
+        case SessionTypeDTO.OutP008:
           process = 8;
 
           xcaFileInfo = await _fileManager.DownloadFileFromIntraServiceTask(batchLogItem,

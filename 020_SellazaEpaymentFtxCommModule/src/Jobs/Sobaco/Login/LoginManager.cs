@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocols.Sobaco;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
@@ -108,7 +107,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
                 string question = contract.Contract.AuthMethod.Type == AuthModeDTO.MTan ? "Bitte geben Sie den mTAN ab SMS ein." : "RSAKEY";
                 // Both token modes use the same QuestionType. Only the prompt text differs between
                 // mobile and hardware tokens.
-                CodeResponse response = await this._dialogManager.GetCodeTask(QuestionType.MatrixTan, contract.Contract, batchLog, question);
+                CodeResponse response = await this._dialogManager.GetCodeTask(QuestionType.MatrixTan, contract.Contract, batchLog, question, Guid.Empty);
                 if (response == null || response.IsCanceled)
                 {
                     await FtxLogger.ErrorTask(LogType, "LogGuid = \"{0}\" Message = \"{1}\"", logGuid, response == null ? "PIN not received!": "Session canceled by the user!");

@@ -8,10 +8,8 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco;
 using SessionSharedData = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sobaco.SessionSharedData;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Helpers;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using Sellaza.Epayment.Ftx.ServiceContracts.Common;
 using ZalviRia.ServiceContracts;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
