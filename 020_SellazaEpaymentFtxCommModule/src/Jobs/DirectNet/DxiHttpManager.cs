@@ -8,8 +8,6 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
-using Sellaza.Epayment.Ftx.CommModule.Common.Util.Http;
-using Sellaza.Epayment.Ftx.CommModule.Common.Util.Http.Post;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Files;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Files.Request;
@@ -20,7 +18,6 @@ using Sellaza.Epayment.Ftx.CommModule.Resources;
 
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
-using ZalviRia.ServiceContracts.Util;
 
 #endregion
 

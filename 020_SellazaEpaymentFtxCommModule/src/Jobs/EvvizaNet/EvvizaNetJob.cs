@@ -7,23 +7,13 @@ using System.Threading.Tasks;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
 
-using Sellaza.Epayment.Common.DataContracts.Enums;
-using Sellaza.Epayment.Common.DataContracts.Enums.ContractEnums;
 using Sellaza.Epayment.Ftx.DataContracts;
-using Sellaza.Epayment.Ftx.DataContracts.Enums;
-using Sellaza.Epayment.Ftx.DataContracts.Enums.BankEnums;
-using Sellaza.Epayment.Ftx.DataContracts.Enums.BusinessEnums;
-using Sellaza.Epayment.Ftx.DataContracts.Enums.ContractEnums;
-using Sellaza.Epayment.Ftx.DataContracts.Enums.IsForteTypes;
-using Sellaza.Epayment.Ftx.DataContracts.Enums.UiEnums;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.ServiceContracts;
 
 using Sellaza.Epayment.Ftx.CommModule.Contracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.EvvizaNet;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Common;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.DAO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes;
@@ -126,6 +116,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
 			{
 				LanguageCode = "de";
 			}
+
+			EvvizaNetConstants.Load(SpecificPlatform.ConfigManager);
 
 			// This must run after LanguageCode is set, because GetEvvizaParams copies LanguageCode
 			// into AcceptLanguage. ExecLogin, ExecLogout and GetSessionHandler all use

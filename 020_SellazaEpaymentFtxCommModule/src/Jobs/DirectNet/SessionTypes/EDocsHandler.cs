@@ -45,7 +45,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
             #region Check that BatchLogItemDTO.Type exist in SessionType
             // Only the file-list batch item type is handled; any other type throws instead of
             // returning a result.
-            if (batchLogItem.Type != BatchLogItemType.EDocsGetFileListFromBank) {
+            if (batchLogItem.Type != SessionTypeDTO.InEDoc) {
                 await _logger.FatalTask(LogType.Application, "LogGuid = \"{0}\" Exception in EDocsHandler.Download: Message = \"BatchLogItemDTO.Type not supported!\"", logGuid);
                 throw new NotSupportedException("BatchLogItemDTO.Type not supported!");
             }

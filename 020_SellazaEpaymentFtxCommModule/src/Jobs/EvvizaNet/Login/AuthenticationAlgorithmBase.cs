@@ -50,7 +50,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
         {
             IStep nextStep = null;
 
-            if (previousStep.GetStepType() == LoginStepType.eStartSession)
+            if (previousStep.GetStepType() == LoginStepType.eCreateSession)
             {
                 // Every step gets the same dependencies that this algorithm received.
                 nextStep = new SendCredentialsStep(_dialogManager, _ftxLogger, _logType, _evvizaNetContractDto,

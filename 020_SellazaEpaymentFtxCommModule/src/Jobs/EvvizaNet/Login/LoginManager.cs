@@ -6,7 +6,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
     using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.EvvizaNet;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-    using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.CommonMessageProcessors.SessionMessageProc;
     using Sellaza.Epayment.Ftx.CommModule.Resources;
     using Sellaza.Epayment.Ftx.DataContracts;
     using Sellaza.Epayment.Ftx.InternalContracts;

@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Sellaza.Epayment.Common.DataContracts.EvvizaNet;
-using Sellaza.Epayment.Ftx.CommModule.Common.Security;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;

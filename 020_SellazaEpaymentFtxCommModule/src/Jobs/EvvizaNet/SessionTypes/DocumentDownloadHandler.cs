@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Common.DataContracts;
-using Sellaza.Epayment.Common.DataContracts.Constants.EvvizaNet;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts;

@@ -22,7 +22,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
       /// </summary>
       public override IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep)
       {
-         if (previousStep.GetStepType() == StepType.SendCode)
+         if (previousStep.GetStepType() == LoginStepType.eSendPassword)
          {
             // A new step is created on each transition, passing on this algorithm's dialog
             // manager, logging and contract settings.

@@ -84,7 +84,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin
 
         // The password goes by PUT to the link returned by the previous step, so lastLoginResult
         // must carry a NextStepLink.
-        XHttpWebRequestPar requestPar = createHttpRequest(HttpMethod.Put, last.NextStepLink, message: message);
+        XHttpWebRequestPar requestPar = createHttpRequest(HttpMethod.Put, last.NextStepLink, null, message);
         await
           _ftxLogger.InfoTask(_logType,
                               "SendPassword PUT Url = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\"",

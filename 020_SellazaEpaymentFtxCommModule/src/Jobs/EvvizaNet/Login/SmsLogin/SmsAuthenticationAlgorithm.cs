@@ -1,7 +1,6 @@
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.EvvizaNet;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.PhotoTanLogin;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using ZalviRia.ServiceContracts;

@@ -19,12 +19,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
     }
 
     /// <summary>
-    /// Only a finished challenge step leads on; any other previous step returns null, which ends
-    /// the sequence.
+    /// Only the session step leads on, to the mobile-app step, which takes the session's challenge
+    /// and timeout; after any other step null ends the sequence.
     /// </summary>
     public override IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep)
     {
-      if (previousStep.GetStepType() == LoginStepType.eSendChallenge)
+      if (previousStep.GetStepType() == LoginStepType.eCreateSession)
       {
         var rstep = new SendChallengeStepMAuth(_dialogManager, _ftxLogger, _logType, _evvizaNetContractDto, _languageCode,
                                                _applicatiom, _version, _sellazaParams, _specificPlatform);

@@ -25,9 +25,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
         /// case in ExecuteBatchLogItem, or it falls to the unsupported branch.
         /// </summary>
         private readonly List<int> _allowedSessions = new List<int>()
-            {(int) SessionTypeDTO.DirectDownload, (int) SessionTypeDTO.DirectUpload, 
-            (int) SessionTypeDTO.DirectCaDownload, (int) SessionTypeDTO.DirectInstructionUpload, 
-            (int) SessionTypeDTO.DirectInstructionDownload, (int) SessionTypeDTO.DirectSecureDataEndUser};
+            {(int) SessionTypeDTO.OutDtaEil, (int) SessionTypeDTO.OutDta, 
+            (int) SessionTypeDTO.OutP001, (int) SessionTypeDTO.InMt940, 
+            (int) SessionTypeDTO.InEsr, (int) SessionTypeDTO.InEDoc};
 
         public DirectNetJob(IHelperManager helperManager, DirectNetContractDTO contract) : base(helperManager)
         {
@@ -124,31 +124,31 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             ExeResult exeResult;
             switch (item.Type)
             {
-                case SessionTypeDTO.DirectDownload:
-                case SessionTypeDTO.DirectUpload:
-                case SessionTypeDTO.DirectCaDownload:
-                    // Downloads also go through UploadFileTask; all three file session types share
-                    // this path.
+                case SessionTypeDTO.OutDtaEil:
+                case SessionTypeDTO.OutDta:
+                case SessionTypeDTO.OutP001:
+                    // The three upload session types share UploadFileTask; OutDtaEil uploads for
+                    // express execution.
                     exeResult = await _dxi.UploadFileTask(ContractDetailDto, item);
                     break;
-                case SessionTypeDTO.DirectInstructionUpload:
+                case SessionTypeDTO.InMt940:
                     exeResult = await _dxi.ExecuteTask(ContractDetailDto, item);
-                    // Only result code 122 marks the instruction upload session type inactive; any
+                    // Only result code 122 marks the MT940 download session type inactive; any
                     // other code leaves it active and the result is still recorded below.
                     if (exeResult.Result.ResultCode != 122)
                         break;
 
                     await SetSessionInactive(item.Type);
                     break;
-                case SessionTypeDTO.DirectInstructionDownload:
+                case SessionTypeDTO.InEsr:
                     exeResult = await _dxi.ExecuteTask(ContractDetailDto, item);
-                    // The instruction download uses a different trigger code, 101, to mark its
+                    // The ESR download uses a different trigger code, 101, to mark its
                     // session type inactive.
                     if (exeResult.Result.ResultCode != 101)
                         break;
                     await SetSessionInactive(item.Type);
                     break;
-                case SessionTypeDTO.DirectSecureDataEndUser:
+                case SessionTypeDTO.InEDoc:
                     exeResult = await _dxi.ExecuteTask(ContractDetailDto, item);
                     break;
                 default:
