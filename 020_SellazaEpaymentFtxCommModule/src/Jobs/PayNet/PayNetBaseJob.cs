@@ -88,6 +88,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet
             return await Task.FromResult(new ExeResult { Status = ExeStatus.IspContinue });
         }
 
+        public override Task<bool> IsLoginRequiredTask()
+        {
+            // Every call carries its own authorization; ExecLogin, which does nothing, runs as
+            // with every job.
+            return Task.FromResult(true);
+        }
+
         public override Task ExecLogout()
         {
             return Task.FromResult(false);

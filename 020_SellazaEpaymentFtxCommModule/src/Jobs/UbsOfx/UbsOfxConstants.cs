@@ -8,6 +8,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
         #region Constants
 
         /// <summary>
+        /// Readonly, not const, so dependents read the current value at runtime.
+        /// </summary>
+        public static readonly string URL = "https://ofxch.ubs.com/ofx/2_1_1/";
+
+        /// <summary>
         /// Gets ENCODING.
         /// </summary>
         public static readonly string ENCODING = "UTF-8";

@@ -124,7 +124,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
 
             this.BatchLogItemDto = item;
             ExeResult res = await this._ubsOfx.LoginTask(this.BatchLogDto, item);
-            if (res.Status == ExeStateDTO.Ok)
+            if (res.Status == ExeStatus.IspContinue)
             {
                 await this.SaveUbsOfxSessions(string.Empty);
             }

@@ -12,5 +12,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.PayNet
         }
         public string Url { get; set; }
         public bool IsPayNet { get; set; }
+        public string Password { get; set; }
     }
 }

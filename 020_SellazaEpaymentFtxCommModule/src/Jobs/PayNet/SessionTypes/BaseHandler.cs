@@ -8,7 +8,6 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using Sellaza.Epayment.Ftx.CommModule.PayNetClient;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using ZalviRia.ServiceContracts.CRL;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
 {
@@ -22,6 +21,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
         protected readonly IFtxLogManager _ftxLogger;
 
         protected UserCredentialResponse _userCredentials;
+        protected Authorization _authorization;
 
         protected DWSPortClient _client;
 
@@ -105,33 +105,33 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
 
         /// <summary>
         /// Returns null when the user cancels or no credentials come back; callers must treat null
-        /// as an ended session. Credentials are fetched only while _userCredentials is null, so a
+        /// as an ended session. Credentials are fetched only while _authorization is null, so a
         /// retry with a higher attempt number asks again only after a caller clears that field.
         /// </summary>
         protected async Task<Authorization> GetAuthorization(string logGuid, int loginAtempt, string lastErrorMessage)
         {
-            if (_userCredentials == null)
+            if (_authorization == null)
             {
                 _userCredentials = await GetCredentials(logGuid, loginAtempt, lastErrorMessage);
 
-                // A canceled dialog result is kept in _userCredentials, so later calls skip the
-                // prompt and build an Authorization from it.
+                // A canceled dialog leaves _authorization null, so a later call asks again.
                 if (_userCredentials == null || _userCredentials.IsCanceled)
                 {
                     await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Message = \"Session canceled by the user.\"", logGuid);
                     return null;
                 }
+
+                // In PayNet mode the user name gets the "_PM" suffix, e.g. contract "12345" is sent
+                // as "12345_PM".
+                _authorization = new Authorization()
+                {
+                    UserName = $"{_userCredentials.UserId}{(_sellazaParams.IsPayNet ? "_PM" : "")}",
+                    Password = _userCredentials.Password
+                };
+                _sellazaParams.Password = _authorization.Password;
             }
 
-            // In PayNet mode the user name gets the "_PM" suffix, e.g. contract "12345" is sent as
-            // "12345_PM".
-            var result = new Authorization()
-            {
-                UserName = $"{_userCredentials.UserId}{(_sellazaParams.IsPayNet ? "_PM" : "")}",
-                Password = _userCredentials.Password
-            };
-
-            return result;
+            return _authorization;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using Sellaza.Epayment.Ftx.CommModule.Common.Exceptions;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
@@ -23,12 +22,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
 
         private readonly IHelperManager _specificPlatform;
         private readonly IFtxIntraService _ftxIntraService;
-        private readonly LogType _logType;
         private readonly SessionTypeDTO _type;
         private readonly string _languageCode;
         private readonly DialogManager _dialogManager;
 
-        private UserCredentialResponse _credentials;
         private FileManager _fileManager;
 
         public PayNetDownloadListHandler(IHelperManager specificPlatform, IFtxIntraService ftxIntraService,
@@ -146,7 +143,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     // holds a password.
                     if (!string.IsNullOrWhiteSpace(_payNetContractDto.Password))
                     {
-                        _payNetContractDto.Password = _credentials.Password;
+                        _payNetContractDto.Password = _authorization.Password;
                         await
                     _ftxLogger.DebugTask(_logType,
                         "LogGuid = \"{0}\"  Call FtxIntraService.SaveContractExt", logGuid);
@@ -182,7 +179,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                                 return commResponse;
                             }
                             tryTimes++;
-                            _credentials = null;
+                            _authorization = null;
                             message = e.Detail.ErrorMessage;
                             break;
                         // This error has no retry limit, so the loop keeps asking for credentials
@@ -192,7 +189,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
 
 
                             tryTimes++;
-                            _credentials = null;
+                            _authorization = null;
                             message = e.Detail.ErrorMessage;
 
                             _payNetContractDto.Contract.Number = null;

@@ -7,7 +7,6 @@ using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.PayNet;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip;
 using Sellaza.Epayment.Ftx.CommModule.PayNetClient;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
@@ -147,15 +146,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     if (errCode == 2150 && loopCnt < 5) // Invalid certificate
                     {
                         loopCnt++;
-                        // Clearing the parameters causes the next GetAuthorization call to ask for
-                        // authorization again.
-                        _sellazaParams = null;
+                        // Clearing the cached authorization causes the next GetAuthorization call
+                        // to ask for authorization again.
+                        _authorization = null;
                         lstErrorMessage = ffm.Detail.ErrorMessage;
                     }
                     else if (errCode == 2300) // Wrong contractNumber
                     {
                         loopCnt++;
-                        _sellazaParams = null;
+                        _authorization = null;
                         lstErrorMessage = ffm.Detail.ErrorMessage;
                         // The contract number is cleared so that it is entered again with the next
                         // authorization.

@@ -3,13 +3,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15
 	using System.Threading.Tasks;
 	
 	using Sellaza.Epayment.Ftx.CommModule.Common;
-	using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocols;
 	using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 	using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 	using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx;
 	using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version15;
 	using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-	using Sellaza.Epayment.Ftx.CommModule.Contracts.Jobs.UbsOfx.Version15.Login;
 	using Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.Login;
 	using Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes;
 	using Sellaza.Epayment.Ftx.DataContracts;
@@ -167,7 +165,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15
 			// constant.
 			ubsOfxParams.Url = ubsOfxParametersInConfigFile ?
                 SpecificPlatform.ConfigManager.GetProfileValue(bankId, "URL", string.Empty, ".\\isclnt.config.txt") : UbsOfxConstants.URL;
-			ubsOfxParams.UserAgent = UbsOfxConstants.USER_AGENT;
+			ubsOfxParams.UserAgent = Jobs.UbsOfx.UbsOfxConstants.USER_AGENT;
 			ubsOfxParams.VendorApplication = vendorApplication;
 			ubsOfxParams.VendorVersion = vendorVersion;
 			ubsOfxParams.LanguageCode = languageCode;

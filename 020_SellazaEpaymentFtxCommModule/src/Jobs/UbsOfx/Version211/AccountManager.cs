@@ -116,7 +116,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
         }
 
         /// <summary>
-        /// AccountReporting and CashManagement sessions fetch only today and never read or write
+        /// The MT942 sessions (InMt942Vm, InMt942Intra) fetch only today and never read or write
         /// the stored LastDay. Every other session type fetches an incremental range that ends
         /// yesterday.
         /// </summary>
@@ -129,7 +129,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
             _sharedData.TransactionIdCounter++;
             string transactionId = _sharedData.GetTransactionId(_sharedData.TransactionIdCounter);
 
-            if (SessionTypeDTO.AccountReporting == sessionTypeDto || SessionTypeDTO.CashManagement == sessionTypeDto)
+            if (SessionTypeDTO.InMt942Vm == sessionTypeDto || SessionTypeDTO.InMt942Intra == sessionTypeDto)
             {
                 string date = DateTime.Now.ToString("yyyyMMdd");
 

@@ -227,7 +227,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
                     break;
                     
                 case SessionTypeDTO.InMt942Intra:
-                case SessionTypeDTO.Mt942DownloadIntUpdate: ret = new Mt942DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
+                case SessionTypeDTO.InMt942Vm: ret = new Mt942DownloadHandler(FtxIntra, SpecificPlatform, FtxLogger, LogType, _ubsOfxParams, _sharedData, _contract.Number, _accounts);
                     break;
 
                 case SessionTypeDTO.XInitUpld:

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 using Sellaza.Epayment.Ftx.CommModule.Common;
-using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocols.UbsOfx.Version15;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;

@@ -11,11 +11,9 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version15.A
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using Sellaza.Epayment.Ftx.ServiceContracts.DataContracts;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
 using System.Globalization;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.Common;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
 {
@@ -66,7 +64,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
 
 			// Balance sessions ask for today only, with start and end equal, and never read or
 			// update the stored last day.
-			if ((sessionTypeDto == SessionTypeDTO.GET_BALANCE) || (sessionTypeDto == SessionTypeDTO.KontoStand_Ungleich_Finanzdienstleister))
+			if ((sessionTypeDto == SessionTypeDTO.InMt942Intra) || (sessionTypeDto == SessionTypeDTO.InMt942Vm))
 			{
 				accountStatementDownloadRequest.DtStart = dtEnd;
 				accountStatementDownloadRequest.DtEnd = dtEnd;
@@ -173,7 +171,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
 				Message = requestMessage,
 				RequestEncoding = Encoding.UTF8,
 				ResponseEncoding = Encoding.UTF8,
-				UserAgent = UbsOfxConstants.USER_AGENT
+				UserAgent = Jobs.UbsOfx.UbsOfxConstants.USER_AGENT
 			};
 		
 			XHttpWebResponse xHttpWebResponse = await SpecificPlatform.HttpWebRequest.Post(xHttpWebRequestPar);

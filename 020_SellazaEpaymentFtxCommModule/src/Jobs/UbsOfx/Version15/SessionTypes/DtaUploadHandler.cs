@@ -221,7 +221,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
                 Message = requestMessage,
                 RequestEncoding = Encoding.UTF8,
                 ResponseEncoding = Encoding.UTF8,
-                UserAgent = UbsOfxConstants.USER_AGENT
+                UserAgent = Jobs.UbsOfx.UbsOfxConstants.USER_AGENT
             };
             XHttpWebResponse httpResponse = await SpecificPlatform.HttpWebRequest.Post(par);
 

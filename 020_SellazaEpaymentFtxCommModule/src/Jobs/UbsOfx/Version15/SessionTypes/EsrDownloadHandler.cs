@@ -346,7 +346,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
                 Message = xmlRequest,
                 RequestEncoding = Encoding.UTF8,
                 ResponseEncoding = Encoding.UTF8,
-                UserAgent = UbsOfxConstants.USER_AGENT
+                UserAgent = Jobs.UbsOfx.UbsOfxConstants.USER_AGENT
             };
             var xResponse = await SpecificPlatform.HttpWebRequest.Post(xPar);
 

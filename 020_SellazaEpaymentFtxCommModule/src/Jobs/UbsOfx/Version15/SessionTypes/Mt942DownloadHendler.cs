@@ -8,7 +8,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
     using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version15.FileFormat;
     using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
     using Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.FileFormat;
-    using Sellaza.Epayment.Ftx.CommModule.Xtension;
     using Sellaza.Epayment.Ftx.DataContracts;
     using Sellaza.Epayment.Ftx.InternalContracts;
     using Sellaza.Epayment.Ftx.ServiceContracts;

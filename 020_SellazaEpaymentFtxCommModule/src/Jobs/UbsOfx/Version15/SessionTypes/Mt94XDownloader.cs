@@ -1,4 +1,3 @@
-using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocols.UbsOfx.Version15.XmlSerialization;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version15;

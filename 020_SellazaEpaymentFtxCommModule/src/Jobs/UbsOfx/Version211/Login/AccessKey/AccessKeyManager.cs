@@ -233,7 +233,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.AccessKey
 
 		    var accessKeyLoginPhase4Result = await AccessKeyLoginPhase4(logGuid, confirmContractAndPinResult.Dialog.GuiXml);
 
-		    var procResult4 = accessKeyLoginPhase4Result.GetResult();
+		    var procResult4 = accessKeyLoginPhase4Result;
 
 		    await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Message = \"AccessKeyLoginPhase4\" ResultCode = \"{1}\" ResultDescription = \"{2}\"", logGuid, procResult4.ResultCode, procResult4.ResultDescription);
 

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 
-using Sellaza.Epayment.Ftx.CommModule.Layers.Comm;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.AccessKey
 {

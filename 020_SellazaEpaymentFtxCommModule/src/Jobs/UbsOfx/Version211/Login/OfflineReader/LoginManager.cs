@@ -13,7 +13,6 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version211.Login;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version211.Login.OfflineReader;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.XML;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login;
 using Sellaza.Epayment.Ftx.CommModule.Resources;

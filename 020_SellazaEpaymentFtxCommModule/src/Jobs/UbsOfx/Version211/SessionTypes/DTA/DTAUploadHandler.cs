@@ -111,8 +111,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.DT
             int adviceCodeInt = Int32.Parse(adviceCode);
             OfxDtaUploadRequest ubsOfxRequest = new OfxDtaUploadRequest();
 
-            ubsOfxRequest.SignOnMsgsRqV1 = new Login.SignonRequestMessageSetV1();
-            ubsOfxRequest.SignOnMsgsRqV1.SignOnRequest = new Login.SignonRequest(contractNumber, _ubsOfxParams, false);
+            ubsOfxRequest.SignOnMsgsRqV1 = new Contracts.BankProtocols.UbsOfx.Version211.Login.SignonRequestMessageSetV1();
+            ubsOfxRequest.SignOnMsgsRqV1.SignOnRequest = new Contracts.BankProtocols.UbsOfx.Version211.Login.SignonRequest(contractNumber, _ubsOfxParams, false);
 
             // The shared counter is incremented before the ID is built, so each request in the
             // session gets the next ID and no two requests share one.

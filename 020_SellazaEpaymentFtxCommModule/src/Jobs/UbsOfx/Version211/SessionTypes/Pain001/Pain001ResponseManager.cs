@@ -2,8 +2,6 @@ using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.UbsOfx.Version211.SessionTypes.PAIN001;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.ExceptionHandling;
-using Sellaza.Epayment.Ftx.CommModule.Logging.FtxLogger;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
 using System;
 using System.Runtime.ExceptionServices;

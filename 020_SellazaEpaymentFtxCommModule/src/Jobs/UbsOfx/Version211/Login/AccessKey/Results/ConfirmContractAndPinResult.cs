@@ -1,5 +1,4 @@
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
-using Sellaza.Epayment.Ftx.CommModule.Layers.Comm;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.AccessKey.Results

@@ -198,7 +198,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.Util
 
         //Ref: http://stackoverflow.com/questions/5448213/get-xml-node-value-with-linq
         // ReSharper disable PossibleNullReferenceException
-        public static string GetAttributeValue(string xml, string nodeName, string attribiteName, string defaultValue)
+        public static string GetAttributeValue(string xml, string nodeName, string attribiteName, string defaultValue = null)
         {
             if (string.IsNullOrWhiteSpace(xml))
             {
