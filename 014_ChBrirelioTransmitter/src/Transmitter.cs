@@ -33,15 +33,6 @@ namespace Ch.Brirelio.Transmitter
     public string lcError;
   }
 
-  public class XMLFileProcessResults
-  {
-    public bool llMonitoringID;
-    public string lcError;
-    public string lcXMLProcessedFile;
-    public string lcContext;
-    public string lcJobKey;
-  }
-
   public class InvokeWSResults
   {
     public string lcWSContext;
