@@ -4,7 +4,8 @@
 // assertions run over it in the order the assertions were added, and the result is posted; the
 // response (a fault too) is read into a SoapEnvelope, the input filters run over it in the same
 // order, and SoapHttpClientProtocol reads the result. An exception of an input filter comes out
-// as a ResponseProcessingException around it.
+// as a ResponseProcessingException around it; the WS-Security header is taken out of the response
+// once the filters have run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -161,6 +162,11 @@ namespace Microsoft.Web.Services3
                 {
                     throw new ResponseProcessingException(e.Message, e, reply);
                 }
+                // The WS-Security headers are the pipeline's: SoapHttpClientProtocol would refuse
+                // them as not understood.
+                XmlElement security;
+                while ((security = Security.Security.Find(reply, "")) != null)
+                    security.ParentNode.RemoveChild(security);
                 answer = Pipeline.Bytes(reply);
             }
             return new SoapWebResponse(response, answer);
