@@ -883,7 +883,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             }
             if (ed != null && ed.SourceException != null)
             {
-                await _ftxLogger.FatalExceptionTask(_logType, ed.SourceException, "LogGuid = \"{0}\" Exception in FileManager.ConfirmReceivedFile: }", logGuid);
+                await _ftxLogger.FatalExceptionTask(_logType, ed.SourceException, "LogGuid = \"{0}\" Exception in FileManager.ConfirmReceivedFile: ", logGuid);
                 result.ResultDescription = string.Format("LogGuid = \"{0}\" Exception in FileManager.ConfirmReceivedFile: ExceptionMessage = \"{1}\"", logGuid, ed.SourceException.Message);
             }
             return result;

@@ -1,4 +1,4 @@
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Common;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes;
@@ -76,7 +76,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
                 Status = ExeStatus.IspTerminate,
                 Result =
                 {
-                    ResultCode = (int) CommResultCodes.ErrorIspTerminate,
+                    ResultCode = FtxResultCode.FatalError,
                     ResultDescription = string.Empty
                 }
             };
@@ -90,7 +90,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
 
                 // The session is deactivated only when the handler asks for it and the result code
                 // is exactly Success. Failures and other result codes leave the session as it is.
-                if (session.SetSessionInactive && exeResult.Result.ResultCode == (int) CommResultCodes.Success)
+                if (session.SetSessionInactive && exeResult.Result.ResultCode == FtxResultCode.Success)
                 {
                     // after SUCCESS set session as inactive
                     await SetSessionInactive(item.Type);
@@ -108,7 +108,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
                     Status = ExeStatus.IspFatalError,
                     Result =
                     {
-                        ResultCode = (int) CommResultCodes.ErrorFatalError,
+                        ResultCode = FtxResultCode.FatalError,
                         ResultDescription = string.Format("LogGuid = \"{0}\" Not supported SessionTypeDTO!", logGuid)
                     }
                 };
@@ -167,8 +167,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
                     break;
                 // These two types deliberately fall through to null, so ExecuteBatchLogItem
                 // reports them as not supported with a fatal error.
-                case SessionTypeDTO.GetBvSignatureOrderChf:
-                case SessionTypeDTO.GetWarEsr16:
+                case SessionTypeDTO.InP002:
+                case SessionTypeDTO.InEuroEsr:
                     break;
             }
 

@@ -65,7 +65,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
             }
             // Sessions are kept only after a successful login. Any other status still returns its
             // result but keeps nothing.
-            if (loginData.Status == ExeState.Success)
+            if (loginData.Status == ExeStatus.IspContinue)
                 await SaveFinnovaSessions(guid, _contract.Contract.BankId).ConfigureAwait(false);
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit FinnovaSoftCertJob.ExecLogin:  ExeStatus = \"{1}\"",
                 guid, loginData.Status).ConfigureAwait(false);

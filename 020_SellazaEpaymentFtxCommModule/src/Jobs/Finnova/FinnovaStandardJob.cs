@@ -71,7 +71,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
             }
             // Sessions are saved only when the login finished; other states, such as waiting for
             // user interaction, leave them untouched.
-            if (loginResult.Status == ExecStateDTO.Done)
+            if (loginResult.Status == ExeStatus.IspContinue)
                 await SaveFinnovaSessions(logGuid, _contract.Contract.BankId);
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Exit FinnovaStandardJob.ExecLogin:  ExeStatus = \"{1}\"", logGuid, loginResult.Status);
             return new ExeResult{ Status = loginResult.Status, Result = loginResult.Result };

@@ -87,7 +87,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
                 await FtxIntraService.SaveContract(_contract).ConfigureAwait(false);
             }
 
-            if (loginRslt.ExeResult.Status == ExecStateDTO.Done)
+            if (loginRslt.ExeResult.Status == ExeStatus.IspContinue)
             {
                 // Sessions are saved only on Success; any other status leaves the stored sessions
                 // as they were.

@@ -1,12 +1,10 @@
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.System;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.DataContracts;
 using ZalviRia.ServiceContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login;
-using Sellaza.Epayment.Ftx.ServiceContracts.SellazaEBanking;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
 {
@@ -64,7 +62,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking
 			}
 
 			// Sessions are saved only after a successful login.
-			if (ru.ExeResult.Status == ExeState.Ok)
+			if (ru.ExeResult.Status == ExeStatus.IspContinue)
 			{
 				await SaveSellazaEBankingSessions(logGuid, _contract.Contract.BankId);
 			}

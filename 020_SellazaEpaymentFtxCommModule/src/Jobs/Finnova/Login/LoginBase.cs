@@ -6,6 +6,7 @@ using Sellaza.Epayment.Ftx.InternalContracts;
 using ZalviRia.ServiceContracts;
 using System.Collections.Concurrent;
 using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 {
@@ -31,6 +32,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             FtxIntra = ftxIntra;
             FinnovaParams = finnovaParams;
         }
+
+        public abstract Task LogoutTask();
+
+        public abstract Task LoginTask(LoginContext context, string logGuid);
+
+        public abstract Task<bool> IsLoginRequiredTask();
 
         /// <summary>
         /// Reads the value attribute of the first940dld element from the item parameter, with 30

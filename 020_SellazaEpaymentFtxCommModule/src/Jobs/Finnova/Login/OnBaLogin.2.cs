@@ -3,22 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Sellaza.Epayment.Ftx.CommModule.Common.ExceptionHandling;
+using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
-using Sellaza.Epayment.Ftx.CommModule.Common.Util.Dll;
-using Sellaza.Epayment.Ftx.CommModule.Configuration;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Apis.Table;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.DialogManager;
+using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.TaskQueue;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using Sellaza.Epayment.Ftx.ServiceContracts.Contracts.Enumerations;
+using ZalviRia.ServiceContracts;
 using Newtonsoft.Json;
-using static Sellaza.Epayment.Ftx.CommModule.Common.Util.CommonConstants;
 using Result = Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Result;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
@@ -28,52 +23,18 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
     /// </summary>
     public partial class OnBaLogin : LoginBase
     {
-        /// <summary>
-        /// This always returns true, unless a retried login finds "-9999" stored as the last login
-        /// result, in which case it throws.
-        /// </summary>
-        public Task<bool> IsLoginRequiredTask()
+        #region Private Member
+        DialogManager _dialogManager = null;
+        #endregion
+
+        public OnBaLogin(IFtxIntraService ftxIntra, IFtxLogManager ftxLogger, LogType logType, IHelperManager specificPlatform,
+            FinnovaParams finnovaParams, string languageCode)
+            : base(ftxIntra, ftxLogger, logType, specificPlatform, finnovaParams)
         {
-            return FtxCallInNewContextAsync($"Melvodor.Ftx.Comm Fin OnBaLogin.IsLoginRequiredTask() LogGuid='{LogGuid}'", async () =>
-            {
-                if (_retryLogin)
-                {
-                    StorageItem storageItem =
-                        await StorageManager.GetStorageItemTask(StorageKeyNames.LastLoginResult, ApiProvider).ConfigureAwait(false);
-                    if (storageItem?.Value == "-9999")
-                    {
-                        throw new FtxApplicationException("НАДО УБРАТЬ !!!!");
-                    }
-                }
-                return true;
-            });
+            _dialogManager = new DialogManager(ftxIntra, ftxLogger);
         }
 
         #region специальные функции, связанные с формированием XML пакетов и разбором их  ответа
-
-        private async Task<string> HttpGetBankSessionStatus(string logGuid)
-        {
-            var headersDictionary = new Dictionary<string, string> { { "Content-Type", "text/xml" } };
-            string queryStr = string.Format("URL_GET_BANK_SESSION_STATUS|https://{0}/Groupware/fxxml?BankId={1}&SessionId={2}&ReturnUrl={3}&appName=Iguana&XML=",
-                        FinnovaParams.TesttBankName, FinnovaParams.BankId, FinnovaParams.SessionId, _returnUrl);
-            string xmlRequest = @"<?xml version=""1.0"" encoding=""utf-8"" ?>";
-            xmlRequest += @"<ANYPKT>I99<REQ BATCH=""O"" FKT=""L19"" SRC=""MOB"" SEQ=""0"" TA=""9"" IPRC=""I"" CTX=""1"" RELEASE=""23.1"" REQTYP=""GET"" AUTOCONV=""N"" CLEARING=""100"" SUPPRESS=""N""/></ANYPKT>";
-
-            string response = await FtxIntra.HttpSendMessageTask(ApiProvider, logGuid, queryStr, xmlRequest, "POST", headersDictionary);
-            // Only a reply with both an HTML and a MESSAGE element carries the status. Anything
-            // else throws and shows at most the first 100 characters.
-            if (response.Contains("<HTML>") && response.Contains("<MESSAGE>"))
-            {
-                int i1 = response.IndexOf("<MESSAGE>");
-                int i2 = response.LastIndexOf("</MESSAGE>");
-                // 9 is the length of "<MESSAGE>", so the text runs from just after the opening tag
-                // to the last closing tag; with "<MESSAGE>ok</MESSAGE>" at index 0, i2 is 11 and
-                // the length is 11 - 0 - 9 = 2.
-                string res = response.Substring(i1 + 9, i2 - i1 - 9);
-                return res;
-            }
-            throw new FtxApplicationException(LogType.ToString() + " " + string.Format("<HTML> not found in the bank response: '{0}'", response.Substring(0, Math.Min(100, response.Length))));
-        }
 
         /// <summary>
         /// Обработать ответ сервера по запросу статуса сессии (L19)
@@ -113,39 +74,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
         }
         #endregion
 
-        private Task<Result> GetSessionStatusTask(string logGuid)
-        {
-            return FtxCallInNewContextAsync("Melvodor.Ftx.Comm Fin OnBaLogin.GetSessionStatusTask()", async () =>
-            {
-                Result result = new Result();
-                // This default is replaced by the parsed result. It only stands if parsing is
-                // never reached.
-                result.ResultCode = FinnovaResponse.ERR_UNPREDICTABLE_ERROR;
-
-                var response = await HttpGetBankSessionStatus(logGuid);
-                if (FinnovaParams.LoginType == LoginTypeCode.SimpleSecureLoginWithCert)
-                {
-                    // With certificate login the status page comes back Base64 encoded, so it is
-                    // decoded before the STATUS tag is searched.
-                    response = Base64Decode(response);
-                }
-
-                result = GetSessionStatusResponse(response);
-
-                return result;
-            });
-        }
-
         #region Step1Db
 
-		public async Task<LoginResult> LoginStep1(
+		public async Task<LoginResult> LoginTask(
 			string logGuid,
+			string password,
 			ContractDetailDTO contractDetailDto,
 			BatchLogDTO batchLogDto,
 			BatchLogItemDTO batchLogItem,
-			string password,
-			FileInfoDTO certInfo,
-			string certPassword)
+			FileInfoDTO certInfo = null,
+			string certPassword = null)
 		{
 			if (contractDetailDto == null)
 			{
@@ -157,12 +95,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 				throw new ArgumentNullException(nameof(batchLogDto), "BatchLogDTO is mandatory parameter!");
 			}
 
-			LoginResult result = new LoginResult();
+			LoginResult result = new LoginResult { Result = new Result() };
 
 			LoginContext context = new LoginContext()
 			{ ContractDetail = contractDetailDto };
 
-			string path = await GetFinnovaIni(logGuid, contractDetailDto);
+			string path = await GetFinnovaIniPathAsync(logGuid, contractDetailDto);
 			context.FinnovaIniPath = path;
 
 
@@ -213,7 +151,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 					// Step 1 runs only if there was no password change or it returned code 0.
 					if (context.ResponseCode == 0)
 					{
-						await DoStep1Task(logGuid, context);
+						await LoginTask(logGuid, context);
 
 						if (context.ExeStatus == ExeStatus.IspFatalError || context.ExeStatus == ExeStatus.IspTerminate)
 						{
@@ -240,7 +178,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 						{
 
 
-							context.Base64ChallengeResponse = await SignFinnovaChallengeTask(logGuid, certInfo.Id, certPassword, context.Challenge);
+							context.Base64ChallengeResponse = await SignChallenge25519(logGuid, certInfo.Id, context.Challenge, certPassword);
 							if (string.IsNullOrEmpty(context.Base64ChallengeResponse))
 							{
 								LoginResult loginResult = new LoginResult();
@@ -274,7 +212,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 								return loginResult;
 							}
 
-							await GetCodeTask(logGuid, context);
+							await MsTransaktionAuthentication(logGuid, context);
 
 							if (context.ExeStatus == ExeStatus.IspFatalError || context.ExeStatus == ExeStatus.IspTerminate)
 							{
@@ -290,7 +228,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 						string codeToLog = certInfo != null ? context.Base64ChallengeResponse : context.Code;
 						if (!string.IsNullOrEmpty(codeToLog))
 						{
-							var loginStep2Response = await LoginStep2Task(logGuid, codeToLog);
+							var loginStep2Response = await LoginStep2(logGuid, codeToLog);
 							context.ResponseCode = loginStep2Response.Result.ResultCode;
 							context.ResultDescription = loginStep2Response.Result.ResultDescription;
 						}
@@ -310,7 +248,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 					if (string.IsNullOrEmpty(context.NewPassword))
 					{
 						string executingCode = certInfo != null ? context.Base64ChallengeResponse : context.Code;
-						var loginStep2Response = await LoginStep2Task(logGuid, executingCode);
+						var loginStep2Response = await LoginStep2(logGuid, executingCode);
 
 						context.ResponseCode = loginStep2Response.Result.ResultCode;
 						context.ResultDescription = loginStep2Response.Result.ResultDescription;
@@ -326,7 +264,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 					// The new password is cleared so that it is sent only once.
 					context.NewPassword = null;
 				}
-				await HandleResponseCode(logGuid, context);
+				await processSmsResultAsync(logGuid, context);
 
 				// Any status other than IspContinue ends the loop and copies code and description
 				// into the result.

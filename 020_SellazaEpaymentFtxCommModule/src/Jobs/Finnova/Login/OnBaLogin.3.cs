@@ -2,12 +2,11 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 
-using Sellaza.Epayment.Ftx.CommModule.Common.BankProtocol;
+using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
-using Sellaza.Epayment.Ftx.CommModule.Dialogs;
 using Sellaza.Epayment.Ftx.CommModule.Common;
 using Sellaza.Epayment.Ftx.DataContracts;
 
@@ -71,6 +70,76 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             context.Code = code.Code;
 
             
+        }
+
+        /// <summary>
+        /// get question type by token type
+        /// </summary>
+        /// <param name="tokenType"></param>
+        /// <returns></returns>
+        private QuestionType GetQuestionType(String tokenType)
+        {
+            // Only the first character of the token type is checked. For example "O1" maps to
+            // PhotoTan and "G1" maps to MatrixTan.
+            if (!string.IsNullOrEmpty(tokenType) && tokenType.StartsWith("O"))
+            {
+                return QuestionType.PhotoTan;
+            }
+            return QuestionType.MatrixTan;
+        }
+
+        /// <summary>
+        /// This picks the user prompt by the first character of the token type. Null or empty gives
+        /// an empty text, and an unknown prefix also gives empty text.
+        /// </summary>
+        private String GetDialogText(LoginContext context)
+        {
+            if (String.IsNullOrEmpty(context.TokenType))
+            {
+                return string.Empty;
+            }
+
+            String text = string.Empty;
+            switch (context.TokenType[0])
+            {
+                case 'M':
+                    // SMS TAN method
+                    text = "Bitte geben Sie den mTAN ab SMS ein.";
+                    break;
+                case 'G':
+                    // List method
+                    text = String.Format("Bitte geben Sie den Passwortzusatz Position '{0}' ein.", context.Challenge);
+
+                    // The list suffix is added only when StrlDate is set. For example challenge
+                    // "B4" gives "... Position 'B4' ein. (Liste: <StrlDate>)".
+                    if (!String.IsNullOrEmpty(context.StrlDate))
+                    {
+                        String list = "Liste";
+                        text = String.Format(text + " ({0}: {1})", list, context.StrlDate);
+                    }
+
+                    break;
+                case 'C':
+                    // Dynamic password method
+                    text = "Eingabe für Lesegerät: '{0}'. Bitte geben Sie den Code ein.";
+                    // The '{0}' placeholder above is filled with the formatted long challenge.
+                    var formatCrc = StringUtil.FormatLongChallengeCode(context.Challenge);
+                    text = String.Format(text, formatCrc);
+                    break;
+                case 'O':
+                    // photoTAN method
+                    text = "Bitte scannen Sie das angezeigte Mosaik ein und geben Sie den auf Ihrem Gerät angezeigten Sicherheitscode ein.";
+                    break;
+                // A server display token always throws NotImplementedException, so this method
+                // must not be called for 'S' tokens.
+                case 'S':
+                    // Server display method
+                    throw new NotImplementedException("SERVER_DISPLAY --> noch nicht implementiert!");
+                default:
+                    break;
+            }
+
+            return text;
         }
 
         /// <summary>

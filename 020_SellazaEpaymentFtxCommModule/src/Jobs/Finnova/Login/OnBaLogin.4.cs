@@ -182,7 +182,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 			ExceptionDispatchInfo exceptionDispatchInfo = null;
 			try
 			{
-				string text = await this.Post2BankResendSms(logGuid);
+				string text = await this.GetLoginStep1RawXml(logGuid);
 				r = this.GetResendSmsResponse(text);
 			}
 			catch (Exception ex)
@@ -204,5 +204,53 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 			}
 			return r;
 		}
+
+        /// <summary>
+        /// generate the response for resend sms
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>
+        private ResendSmsResponse GetResendSmsResponse(String xml)
+        {
+            // The result code starts at 1, and only an "I" status sets it to 0. A missing STATUS
+            // or ERR_MSG returns 1 with a text naming the missing tag.
+            ResendSmsResponse response = new ResendSmsResponse();
+
+            response.Result = new Result();
+            response.Result.ResultCode = 1;
+
+            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
+            if (string.IsNullOrEmpty(response.Status))
+            {
+                response.Result.ResultDescription = "Invalid Page: Cannot find '<STATUS>'";
+
+                return response;
+            }
+
+            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
+            if (String.IsNullOrEmpty(response.ErrMsg))
+            {
+                response.Result.ResultDescription = "Invalid Page: Cannot find '<ERR_MSG>'";
+
+                return response;
+            }
+
+            response.Result.ResultDescription = response.ErrMsg;
+
+            if (response.Status.StartsWith("I"))
+            {
+                response.Result.ResultCode = 0;
+            }
+            else
+            {
+                int code = 0;
+                int.TryParse(response.Status.Substring(1), out code);
+                // The digits after the first character become the code. For example "-1062" gives
+                // 1062. An unparsable or zero code becomes 1, so a failure never reports 0.
+                response.Result.ResultCode = Math.Max(1, code);
+            }
+
+            return response;
+        }
 	}
 }

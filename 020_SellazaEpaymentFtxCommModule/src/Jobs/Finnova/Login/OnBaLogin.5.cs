@@ -3,7 +3,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
     using System;
     using System.Text;
     using System.Threading.Tasks;
-    using Sellaza.ESB.Common.ServiceClients.RemoteServices.Logging;
+    using Sellaza.Epayment.Ftx.CommModule.Common.Util;
     using Contracts.BankProtocols;
     using Contracts.BankProtocols.Finnova;
     using ZalviRia.ServiceContracts.Data;
@@ -61,7 +61,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             {
                 if (!context.IsNewPasswordSet && (String.IsNullOrEmpty(context.Password) || String.IsNullOrEmpty(context.ContractNumber)))
                 {
-                    await GetUserCredentials(logGuid, context);
+                    await LoginTask(context, logGuid);
 
                     if (context.ExeStatus == ExeStatus.IspFatalError || context.ExeStatus == ExeStatus.IspTerminate)
                         return;
@@ -229,6 +229,42 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" XmlResponse = \"{1}\"", logGuid, xmlData);
 
             return xmlData;
+        }
+
+        /// <summary>
+        /// generate the response for changing password
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>
+        private ChangePasswordResponse GetChangePasswordResponse(String xml)
+        {
+            // Unlike the other parsers, a missing STATUS is not returned early. It ends with
+            // result code 1, and ERR_MSG may be empty.
+            ChangePasswordResponse response = new ChangePasswordResponse();
+
+            response.Result = new Result();
+
+            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
+            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
+            response.Result.ResultDescription = response.ErrMsg;
+
+            if (!string.IsNullOrEmpty(response.Status) && response.Status.StartsWith("I"))
+            {
+                response.Result.ResultCode = 0;
+            }
+            else
+            {
+                int code = 0;
+                if (!string.IsNullOrEmpty(response.Status))
+                {
+                    // Parsing starts after the first character, the same as the other parsers, so
+                    // "-1318" gives 1318.
+                    int.TryParse(response.Status.Substring(1), out code);
+                }
+                response.Result.ResultCode = Math.Max(1, code);
+            }
+
+            return response;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Sellaza.Epayment.Common.DataContracts.Utils;
-using Sellaza.Epayment.Ftx.CommModule.Common.Log;
+using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using ZalviRia.ServiceContracts.Data;
@@ -13,7 +12,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
     /// Two-step bank web login: step one sends the contract number, with or without a password, and
     /// step two sends the security code; secrets are replaced by "xxx" before logging.
     /// </summary>
-    public class OnBaLogin : LoginBase
+    public partial class OnBaLogin : LoginBase
     {
         public async Task<LoginStep1WithoutPwdResponse> LoginStep1WithoutPwd(string logGuid, string contractId)
         {
@@ -316,6 +315,195 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 
             return loginStep2;
 
+        }
+
+        /// <summary>
+        /// generate the response for login step 1 without password
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>
+        private LoginStep1WithoutPwdResponse GetLoginStep1WithoutPwdResponse(String xml)
+        {
+            LoginStep1WithoutPwdResponse response = new LoginStep1WithoutPwdResponse();
+
+            response.Result = new Result();
+            response.Result.ResultCode = 1;
+
+            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
+            // Status -2098 is rewritten to I0000 and handled as a normal success.
+            if (response.Status == "-2098")//"-2098 Quote from FINNOVA_INI is missing"
+            {
+                response.Status = "I0000";
+            }
+
+            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
+            response.Result.ResultDescription = response.ErrMsg;
+
+            // An empty status returns with result code 1 before any other tag is read.
+            if (string.IsNullOrEmpty(response.Status))
+                return response;
+
+            response.ChallengeId = string.Empty;
+
+            if (response.Status.StartsWith("I"))
+            {
+                int step1Code = 0;
+                int.TryParse(response.Status.Substring(1), out step1Code);
+                // For I0001 the PWD_NEEDED tag must be present, or the parser returns result code
+                // 1.
+                if (step1Code == 1)
+                {
+                    response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
+                    if (string.IsNullOrEmpty(response.PwdNeeded))
+                    {
+                        response.Result.ResultCode = 1;
+
+                        return response;
+                    }
+                }
+
+                // successfully login
+                response.Result.ResultCode = 0;
+                response.ContractInhaber = StringUtil.ExtractSubString(xml, "<INHABER>", "</INHABER>");
+                response.ContractId = StringUtil.ExtractSubString(xml, "<VERTRAG>", "</VERTRAG>");
+                response.DateLastLogin = StringUtil.ExtractSubString(xml, "<LOGIN_DT>", "</LOGIN_DT>");
+                response.TokenType = StringUtil.ExtractSubString(xml, "<TOKENTYPE>", "</TOKENTYPE>");
+                response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
+
+                // List tokens ('G') take the challenge from STLPOS together with the list details.
+                // All other tokens use CHALLENGE.
+                if (!string.IsNullOrEmpty(response.TokenType) && response.TokenType.StartsWith("G"))
+                {
+                    response.ChallengeId = StringUtil.ExtractSubString(xml, "<STLPOS>", "</STLPOS>");
+                    response.StrlPosLastLogin = StringUtil.ExtractSubString(xml, "<STLLAST>", "</STLLAST>");
+                    response.StrlDate = StringUtil.ExtractSubString(xml, "<STLDATE>", "</STLDATE>");
+                }
+                else
+                {
+                    response.ChallengeId = StringUtil.ExtractSubString(xml, "<CHALLENGE>", "</CHALLENGE>");
+                }
+            }
+            else
+            {
+                int code = 0;
+                int.TryParse(response.Status.Substring(1), out code);
+                response.Result.ResultCode = Math.Max(1, code);
+            }
+
+            return response;
+        }
+
+        /// <summary>
+        /// generate the response for login step 1 with password
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>
+        private LoginStep1WithPwdResponse GetLoginStep1WithPwdResponse(String xml)
+        {
+            LoginStep1WithPwdResponse response = new LoginStep1WithPwdResponse();
+
+            response.Result = new Result();
+            response.Result.ResultCode = 1;
+
+            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
+            // As in the step without password, -2098 counts as a success with I0000.
+            if (response.Status == "-2098")//"-2098 Quote from FINNOVA_INI is missing"
+            {
+                // -2098 Quote from FINNOVA_INI is missing
+                response.Status = "I0000";
+            }
+
+            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
+            response.Result.ResultDescription = response.ErrMsg;
+
+            if (string.IsNullOrEmpty(response.Status))
+                return response;
+
+            response.Challenge = string.Empty;
+
+            if (response.Status.StartsWith("I"))
+            {
+                int step1Code = 0;
+                int.TryParse(response.Status.Substring(1), out step1Code);
+                // I0001 stops here with result code 14 and a prompt to change the initial
+                // password. No challenge fields are read.
+                if (step1Code == 1)
+                {
+                    response.Result.ResultCode = 14;
+                    response.Result.ResultDescription = "Initialpasswort muss geändert werden: Bitte neues Passwort eingeben.";
+
+                    return response;
+                }
+
+                // successfully login
+                response.Result.ResultCode = 0;
+                response.ContractInhaber = StringUtil.ExtractSubString(xml, "<INHABER>", "</INHABER>");
+                response.ContractId = StringUtil.ExtractSubString(xml, "<VERTRAG>", "</VERTRAG>");
+                response.DateLastLogin = StringUtil.ExtractSubString(xml, "<LOGIN_DT>", "</LOGIN_DT>");
+
+                response.TokenType = StringUtil.ExtractSubString(xml, "<TOKENTYPE>", "</TOKENTYPE>");
+                response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
+
+                if (!string.IsNullOrEmpty(response.TokenType) && response.TokenType.StartsWith("G"))
+                {
+                    response.Challenge = StringUtil.ExtractSubString(xml, "<STLPOS>", "</STLPOS>");
+                    response.StrlPosLastLogin = StringUtil.ExtractSubString(xml, "<STLLAST>", "</STLLAST>");
+                    response.StrlDate = StringUtil.ExtractSubString(xml, "<STLDATE>", "</STLDATE>");
+                }
+                else
+                {
+                    // The extra argument 0 is passed only for CHALLENGE here. The other tags use
+                    // the three-argument form.
+                    response.Challenge = StringUtil.ExtractSubString(xml, "<CHALLENGE>", "</CHALLENGE>", 0);
+                }
+            }
+            else
+            {
+                int code = 0;
+                int.TryParse(response.Status.Substring(1), out code);
+                // Non-"I" statuses map the same way as in the other parsers: "-1318" gives 1318,
+                // and anything unparsable gives 1.
+                response.Result.ResultCode = Math.Max(1, code);
+            }
+
+            return response;
+        }
+
+        /// <summary>
+        /// generate the response for login step 2
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>
+        private LoginStep2Response GetLoginStep2Response(String xml)
+        {
+            LoginStep2Response response = new LoginStep2Response();
+
+            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
+            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
+
+            response.Result = new Result();
+            response.Result.ResultCode = 1;
+            response.Result.ResultDescription = response.ErrMsg;
+
+            // A status starting with "I" means success and sets code 0.
+            if (!string.IsNullOrEmpty(response.Status) && response.Status.StartsWith("I"))
+            {
+                response.Result.ResultCode = 0;
+            }
+            else if (!string.IsNullOrEmpty(response.ErrMsg) && response.ErrMsg.IndexOf("Streichlistencode falsch.", StringComparison.Ordinal) != -1)
+            {
+                response.Result.ResultCode = 12;
+            }
+            else if (!string.IsNullOrEmpty(response.Status))
+            {
+                int code = 0;
+                int.TryParse(response.Status.Substring(1), out code);
+                // With no status and no matching message, the code stays at its initial value of
+                // 1.
+                response.Result.ResultCode = Math.Max(1, code);
+            }
+
+            return response;
         }
     }
 

@@ -2,7 +2,6 @@
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Base;
 using System;
 using System.Runtime.ExceptionServices;
 using System.Text;

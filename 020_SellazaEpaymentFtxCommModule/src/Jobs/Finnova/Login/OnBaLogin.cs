@@ -30,17 +30,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
     /// </summary>
     public class OnBaLogin : LoginBase
     {
-        #region Private Member
-        DialogManager _dialogManager = null;
-        #endregion
-
-        public OnBaLogin(IFtxIntraService ftxIntra, IFtxLogManager ftxLogger, LogType logType, IHelperManager specificPlatform,
-            FinnovaParams finnovaParams, string languageCode)
-            : base(ftxIntra, ftxLogger, logType, specificPlatform, finnovaParams)
-        {
-            _dialogManager = new DialogManager(ftxIntra, ftxLogger);
-        }
-
         #region Login for OnBa
 
         /// <summary>
@@ -276,76 +265,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 
 
         /// <summary>
-        /// get question type by token type
-        /// </summary>
-        /// <param name="tokenType"></param>
-        /// <returns></returns>
-        private QuestionType GetQuestionType(String tokenType)
-        {
-            // Only the first character of the token type is checked. For example "O1" maps to
-            // PhotoTan and "G1" maps to MatrixTan.
-            if (!string.IsNullOrEmpty(tokenType) && tokenType.StartsWith("O"))
-            {
-                return QuestionType.PhotoTan;
-            }
-            return QuestionType.MatrixTan;
-        }
-
-        /// <summary>
-        /// This picks the user prompt by the first character of the token type. Null or empty gives
-        /// an empty text, and an unknown prefix also gives empty text.
-        /// </summary>
-        private String GetDialogText(LoginContext context)
-        {
-            if (String.IsNullOrEmpty(context.TokenType))
-            {
-                return string.Empty;
-            }
-
-            String text = string.Empty;
-            switch (context.TokenType[0])
-            {
-                case 'M':
-                    // SMS TAN method
-                    text = "Bitte geben Sie den mTAN ab SMS ein.";
-                    break;
-                case 'G':
-                    // List method
-                    text = String.Format("Bitte geben Sie den Passwortzusatz Position '{0}' ein.", context.Challenge);
-
-                    // The list suffix is added only when StrlDate is set. For example challenge
-                    // "B4" gives "... Position 'B4' ein. (Liste: <StrlDate>)".
-                    if (!String.IsNullOrEmpty(context.StrlDate))
-                    {
-                        String list = "Liste";
-                        text = String.Format(text + " ({0}: {1})", list, context.StrlDate);
-                    }
-
-                    break;
-                case 'C':
-                    // Dynamic password method
-                    text = "Eingabe für Lesegerät: '{0}'. Bitte geben Sie den Code ein.";
-                    // The '{0}' placeholder above is filled with the formatted long challenge.
-                    var formatCrc = StringUtil.FormatLongChallengeCode(context.Challenge);
-                    text = String.Format(text, formatCrc);
-                    break;
-                case 'O':
-                    // photoTAN method
-                    text = "Bitte scannen Sie das angezeigte Mosaik ein und geben Sie den auf Ihrem Gerät angezeigten Sicherheitscode ein.";
-                    break;
-                // A server display token always throws NotImplementedException, so this method
-                // must not be called for 'S' tokens.
-                case 'S':
-                    // Server display method
-                    throw new NotImplementedException("SERVER_DISPLAY --> noch nicht implementiert!");
-                default:
-                    break;
-            }
-
-            return text;
-        }
-
-        /// <summary>
         /// do sign for finnova's challenge with certificate SSL
         /// </summary>
         /// <param name="logGuid"></param>
@@ -566,53 +485,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             return Base64.Decode(response.ResponseBody);
         }
 
-        /// <summary>
-        /// generate the response for resend sms
-        /// </summary>
-        /// <param name="xml"></param>
-        /// <returns></returns>
-        private ResendSmsResponse GetResendSmsResponse(String xml)
-        {
-            // The result code starts at 1, and only an "I" status sets it to 0. A missing STATUS
-            // or ERR_MSG returns 1 with a text naming the missing tag.
-            ResendSmsResponse response = new ResendSmsResponse();
-
-            response.Result = new Result();
-            response.Result.ResultCode = 1;
-
-            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
-            if (string.IsNullOrEmpty(response.Status))
-            {
-                response.Result.ResultDescription = "Invalid Page: Cannot find '<STATUS>'";
-
-                return response;
-            }
-
-            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
-            if (String.IsNullOrEmpty(response.ErrMsg))
-            {
-                response.Result.ResultDescription = "Invalid Page: Cannot find '<ERR_MSG>'";
-
-                return response;
-            }
-
-            response.Result.ResultDescription = response.ErrMsg;
-
-            if (response.Status.StartsWith("I"))
-            {
-                response.Result.ResultCode = 0;
-            }
-            else
-            {
-                int code = 0;
-                int.TryParse(response.Status.Substring(1), out code);
-                // The digits after the first character become the code. For example "-1062" gives
-                // 1062. An unparsable or zero code becomes 1, so a failure never reports 0.
-                response.Result.ResultCode = Math.Max(1, code);
-            }
-
-            return response;
-        }
         #endregion
 
 
@@ -710,41 +582,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             return Base64.Decode(response.ResponseBody);
         }
 
-        /// <summary>
-        /// generate the response for changing password
-        /// </summary>
-        /// <param name="xml"></param>
-        /// <returns></returns>
-        private ChangePasswordResponse GetChangePasswordResponse(String xml)
-        {
-            // Unlike the other parsers, a missing STATUS is not returned early. It ends with
-            // result code 1, and ERR_MSG may be empty.
-            ChangePasswordResponse response = new ChangePasswordResponse();
-
-            response.Result = new Result();
-
-            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
-            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
-            response.Result.ResultDescription = response.ErrMsg;
-
-            if (!string.IsNullOrEmpty(response.Status) && response.Status.StartsWith("I"))
-            {
-                response.Result.ResultCode = 0;
-            }
-            else
-            {
-                int code = 0;
-                if (!string.IsNullOrEmpty(response.Status))
-                {
-                    // Parsing starts after the first character, the same as the other parsers, so
-                    // "-1318" gives 1318.
-                    int.TryParse(response.Status.Substring(1), out code);
-                }
-                response.Result.ResultCode = Math.Max(1, code);
-            }
-
-            return response;
-        }
         #endregion
 
         #region Finnova Login process
@@ -841,82 +678,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
         }
 
         /// <summary>
-        /// generate the response for login step 1 without password
-        /// </summary>
-        /// <param name="xml"></param>
-        /// <returns></returns>
-        private LoginStep1WithoutPwdResponse GetLoginStep1WithoutPwdResponse(String xml)
-        {
-            LoginStep1WithoutPwdResponse response = new LoginStep1WithoutPwdResponse();
-
-            response.Result = new Result();
-            response.Result.ResultCode = 1;
-
-            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
-            // Status -2098 is rewritten to I0000 and handled as a normal success.
-            if (response.Status == "-2098")//"-2098 Quote from FINNOVA_INI is missing"
-            {
-                response.Status = "I0000";
-            }
-
-            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
-            response.Result.ResultDescription = response.ErrMsg;
-
-            // An empty status returns with result code 1 before any other tag is read.
-            if (string.IsNullOrEmpty(response.Status))
-                return response;
-
-            response.ChallengeId = string.Empty;
-
-            if (response.Status.StartsWith("I"))
-            {
-                int step1Code = 0;
-                int.TryParse(response.Status.Substring(1), out step1Code);
-                // For I0001 the PWD_NEEDED tag must be present, or the parser returns result code
-                // 1.
-                if (step1Code == 1)
-                {
-                    response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
-                    if (string.IsNullOrEmpty(response.PwdNeeded))
-                    {
-                        response.Result.ResultCode = 1;
-
-                        return response;
-                    }
-                }
-
-                // successfully login
-                response.Result.ResultCode = 0;
-                response.ContractInhaber = StringUtil.ExtractSubString(xml, "<INHABER>", "</INHABER>");
-                response.ContractId = StringUtil.ExtractSubString(xml, "<VERTRAG>", "</VERTRAG>");
-                response.DateLastLogin = StringUtil.ExtractSubString(xml, "<LOGIN_DT>", "</LOGIN_DT>");
-                response.TokenType = StringUtil.ExtractSubString(xml, "<TOKENTYPE>", "</TOKENTYPE>");
-                response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
-
-                // List tokens ('G') take the challenge from STLPOS together with the list details.
-                // All other tokens use CHALLENGE.
-                if (!string.IsNullOrEmpty(response.TokenType) && response.TokenType.StartsWith("G"))
-                {
-                    response.ChallengeId = StringUtil.ExtractSubString(xml, "<STLPOS>", "</STLPOS>");
-                    response.StrlPosLastLogin = StringUtil.ExtractSubString(xml, "<STLLAST>", "</STLLAST>");
-                    response.StrlDate = StringUtil.ExtractSubString(xml, "<STLDATE>", "</STLDATE>");
-                }
-                else
-                {
-                    response.ChallengeId = StringUtil.ExtractSubString(xml, "<CHALLENGE>", "</CHALLENGE>");
-                }
-            }
-            else
-            {
-                int code = 0;
-                int.TryParse(response.Status.Substring(1), out code);
-                response.Result.ResultCode = Math.Max(1, code);
-            }
-
-            return response;
-        }
-
-        /// <summary>
         /// login step 1
         /// </summary>
         /// <param name="logGuid"></param>
@@ -969,82 +730,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
         }
 
         /// <summary>
-        /// generate the response for login step 1 with password
-        /// </summary>
-        /// <param name="xml"></param>
-        /// <returns></returns>
-        private LoginStep1WithPwdResponse GetLoginStep1WithPwdResponse(String xml)
-        {
-            LoginStep1WithPwdResponse response = new LoginStep1WithPwdResponse();
-
-            response.Result = new Result();
-            response.Result.ResultCode = 1;
-
-            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
-            // As in the step without password, -2098 counts as a success with I0000.
-            if (response.Status == "-2098")//"-2098 Quote from FINNOVA_INI is missing"
-            {
-                // -2098 Quote from FINNOVA_INI is missing
-                response.Status = "I0000";
-            }
-
-            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
-            response.Result.ResultDescription = response.ErrMsg;
-
-            if (string.IsNullOrEmpty(response.Status))
-                return response;
-
-            response.Challenge = string.Empty;
-
-            if (response.Status.StartsWith("I"))
-            {
-                int step1Code = 0;
-                int.TryParse(response.Status.Substring(1), out step1Code);
-                // I0001 stops here with result code 14 and a prompt to change the initial
-                // password. No challenge fields are read.
-                if (step1Code == 1)
-                {
-                    response.Result.ResultCode = 14;
-                    response.Result.ResultDescription = "Initialpasswort muss geändert werden: Bitte neues Passwort eingeben.";
-
-                    return response;
-                }
-
-                // successfully login
-                response.Result.ResultCode = 0;
-                response.ContractInhaber = StringUtil.ExtractSubString(xml, "<INHABER>", "</INHABER>");
-                response.ContractId = StringUtil.ExtractSubString(xml, "<VERTRAG>", "</VERTRAG>");
-                response.DateLastLogin = StringUtil.ExtractSubString(xml, "<LOGIN_DT>", "</LOGIN_DT>");
-
-                response.TokenType = StringUtil.ExtractSubString(xml, "<TOKENTYPE>", "</TOKENTYPE>");
-                response.PwdNeeded = StringUtil.ExtractSubString(xml, "<PWD_NEEDED>", "</PWD_NEEDED>");
-
-                if (!string.IsNullOrEmpty(response.TokenType) && response.TokenType.StartsWith("G"))
-                {
-                    response.Challenge = StringUtil.ExtractSubString(xml, "<STLPOS>", "</STLPOS>");
-                    response.StrlPosLastLogin = StringUtil.ExtractSubString(xml, "<STLLAST>", "</STLLAST>");
-                    response.StrlDate = StringUtil.ExtractSubString(xml, "<STLDATE>", "</STLDATE>");
-                }
-                else
-                {
-                    // The extra argument 0 is passed only for CHALLENGE here. The other tags use
-                    // the three-argument form.
-                    response.Challenge = StringUtil.ExtractSubString(xml, "<CHALLENGE>", "</CHALLENGE>", 0);
-                }
-            }
-            else
-            {
-                int code = 0;
-                int.TryParse(response.Status.Substring(1), out code);
-                // Non-"I" statuses map the same way as in the other parsers: "-1318" gives 1318,
-                // and anything unparsable gives 1.
-                response.Result.ResultCode = Math.Max(1, code);
-            }
-
-            return response;
-        }
-
-        /// <summary>
         /// task for finnova login step 2
         /// </summary>
         /// <param name="logGuid"></param>
@@ -1085,42 +770,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             return Base64.Decode(response.ResponseBody);
         }
 
-        /// <summary>
-        /// generate the response for login step 2
-        /// </summary>
-        /// <param name="xml"></param>
-        /// <returns></returns>
-        private LoginStep2Response GetLoginStep2Response(String xml)
-        {
-            LoginStep2Response response = new LoginStep2Response();
-
-            response.Status = StringUtil.ExtractSubString(xml, "<STATUS>", "</STATUS>");
-            response.ErrMsg = StringUtil.ExtractSubString(xml, "<ERR_MSG>", "</ERR_MSG>");
-
-            response.Result = new Result();
-            response.Result.ResultCode = 1;
-            response.Result.ResultDescription = response.ErrMsg;
-
-            // A status starting with "I" means success and sets code 0.
-            if (!string.IsNullOrEmpty(response.Status) && response.Status.StartsWith("I"))
-            {
-                response.Result.ResultCode = 0;
-            }
-            else if (!string.IsNullOrEmpty(response.ErrMsg) && response.ErrMsg.IndexOf("Streichlistencode falsch.", StringComparison.Ordinal) != -1)
-            {
-                response.Result.ResultCode = 12;
-            }
-            else if (!string.IsNullOrEmpty(response.Status))
-            {
-                int code = 0;
-                int.TryParse(response.Status.Substring(1), out code);
-                // With no status and no matching message, the code stays at its initial value of
-                // 1.
-                response.Result.ResultCode = Math.Max(1, code);
-            }
-
-            return response;
-        }
         #endregion
 
         #endregion

@@ -192,10 +192,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                     case SessionTypeDTO.InMt940:
                     case SessionTypeDTO.InC053:
                     case SessionTypeDTO.InEDoc:
-                    case SessionTypeDTO.Mt940All_Intersystems:
-                    case SessionTypeDTO.Camt053And054_Intersystems:
-                    case SessionTypeDTO.Camt054DebitAdvice_Intersystems:
-                    case SessionTypeDTO.EdocDelta_Intersystems:
+                    case SessionTypeDTO.InC054:
                         if (string.IsNullOrEmpty(accountNumber))
                         {
                             var responseX = await HttpGetDownloadTask(logGuid, sessionType, useDownloadParameters, downloadParameters, accountNumber, true);
@@ -384,8 +381,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             string iniDownloadallKey;
             string iniCustomer;
 
-            // Mt940All_Intersystems and EdocDelta_Intersystems reach the default case, which
-            // returns code 0 with no data, even though HttpGetDownloadTask routes them here.
             switch (sessionType)
             {
                 case SessionTypeDTO.InC053:
@@ -397,10 +392,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                 case SessionTypeDTO.InEDoc:
                     iniDownloadallKey = "GETEDOC";
                     break;
-                case SessionTypeDTO.Camt053And054_Intersystems:
-                    iniDownloadallKey = "CAMT053GET";
-                    break;
-                case SessionTypeDTO.Camt054DebitAdvice_Intersystems:
+                case SessionTypeDTO.InC054:
                     iniDownloadallKey = "CAMT054FILE";
                     break;
                 default:

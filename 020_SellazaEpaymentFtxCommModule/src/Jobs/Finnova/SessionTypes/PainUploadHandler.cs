@@ -11,7 +11,6 @@ using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Finnova;
-using Sellaza.Epayment.Ftx.CommModule.Common.EbicsGenerator;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes

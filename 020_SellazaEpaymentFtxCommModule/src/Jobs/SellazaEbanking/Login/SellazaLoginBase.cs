@@ -79,14 +79,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             switch (EbankingParams.ServerType)
             {
                 case (int)ServerType.Ebanking:
-                    logoutUrl = String.Format("https://{0}root/extras/logout/", EbankingParams.Fqdn);
+                    logoutUrl = String.Format("https://{0}root/extras/logout/", EbankingParams.Url);
                     message = "logout";
                     // requestMessage only feeds the log line. The body actually sent is message,
                     // posted to logoutUrl.
                     requestMessage = String.Format("{0}?logout", logoutUrl);
                     break;
                 case (int)ServerType.EbankingOnis:
-                    logoutUrl = String.Format("https://{0}{1}root/extras/logout", EbankingParams.Fqdn, EbankingParams.ClientPath);
+                    logoutUrl = String.Format("https://{0}{1}/root/extras/logout", EbankingParams.Fqdn, EbankingParams.ClientPath);
                     message = "output=xml";
                     requestMessage = String.Format("{0}?output=xml", logoutUrl);
                     break;

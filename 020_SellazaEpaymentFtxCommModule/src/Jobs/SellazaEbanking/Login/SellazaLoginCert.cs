@@ -6,10 +6,7 @@ using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Concurrent;
 using ZalviRia.ServiceContracts;
-using ZalviRia.ServiceContracts.IO;
-using Sellaza.Epayment.Ftx.CommModule.Common.Xsd;
 using Sellaza.Epayment.Ftx.DataContracts;
-using Sellaza.Epayment.Ftx.CommModule.Common.Exceptions;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
@@ -288,6 +285,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                 logGuid, EbankingParams.HttpProxy, EbankingParams.HttpProxyUser, EbankingParams.UserAgent ?? String.Empty, logRequestMsg);
             var xrwp = new XHttpWebRequestPar()
             {
+                Method = HttpMethod.Post,
                 Url = targetUrl,
                 ProxyUrl = EbankingParams.HttpProxy,
                 ProxyCredentials = credentials,
@@ -332,6 +330,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 
             var xrwp = new XHttpWebRequestPar()
             {
+                Method = HttpMethod.Post,
                 Url = targetUrl,
                 ProxyUrl = EbankingParams.HttpProxy,
                 ProxyCredentials = null,

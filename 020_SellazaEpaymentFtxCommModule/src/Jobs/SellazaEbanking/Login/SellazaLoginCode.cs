@@ -19,7 +19,6 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.UI;
 using ZalviRia.ServiceContracts;
 using ZalviRia.ServiceContracts.Data;
 using System.Net;
-using System.ServiceModel;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 {

@@ -5,11 +5,7 @@ using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.Helpers;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.DataContracts;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Sellaza;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.SellazaEBanking;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.BankProtocols;
 using Sellaza.Epayment.Common.DataContracts;
 
 
@@ -40,7 +36,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             const string TAG = nameof(ExecuteTask);
             var result = new ExeResult();
             Result handlerResult;
-            var commResponse = await DownloadTask(logGuid, batchLogItem.Type);
+            var commResponse = await DownloadTask(logGuid, batchLogItem.Type, false, null);
 
             // No response or no result object is treated as fatal with code 99, since nothing can
             // be saved or confirmed.

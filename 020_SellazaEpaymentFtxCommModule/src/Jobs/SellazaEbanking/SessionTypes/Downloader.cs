@@ -260,11 +260,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             string url = String.Empty;
             switch (_ebankingParams.ServerType)
             {
-                // ServerType 3 puts the query straight after the Fqdn, so Fqdn must end with the
-                // path separator. ServerType 4 inserts ClientPath and sends the category list
+                // ServerType 3 puts the query straight after the Url, which ends with the path
+                // separator. ServerType 4 inserts ClientPath and sends the category list
                 // request to /extras/. Any other ServerType leaves url empty.
                 case 3:
-                    url = String.Format(@"https://{0}root/datatransfer/{1}", _ebankingParams.Fqdn, query);
+                    url = String.Format(@"https://{0}root/datatransfer/{1}", _ebankingParams.Url, query);
                     break;
                 case 4:
                     string remoteFileFormat = (sessionType == SessionTypeDTO.InBankdocCat) ? @"https://{0}{1}/root/extras/{2}" : @"https://{0}{1}/root/datatransfer/{2}";
@@ -338,9 +338,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                 case SessionTypeDTO.InEsr: 
                     // ESR reads downloadParameters even when useDownloadParameters is false. The
                     // dates are sent only when an explicit TypeValue is given.
-                    string esrDataType = String.IsNullOrEmpty(downloadParameters.TypeValue) ? "newESR" : downloadParameters.TypeValue;
+                    string esrDataType = String.IsNullOrEmpty(downloadParameters?.TypeValue) ? "newESR" : downloadParameters.TypeValue;
                     queryString = String.Format("esrdownload?ESRAccountNumber=all&ESRDataType={0}&Download=Abholen&output=xml", esrDataType);
-                    if (!String.IsNullOrEmpty(downloadParameters.TypeValue))
+                    if (!String.IsNullOrEmpty(downloadParameters?.TypeValue))
                     {
                         if (!String.IsNullOrEmpty(downloadParameters.StartDate))
                         {
@@ -361,8 +361,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     queryString = "ipidownload?IPIAccountNumber=all&IPIDataType=newIPI&Download=Abholen&output=xml";
                     break;
 
-                case SessionTypeDTO.MT940Extention: // Partial only.
-                case SessionTypeDTO.DTA4x: // Partial only.
+                case SessionTypeDTO.InMt942Intra: // Partial only.
+                case SessionTypeDTO.InDtaPtk: // Partial only.
                 case SessionTypeDTO.InIpILsvXml: // Not running.
                     throw new Exception(String.Format("LogGuid = \"{0}\" SessionTypeDTO = \"{1}\" Message = \"Unknown Downloadtype\"", logGuid, sessionType));
 
@@ -385,7 +385,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     queryString = String.Format("mt5xxdownload?ReportType={0}&DownloadAccount=all&DataSelectionType=newMT5XX&Download=Abholen&output=xml", reportType);
                     break;
 
-                case SessionTypeDTO.InLsvXml: 
+                case SessionTypeDTO.InLsvPlusEsr: 
                     queryString = "lsvdownload?LSVAccountNumber=all&LSVDataType=newLSV&Download=Abholen&LSVFormat=6&output=xml";
                     break;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.SellazaEBanking;
-using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.DataContracts;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using System.Globalization;
 

@@ -306,13 +306,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             uploadContext.Request = httpBody;
 
             string url = string.Empty;
-            // Only server types 3 and 4 produce a URL; any other value leaves it empty. Fqdn is
-            // joined to the path with no separator, so for type 3 it must end with the slash that
-            // precedes "root". For type 4 ClientPath fills that position.
+            // Only server types 3 and 4 produce a URL; any other value leaves it empty. For type 3
+            // the Url, which ends with a slash, precedes "root"; for type 4 it is the Fqdn and
+            // ClientPath.
             switch (this._ebankingParams.ServerType)
             {
                 case 3:
-                    url = string.Format("https://{0}root/datatransfer/dta-upload", this._ebankingParams.Fqdn);
+                    url = string.Format("https://{0}root/datatransfer/dta-upload", this._ebankingParams.Url);
                     break;
                 case 4:
                     url = string.Format("https://{0}{1}/root/datatransfer/dta-upload", this._ebankingParams.Fqdn, this._ebankingParams.ClientPath);
