@@ -1,0 +1,319 @@
+// Shared base of the bank stand-ins (stubs/Banks): the banks' servers that the comm module's jobs
+// talk to can't be had here. A BankServer listens on 127.0.0.1 (a free port unless one is given) and
+// speaks TLS with a certificate made for the run (openssl: self-signed for localhost, kept as PEM and
+// PFX in its certificate folder and made again when it is near its end), so the jobs'
+// https://localhost:PORT URLs reach it once the client trusts it (`cert-sync --user bank-cert.pem`). Each
+// accepted connection goes to Serve: by default it reads HTTP/1.1 requests and answers them through
+// Handle; a bank whose protocol isn't HTTP overrides Serve. Payment files a bank is sent are kept under
+// <folder>/received/; its downloads are computed from the files it is seeded with (<folder>).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+
+namespace Banks.StandIn {
+    /// <summary>An HTTP request as a bank stand-in receives it.</summary>
+    public sealed class BankRequest {
+        public string Method;
+        /// <summary>The path with its query, as sent (for example /ofx/ofx.cgi?x=1).</summary>
+        public string Target;
+        public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public byte[] Body = new byte[0];
+
+        public string Path {
+            get { int i = Target.IndexOf('?'); return i < 0 ? Target : Target.Substring(0, i); }
+        }
+
+        public string Query {
+            get { int i = Target.IndexOf('?'); return i < 0 ? string.Empty : Target.Substring(i + 1); }
+        }
+
+        public string Header(string cName) {
+            string c;
+            return Headers.TryGetValue(cName, out c) ? c : null;
+        }
+
+        public string Text {
+            get { return Encoding.UTF8.GetString(Body); }
+        }
+    }
+
+    /// <summary>An HTTP answer of a bank stand-in.</summary>
+    public sealed class BankResponse {
+        public int Status = 200;
+        public string ContentType = "text/plain; charset=utf-8";
+        public byte[] Body = new byte[0];
+        public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
+
+        public static BankResponse Of(string cText, string cContentType = "text/plain; charset=utf-8", int nStatus = 200) {
+            return new BankResponse { Status = nStatus, ContentType = cContentType, Body = Encoding.UTF8.GetBytes(cText ?? string.Empty) };
+        }
+
+        public BankResponse With(string cName, string cValue) {
+            Headers.Add(new KeyValuePair<string, string>(cName, cValue));
+            return this;
+        }
+    }
+
+    public abstract class BankServer : IDisposable {
+        TcpListener listener;
+        Thread thread;
+        volatile bool bStopping;
+
+        /// <summary>The folder of seeded files; payment files it is sent go to its received/ folder.</summary>
+        public string Folder { get; private set; }
+
+        /// <summary>False serves plain HTTP/TCP (set before Start).</summary>
+        public bool Tls { get; set; } = true;
+
+        /// <summary>Where the certificate is kept (default: Folder; set before Start).</summary>
+        public string CertificateFolder { get; set; }
+
+        /// <summary>The certificate made for the run (set by Start when Tls).</summary>
+        public X509Certificate2 Certificate { get; private set; }
+
+        /// <summary>The certificate's PEM file, for a client that must trust it.</summary>
+        public string CertificateFile { get; private set; }
+
+        public int Port { get; private set; }
+
+        /// <summary>https://localhost:PORT (http:// without Tls).</summary>
+        public string Url {
+            get { return (Tls ? "https" : "http") + "://localhost:" + Port; }
+        }
+
+        protected BankServer(string cFolder) {
+            Folder = Path.GetFullPath(cFolder ?? Path.Combine(Path.GetTempPath(), "banks-" + Guid.NewGuid().ToString("N")));
+            Directory.CreateDirectory(Folder);
+        }
+
+        public void Start(int nPort = 0) {
+            if (Tls) {
+                MakeCertificate();
+            }
+            listener = new TcpListener(IPAddress.Loopback, nPort);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            thread = new Thread(Accept) { IsBackground = true, Name = GetType().Name };
+            thread.Start();
+        }
+
+        void MakeCertificate() {
+            string cFolder = CertificateFolder ?? Folder;
+            Directory.CreateDirectory(cFolder);
+            string cPfx = Path.Combine(cFolder, "bank-cert.pfx");
+            CertificateFile = Path.Combine(cFolder, "bank-cert.pem");
+            if (File.Exists(cPfx) && new X509Certificate2(cPfx, "bank").NotAfter > DateTime.Now.AddDays(1)) {
+                Certificate = new X509Certificate2(cPfx, "bank", X509KeyStorageFlags.Exportable);
+                return;
+            }
+            // Made in a folder of its own, then moved in place, so two servers starting at once
+            // don't read a half-written file.
+            string cWork = Path.Combine(cFolder, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(cWork);
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -addext subjectAltName=DNS:localhost,IP:127.0.0.1"
+                + " -keyout \"" + Path.Combine(cWork, "key.pem") + "\" -out \"" + Path.Combine(cWork, "cert.pem") + "\"");
+            OpenSsl("pkcs12 -export -in \"" + Path.Combine(cWork, "cert.pem") + "\" -inkey \"" + Path.Combine(cWork, "key.pem") + "\" -out \""
+                + Path.Combine(cWork, "cert.pfx") + "\" -passout pass:bank -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            File.Copy(Path.Combine(cWork, "cert.pem"), CertificateFile, true);
+            File.Copy(Path.Combine(cWork, "cert.pfx"), cPfx, true);
+            Directory.Delete(cWork, true);
+            Certificate = new X509Certificate2(cPfx, "bank", X509KeyStorageFlags.Exportable);
+        }
+
+        static void OpenSsl(string cArguments) {
+            var oStart = new ProcessStartInfo("openssl", cArguments) { UseShellExecute = false, RedirectStandardError = true };
+            using (var oProcess = Process.Start(oStart)) {
+                string cError = oProcess.StandardError.ReadToEnd();
+                oProcess.WaitForExit();
+                if (oProcess.ExitCode != 0) {
+                    throw new InvalidOperationException("openssl " + cArguments + ": " + cError);
+                }
+            }
+        }
+
+        void Accept() {
+            while (!bStopping) {
+                TcpClient oClient;
+                try {
+                    oClient = listener.AcceptTcpClient();
+                } catch (SocketException) {
+                    return;
+                } catch (ObjectDisposedException) {
+                    return;
+                }
+                new Thread(() => Connection(oClient)) { IsBackground = true }.Start();
+            }
+        }
+
+        void Connection(TcpClient oClient) {
+            using (oClient) {
+                try {
+                    Stream oStream = oClient.GetStream();
+                    if (Tls) {
+                        var oSsl = new SslStream(oStream, false);
+                        oSsl.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+                        oStream = oSsl;
+                    }
+                    using (oStream) {
+                        Serve(oStream);
+                    }
+                } catch (Exception e) {
+                    if (!bStopping) {
+                        Console.Error.WriteLine(GetType().Name + ": " + e.Message);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Serves one connection: HTTP/1.1 requests, each answered by Handle, until the client closes it.</summary>
+        protected virtual void Serve(Stream oStream) {
+            BankRequest oRequest;
+            while ((oRequest = ReadRequest(oStream)) != null) {
+                BankResponse oResponse;
+                try {
+                    oResponse = Handle(oRequest);
+                } catch (Exception e) {
+                    Console.Error.WriteLine(GetType().Name + ": " + e);
+                    oResponse = BankResponse.Of(e.Message, nStatus: 500);
+                }
+                WriteResponse(oStream, oResponse);
+                if (string.Equals(oRequest.Header("Connection"), "close", StringComparison.OrdinalIgnoreCase)) {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>Answers one HTTP request.</summary>
+        protected virtual BankResponse Handle(BankRequest oRequest) {
+            return BankResponse.Of("Not found", nStatus: 404);
+        }
+
+        static string ReadLine(Stream oStream) {
+            var oLine = new List<byte>();
+            int n;
+            while ((n = oStream.ReadByte()) >= 0) {
+                if (n == '\n') {
+                    break;
+                }
+                oLine.Add((byte)n);
+            }
+            if (n < 0 && oLine.Count == 0) {
+                return null;
+            }
+            return Encoding.ASCII.GetString(oLine.ToArray()).TrimEnd('\r');
+        }
+
+        static byte[] ReadExactly(Stream oStream, int nLength) {
+            var aBuffer = new byte[nLength];
+            int nRead = 0;
+            while (nRead < nLength) {
+                int n = oStream.Read(aBuffer, nRead, nLength - nRead);
+                if (n <= 0) {
+                    throw new EndOfStreamException();
+                }
+                nRead += n;
+            }
+            return aBuffer;
+        }
+
+        static BankRequest ReadRequest(Stream oStream) {
+            string cLine = ReadLine(oStream);
+            while (cLine == string.Empty) {
+                cLine = ReadLine(oStream);
+            }
+            if (cLine == null) {
+                return null;
+            }
+            string[] aParts = cLine.Split(' ');
+            var oRequest = new BankRequest { Method = aParts[0], Target = aParts.Length > 1 ? aParts[1] : "/" };
+            while (!string.IsNullOrEmpty(cLine = ReadLine(oStream))) {
+                int i = cLine.IndexOf(':');
+                if (i > 0) {
+                    oRequest.Headers[cLine.Substring(0, i).Trim()] = cLine.Substring(i + 1).Trim();
+                }
+            }
+            if (string.Equals(oRequest.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase)) {
+                byte[] aContinue = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                oStream.Write(aContinue, 0, aContinue.Length);
+                oStream.Flush();
+            }
+            if (string.Equals(oRequest.Header("Transfer-Encoding"), "chunked", StringComparison.OrdinalIgnoreCase)) {
+                var oBody = new MemoryStream();
+                int nChunk;
+                while ((nChunk = Convert.ToInt32(ReadLine(oStream).Split(';')[0].Trim(), 16)) > 0) {
+                    byte[] aChunk = ReadExactly(oStream, nChunk);
+                    oBody.Write(aChunk, 0, aChunk.Length);
+                    ReadLine(oStream);
+                }
+                while (!string.IsNullOrEmpty(ReadLine(oStream))) {
+                }
+                oRequest.Body = oBody.ToArray();
+            } else if (oRequest.Header("Content-Length") != null) {
+                oRequest.Body = ReadExactly(oStream, int.Parse(oRequest.Header("Content-Length")));
+            }
+            return oRequest;
+        }
+
+        static void WriteResponse(Stream oStream, BankResponse oResponse) {
+            var oHead = new StringBuilder();
+            oHead.Append("HTTP/1.1 ").Append(oResponse.Status).Append(' ').Append(Reason(oResponse.Status)).Append("\r\n");
+            oHead.Append("Content-Type: ").Append(oResponse.ContentType).Append("\r\n");
+            oHead.Append("Content-Length: ").Append(oResponse.Body.Length).Append("\r\n");
+            foreach (var oHeader in oResponse.Headers) {
+                oHead.Append(oHeader.Key).Append(": ").Append(oHeader.Value).Append("\r\n");
+            }
+            oHead.Append("\r\n");
+            byte[] aHead = Encoding.ASCII.GetBytes(oHead.ToString());
+            oStream.Write(aHead, 0, aHead.Length);
+            oStream.Write(oResponse.Body, 0, oResponse.Body.Length);
+            oStream.Flush();
+        }
+
+        static string Reason(int nStatus) {
+            switch (nStatus) {
+                case 200: return "OK";
+                case 302: return "Found";
+                case 400: return "Bad Request";
+                case 401: return "Unauthorized";
+                case 403: return "Forbidden";
+                case 404: return "Not Found";
+                default: return nStatus >= 500 ? "Internal Server Error" : "Status";
+            }
+        }
+
+        /// <summary>Keeps a file the bank was sent under received/ and returns its path.</summary>
+        public string Keep(string cName, byte[] aContent) {
+            string cFolder = Path.Combine(Folder, "received");
+            Directory.CreateDirectory(cFolder);
+            string cPath = Path.Combine(cFolder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + Path.GetFileName(cName));
+            File.WriteAllBytes(cPath, aContent);
+            return cPath;
+        }
+
+        /// <summary>The files kept so far, oldest first.</summary>
+        public string[] Received() {
+            string cFolder = Path.Combine(Folder, "received");
+            if (!Directory.Exists(cFolder)) {
+                return new string[0];
+            }
+            string[] aFiles = Directory.GetFiles(cFolder);
+            Array.Sort(aFiles, StringComparer.Ordinal);
+            return aFiles;
+        }
+
+        public void Dispose() {
+            bStopping = true;
+            if (listener != null) {
+                listener.Stop();
+            }
+        }
+    }
+}
