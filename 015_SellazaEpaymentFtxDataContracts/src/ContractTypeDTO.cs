@@ -43,6 +43,8 @@ namespace Sellaza.Epayment.Ftx.DataContracts
         [EnumMember(Value = "Right_BankOnline_2001")]
         Paynet = 18,
         [EnumMember(Value = "Avaloq")]
-        Avaloq = 19
+        Avaloq = 19,
+        [EnumMember(Value = "Mbsip")]
+        Mbsip = 20
     }
 }

@@ -43,6 +43,8 @@ namespace Sellaza.Epayment.Ftx.InternalContracts
     [XmlInclude(typeof(AlsariaContractDTO))]
     [KnownType(typeof(InterSysContractDTO))]
     [XmlInclude(typeof(InterSysContractDTO))]
+    [KnownType(typeof(MbsipContractDTO))]
+    [XmlInclude(typeof(MbsipContractDTO))]
     [KnownType(typeof(OnbaContractDTO))]
     [XmlInclude(typeof(OnbaContractDTO))]
     [KnownType(typeof(PayNetContractDTO))]

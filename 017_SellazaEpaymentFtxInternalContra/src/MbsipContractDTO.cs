@@ -19,6 +19,7 @@ namespace Sellaza.Epayment.Ftx.InternalContracts
         /// <summary>
         /// Gets or sets client User ID
         /// </summary>
+        [DataMember]
         public string UserID { get; set; }
 
         /// <summary>
@@ -51,9 +52,7 @@ namespace Sellaza.Epayment.Ftx.InternalContracts
         /// </returns>
         public override T Accept<T>(IContractVisitor<T> v)
         {
-            // A null visitor yields default(T). This type is not listed as a KnownType on
-            // ContractBaseDTO, and UserID has no DataMember, so it is not written when the record
-            // is serialized.
+            // A null visitor yields default(T).
             return v == null ? default(T) : v.HandleMbsip(this);
         }
     }

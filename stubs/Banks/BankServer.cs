@@ -5,11 +5,14 @@
 // https://localhost:PORT URLs reach it once the client trusts it (`cert-sync --user bank-cert.pem`). Each
 // accepted connection goes to Serve: by default it reads HTTP/1.1 requests and answers them through
 // Handle; a bank whose protocol isn't HTTP overrides Serve. Payment files a bank is sent are kept under
-// <folder>/received/; its downloads are computed from the files it is seeded with (<folder>).
+// <work folder>/received/; its downloads are computed from the files it is seeded with (<folder>): tables
+// of ';'-separated lines (Table) and bookings per account (Bookings, bookings/<account>.csv).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -67,8 +70,11 @@ namespace Banks.StandIn {
         Thread thread;
         volatile bool bStopping;
 
-        /// <summary>The folder of seeded files; payment files it is sent go to its received/ folder.</summary>
+        /// <summary>The folder of seeded files.</summary>
         public string Folder { get; private set; }
+
+        /// <summary>Where the received/ folder and the certificate go (default: Folder; set before Start).</summary>
+        public string WorkFolder { get; set; }
 
         /// <summary>False serves plain HTTP/TCP (set before Start).</summary>
         public bool Tls { get; set; } = true;
@@ -106,7 +112,7 @@ namespace Banks.StandIn {
         }
 
         void MakeCertificate() {
-            string cFolder = CertificateFolder ?? Folder;
+            string cFolder = CertificateFolder ?? WorkFolder ?? Folder;
             Directory.CreateDirectory(cFolder);
             string cPfx = Path.Combine(cFolder, "bank-cert.pfx");
             CertificateFile = Path.Combine(cFolder, "bank-cert.pem");
@@ -237,7 +243,9 @@ namespace Banks.StandIn {
             while (!string.IsNullOrEmpty(cLine = ReadLine(oStream))) {
                 int i = cLine.IndexOf(':');
                 if (i > 0) {
-                    oRequest.Headers[cLine.Substring(0, i).Trim()] = cLine.Substring(i + 1).Trim();
+                    string cName = cLine.Substring(0, i).Trim(), cValue = cLine.Substring(i + 1).Trim(), cOld;
+                    oRequest.Headers[cName] = oRequest.Headers.TryGetValue(cName, out cOld)
+                        ? cOld + (cName.Equals("Cookie", StringComparison.OrdinalIgnoreCase) ? "; " : ", ") + cValue : cValue;
                 }
             }
             if (string.Equals(oRequest.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase)) {
@@ -280,18 +288,20 @@ namespace Banks.StandIn {
         static string Reason(int nStatus) {
             switch (nStatus) {
                 case 200: return "OK";
+                case 202: return "Accepted";
                 case 302: return "Found";
                 case 400: return "Bad Request";
                 case 401: return "Unauthorized";
                 case 403: return "Forbidden";
                 case 404: return "Not Found";
+                case 422: return "Unprocessable Entity";
                 default: return nStatus >= 500 ? "Internal Server Error" : "Status";
             }
         }
 
         /// <summary>Keeps a file the bank was sent under received/ and returns its path.</summary>
         public string Keep(string cName, byte[] aContent) {
-            string cFolder = Path.Combine(Folder, "received");
+            string cFolder = Path.Combine(WorkFolder ?? Folder, "received");
             Directory.CreateDirectory(cFolder);
             string cPath = Path.Combine(cFolder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + Path.GetFileName(cName));
             File.WriteAllBytes(cPath, aContent);
@@ -300,13 +310,89 @@ namespace Banks.StandIn {
 
         /// <summary>The files kept so far, oldest first.</summary>
         public string[] Received() {
-            string cFolder = Path.Combine(Folder, "received");
+            string cFolder = Path.Combine(WorkFolder ?? Folder, "received");
             if (!Directory.Exists(cFolder)) {
                 return new string[0];
             }
             string[] aFiles = Directory.GetFiles(cFolder);
             Array.Sort(aFiles, StringComparer.Ordinal);
             return aFiles;
+        }
+
+        /// <summary>The ';'-separated fields of each line of a seeded table file (blank lines and
+        /// lines starting with # left out); none when the file is missing.</summary>
+        public List<string[]> Table(string cName) {
+            string cPath = Path.Combine(Folder, cName);
+            return !File.Exists(cPath) ? new List<string[]>()
+                : File.ReadAllLines(cPath).Where(c => c.Trim().Length > 0 && !c.TrimStart().StartsWith("#"))
+                      .Select(c => c.Split(';').Select(f => f.Trim()).ToArray()).ToList();
+        }
+
+        /// <summary>A booking of an account: its day, signed amount, text and reference.</summary>
+        public sealed class Booking {
+            public DateTime Date;
+            public decimal Amount;
+            public string Text;
+            public string Reference;
+        }
+
+        /// <summary>The bookings seeded for an account in bookings/&lt;account&gt;.csv, oldest first. Each
+        /// line is day;amount;text;reference, the day either yyyy-MM-dd or a number of days from today
+        /// (-3 is three days ago), the amount signed with a decimal point.</summary>
+        public List<Booking> Bookings(string cAccount) {
+            return Table(Path.Combine("bookings", cAccount + ".csv")).Select(a => new Booking {
+                Date = a[0].Length <= 5 ? DateTime.Today.AddDays(int.Parse(a[0], CultureInfo.InvariantCulture))
+                                        : DateTime.ParseExact(a[0], "yyyy-MM-dd", CultureInfo.InvariantCulture),
+                Amount = decimal.Parse(a[1], CultureInfo.InvariantCulture),
+                Text = a.Length > 2 ? a[2] : string.Empty,
+                Reference = a.Length > 3 ? a[3] : string.Empty,
+            }).OrderBy(b => b.Date).ToList();
+        }
+
+        /// <summary>The balance of an account at the end of a day: the sum of its bookings up to it.</summary>
+        public decimal Balance(string cAccount, DateTime dDay) {
+            return Bookings(cAccount).Where(b => b.Date <= dDay.Date).Sum(b => b.Amount);
+        }
+
+        /// <summary>An MT940 statement of an account's bookings from one day to another, one statement
+        /// per booking day (:20:, :25:, :28C:, :60F:, :61:/:86: per booking, :62F:); empty when the
+        /// account has no bookings in that time.</summary>
+        public string Mt940(string cAccount, string cCurrency, DateTime dFrom, DateTime dTo) {
+            var oText = new StringBuilder();
+            int nNumber = 0;
+            foreach (var oDay in Bookings(cAccount).Where(b => b.Date >= dFrom.Date && b.Date <= dTo.Date).GroupBy(b => b.Date)) {
+                decimal nBalance = Balance(cAccount, oDay.Key.AddDays(-1));
+                oText.Append(":20:STMT").Append(oDay.Key.ToString("yyyyMMdd")).Append("\r\n");
+                oText.Append(":25:").Append(cAccount).Append("\r\n");
+                oText.Append(":28C:").Append(++nNumber).Append("/1\r\n");
+                oText.Append(":60F:").Append(Mt940Amount(nBalance, oDay.Key, cCurrency)).Append("\r\n");
+                foreach (var oBooking in oDay) {
+                    oText.Append(":61:").Append(oDay.Key.ToString("yyMMdd")).Append(oDay.Key.ToString("MMdd")).Append(oBooking.Amount < 0 ? "D" : "C")
+                         .Append(Math.Abs(oBooking.Amount).ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ','))
+                         .Append("NTRF").Append(string.IsNullOrEmpty(oBooking.Reference) ? "NONREF" : oBooking.Reference).Append("\r\n");
+                    oText.Append(":86:").Append(oBooking.Text).Append("\r\n");
+                    nBalance += oBooking.Amount;
+                }
+                oText.Append(":62F:").Append(Mt940Amount(nBalance, oDay.Key, cCurrency)).Append("\r\n-\r\n");
+            }
+            return oText.ToString();
+        }
+
+        static string Mt940Amount(decimal nAmount, DateTime dDay, string cCurrency) {
+            return (nAmount < 0 ? "D" : "C") + dDay.ToString("yyMMdd") + cCurrency + Math.Abs(nAmount).ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',');
+        }
+
+        /// <summary>The payments of a DTA file: its records (a first segment of 128 characters starts
+        /// with 01) other than the total record (transaction type 890 at 49-51).</summary>
+        public static int DtaPayments(string cDta) {
+            string cSegments = cDta.Replace("\r", string.Empty).Replace("\n", string.Empty);
+            int nPayments = 0;
+            for (int i = 0; i + 51 <= cSegments.Length; i += 128) {
+                if (cSegments.Substring(i, 2) == "01" && cSegments.Substring(i + 48, 3) != "890") {
+                    nPayments++;
+                }
+            }
+            return nPayments;
         }
 
         public void Dispose() {

@@ -2,7 +2,8 @@
 //   Banks.StandIn.exe <bank> [port] [seed folder]
 // It starts the named bank on 127.0.0.1 (a free port when none is given) with the files of the seed
 // folder (default: the current folder), prints its URL and the certificate made for the run, and
-// serves until Enter. One line per bank in the table below.
+// serves until Enter. The files it is sent (received/) and its certificate go to the current folder.
+// One line per bank in the table below.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,7 @@ namespace Banks.StandIn {
                 return 2;
             }
             using (var oServer = fCreate(args.Length > 2 ? args[2] : Environment.CurrentDirectory)) {
+                oServer.WorkFolder = Environment.CurrentDirectory;
                 oServer.Start(args.Length > 1 ? int.Parse(args[1]) : 0);
                 Console.WriteLine(args[0] + " stand-in, seed folder " + oServer.Folder);
                 Console.WriteLine("Url " + oServer.Url);

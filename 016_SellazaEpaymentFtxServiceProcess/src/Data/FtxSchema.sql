@@ -158,7 +158,7 @@ INSERT OR IGNORE INTO protocol (type, name) VALUES
     (0, 'InterSystem'), (1, 'EBICS'), (3, 'UBS OFX'), (4, 'E-Finance'), (5, 'DirectNet'), (6, 'SBS 5'),
     (8, 'Sellaza E-Banking'), (9, 'Finnova'), (10, 'CyberIbis'), (11, 'Sobaco'), (12, 'EvvizaNet'),
     (13, 'DataLink'), (14, 'Onba'), (15, 'Alsaria'), (16, 'Alvier'), (17, 'YellowBill'), (18, 'PayNet'),
-    (19, 'Avaloq');
+    (19, 'Avaloq'), (20, 'MBSIP');
 
 INSERT OR IGNORE INTO authentication_method (type, name, needs_hardware_token, needs_personal_data, has_keys) VALUES
     (0, 'Soft certificate', 0, 1, 1), (1, 'mTAN', 0, 1, 0), (2, 'Matrix', 0, 1, 0),

@@ -44,6 +44,7 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
                 case ContractTypeDTO.YellowBill: part = new YellowBillContractDTO(); break;
                 case ContractTypeDTO.Paynet: part = new PayNetContractDTO(); break;
                 case ContractTypeDTO.Avaloq: part = new AvaloqContractDTO(); break;
+                case ContractTypeDTO.Mbsip: part = new MbsipContractDTO(); break;
                 default: throw new NotSupportedException(string.Format("The contract type {0} has no protocol part.", contract.Type));
             }
             part.Contract = contract;

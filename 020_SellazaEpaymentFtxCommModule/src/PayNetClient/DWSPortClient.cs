@@ -45,7 +45,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.PayNetClient
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         Task<getShipmentListResponse> DWSPort.getShipmentListAsync(getShipmentListRequest request)
         {
-            return base.Channel.getShipmentListAsync(request);
+            // Mono's WCF client returns a null Task for Task-returning operations; the synchronous one runs instead.
+            return Task.Run(() => base.Channel.getShipmentList(request));
         }
         
         public Task<getShipmentListResponse> getShipmentListAsync(ShipmentListMsg ShipmentListMsg)
@@ -71,7 +72,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.PayNetClient
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         Task DWSPort.confirmShipmentReceiptAsync(confirmShipmentReceipt request)
         {
-            return base.Channel.confirmShipmentReceiptAsync(request);
+            return Task.Run(() => base.Channel.confirmShipmentReceipt(request));
         }
         
         public Task confirmShipmentReceiptAsync(ShipmentConfirmationMsg ShipmentConfirmationMsg)
@@ -98,7 +99,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.PayNetClient
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         Task<getShipmentContentResponse> DWSPort.getShipmentContentAsync(getShipmentContentRequest request)
         {
-            return base.Channel.getShipmentContentAsync(request);
+            // Mono's WCF client returns a null Task for Task-returning operations; the synchronous one runs instead.
+            return Task.Run(() => base.Channel.getShipmentContent(request));
         }
         
         public Task<getShipmentContentResponse> getShipmentContentAsync(ShipmentContentMsg ShipmentContentMsg)
@@ -125,7 +127,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.PayNetClient
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         Task<takeShipmentResponse> DWSPort.takeShipmentAsync(takeShipmentRequest request)
         {
-            return base.Channel.takeShipmentAsync(request);
+            // Mono's WCF client returns a null Task for Task-returning operations; the synchronous one runs instead.
+            return Task.Run(() => base.Channel.takeShipment(request));
         }
         
         public Task<takeShipmentResponse> takeShipmentAsync(ShipmentDeliveryMsg ShipmentDeliveryMsg)

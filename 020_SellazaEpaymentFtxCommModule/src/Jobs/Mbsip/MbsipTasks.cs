@@ -60,12 +60,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             try
             {
                 bool bInit = await _mbsipManager.Initialize(false, true, _injectLogger);
-                string _mbsipUserId   = "<MBSIP_USER_ID>";
-                string _mbsipUserCode = "<MBSIP_USER_CODE>";
-                string _mbsipUserPass = "<MBSIP_PASSWORD>";
+                string _mbsipUserId   = _MbsipContract.UserID;
+                string _mbsipUserCode = _MbsipContract.Contract.Number;
+                string _mbsipUserPass = _MbsipContract.Password;
                 // The TCP/SSL connection must exist before the aggregate sign-in on the next step
-                // uses it.
-                bool bSsl = await _mbsipManager.ConnectTcpSsl("mbsip.example", 5048);
+                // uses it. The server is the contract's host and port, where they are set.
+                var contract = _MbsipContract.Contract;
+                bool bSsl = await _mbsipManager.ConnectTcpSsl(string.IsNullOrEmpty(contract.Host) ? "mbsip.example" : contract.Host, contract.Port == 0 ? 5048 : (int)contract.Port);
 
                 bool bAggConnect = await _mbsipManager.AggregateConnectMbsip(_mbsipUserId, _mbsipUserCode, _mbsipUserPass);
             }
