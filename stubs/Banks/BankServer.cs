@@ -43,8 +43,9 @@ namespace Banks.StandIn {
             return Headers.TryGetValue(cName, out c) ? c : null;
         }
 
+        /// <summary>The body as UTF-8 text, without a byte order mark.</summary>
         public string Text {
-            get { return Encoding.UTF8.GetString(Body); }
+            get { return Encoding.UTF8.GetString(Body).TrimStart('\uFEFF'); }
         }
     }
 

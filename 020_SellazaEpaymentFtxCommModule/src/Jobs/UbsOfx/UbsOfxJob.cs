@@ -86,8 +86,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
         {
             get
             {
-                // This job always reports Error when user interaction would be needed.
-                return ExecStateDTO.Failed;
+                // The run starts attended (the card reader's response is asked for); Failed here
+                // would end the batch after its start, as the Worker reads it as a failed login.
+                return ExecStateDTO.RunAttended;
             }
         }
 
