@@ -69,6 +69,7 @@ namespace Banks.StandIn {
     public abstract class BankServer : IDisposable {
         TcpListener listener;
         Thread thread;
+        readonly HashSet<TcpClient> oClients = new HashSet<TcpClient>();
         volatile bool bStopping;
 
         /// <summary>The folder of seeded files.</summary>
@@ -161,6 +162,9 @@ namespace Banks.StandIn {
         }
 
         void Connection(TcpClient oClient) {
+            lock (oClients) {
+                oClients.Add(oClient);
+            }
             using (oClient) {
                 try {
                     Stream oStream = oClient.GetStream();
@@ -175,6 +179,10 @@ namespace Banks.StandIn {
                 } catch (Exception e) {
                     if (!bStopping) {
                         Console.Error.WriteLine(GetType().Name + ": " + e.Message);
+                    }
+                } finally {
+                    lock (oClients) {
+                        oClients.Remove(oClient);
                     }
                 }
             }
@@ -400,6 +408,12 @@ namespace Banks.StandIn {
             bStopping = true;
             if (listener != null) {
                 listener.Stop();
+            }
+            // Connections a client keeps open end with the server.
+            lock (oClients) {
+                foreach (var oClient in oClients) {
+                    oClient.Close();
+                }
             }
         }
     }
