@@ -29,9 +29,9 @@ namespace QuaroLor
 
                 if (!File.Exists(Path))
                 {
-                    // Only a backslash counts as a folder separator. A path with no backslash, or
-                    // one only at index 0, skips folder creation.
-                    var separatorIndex = Path.LastIndexOf("\\");
+                    // A path with no folder separator, or one only at index 0, skips folder
+                    // creation.
+                    var separatorIndex = Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                     if (separatorIndex > 0)
                     {
                         var dir = Path.Substring(0, separatorIndex);

@@ -532,12 +532,12 @@ namespace QuaroLor
                 return false;
             }
 
-            // File names are joined with a backslash onto XMLWritePath, which may create the
-            // directory as a side effect.
-            _proxy.RequestFilename = $"{XMLWritePath}\\{RequestOutFileName}";
+            // File names are joined onto XMLWritePath, which may create the directory as a side
+            // effect.
+            _proxy.RequestFilename = Path.Combine(XMLWritePath, RequestOutFileName);
             try
             {
-                _proxy.ResponseFilename = $"{XMLWritePath}\\{ResponseOutFileName}";
+                _proxy.ResponseFilename = Path.Combine(XMLWritePath, ResponseOutFileName);
                 WriteLog("GetElmProxy", true, $"ResponseFilename: {_proxy.ResponseFilename}");
             }
             catch (Exception e)

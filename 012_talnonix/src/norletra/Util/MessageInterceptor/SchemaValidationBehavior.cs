@@ -10,12 +10,12 @@ namespace norletra.Util.MessageInterceptor
     /// Adds the inspector on the client and the service side. When constructed with enabled false
     /// it adds nothing.
     /// </summary>
-    internal class SchemaValidationBehavior : IEndpointBehavior
+    public class SchemaValidationBehavior : IEndpointBehavior
     {
         private readonly Boolean _enabled;
         private readonly ValidationEventHandler _handler;
 
-        internal SchemaValidationBehavior(Boolean enabled, ValidationEventHandler handler)
+        public SchemaValidationBehavior(Boolean enabled, ValidationEventHandler handler)
         {
             _enabled = enabled;
             _handler = handler;

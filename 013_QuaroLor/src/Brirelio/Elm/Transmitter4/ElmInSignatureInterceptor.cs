@@ -1,5 +1,5 @@
 using System.ServiceModel.Channels;
-using QuaroLor.Brirelio.Elm.Transmitter4.MessageInterceptor;
+using norletra.Util.MessageInterceptor;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;

@@ -1,5 +1,5 @@
 using System.ServiceModel.Channels;
-using QuaroLor.Brirelio.Elm.Transmitter4.MessageInterceptor;
+using norletra.Util.MessageInterceptor;
 using QuaroLor.Brirelio.Elm.Transmitter4.SecurityExtended;
 
 namespace QuaroLor.Brirelio.Elm.Transmitter4

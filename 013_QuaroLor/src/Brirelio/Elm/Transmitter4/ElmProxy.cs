@@ -10,7 +10,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using System.Text;
 using System.Xml.Schema;
-using QuaroLor.Brirelio.Elm.Transmitter4.MessageInterceptor;
+using norletra.Util.MessageInterceptor;
 
 namespace QuaroLor.Brirelio.Elm.Transmitter4
 {

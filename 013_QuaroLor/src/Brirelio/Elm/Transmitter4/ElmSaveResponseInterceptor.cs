@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.ServiceModel.Channels;
-using QuaroLor.Brirelio.Elm.Transmitter4.MessageInterceptor;
+using norletra.Util.MessageInterceptor;
 
 namespace QuaroLor.Brirelio.Elm.Transmitter4
 {

@@ -70,6 +70,16 @@ namespace QuaroLor.Brirelio.Elm.Transmitter4
 			}
 			store.Add(cert);
 			store.Close();
+			// Mono's store keeps only the certificate and looks for its private key in the key
+			// container named after the certificate's hash, so the key is put there as well.
+			var monoCertificate = Type.GetType("Mono.Security.X509.X509Certificate, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+			if (monoCertificate != null && cert.HasPrivateKey)
+			{
+				var hash = (byte[])monoCertificate.GetProperty("Hash").GetValue(Activator.CreateInstance(monoCertificate, cert.RawData));
+				var csp = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = BitConverter.ToString(hash).Replace("-", ""), Flags = storeLocation == StoreLocation.LocalMachine ? CspProviderFlags.UseMachineKeyStore : CspProviderFlags.NoFlags });
+				csp.ImportParameters(((RSA)cert.PrivateKey).ExportParameters(true));
+				csp.PersistKeyInCsp = true;
+			}
 			return cert;
 		}
 
