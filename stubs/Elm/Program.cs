@@ -1,0 +1,30 @@
+// Starts the ELM distributor stand-in (see SoapServer.cs) until Enter is pressed:
+//   Elm.StandIn.exe <port> <distributor certificate .pfx> [password]
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+
+namespace Elm.StandIn
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.WriteLine("usage: Elm.StandIn.exe <port> <distributor certificate .pfx> [password]");
+                return 1;
+            }
+            var certificate = new X509Certificate2(args[1], args.Length > 2 ? args[2] : "", X509KeyStorageFlags.Exportable);
+            using (var elm40 = new Elm40Distributor(certificate))
+            {
+                elm40.Start(int.Parse(args[0]));
+                Console.WriteLine("ELM 4.0 distributor: " + elm40.Url);
+                Console.WriteLine("Press Enter to stop.");
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
+            }
+            return 0;
+        }
+    }
+}
