@@ -302,9 +302,14 @@ namespace QuaroLor.Brirelio.Elm.Transmitter4
 		private static readonly XmlSchemaSet xmlSchemaSet;
 	}
 
+	// Serializable because Mono's WCF client proxy hands exceptions from the channel back to the
+	// caller in serialized form.
+	[Serializable]
 	internal class OfflineException : Exception
 	{
 		public OfflineException(String s) : base(s) { }
+
+		protected OfflineException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
 	}
 
 	public class ProtectionLevelBehaviorElement : BehaviorExtensionElement
