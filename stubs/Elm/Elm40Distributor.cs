@@ -2,7 +2,9 @@
 // QuaroLor's Transmitter (013) talks to. Ping answers in the clear with the distributor's clock
 // (ClockOffset shifts it). Every other operation must come signed and with its body encrypted for
 // the distributor's certificate; the distributor opens it, checks the signature with the client's
-// token and answers signed and encrypted for that client. DeclareSalary and SynchronizeContract
+// token and answers signed and encrypted for that client; a SOAP fault (with a
+// SalaryDeclarationFault detail when the distributor refuses the request) goes back unsigned.
+// DeclareSalary and SynchronizeContract
 // keep the job, the addressees and the declaration and answer a job key; the first status call
 // of a job finds it processing, later ones finished. Results are computed per domain from the
 // kept declaration: processing while the job runs, then the number of persons and the salary
@@ -59,9 +61,8 @@ namespace Elm.StandIn
 
         protected override string Path { get { return "elm40"; } }
 
-        protected override XmlDocument Handle(XmlDocument request, out bool fault)
+        protected override XmlDocument Handle(XmlDocument request)
         {
-            fault = true;
             X509Certificate2 client = null;
             if (WsSecurity.Decrypt(request, (RSA)certificate.PrivateKey) && (client = WsSecurity.Verify(request)) == null)
                 return Envelope(Fault("Client", "The signature of the request is not valid.", null));
@@ -69,20 +70,17 @@ namespace Elm.StandIn
             if (client == null && operation.Name != St + "Ping")
                 return Envelope(Fault("Client", operation.Name.LocalName + " must be signed and encrypted for the distributor.", null));
 
-            string answer;
             try
             {
-                answer = Answer(operation).ToString(SaveOptions.DisableFormatting);
-                fault = false;
+                var reply = Envelope(Answer(operation).ToString(SaveOptions.DisableFormatting));
+                if (client != null)
+                    WsSecurity.Seal(reply, certificate, client);
+                return reply;
             }
             catch (ElmFault e)
             {
-                answer = Fault("Client", e.Message, SalaryDeclarationFault(e.Message, operation));
+                return Envelope(Fault("Client", e.Message, SalaryDeclarationFault(e.Message, operation)));
             }
-            var reply = Envelope(answer);
-            if (client != null)
-                WsSecurity.Seal(reply, certificate, client);
-            return reply;
         }
 
         private XElement Answer(XElement operation)

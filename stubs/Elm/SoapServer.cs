@@ -1,7 +1,8 @@
 // Stand-in for the ELM salary declaration distributor: its HTTP side. Each ELM version the
 // distributor speaks is a class deriving from SoapServer (Elm40Distributor: ELM 4.0); this class
 // listens on 127.0.0.1, hands every posted SOAP 1.1 envelope to the version class and sends back
-// its answer, with HTTP status 500 for a SOAP fault.
+// its answer. A SOAP fault goes back with HTTP status 200 as well: Mono 6.8's HTTP channel turns a
+// 500 reply into an exception of its own before the client's channel interceptors can read it.
 using System;
 using System.IO;
 using System.Net;
@@ -24,8 +25,8 @@ namespace Elm.StandIn
         /// <summary>The last path segment of the endpoint URL, e.g. "elm40".</summary>
         protected abstract string Path { get; }
 
-        /// <summary>Answers one request envelope; sets fault when the answer is a SOAP fault.</summary>
-        protected abstract XmlDocument Handle(XmlDocument request, out bool fault);
+        /// <summary>Answers one request envelope.</summary>
+        protected abstract XmlDocument Handle(XmlDocument request);
 
         /// <summary>Listens on 127.0.0.1 at the port given, or at a free one for 0.</summary>
         public void Start(int port = 0)
@@ -57,20 +58,18 @@ namespace Elm.StandIn
 
         private void Answer(HttpListenerContext context)
         {
-            var fault = true;
             XmlDocument reply;
             try
             {
                 var request = new XmlDocument { PreserveWhitespace = true };
                 request.Load(context.Request.InputStream);
-                reply = Handle(request, out fault);
+                reply = Handle(request);
             }
             catch (Exception e)
             {
                 reply = Envelope(Fault("Server", e.Message, null));
             }
             var bytes = new UTF8Encoding(false).GetBytes(reply.OuterXml);
-            context.Response.StatusCode = fault ? 500 : 200;
             context.Response.ContentType = "text/xml; charset=utf-8";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
