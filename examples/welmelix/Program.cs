@@ -3,8 +3,8 @@
 // answers, sends a declaration online and checks its status, prepares it offline, and prints what
 // each call returns.
 //   welmelix.Example.exe <distributor URL> <certificate folder> [declaration.xml] [output folder]
-// The certificate folder holds ca.cer, client.pfx and server.cer (password "secret"), as
-// make-certificates.sh makes them.
+// The certificate folder holds ca.cer, client.pfx and distributor.cer (password "secret"), as
+// stubs/Elm/make-certs.sh makes them.
 using System;
 using System.IO;
 using Ch.Brirelio.Transmitter;
@@ -22,7 +22,7 @@ namespace WelmelixExample
             }
             string url = args[0];
             string client = Path.GetFullPath(Path.Combine(args[1], "client.pfx"));
-            string server = Path.GetFullPath(Path.Combine(args[1], "server.cer"));
+            string server = Path.GetFullPath(Path.Combine(args[1], "distributor.cer"));
             string ca = Path.GetFullPath(Path.Combine(args[1], "ca.cer"));
             string declaration = Path.GetFullPath(args.Length > 2 ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "declaration.xml"));
             string output = Path.GetFullPath(args.Length > 3 ? args[3] : "welmelix-output");

@@ -4,14 +4,16 @@
 # ca.cer: the authority; client.pfx: the client's certificate with its key; distributor.pfx and
 # distributor.cer: the stand-in's. Random serials small enough for the clients, which read them as a
 # hex Int64 (Mono's store takes a certificate with a known issuer and serial for one it already
-# holds, so each run gets new ones), and a PFX format Mono 6.8 imports.
+# holds, so each run gets new ones, as it gets new subject names, so that certificates of earlier runs
+# still in the stores are not found instead), and a PFX format Mono 6.8 imports.
 set -euo pipefail
 dir=$1; pass=${2:-secret}
 mkdir -p "$dir"; cd "$dir"
-openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=ELM Test Authority" -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) 2>/dev/null
+run=$(openssl rand -hex 4)
+openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=ELM Test Authority $run" -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) 2>/dev/null
 printf "subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\n" > ext.cnf
 for name in client distributor; do
-  openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name" 2>/dev/null
+  openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name $run" 2>/dev/null
   openssl x509 -req -in $name.csr -CA ca.crt -CAkey ca.key -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) -days 3650 -extfile ext.cnf -out $name.crt 2>/dev/null
   openssl pkcs12 -export -in $name.crt -inkey $name.key -out $name.pfx -passout "pass:$pass" -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
 done

@@ -10,7 +10,7 @@ using Xunit;
 namespace welmelix.Tests
 {
     /// <summary>
-    /// Certificates made with openssl (make-certificates.sh of the example) in a new folder.
+    /// Certificates made with openssl (make-certs.sh of the ELM stand-in) in a new folder.
     /// </summary>
     public class Certificates
     {
@@ -18,7 +18,7 @@ namespace welmelix.Tests
 
         public Certificates()
         {
-            Process openssl = Process.Start(new ProcessStartInfo("bash", "make-certificates.sh \"" + Folder + "\" secret")
+            Process openssl = Process.Start(new ProcessStartInfo("bash", "make-certs.sh \"" + Folder + "\" secret")
             {
                 UseShellExecute = false,
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
@@ -28,7 +28,7 @@ namespace welmelix.Tests
         }
 
         public string Client { get { return Path.Combine(Folder, "client.pfx"); } }
-        public string Server { get { return Path.Combine(Folder, "server.cer"); } }
+        public string Server { get { return Path.Combine(Folder, "distributor.cer"); } }
         public string Ca { get { return Path.Combine(Folder, "ca.cer"); } }
     }
 
@@ -48,7 +48,7 @@ namespace welmelix.Tests
         public TransmitterTests(Certificates certificates)
         {
             this.certificates = certificates;
-            distributor = new Elm20Distributor(new X509Certificate2(Path.Combine(certificates.Folder, "server.pfx"), "secret", X509KeyStorageFlags.Exportable));
+            distributor = new Elm20Distributor(new X509Certificate2(Path.Combine(certificates.Folder, "distributor.pfx"), "secret", X509KeyStorageFlags.Exportable));
             distributor.Start();
             Directory.CreateDirectory(output);
             transmitter.SdcLogParamDefine(2, Path.Combine(output, "welmelix.csv"));
