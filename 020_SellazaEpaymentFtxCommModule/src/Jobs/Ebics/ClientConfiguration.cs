@@ -6,7 +6,6 @@ using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
-using Sellaza.Epayment.Ftx.CommModule.Common.Crypto;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto;
@@ -141,7 +140,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			}
 
 			// Runs on both paths, with the keys either loaded or freshly created.
-			await ebicsJob.CheckKeyLetter(this);
+			await ebicsJob.SaveInitLetterIfMissing(this);
 		}
 
 		/// <summary>
@@ -288,7 +287,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 		{
 			string xml = string.Empty;
 			xml = await Serialize(_dataSetClientConfig);
-			await ebicsJob.SavePrivateKeys(xml);
+			await ebicsJob.OnErrorWhileSendingEbicsPhase(xml);
 		}
 		#endregion
 

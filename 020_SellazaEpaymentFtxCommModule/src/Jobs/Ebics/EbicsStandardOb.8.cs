@@ -134,7 +134,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 // The bank keys count as accepted only when the contract's init state is exactly
                 // BankKeysAccepted.
                 this._bankKeysAccepted = (this._contract.InitState ==
-                    EbicsBaseContractDTO.EbicsInitState.BankKeysAccepted);
+                    EbicsBaseContractDTO.EbicsInitState.Ready);
                 await getIniMethodConfiguration.LoadConfigData(
                     this._bic,
                     this._name,
@@ -231,7 +231,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 // first response is no longer available after that.
                 this._specificPlatform.HttpWebRequest.Post(
                     this._protocol, this._dns, this._port, this._path,
-                    requestMessage, ref responseMessage);
+                    requestMessage, out responseMessage);
                 this.AddFile2BatchLogItem(responseMessage, string.Format("Res{0}.xml", fileCount.ToString("00000")), "Ebi.002");
 
                 // ... and get an answer and check this answer. In case of any error,
@@ -319,7 +319,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 this.AddFile2BatchLogItem(requestMessage.Replace(xmlVersion, xmlVersionComment), string.Format("Req{0}.xml", (++fileCount).ToString("00000")), "Ebi.001");
                 this._specificPlatform.HttpWebRequest.Post(
                     this._protocol, this._dns, this._port, this._path,
-                    requestMessage, ref responseMessage);
+                    requestMessage, out responseMessage);
                 this.AddFile2BatchLogItem(responseMessage, string.Format("Res{0}.xml", fileCount.ToString("00000")), "Ebi.002");
 
                 // ... and get an answer and check this answer. In case of any error,

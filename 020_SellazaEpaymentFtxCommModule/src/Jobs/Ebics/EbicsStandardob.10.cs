@@ -5,11 +5,9 @@ using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.ServiceContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
-using Sellaza.Epayment.Ftx.CommModule.Interfaces.Ops;
 using Sellaza.Epayment.Ftx.CommModule.Contracts;
 using ZalviRia.ServiceContracts;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Response;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Request;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
 
@@ -113,7 +111,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			}
 			// Reached when no mismatch was reported, including when no session matches the type.
 			// Sessions changed in the loop are not saved on this path.
-			await this.UpdateUbsSeqStatisticUnExpected(receivedSeqNumber);
+			await this.ResetSession(receivedSeqNumber);
 			return str;
 		}
 	}

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Xml;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 
@@ -43,7 +42,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         break;
                     case SessionTypeDTO.XInitDnld:
                         await FtxLogger.InfoTask(LogType, "Start download HPB.");
-                        BatchLogItemDto.State = batchlogitemdtostate = await SendHpbReq();
+                        BatchLogItemDto.State = batchlogitemdtostate = await BankHpbMeldung();
                         break;
                     case SessionTypeDTO.OutDta:
                         // The check is needed because LSV+ jumps here via goto; only a real DTA
@@ -55,20 +54,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                             srcfilename = sfresult.FileName;
                             await FtxLogger.InfoTask(LogType, "Start upload DTA. ({0})", srcfilename);
                         }
-                        UbsAck ubsack = null; // needed for 230
+                        UbsAckState ubsack = null; // needed for 230
                         // check for unexpected state and reset, when state is unexpected
                         // needed for 230, because of only one order per day
                         if (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId == "230")
                         {
                             string tmpackseqnr; 
-                            tmpackseqnr = await SearchUnecpectedAck(ebicsdatatype);
+                            tmpackseqnr = await GetUbsReporting(ebicsdatatype);
                             if (!String.IsNullOrWhiteSpace(tmpackseqnr)) // unexpected state found -> reset
                             {
-                                await UpdateUbsSeqStatisticUnExpected(Convert.ToInt32(tmpackseqnr));
+                                await ResetSession(Convert.ToInt32(tmpackseqnr));
                             }
                             ubsack = GetNewUbsAckState();
                         }
-                        var rctup = await GenericUpload(ebicsdatatype, srcfilename);
+                        var rctup = await UploadExecute(srcfilename, ebicsdatatype);
                         await FtxLogger.InfoTask(LogType, "End of upld. (success: {0}; errmsg: {1}", rctup.Success?"true":"false", string.IsNullOrWhiteSpace(rctup.ErrMsg) ? "empty" : rctup.ErrMsg);
                         if ((rctup.Success) && (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId == "230"))
                         {
@@ -96,7 +95,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                                 await FtxIntraService.SaveBatchLogItem(BatchLogItemDto);
                                 // The last argument is true only on the final attempt (attempt 15
                                 // of 15); a true result stops polling early.
-                                if (await GetUbsAck(rctup, ebicsdatatype, numberofattempts + 1 == maxgetackretry))
+                                if (await DownloadAndAcceptNotReceiptedStatesAndReports(ebicsdatatype, rctup, numberofattempts + 1 == maxgetackretry))
                                     break;
                             }
                             // The acknowledgement state is stored and attached to the item as
@@ -133,7 +132,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                             ebicsdatatype = DataType.MT940;
                             await FtxLogger.InfoTask(LogType, "Start download MT940.");
                         }
-                        var rcdown = await GenericDownload(ebicsdatatype, true, true, true);
+                        var rcdown = await DownladStandardOrderAsync(true, true, ebicsdatatype, true);
                         await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}; datalen: {2}; message: {3}", rcdown.Success?"true":"false", rcdown.Nodata?"true":"false", rcdown.DataLen, rcdown.ErrMsg.Length == 0 ? "empty" : rcdown.ErrMsg);
 
                         // Nodata is checked before Success, so an empty download is recorded as
@@ -155,7 +154,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         ebicsdatatype = DataType.Devisen;
                         await FtxLogger.InfoTask(LogType, "Start download Exchange rates.");
                         goto case SessionTypeDTO.InMt940;
-                    case SessionTypeDTO.InternalJobFipsPlus:
+                    case SessionTypeDTO.InDtaPtk:
                         // FT63 downloads are allowed only for bank 230; any other bank ends as an
                         // error through the catch block.
                         if (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId != "230") throw new Exception("DTA Protokoll??");

@@ -31,7 +31,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			    usedDataType == DataType.LsvPlus) {
 				await FtxLogger.InfoTask(LogType, "Start download ACK file.");
 
-				GenericDownloadRc result = await GenericDownload(usedDataType, true, true, force);
+				GenericDownloadRc result = await DownladStandardOrderAsync(true, true, usedDataType, force);
 					
 				await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}; datalen: {2}; message: {3}", result.Success ? "true" : "false", result.Nodata ? "true" : "false", result.DataLen, result.ErrMsg.Length == 0 ? "empty" : rc.ErrMsg);
 				// The message starts from the upload's error text, not the download's, so an empty
@@ -53,7 +53,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 						ret = true;
 						// Convert.ToInt32 throws on a sequence number that is not numeric or
 						// exceeds the Int32 range.
-						string errorMessage = await CheckSeqNumber(
+						string errorMessage = await CheckSequenceNumber(
 							System.Convert.ToInt32(result.Ack.SeqNumber),
 							GetAcceptSeq(false));
 						
@@ -78,7 +78,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				}
 				
 				if (useErrMsg) {
-					BatchLogItemDto.DetailInfo = GetDetailInfo(0, errMsg, useLogType : LogType);
+					BatchLogItemDto.DetailInfo = GetDetailInfo(0, errMsg, null, LogType);
 					await SaveJobResult(1, "000000 (EBICS_OK)", result.Nodata, LogType);
 				}
 			}
@@ -102,7 +102,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				// The result is reset to a "no data" state on every pass, so a data type outside
 				// the listed ones ends the loop at once instead of reusing the previous
 				// acknowledgement.
-				GenericDownloadRc rc = default(GenericDownloadRc);
+				GenericDownloadRc rc = new GenericDownloadRc();
 				rc.Ack = null;
 				rc.Nodata = true;
 				rc.DataLen = 0;
@@ -116,7 +116,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				    usedDataType == DataType.LsvPlus ||
 				    usedDataType == DataType.MT101) {
 					await FtxLogger.InfoTask(LogType, "Start download unexpected ACK file.");
-					rc = await GenericDownload(usedDataType, true, true, false);
+					rc = await DownladStandardOrderAsync(true, true, usedDataType, false);
 					await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}", (rc.Success ? "true" : "false"), (rc.Nodata ? "true" : "false"));
 				}
 
@@ -158,7 +158,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				bool useCertsAsKeys = false;
 				
 				
-				bool bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.Keys_Accepted;
+				bool bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.Ready;
 				
 				ClientConfiguration config = new ClientConfiguration(this);
 				await config.LoadConfigData(bic, name, ort, protocol, port, dns, path, hostId, partnerId, userId, initState, ebicsVersion, useCertsAsKeys, bankKeysAccepted);
@@ -186,7 +186,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				string respString = default(string);
 				
 				// versenden
-				this._specificPlatform.HttpWebRequest.Post(protocol, dns, port, path, reqString, ref respString);
+				this._specificPlatform.HttpWebRequest.Post(protocol, dns, port, path, reqString, out respString);
 
 				AddFile2BatchLogItem(respString, "RespHpb.xml", "Ebi.002");
 
@@ -213,10 +213,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 					if (success) {
 						// The key hash is stored only after the response has been parsed without
 						// an exception, since ParseResponse throwing jumps to the catch block.
-						await SaveBanksPublicKeyHash(config);
+						await SaveBankKeyHashes(config);
 					}
 				
-					await ErfolgHpbMeldungSpeichern(success);
+					await CheckBankStateWithHpb(success);
 				}
 					
 				// Placeholder {0} is never filled: the format starts at {1}, so the six arguments
@@ -234,18 +234,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
 				await FtxLogger.InfoTask(LogType, technicalReport);
 				BatchLogItemDto.DetailInfo = GetDetailInfo(
-					messageType: success ? (int)DatResult.SUCCESS : (int)DatResult.ERROR_BANK_RESP,
-					logMessage: technicalReport,
-					useLogType: LogType);
+					rc: success ? (int)DatResult.SUCCESS : (int)DatResult.ERROR_BANK_RESP,
+					errorText: technicalReport,
+					zkbAuftragId: null,
+					logType: LogType);
 				return success ? ItemExecStateDTO.Done : ItemExecStateDTO.Failed;
 			}
 			catch (Exception ex)
 			{
 
 				errMsg = GetDetailInfo(
-					messageType: (int)DatResult.ERROR_OTHER,
-					logMessage: string.Format(StringResource.JobKonntenNichtAusgefuehrtWerden, ex.ToString()),
-					useLogType: Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO.LogType.LogByBatchLogId
+					rc: (int)DatResult.ERROR_OTHER,
+					errorText: string.Format(StringResource.JobKonntenNichtAusgefuehrtWerden, ex.ToString()),
+					zkbAuftragId: null,
+					logType: Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO.LogType.LogByBatchLogId
 					
 				);
 			}

@@ -92,7 +92,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
                 // The bank keys count as accepted only if the stored contract state is
                 // EbicsKeyLetterSent. In every other state this is false.
-                _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.EbicsKeyLetterSent;
+                _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.KeyLetterSent;
 
                 await config.LoadConfigData(_bic, _name, _ort, _protocol, _port, _dns, _path, _hostId, _partnerId, _userId, _initState, _ebicsVersion, _useCertsAsKeys, _bankKeysAccepted);
 
@@ -121,7 +121,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 AddFile2BatchLogItem(postData.Replace(xmlFragment, fileName), "ReqIni.xml", "Ebi.001");
                 // resultFromBank is filled through the ref argument. The same variable is reused
                 // for the HIA response, so the INI response is overwritten there.
-                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, ref resultFromBank);
+                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, out resultFromBank);
                 AddFile2BatchLogItem(resultFromBank, "RespIni.xml", "Ebi.002");
 
                 var ecbicsTestManager2 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
@@ -136,7 +136,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
                 // The INI outcome is recorded before the details are formatted, for failures as
                 // well as successes.
-                await ErfolgIniMeldungSpeichern(success);
+                await CheckBankStateWithIni(success);
 
                 // Placeholder {0} is never used. The arguments start at {1}, so {1} is the outcome
                 // word, {2} the technical code, {3}/{4} the report text and details, and {5} the
@@ -166,7 +166,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 ecbicsTestManager3.DisplayDebugResult("Validation Result: HIA Message to send.");
 
                 AddFile2BatchLogItem(postData.Replace(xmlFragment, fileName), "ReqHia.xml", "Ebi.001");
-                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, ref resultFromBank);
+                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, out resultFromBank);
                 AddFile2BatchLogItem(resultFromBank, "RespHia.xml", "Ebi.002");
 
                 var ecbicsTestManager4 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
@@ -175,7 +175,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
                 InterpreteEbicsResponse(resultFromBank, out technicalReturnCode, out technicalReportText, out technicalReportDetails, out businessReturnCode);
                 success = technicalReturnCode == "000000" && technicalReportText == "[EBICS_OK]" && businessReturnCode == "000000";
-                await ErfolgHiaMeldungSpeichern(success);
+                await CheckBankStateWithHia(success);
 
                 details3 = string.Format(detailsFormat, success ? StringResource.erfolgreich : StringResource.fehlerhaft, "HIA",
                     technicalReturnCode, technicalReportText, technicalReportDetails, businessReturnCode);

@@ -14,7 +14,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
     /// <summary>
     /// bank download order(s) -> download file(s) 
     /// </summary>
-    public partial class EbicsStandardob : Ebics.JobBase
+    public partial class EbicsStandardob : JobBase
     {
         /// <summary>
         /// Request a download of specific contract data. Should a 'segmented download' be advertised in 
@@ -142,7 +142,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 _useCertsAsKeys = false;
                 // Bank keys count as accepted only when the contract reached the
                 // ClientIniLetterAccepted state; any other state passes false.
-                _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.ClientIniLetterAccepted;
+                _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.Ready;
 
                 await clientCfg.LoadConfigData(_bic, _name, _ort, _protocol, _port, _dns, _path, _hostId, _partnerId, _userId, _initState, _ebicsVersion, _useCertsAsKeys, _bankKeysAccepted);
 
@@ -202,7 +202,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     string xmlDecl2 = xmlDecl + string.Format("<!--{0}-->\r\n<!--{1}-->\r\n", url.AbsoluteUri, DateTime.Now);
                     AddFile2BatchLogItem(strOutRequest.Replace(xmlDecl, xmlDecl2), string.Format("Req{0}.xml", (requestNumber).ToString("00000")), "Ebi.001");
 
-                    this._specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, strOutRequest, ref httpResp);
+                    this._specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, strOutRequest, out httpResp);
                     AddFile2BatchLogItem(httpResp, string.Format("Res{0}.xml", (requestNumber).ToString("00000")), "Ebi.002");
 
                     parser = _specificPlatform.GetXEbicsTestManager(httpResp);
@@ -239,7 +239,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         await this.FtxLogger.InfoTask(this.LogType, "Signed Fragment: '{0}'", resp.SignProofString);
                     }
 
-                    var rc = await DisplayResponseDetail(parameter, resp);
+                    var rc = await DisplayResponseDetRc(resp, parameter);
 
                     returnString = rc.ReturnString;
                     transactionId = rc.TransactionId;
@@ -306,7 +306,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 string xmlDecl2c = xmlDecl2b + string.Format("<!--{0}-->\r\n<!--{1}-->\r\n", url.AbsoluteUri, DateTime.Now);
                 AddFile2BatchLogItem(strOutRequest.Replace(xmlDecl2b, xmlDecl2c), string.Format("Req{0}.xml", (++requestNumber).ToString("00000")), "Ebi.001");
 
-                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, strOutRequest, ref httpResp);
+                _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, strOutRequest, out httpResp);
                 AddFile2BatchLogItem(httpResp, string.Format("Res{0}.xml", (requestNumber).ToString("00000")), "Ebi.002");
                 xmlParser = _specificPlatform.GetXEbicsTestManager(httpResp);
                 xmlParser.AnalyseMessage(xmlns);

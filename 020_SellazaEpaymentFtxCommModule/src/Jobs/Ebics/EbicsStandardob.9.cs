@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using Sellaza.Epayment.Common.DataContracts.Logging;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.SingleTypeJobs;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Response;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
@@ -172,7 +170,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                             string originalFileName = string.Empty;
                             string unzippedFileName = string.Empty;
 
-                            if (BatchLogItemDto.Type == SessionTypeDTO.Download)
+                            if (BatchLogItemDto.Type == SessionTypeDTO.InAck)
                             {
                                 ret.Ack = new UbsAck(dataEncrypted);
                                 // The stored file gets a new original name built from the
@@ -252,11 +250,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
             if (isOk)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.IniDone;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.InitSent;
             }
-            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.None)
+            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.Start)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.IniFailed;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.InitSendFailed;
             }
             else
             {
@@ -274,11 +272,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         {
             if (isOk)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.HiaDone;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.ClientKeysSent;
             }
-            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.IniDone)
+            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.InitSent)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.HiaFailed;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.ClientKeysSendFailed;
             }
             else
             {
@@ -296,11 +294,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         {
             if (isOk)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.HpbDone;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.BankKeysReceived;
             }
-            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.BankActivated)
+            else if (_contract.InitState == EbicsBaseContractDTO.EbicsInitState.KeyLetterSent)
             {
-                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.HpbFailed;
+                _contract.InitState = EbicsBaseContractDTO.EbicsInitState.BankKeysReceiveFailed;
             }
             else
             {

@@ -9,24 +9,20 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Sellaza.Epayment.Ftx.CommModule.Common.ComBase;
-using Sellaza.Epayment.Ftx.CommModule.Common.Constants;
+using Sellaza.Epayment.Ftx.CommModule.Common;
 using Sellaza.Epayment.Ftx.CommModule.Common.IO;
-using Sellaza.Epayment.Ftx.CommModule.Common.Jobs;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
-using Sellaza.Epayment.Ftx.CommModule.Common.Util.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
-using Sellaza.Epayment.Ftx.CommModule.XSDResources;
 using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using ZalviRia.ServiceContracts;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 {
-    public class EbicsStandardob : JobBase
+    public partial class EbicsStandardob : JobBase
     {
         private readonly IHelperManager _specificPlatform;
         private FileManager _fileManager;
@@ -67,25 +63,34 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             BatchLogDTO batchLog, BatchLogItemDTO batchLogItem, ContractDetailDTO contractDetailDto,
             string languageCode, LogType logType)
         {
-            await base.SetData(ftxIntraService, ftxLogger, batchLog, batchLogItem, contractDetailDto,
+            await InitAsync(ftxIntraService, ftxLogger, batchLog, batchLogItem, contractDetailDto,
                 languageCode, logType);
 
-            // A true result from the licence check stops setup: the error goes to the platform
-            // log, the text file and the intranet history, the state is set to Cancel, and an
-            // exception is thrown.
+            // A true result from the licence check stops setup: the error goes to the application
+            // log, the batch log's file and the item's detail info at the intra service, the batch
+            // log is set to Failed, and an exception is thrown.
             if (Check4Lic())
             {
                 // "(FS003)" is appended after the localized text so this cause can be identified
                 // in every log target.
                 var message = StringResource.ResourceManager.GetString("DasRechtEingeschraenktZuerstHauptmodulInstalliertInVersion",
-                    new CultureInfo(HelperStatic.Instance.LanguageCode)) + " (FS003)";
-                _specificPlatform.Logger.WriteLineError(message, Assembly.GetExecutingAssembly().GetName().Name);
-                await _fileManager.AppendLineTextFile(message);
-                await _ftxIntraService.AddLogHistory(Common.Constants.Constants.CLogLevelError, MethodBase.GetCurrentMethod().Name, message,
-                    Assembly.GetExecutingAssembly().GetName().Name.ToUpper());
-                await SetExecState(ExecStateDTO.Failed);
+                    new CultureInfo(LanguageCode)) + " (FS003)";
+                await FtxLogger.ErrorTask(LogType.Application, message);
+                await FtxLogger.ErrorTask(LogType, message);
+                BatchLogItemDto.DetailInfo = GetDetailInfo(1, message, null, LogType);
+                await SaveTask(BatchLogItemDto, LogType);
+                await BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Failed, BatchLogDto, FtxIntraService, FtxLogger);
                 throw new Exception(message);
             }
+        }
+
+        /// <summary>
+        /// The licence check of this job: true means the right is restricted until the main module
+        /// is installed in this version. No key, setting or date lifts it: it always refuses.
+        /// </summary>
+        private bool Check4Lic()
+        {
+            return true;
         }
 
         public override async Task ExecLogout()
@@ -104,11 +109,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             get { return ExecStateDTO.RunAttended; }
         }
 
-        public override async Task<ExeResult> ExecLogin(BatchLogItemDTO item)
-        {
-            return ExeResult.Ok;
-        }
-
         internal override string GetSwCode()
         {
             // The software code comes from the item's "ebicsswcode" parameter attribute. It falls
@@ -120,207 +120,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         {
             // Same rule as the code: "ebicsswversion" with a fixed fallback version string.
             return XmlUtil.GetAttributeValue(BatchLogItemDto.Parameter, "ebicsswversion", "value", "2, 0, 0, 0");
-        }
-
-        public override async Task ExecuteBatchLogItem(BatchLogItemDTO item)
-        {
-        }
-
-        private async Task<bool> GetUbsAck(GenericUploadRc rc, DataType usedDataType, bool lastAttempt)
-        {
-            string xpath = "//*[local-name()='UploadTransResponse']/*[local-name()='ReturnCode']";
-            XElement[] retCodes =
-                string.IsNullOrEmpty(rc.XmlString) ? null : XDocument.Parse(rc.XmlString).XPathSelectElements(xpath).ToArray();
-            // Only "000000" as the first UploadTransResponse/ReturnCode counts as a valid bank
-            // acknowledgement. A missing, empty or unparsable response takes the else branch.
-            if (retCodes != null && retCodes.Count() > 0 && "000000".Like(retCodes.FirstOrDefault("value")))
-            {
-                #region Process UBS valid return code
-                await _specificPlatform.Logger.WriteInfoLogAsync("(" + BatchLogItemDto.BatchLogItemGuid + ") BK_RCODE:000000",
-                    GetLogFilePath);
-                // For CAMT data with technical and business codes both OK, the skipped-files
-                // section of the text file is closed. The tag text is a fixed marker and must stay
-                // unchanged.
-                if (rc.TechnicalRc == EbicsConstants.CBpdReturnCodeOk &&
-                    rc.BusinessRc == EbicsConstants.CBpdReturnCodeOk &&
-                    usedDataType.Descriptor == EbicsConstants.CEbicsDataTypeDescriptorCamt)
-                {
-                    // "FTXNGI.DK" not to be translated!!!
-                    await _fileManager.AppendTextFile(Environment.NewLine + "    </SkippedFiles-FTXNGI.DK>" + Environment.NewLine);
-                }
-                DateTime bankDate;
-                string returnDate;
-                // Any download status other than "000000" ends the acknowledgement with false,
-                // even though the bank return code was valid.
-                if (!"000000".Like(rc.DownloadStatus))
-                {
-                    bankDate = ConvertToDateTime(rc.BankDate, DateTime.Now, true);
-                    returnDate = bankDate == DateTime.MaxValue ? string.Empty : XmlConvert.ToString(bankDate, DateTimeFormat);
-                    await _specificPlatform.Logger.WriteInfoLogAsync("(" + BatchLogItemDto.BatchLogItemGuid + ") " + "Datumswert:"
-                        + rc.BankDate + " R:" + returnDate, GetLogFilePath);
-                    // ConvertToDateTime is treated as failing when it yields DateTime.MaxValue.
-                    // Only outside the remote manager does today's date replace it. On the remote
-                    // manager the return date stays empty.
-                    if (string.IsNullOrWhiteSpace(returnDate))
-                    {
-                        if (!HelperStatic.Instance.IsRunningOnRemoteManager)
-                        {
-                            await _specificPlatform.Logger.WriteInfoLogAsync("(" + BatchLogItemDto.BatchLogItemGuid +
-                                ") " + StringResource.ResourceManager.GetString
-                                (
-                                "ProcessReturnDateDateExceptionNotSet",
-                                new CultureInfo(HelperStatic.Instance.LanguageCode)
-                                )
-                                +
-                                "BankDate could not be parsed!",
-                                    GetLogFilePath);
-
-                            bankDate = DateTime.Now.Date;
-                            returnDate = XmlConvert.ToString(bankDate, DateTimeFormat);
-                        }
-                    }
-                    if (!HelperStatic.Instance.IsRunningOnRemoteManager)
-                    {
-                        await _ftxIntraService.SaveBatchLogItemTransfer(BatchLogItemDto, ExecStateDTO.Done,
-                            rc.OrderId, 1, 1);
-                    }
-                    await _fileManager.UpdateInfosInTextFile(
-                        returnDate, BatchLogItemDto.BatchLogItemGuid.ToString(), EbicsConstants.CReplacemantDownQualifier, _fileManager.TooManyFilesResolver.FileName,
-                        EbicsConstants.CBpdUbsReturnCodeOk, GetDownQualifier(rc.OrderId, usedDataType.DownloadQualifier));
-                    await _specificPlatform.Logger.WriteInfoLogAsync(
-                        "(" + BatchLogItemDto.BatchLogItemGuid +
-                        ") YES-UBS internal download error", GetLogFilePath);
-                    ((System.Threading.ManualResetEvent)_executionAllowed).Reset();
-                    // A false result here does not set the exec state to Cancel, unlike the
-                    // invalid-code branch below.
-                    return false;
-                }
-                // PTK downloads are not marked Done here and their text file stays open. The
-                // remote manager never saves the transfer from this point.
-                if (usedDataType.Descriptor != EbicsConstants.CEbicsDataTypeDescriptorPtk &&
-                    !HelperStatic.Instance.IsRunningOnRemoteManager)
-                {
-                    await _ftxIntraService.SaveBatchLogItemTransfer(BatchLogItemDto, ExecStateDTO.Done, rc.OrderId, 1, 1);
-                    await _fileManager.CloseTextFile(LogType);
-                }
-                #endregion Process UBS valid return code
-            }
-            else
-            {
-                #region Process UBS invalid or no return code at all
-                // A missing or bad code is only final on the remote manager, when the last attempt
-                // is reached, or when an open log stream already holds entries. Otherwise the
-                // method returns true and the caller may retry.
-                if (HelperStatic.Instance.IsRunningOnRemoteManager || (_fileManager.FileWriteStream != null
-                    && _fileManager.EntriesRecords > 0 || lastAttempt))
-                {
-                    string message = null;
-                    if (retCodes == null || retCodes.Count() == 0)
-                    {
-                        message =
-                            "(" + BatchLogItemDto.BatchLogItemGuid + ") Kein UploadTransResponse/ReturnCode bekommen!";
-                    }
-                    else
-                    {
-                        message =
-                            "(" + BatchLogItemDto.BatchLogItemGuid + ") " +
-                            ".... No UploadTransResponse/ReturnCode == '000000' but '" +
-                            retCodes.FirstOrDefault("value") + "'" + Environment.NewLine;
-                    }
-                    await _fileManager.UpdateInfosInTextFile(
-                        message.ShortenAdv(MessageTextLength), null, null, BatchLogItemDto.BatchLogItemGuid + Constants.CTextFileExtention,
-                        retCodes != null && retCodes.Count() > 0 ? retCodes.FirstOrDefault("value") : "NCODE", BatchLogItemDto.BatchLogItemGuid.ToString());
-
-                    await _specificPlatform.Logger.WriteInfoLogAsync(message, GetLogFilePath);
-                    await SetExecState(ExecStateDTO.Failed);
-                    ((System.Threading.ManualResetEvent)_executionAllowed).Reset();
-                    return false;
-                }
-                #endregion
-            }
-            return true;
-        }
-
-        private async Task<string> SearchUnecpectedAck(DataType usedDataType)
-        {
-            string xpath = @"//*[local-name()='DataTransferGroup']/*[local-name()='DataTransferDetails']";
-            XElement element = (await _ftxIntraService.CreateDownloadFileList(BatchLogItemDto.BatchLogItemGuid.ToString()) as DownloadFileListESDTO).Element;
-            IEnumerable<XElement> xelements = element.XPathSelectElements(xpath);
-            // Keeps only transfer details with exactly one UbsCamtProcessingMode whose value is
-            // the skipped-acknowledgement mode.
-            xelements = xelements.Where(e => e
-                .XPathSelectElements(@"*[local-name()='EbicsDataTypeCustomization']/*[local-name()='UbsCamtProcessingMode']").Count() == 1 &&
-                e.XPathSelectElements(@"*[local-name()='EbicsDataTypeCustomization']/*[local-name()='UbsCamtProcessingMode']")
-                    .FirstOrDefault("value") == EbicsConstants.CCAMT002AcknowlidgedUbsCamtProcessingModeSkipped);
-            if (xelements.Count() > 0)
-            {
-                // The path starts with "//", so it searches the whole document, not only the first
-                // matching detail. The reference is formatted to 22 characters.
-                string cpiReference = XmlConvertAid.ToCpiReference(xelements.FirstOrDefault().XPathSelectElements(@"//*[local-name()='CpiReference']")
-                            .FirstOrDefault("value")).PartInsteadFill(22);
-                await _specificPlatform.Logger.WriteInfoLogAsync(
-                            "(" + BatchLogItemDto.BatchLogItemGuid + ") " +
-                            "Die Ackunge für die Txn ist unterwartet - Cpi " + cpiReference, GetLogFilePath);
-                // Returns the item's payment method when an unexpected acknowledgement is found,
-                // otherwise null.
-                return BatchLogItemDto.PaymentMethod;
-            }
-            return null;
-        }
-
-        private async Task<ItemExecStateDTO> SendHpbReq()
-        {
-            var res = new ItemExecStateDTO(ExecStateDTO.Failed);
-            return res;
-        }
-
-        private async Task SaveBanksPublicKeyHash(ClientConfiguration config)
-        {
-            // Base64 decoding runs before the null check, so an invalid key string throws here. A
-            // key that loads as null is only logged, and processing continues.
-            PublicKeyInfo bankAuthPublicKeyInfo = LoadPublicKeyInfo(Convert.FromBase64String(config.BankAuthPublicKey));
-            if (bankAuthPublicKeyInfo == null)
-            {
-                await _specificPlatform.Logger.WriteInfoLogAsync("No public auth key in INI letter defined",
-                    GetLogFilePath);
-            }
-
-            PublicKeyInfo bankSignPublicKeyInfo = LoadPublicKeyInfo(Convert.FromBase64String(config.BankSignPublicKey));
-            if (bankSignPublicKeyInfo == null)
-            {
-                await _specificPlatform.Logger.WriteInfoLogAsync("No public sign key in INI letter defined!",
-                    GetLogFilePath);
-            }
-        }
-
-        internal async Task SaveMyInitLetter(ClientConfiguration config)
-        {
-            await Task.Run(() =>
-            {
-                // Builds the INI and HIA letter for the configuration and saves it under the
-                // contract's partner, user and tenant output path.
-                List<LetterText> letter = LetterCreator.CreateLetterText(config, LetterType.IniAndHia);
-                string outPath = FileManagerAdv.FileOutPath(LogType, ConnectionMode.Standard,
-                    _contract.PartnerID, _contract.UserID, _contract.Tenant, true);
-                LetterCreator.SaveInitLetter(letter, outPath);
-            });
-        }
-
-        private async Task<ItemExecStateDTO> SendIniAndHia(string logGuid)
-        {
-            var res = new ItemExecStateDTO(ExecStateDTO.Failed);
-            return res;
-        }
-
-        internal async Task SavePossibleSessions(string logGuid)
-        {
-            await Task.Run(async () =>
-            {
-                await _specificPlatform.Logger.WriteInfoLogAsync("(" + logGuid + ") Possible Sessions: Hier fehlt was, evtl. SmsClient#HevHelper.CreateHevReqXmlInternal !",
-                GetLogFilePath);
-
-            });
-
         }
 
         internal async Task SavePrivateKeys(string keys)
@@ -530,70 +329,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             return returnValue;
         }
 
-
-        private async Task SaveJobResult(int jobRc, string jobRcText, LogType logType)
-        {
-            // The result is written to the text file only when a stream is open and holds at least
-            // one entry. Otherwise only the close step below can run.
-            if (_fileManager.FileWriteStream != null && _fileManager.EntriesRecords > 0)
-            {
-                await _fileManager.UpdateInfosInTextFile(jobRc.ToString(),
-                    jobRcText.Shorten(Constants.MessageTextLength),
-                    BatchLogItemDto.BatchLogItemGuid.ToString(),
-                    _fileManager.TooManyFilesResolver.FileName,
-                    string.Empty, null);
-                await _ftxIntraService.SaveBatchLogItemTransfer(BatchLogItemDto, ExecStateDTO.Done,
-                   (await _ftxIntraService.CreateDownloadFileList(
-                       BatchLogItemDto.BatchLogItemGuid.ToString()) as DownloadFileListESDTO).OrderId, 1, 1);
-                await _fileManager.FinalizeFile(jobRc.ToString(), 0);
-            }
-            // The file is closed on the remote manager or once the item is Done. In any other
-            // state it stays open.
-            if (HelperStatic.Instance.IsRunningOnRemoteManager ||
-                BatchLogItemDto.ExecState == ExecStateDTO.Done)
-            {
-                await _fileManager.CloseTextFile(logType);
-            }
-        }
-
-        private async Task SaveJobResult(int jobRc, string jobRcText, bool setDoneNoAck, LogType logType)
-        {
-            if (_fileManager.FileWriteStream != null && _fileManager.EntriesRecords > 0)
-            {
-                // A job code of 0 is written as the UBS OK code. Any other value is written as its
-                // number, followed by the shortened EBICS text.
-                await _fileManager.UpdateInfosInTextFile((jobRc == 0 ? Constants.BpdUbsReturnCodeOk : jobRc.ToString())
-                    + " EBICS_Code " + jobRcText.Shorten(Constants.MessageTextLength),
-                    Constants.BpdUbsReturnCodeOk,
-                    null,
-                    _fileManager.TooManyFilesResolver.FileName,
-                    string.Empty, null);
-                await _ftxIntraService.SaveBatchLogItemTransfer(BatchLogItemDto, ExecStateDTO.Done,
-                   (await _ftxIntraService.CreateDownloadFileList(
-                       BatchLogItemDto.BatchLogItemGuid.ToString()) as DownloadFileListESDTO).OrderId, 1, 1);
-                await _fileManager.FinalizeFile(Constants.BpdUbsReturnCodeOk, 0);
-            }
-            // This block is skipped only when setDoneNoAck is true and the item is not yet Done.
-            if (!setDoneNoAck || BatchLogItemDto.ExecState == ExecStateDTO.Done)
-            {
-                await _fileManager.FinalizeFile((await _ftxIntraService.CreateDownloadFileList(
-                       BatchLogItemDto.BatchLogItemGuid.ToString()) as DownloadFileListESDTO).OrderId,
-                    BatchLogItemDto.ExecState == ExecStateDTO.Done ? 1 : 0);
-                if (File.Exists(_fileManager.DownLoadPath))
-                {
-                    // On the remote manager an existing download file is finalized again with the
-                    // OK code. The transfer is then stored under the resolver's file name instead
-                    // of an order id.
-                    if (HelperStatic.Instance.IsRunningOnRemoteManager)
-                    {
-                        await _fileManager.FinalizeFile(Constants.BpdUbsReturnCodeOk, 0);
-                        await _ftxIntraService.SaveBatchLogItemTransfer(BatchLogItemDto,
-                            ExecStateDTO.Done, _fileManager.TooManyFilesResolver.FileName, 1, 1);
-                    }
-                }
-                await _fileManager.CloseTextFile(logType);
-            }
-        }
 
         private async Task<GenericDownloadRc> GenericDownload(DataType dataType, bool paramSuccess, bool paramNodata, bool isPrimayJob)
         {

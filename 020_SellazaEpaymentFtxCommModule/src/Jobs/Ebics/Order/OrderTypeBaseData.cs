@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto;
-using Sellaza.Epayment.Ftx.CommModule.Common.Crypto;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.Crypto;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.Common.IO;
 using Ionic.Zlib;
@@ -456,7 +455,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Order {
             string bankE002PublicExponent;
             string bankE002PublicModulus;
             string unusedBankParam6;
-            Config.GetBancsPublicKeys(hostId, out unusedBankParam1, out unusedBankParam2, out unusedBankParam3, out bankE002PublicExponent, out bankE002PublicModulus, out unusedBankParam6);
+            Config.GetBancsPublicKeys(hostId, out unusedBankParam1, out unusedBankParam2, out unusedBankParam3, out bankE002PublicModulus, out bankE002PublicExponent, out unusedBankParam6);
 
             #region AES encrypt plain order text with instance AES settings and ServerE00A key
             // AesManager returns the key digest, the wrapped transaction key and the ciphertext,

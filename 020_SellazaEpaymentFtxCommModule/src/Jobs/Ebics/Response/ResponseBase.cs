@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Request;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using Sellaza.Epayment.Ftx.CommModule.Resources;
 

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics;
 using System.Linq;
-using Sellaza.Epayment.Ftx.CommModule.Extensions;
 using ZalviRia.ServiceContracts;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Response
