@@ -77,7 +77,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     new CultureInfo(LanguageCode)) + " (FS003)";
                 await FtxLogger.ErrorTask(LogType.Application, message);
                 await FtxLogger.ErrorTask(LogType, message);
-                BatchLogItemDto.DetailInfo = GetDetailInfo(1, message, null, LogType);
+                BatchLogItemDto.DetailInfo = GetDetailInfo(1, message);
                 await SaveTask(BatchLogItemDto, LogType);
                 await BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Failed, BatchLogDto, FtxIntraService, FtxLogger);
                 throw new Exception(message);

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Sellaza.Epayment.Common.Database;
+using Sellaza.Epayment.Ftx.Data;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Service.ProcessLogic;
+using Xunit;
+
+namespace Sellaza.Epayment.Ftx.CommModule.Tests
+{
+    // The Worker runs a batch as the FTX service hands it over: 016's FtxIntraService over a
+    // SQLite store (this assembly's configuration) with the sample partners of examples/FtxHost.
+    public class WorkerTests : IDisposable
+    {
+        private const string Store = "Data Source=ftx020-tests.db";
+        private readonly TestFolder _folder = new TestFolder();
+
+        static WorkerTests()
+        {
+            File.Delete("ftx020-tests.db");
+            using (var ctx = new FtxDbContext(Store, new UserInfoContent(), null))
+            {
+                ctx.Execute(File.ReadAllText("sample-partners.sql"));
+            }
+        }
+
+        public void Dispose()
+        {
+            _folder.Dispose();
+        }
+
+        // B5: the EBICS job stops at its licence check; the batch ends failed (cancelled) with
+        // the FS003 message in the batch log's file and in the item's detail info.
+        [Fact]
+        public async Task B5_EbicsBatchStopsAtTheLicenceCheck()
+        {
+            var admin = new FtxAdminService();
+            var contract = await admin.CreateContract("DEMOEBICS", ContractTypeDTO.Ebics, AuthModeDTO.Ebics);
+            contract.Number = "B5-1";
+            await admin.SaveContract(contract, false);
+
+            var comm = new FtxCommService();
+            var logId = await new FtxIntraService().CreateEmptyFile(contract.Id, Guid.Empty, "batch.log", null, null, null, "LOG");
+            var batch = new BatchLogDTO { Id = Guid.NewGuid(), ContractId = contract.Id, LogId = logId };
+            await comm.ExecuteBatchLog(batch, new List<BatchLogItemDTO> { new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 } });
+
+            var intra = new FtxIntraService(string.Empty, batch.Id, Store, "de-CH");
+            await new Worker(_folder.Platform, intra).Run(batch.Id, contract.Id, "de-CH");
+
+            Assert.Equal(ExecStateDTO.Failed, (await comm.GetBatchLogById(batch.Id)).State);
+            Assert.Contains("Das Recht ist eingeschränkt", File.ReadAllText(await intra.GetFilePath(logId)));
+            Assert.Contains("(FS003)", File.ReadAllText(await intra.GetFilePath(logId)));
+            Assert.Contains("(FS003)", (await comm.GetBatchLogItemListByBatchLog(batch.Id)).List.Single().DetailInfo);
+        }
+    }
+}
