@@ -86,6 +86,14 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
         }
 
         /// <summary>
+        /// Gets the connection string the entity providers open.
+        /// </summary>
+        public string ConnectionString
+        {
+            get { return _connectionString; }
+        }
+
+        /// <summary>
         /// Gets the user token.
         /// </summary>
         /// <value>The user token.</value>

@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using Sellaza.Epayment.Common.DataContracts;
 using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Sellaza.Epayment.Ftx.ServiceContracts;
 
@@ -24,7 +25,8 @@ namespace FtxHost
     {
         /// <summary>
         /// FtxHost Admin|Comm|Intra Operation [argument ...]: runs the operation of that service and
-        /// prints its result as XML. Arguments: text as it is ("null" for none), Guid, number, bool,
+        /// prints its result as XML; then it waits for the batches the operation started and prints each
+        /// batch log as it ended. Arguments: text as it is ("null" for none), Guid, number, bool,
         /// date, enum name; a list of Guids comma-separated; byte[] and data contracts as the path of
         /// a file (the bytes, or the object as DataContract XML).
         /// FtxHost Callbacks port: serves IFtxCallbackService at http://127.0.0.1:port/FtxCallback/
@@ -70,6 +72,13 @@ namespace FtxHost
                 else
                 {
                     Print(result, method.ReturnType == typeof(void) ? null : method.ReturnType);
+                }
+                // A service host lived on after the call: wait for the batches it started, then
+                // show how each ended.
+                foreach (var worker in FtxCommImpl.Workers)
+                {
+                    worker.Value.Wait();
+                    Print(new FtxCommService().GetBatchLogById(worker.Key).Result, typeof(BatchLogDTO));
                 }
                 return 0;
             }

@@ -13,6 +13,7 @@ using Sellaza.Epayment.Common.Database;
 using Sellaza.Epayment.Common.DataContracts;
 using Sellaza.Epayment.Ftx.Data;
 using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Sellaza.Epayment.Ftx.ServiceContracts;
@@ -44,9 +45,18 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             return contract;
         }
 
-        private static async Task<Guid> NewBatch(Guid contractId, string callbackUrl = null)
+        // A batch on a new contract of the partner and mode given, after the Worker that ExecuteBatch
+        // started for it has ended (an EBICS contract ends at the licence check, an EBICS
+        // certificate one at once: no bank is asked).
+        private static async Task<Guid> NewBatch(string number, AuthModeDTO mode = AuthModeDTO.Ebics, string callbackUrl = null)
         {
-            return await new FtxCommService().ExecuteBatch(contractId, callbackUrl, false, new List<BatchLogItemDTO> { new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 } });
+            var admin = new FtxAdminService();
+            var contract = await admin.CreateContract("DEMOEBICS", ContractTypeDTO.Ebics, mode);
+            contract.Number = number;
+            await admin.SaveContract(contract, false);
+            var batchId = await new FtxCommService().ExecuteBatch(contract.Id, callbackUrl, false, new List<BatchLogItemDTO> { new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 } });
+            await FtxCommImpl.Workers[batchId];
+            return batchId;
         }
 
         // F1: partners, proxies and contracts are found by their keys.
@@ -195,17 +205,42 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             twin.Number = "F4-1";
             await Assert.ThrowsAsync<FaultException<ServiceExceptionDTO>>(() => admin.SaveContract(twin, false));
 
-            var init = await admin.StartInitContract(contract.Id);
+            // The initialisation batch runs the Worker; an EBICS contract's ends failed at the
+            // licence check, and once the module reports it done, the contract is initialised.
+            var ebics = await admin.CreateContract("DEMOEBICS", ContractTypeDTO.Ebics, AuthModeDTO.Ebics);
+            ebics.Number = "F4-2";
+            await admin.SaveContract(ebics, false);
+            var init = await admin.StartInitContract(ebics.Id);
+            await FtxCommImpl.Workers[init.LogId];
             var intra = new FtxIntraService();
-            var pending = await intra.GetNextPendingBatchLog(contract.Id);
-            Assert.Equal(init.LogId, pending.Id);
-            Assert.Equal(SessionTypeDTO.XInit, (await intra.GetBatchLogItemListByBatchLog(pending.Id)).List.Single().Type);
-            pending.State = ExecStateDTO.Done;
-            await intra.SaveBatchLog(pending);
-            var result = await admin.ContinueInitContract(contract.Id, init.MetaPage, null, null);
+            Assert.Equal(SessionTypeDTO.XInit, (await intra.GetBatchLogItemListByBatchLog(init.LogId)).List.Single().Type);
+            var result = await admin.ContinueInitContract(ebics.Id, init.MetaPage, null, null);
+            Assert.Equal(InitStateDTO.Failed, result.Contract.InitState);
+            Assert.Equal(ExecStateDTO.Failed, result.MetaPage.Items.OfType<MetaDataActivityDTO>().Single().State);
+            var batchLog = await intra.GetBatchLogInternalById(init.LogId);
+            batchLog.State = ExecStateDTO.Done;
+            await intra.SaveBatchLog(batchLog);
+            result = await admin.ContinueInitContract(ebics.Id, init.MetaPage, null, null);
             Assert.Equal(InitStateDTO.Ok, result.Contract.InitState);
             Assert.Equal(ExecStateDTO.Done, result.MetaPage.Items.OfType<MetaDataActivityDTO>().Single().State);
-            Assert.Equal(InitStateDTO.Ok, (await admin.GetContractById(contract.Id)).InitState);
+            Assert.Equal(InitStateDTO.Ok, (await admin.GetContractById(ebics.Id)).InitState);
+        }
+
+        // F5: ExecuteBatch starts the comm module's Worker for the batch; a contract whose protocol
+        // it does not support ends the batch failed, with the reason in the module's log, and the
+        // batch log answers the times it was created and changed.
+        [Fact]
+        public async Task F5_ExecuteBatchRunsTheWorkerToTheEnd()
+        {
+            var comm = new FtxCommService();
+            var batchId = await NewBatch("F5-1", AuthModeDTO.EbicsCert);
+            var batchLog = await comm.GetBatchLogById(batchId);
+            Assert.Equal(ExecStateDTO.Failed, batchLog.State);
+            Assert.True(batchLog.CreatedAt > DateTime.Now.AddMinutes(-5) && batchLog.ModifiedAt >= batchLog.CreatedAt);
+            var log = File.ReadAllText("CommModuleLog.txt");
+            Assert.Contains("Specified method is not supported.", log);
+            Assert.Contains("HandleEbics (Sellaza.Epayment.Ftx.InternalContracts.EbicsCertificateContractDTO", log);
+            Assert.Equal(batchId, (await comm.GetBatchLogList("CreatedAt desc", 0, 1)).List.Single().Id);
         }
 
         // A required value left empty keeps the page and marks it.
@@ -246,8 +281,7 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
         [Fact]
         public async Task F6_UserInputGoesFromTheBatchToTheUserAndBack()
         {
-            var contract = await NewContract("F6-1");
-            var batchId = await NewBatch(contract.Id);
+            var batchId = await NewBatch("F6-1");
             var intra = new FtxIntraService();
             var comm = new FtxCommService();
             Assert.False(await comm.SaveUserInput(batchId, new MetaXchangeDTO()));
@@ -268,8 +302,8 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             Assert.Null(await comm.GetUserInput(batchId));
         }
 
-        // F7: the batch's caller hears at its callback URL of the new batch, of its waiting for
-        // input and that it still runs; a challenge is signed with the key of a PFX file.
+        // F7: the batch's caller hears at its callback URL of the new batch, of how its Worker
+        // ended, of its waiting for input and that it still runs; a challenge is signed with the key of a PFX file.
         [Fact]
         public async Task F7_CallbacksReachTheCallersUrl()
         {
@@ -279,12 +313,11 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             {
                 host.AddServiceEndpoint(typeof(IFtxCallbackService), new BasicHttpBinding(), string.Empty);
                 host.Open();
-                var contract = await NewContract("F7-1");
-                var batchId = await NewBatch(contract.Id, url);
+                var batchId = await NewBatch("F7-1", AuthModeDTO.Ebics, url);
                 var intra = new FtxIntraService();
                 await intra.NeedUserInput(batchId, new MetaDataPageDTO { Items = new List<MetaDataBaseDTO>() }, null, "sem");
                 await intra.BatchStillRunning(batchId);
-                Assert.Equal(new[] { "New 1", "WaitInput 1", "Running 1" }, callbacks.Heard);
+                Assert.Equal(new[] { "New 1", "Failed 1", "WaitInput 1", "Running 1" }, callbacks.Heard);
             }
 
             // The PFX file is made by openssl, as a user would make it.

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Sellaza.Epayment.Common.Database;
 using Sellaza.Epayment.Ftx.Data;
 using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Xunit;
 
@@ -13,10 +14,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
     // The Worker runs a batch as the FTX service hands it over: 016's FtxIntraService over a
     // SQLite store (this assembly's configuration) with the sample partners of examples/FtxHost.
-    public class WorkerTests : IDisposable
+    public class WorkerTests
     {
         private const string Store = "Data Source=ftx020-tests.db";
-        private readonly TestFolder _folder = new TestFolder();
 
         static WorkerTests()
         {
@@ -27,13 +27,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        public void Dispose()
-        {
-            _folder.Dispose();
-        }
-
-        // B5: the EBICS job stops at its licence check; the batch ends failed (cancelled) with
-        // the FS003 message in the batch log's file and in the item's detail info.
+        // B5: the EBICS job stops at its licence check; the batch ends failed with the FS003
+        // message in the batch log's file and in the item's detail info.
         [Fact]
         public async Task B5_EbicsBatchStopsAtTheLicenceCheck()
         {
@@ -47,8 +42,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             var batch = new BatchLogDTO { Id = Guid.NewGuid(), ContractId = contract.Id, LogId = logId };
             await comm.ExecuteBatchLog(batch, new List<BatchLogItemDTO> { new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 } });
 
+            // ExecuteBatchLog started the Worker for the batch, as the service does.
+            await FtxCommImpl.Workers[batch.Id];
             var intra = new FtxIntraService(string.Empty, batch.Id, Store, "de-CH");
-            await new Worker(_folder.Platform, intra).Run(batch.Id, contract.Id, "de-CH");
 
             Assert.Equal(ExecStateDTO.Failed, (await comm.GetBatchLogById(batch.Id)).State);
             Assert.Contains("Das Recht ist eingeschränkt", File.ReadAllText(await intra.GetFilePath(logId)));

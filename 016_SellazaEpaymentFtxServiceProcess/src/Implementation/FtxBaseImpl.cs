@@ -446,6 +446,16 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
         }
 
         /// <summary>Tells the batch's caller (its callback URL) the batch's state; a callback that fails is logged and does not fail the batch.</summary>
+        /// <summary>The public batch log, with the times that BatchLogDTO.CopyTo leaves out.</summary>
+        protected static BatchLogDTO Public(BatchLog batchLog)
+        {
+            var dto = new BatchLogDTO();
+            batchLog.ToDTO().CopyTo(dto);
+            dto.CreatedAt = batchLog.CreatedAt;
+            dto.ModifiedAt = batchLog.ModifiedAt;
+            return dto;
+        }
+
         protected async Task NotifyStateChanged(Guid batchLogId)
         {
             BatchLog batchLog = null;
@@ -455,8 +465,7 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
                 batchLog = ep.FindBatchLog(batchLogId);
                 items = ep.GetBatchLogItems(batchLogId);
             }
-            var batch = new BatchLogDTO();
-            batchLog.ToDTO().CopyTo(batch);
+            var batch = Public(batchLog);
             try
             {
                 await Factory.FtxCallbackSvcProvider.BatchLogStateChanged(batch, items, batchLog.LoginToken);

@@ -1,22 +1,31 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Common.DataContracts;
+using Sellaza.Epayment.Ftx.CommModule;
 using Sellaza.Epayment.Ftx.Data.Entities;
 using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 
 namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
 {
     /// <summary>
     /// The business layer behind FtxCommService: batch logs and their items, the user input a
     /// running batch asks for, and the sessions a contract offers for sending and receiving.
-    /// ExecuteBatch and ExecuteBatchLog store the batch and leave it pending (state New) for the
-    /// communication module.
+    /// ExecuteBatch and ExecuteBatchLog store the batch, pending (state New), and start the
+    /// communication module's Worker for it in the background.
     /// </summary>
     public class FtxCommImpl : FtxBaseImpl
     {
+        /// <summary>
+        /// The Worker runs this process started, by batch log id. A WCF service host lived on after
+        /// the call that started them returned; a host that ends after its call waits for them.
+        /// </summary>
+        public static readonly ConcurrentDictionary<Guid, Task> Workers = new ConcurrentDictionary<Guid, Task>();
+
         private static readonly ExecStateDTO[] Running = { ExecStateDTO.RunAttended, ExecStateDTO.RunUnattended, ExecStateDTO.WaitInput, ExecStateDTO.SessionIdle, ExecStateDTO.ContinueSession };
 
         private static readonly ItemExecStateDTO[] Open = { ItemExecStateDTO.New, ItemExecStateDTO.Running };
@@ -133,11 +142,18 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
             return Must(Read(ep => ep.FindBatchLog(batchLogId)), "batch log", batchLogId);
         }
 
-        /// <summary>Stores a new batch log for an existing contract and its items, all pending, and tells its caller.</summary>
+        /// <summary>
+        /// Stores a new batch log for an existing contract and its items, all pending, with a log file
+        /// when it names none, tells its caller, and starts the Worker for it in the caller's culture.
+        /// </summary>
         protected async Task StoreBatch(BatchLog batchLog, IEnumerable<BatchLogItemDTO> items)
         {
             await GetContractById(batchLog.ContractId);
             batchLog.Id = batchLog.Id == Guid.Empty ? Guid.NewGuid() : batchLog.Id;
+            if (batchLog.LogId == Guid.Empty)
+            {
+                batchLog.LogId = await CreateEmptyFile(batchLog.ContractId, Guid.Empty, batchLog.Id + ".log", null, null, null, "txt");
+            }
             batchLog.CreatedAt = batchLog.ModifiedAt = DateTime.Now;
             batchLog.StartedAt = batchLog.FinishedAt = null;
             batchLog.State = ExecStateDTO.New;
@@ -157,18 +173,22 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
                 }
             }
             await NotifyStateChanged(batchLog.Id);
+            var culture = Factory.UserToken.Culture;
+            var intra = new FtxIntraService(null, batchLog.Id, Factory.ConnectionString, culture);
+            Workers[batchLog.Id] = Task.Run(() => new Worker(Factory.HelperManager, intra).Run(batchLog.Id, batchLog.ContractId, culture));
+        }
+
+        public async Task<Guid> CreateEmptyFile(Guid contractId, Guid parentId, string origName, string origPath, string origNameShort, string origPathShort, string format)
+        {
+            var file = NewFile(contractId, parentId, origName, origPath, origNameShort, origPathShort, format, false);
+            File.WriteAllBytes(FilePath(file), new byte[0]);
+            Refresh(file);
+            return file.Info.Id;
         }
 
         protected static bool IsFinished(BatchLog batchLog)
         {
             return batchLog.State == ExecStateDTO.Done || batchLog.State == ExecStateDTO.Failed;
-        }
-
-        protected static BatchLogDTO Public(BatchLog batchLog)
-        {
-            var dto = new BatchLogDTO();
-            batchLog.ToDTO().CopyTo(dto);
-            return dto;
         }
 
         #endregion

@@ -57,14 +57,6 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
             return NewFile(contractId, parentId, origName, origPath, origNameShort, origPathShort, format, secure).Info.Id;
         }
 
-        public async Task<Guid> CreateEmptyFile(Guid contractId, Guid parentId, string origName, string origPath, string origNameShort, string origPathShort, string format)
-        {
-            var file = NewFile(contractId, parentId, origName, origPath, origNameShort, origPathShort, format, false);
-            File.WriteAllBytes(FilePath(file), new byte[0]);
-            Refresh(file);
-            return file.Info.Id;
-        }
-
         public async Task<string> GetFilePath(Guid fileId)
         {
             return FilePath(GetFile(fileId));

@@ -6,7 +6,8 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
 {
     /// <summary>
     /// What the business layer is built from: the platform helpers, the callback provider, the
-    /// store and the caller's token.
+    /// store (and its connection string, which the communication module's service is handed) and
+    /// the caller's token.
     /// </summary>
     public interface IFtzalviRiaFactory
     {
@@ -15,6 +16,8 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
         IFtxCallbackSvcProvider FtxCallbackSvcProvider { get; }
 
         IEntityProvider GetEntityProvider();
+
+        string ConnectionString { get; }
 
         UserTokenDTO UserToken { get; }
     }

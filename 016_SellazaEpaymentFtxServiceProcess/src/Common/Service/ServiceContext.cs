@@ -15,11 +15,12 @@ namespace Sellaza.Epayment.Common.Service
     {
         /// <summary>
         /// Starts as an empty token, without a token string or user, that a service fills in once
-        /// it knows the caller.
+        /// it knows the caller; it carries the culture the services give a caller without a token
+        /// (de-CH), since the services' helper factory holds this token from their construction on.
         /// </summary>
         public ServiceContext()
         {
-            UserToken = new UserTokenDTO();
+            UserToken = new UserTokenDTO { Culture = "de-CH" };
         }
 
         public UserTokenDTO UserToken { get; set; }
