@@ -80,6 +80,13 @@ namespace Elm.StandIn
         /// </summary>
         public static void Seal(XmlDocument document, X509Certificate2 own, X509Certificate2 client)
         {
+            Sign(document, own);
+            Encrypt(document, client);
+        }
+
+        /// <summary>Signs timestamp and body with the distributor's certificate.</summary>
+        public static void Sign(XmlDocument document, X509Certificate2 own)
+        {
             var header = (XmlElement)document.SelectSingleNode("/s:Envelope/s:Header", Names(document));
             var security = (XmlElement)header.AppendChild(document.CreateElement("wsse", "Security", NsWsse));
             security.Attributes.Append(document.CreateAttribute("s", "mustUnderstand", SoapServer.NsSoap)).Value = "1";
@@ -108,7 +115,17 @@ namespace Elm.StandIn
             signedXml.KeyInfo.AddClause(new KeyInfoNode(tokenReference));
             signedXml.ComputeSignature();
             security.AppendChild(document.ImportNode(signedXml.GetXml(), true));
+        }
 
+        /// <summary>
+        /// Encrypts the body content (AES-256, key by RSA-OAEP) for the client's certificate, named by
+        /// its subject key identifier or, for Mono's WCF client, which reads no other, its SHA-1
+        /// thumbprint; the encrypted key goes first in the security header.
+        /// </summary>
+        public static void Encrypt(XmlDocument document, X509Certificate2 client, bool byThumbprint = false)
+        {
+            var security = (XmlElement)document.SelectSingleNode("/s:Envelope/s:Header/wsse:Security", Names(document));
+            var body = (XmlElement)document.DocumentElement.GetElementsByTagName("Body", SoapServer.NsSoap)[0];
             using (var sessionKey = Aes.Create())
             {
                 sessionKey.KeySize = 256;
@@ -121,26 +138,27 @@ namespace Elm.StandIn
                 encryptedData.CipherData.CipherValue = new EncryptedXml(document).EncryptData(body, sessionKey, true);
                 var encryptedKey = new EncryptedKey
                 {
+                    Id = "EK-" + Guid.NewGuid(),
                     CipherData = new CipherData(EncryptedXml.EncryptKey(sessionKey.Key, (RSA)client.PublicKey.Key, true)),
                     EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncRSAOAEPUrl),
                 };
-                encryptedKey.KeyInfo.AddClause(new KeyInfoNode(KeyIdentifier(document, client)));
-                encryptedKey.ReferenceList.Add(new DataReference(encryptedData.Id));
+                encryptedKey.KeyInfo.AddClause(new KeyInfoNode(KeyIdentifier(document, client, byThumbprint)));
+                encryptedKey.ReferenceList.Add(new DataReference("#" + encryptedData.Id));
                 security.PrependChild(document.ImportNode(encryptedKey.GetXml(), true));
                 EncryptedXml.ReplaceElement(body, encryptedData, true);
             }
         }
 
-        /// <summary>A token reference naming the certificate by its subject key identifier.</summary>
-        private static XmlElement KeyIdentifier(XmlDocument document, X509Certificate2 certificate)
+        /// <summary>A token reference naming the certificate by its subject key identifier or thumbprint.</summary>
+        private static XmlElement KeyIdentifier(XmlDocument document, X509Certificate2 certificate, bool byThumbprint)
         {
             var extension = certificate.Extensions.OfType<X509SubjectKeyIdentifierExtension>().FirstOrDefault()
                 ?? new X509SubjectKeyIdentifierExtension(certificate.PublicKey, false);
             var reference = document.CreateElement("wsse", "SecurityTokenReference", NsWsse);
             var identifier = (XmlElement)reference.AppendChild(document.CreateElement("wsse", "KeyIdentifier", NsWsse));
-            identifier.SetAttribute("ValueType", TokenProfile + "#X509SubjectKeyIdentifier");
+            identifier.SetAttribute("ValueType", byThumbprint ? "http://docs.oasis-open.org/wss/oasis-wss-soap-message-security-1.1#ThumbprintSHA1" : TokenProfile + "#X509SubjectKeyIdentifier");
             identifier.SetAttribute("EncodingType", MessageSecurity + "#Base64Binary");
-            identifier.InnerText = Convert.ToBase64String(extension.RawData.Skip(2).ToArray());
+            identifier.InnerText = Convert.ToBase64String(byThumbprint ? certificate.GetCertHash() : extension.RawData.Skip(2).ToArray());
             return reference;
         }
 

@@ -1,3 +1,4 @@
+extern alias Elm40;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +12,10 @@ using System.IO;
 using System.Xml.Serialization;
 using Brirelio.Elm.Transmitter;
 using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationContainer;
+using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationServiceTypes;
+using Elm40::QuaroLor;
+// 013's InstallCertificate, which also puts the private key where Mono's store looks for it.
+using ElmUtils4 = Elm40::QuaroLor.Brirelio.Elm.Transmitter4.ElmUtils;
 
 namespace QuaroLor
 {
@@ -1015,10 +1020,10 @@ namespace QuaroLor
 
 
             //Set XMLFilePath and manage "create Path if doesn't exists" (lazy)
-            proxy.RequestFilename = String.Format("{0}\\{1}", XMLWritePath, RequestOutFileName);
+            proxy.RequestFilename = Path.Combine(XMLWritePath, RequestOutFileName);
             try
             {
-                proxy.ResponseFilename = String.Format("{0}\\{1}", XMLWritePath, ResponseOutFileName);
+                proxy.ResponseFilename = Path.Combine(XMLWritePath, ResponseOutFileName);
             }
             catch (Exception ex) {
                 writeLog("GetElmProxy", false, String.Format("Could not set the Response Filename as {0}\\{1}", XMLWritePath, ResponseOutFileName),ex.Message);
@@ -1228,7 +1233,7 @@ namespace QuaroLor
                 //Must remove uses profile (for application load the certificate from the store (no pass in cert name)
                 if (_defaultStoreLocation.Equals(StoreLocation.LocalMachine))
                 {
-                    X509Certificate2 clientCertificate = ElmUtils.InstallCertificate(StoreName.My, _defaultStoreLocation, ClientCertificatePathFilename, ClientCertificatePassword,
+                    X509Certificate2 clientCertificate = ElmUtils4.InstallCertificate(StoreName.My, _defaultStoreLocation, ClientCertificatePathFilename, ClientCertificatePassword,
                         X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
                     // The thumbprint is taken from the certificate just loaded. Later lookups by
                     // thumbprint therefore find what was installed, whatever value was set before.
@@ -1238,14 +1243,20 @@ namespace QuaroLor
                 else
                 {
                     // Normal standalone (.exe)                
-                    ClientCertThumbprint = ElmUtils.InstallCertificate(StoreName.My, _defaultStoreLocation, ClientCertificatePathFilename, ClientCertificatePassword,
+                    ClientCertThumbprint = ElmUtils4.InstallCertificate(StoreName.My, _defaultStoreLocation, ClientCertificatePathFilename, ClientCertificatePassword,
                         X509KeyStorageFlags.UserKeySet | X509KeyStorageFlags.PersistKeySet).Thumbprint;        
                 }
                 // The service and authority certificates are installed without a password, as
                 // public certificates only. The client certificate is the only one needing a
                 // private key.
-                ServiceCertThumbprint = ElmUtils.InstallCertificate(StoreName.TrustedPeople, _defaultStoreLocation, ServiceCertificatePathFilename).Thumbprint;
-                AuthCertThumbprint = ElmUtils.InstallCertificate(StoreName.AuthRoot, _defaultStoreLocation, CertAuthCertificatePathFilename).Thumbprint;
+                ServiceCertThumbprint = ElmUtils4.InstallCertificate(StoreName.TrustedPeople, _defaultStoreLocation, ServiceCertificatePathFilename).Thumbprint;
+                // Mono's peer trust looks for the service certificate in the store named "MY" (a
+                // folder of its own on Linux) rather than in TrustedPeople, so it is put there as well.
+                X509Store peerStore = new X509Store("MY", _defaultStoreLocation);
+                peerStore.Open(OpenFlags.ReadWrite);
+                peerStore.Add(new X509Certificate2(ServiceCertificatePathFilename));
+                peerStore.Close();
+                AuthCertThumbprint = ElmUtils4.InstallCertificate(StoreName.AuthRoot, _defaultStoreLocation, CertAuthCertificatePathFilename).Thumbprint;
                 writeLog("installCertificates", true, "Installed");
                 // Set only after all three certificates loaded without an exception.
                 CertificatesInstalled = true;

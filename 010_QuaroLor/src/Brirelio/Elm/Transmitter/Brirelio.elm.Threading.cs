@@ -1,3 +1,4 @@
+extern alias Elm40;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -13,7 +14,9 @@ using System.ServiceModel.Security.Tokens;
 using System.Text;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Brirelio.Elm.Transmitter.MessageInterceptor;
+using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationServiceTypes;
+using norletra.Util.MessageInterceptor;
+using ElmSaveResponseInterceptor = Elm40::QuaroLor.Brirelio.Elm.Transmitter4.ElmSaveResponseInterceptor;
 
 namespace Brirelio.Elm.Transmitter
 {

@@ -15,7 +15,8 @@ namespace Brirelio.Elm.Transmitter
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
-    using Brirelio.Elm.Transmitter.MessageInterceptor;
+    using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationContainer;
+    using norletra.Util.MessageInterceptor;
 
     /// <summary>
     ///     Contains specific handling for ELM.
@@ -65,6 +66,7 @@ namespace Brirelio.Elm.Transmitter
             doc.PreserveWhitespace = true;
             doc.Load(ms);
 
+            DecryptChannelEncryptedBody(doc, message);
             RemoveOrigSecurityHeader(doc);
             XmlElement securityHeaderXmlElement = null;
             if (ProtectionLevel != ProtectionLevel.None)
@@ -207,7 +209,9 @@ namespace Brirelio.Elm.Transmitter
 
                     
                     EncryptedXml encryptedXml = new EncryptedXml(doc);
-                    byte[] symKey = encryptedXml.DecryptEncryptedKey(encryptedKey);
+                    // Mono's EncryptedXml finds no certificate in the store for an X509Data (its store
+                    // lookup comes back empty), so the key is opened with the client certificate's own.
+                    byte[] symKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, (RSA)ClientCertificate.PrivateKey, encryptedKey.EncryptionMethod.KeyAlgorithm == EncryptedXml.XmlEncRSAOAEPUrl);
 
                     EncryptedData encryptedData = new EncryptedData();
                     encryptedData.LoadXml((XmlElement)encryptedDataNode);
@@ -268,6 +272,27 @@ namespace Brirelio.Elm.Transmitter
             XmlTextWriter xwriter = new XmlTextWriter(RequestFilename, null);
             Doc.WriteTo(xwriter);
             xwriter.Close();
+        }
+
+        /// <summary>
+        /// Mono's message security encrypts the body whatever the ProtectionLevelBehavior asks for and
+        /// keeps the key only in the message's security property, so the body is opened again here:
+        /// the ELM signature and encryption expect it in the clear.
+        /// </summary>
+        private static void DecryptChannelEncryptedBody(XmlDocument Doc, System.ServiceModel.Channels.Message message)
+        {
+            XmlElement encryptedDataElement = Doc.SelectSingleNode("/*/*[local-name()='Body']/*[local-name()='EncryptedData']") as XmlElement;
+            System.Reflection.FieldInfo keyField = typeof(SecurityMessageProperty).GetField("EncryptionKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (encryptedDataElement == null || keyField == null || message.Properties.Security == null)
+            {
+                return;
+            }
+            EncryptedData encryptedData = new EncryptedData();
+            encryptedData.LoadXml(encryptedDataElement);
+            EncryptedXml encryptedXml = new EncryptedXml(Doc);
+            RijndaelManaged key = new RijndaelManaged();
+            key.Key = (byte[])keyField.GetValue(message.Properties.Security);
+            encryptedXml.ReplaceData(encryptedDataElement, encryptedXml.DecryptData(encryptedData, key));
         }
 
         protected void RemoveOrigSecurityHeader(XmlDocument Doc)

@@ -5,6 +5,8 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using System.Xml;
+using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationContainer;
+using Brirelio.Elm.Transmitter.Proxy.Sd20090803.SalaryDeclarationServiceTypes;
 
 namespace Brirelio.Elm.Transmitter
 {

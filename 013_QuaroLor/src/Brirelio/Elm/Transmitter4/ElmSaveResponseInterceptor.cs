@@ -8,7 +8,7 @@ namespace QuaroLor.Brirelio.Elm.Transmitter4
     /// <summary>
     /// Saves replies to a file made unique when the interceptor is constructed.
     /// </summary>
-    internal class ElmSaveResponseInterceptor : ChannelMessageInterceptor
+    public class ElmSaveResponseInterceptor : ChannelMessageInterceptor
     {
         private readonly bool LogMessages;
 
