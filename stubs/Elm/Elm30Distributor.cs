@@ -3,8 +3,10 @@
 // certificates. Ping answers in the clear with the distributor's clock. Every other operation must
 // come signed and with its body encrypted for the distributor's certificate; the distributor opens
 // it, checks the signature with the client's token and answers signed and encrypted for that client
-// (Mono's WCF client refuses an unsigned reply); a SOAP fault with a SalaryDeclarationFault detail
-// goes back unsigned, as the client's interceptor reads it. DeclareSalaryDeferred and
+// (Mono's WCF client refuses an unsigned reply), in two layers: the transmitter's interceptor opens
+// the outer one and drops its key, and Mono's WCF security wants a key of its own (named by
+// thumbprint, the one form it reads) for the inner one. A SOAP fault with a SalaryDeclarationFault
+// detail goes back unsigned, as the client's interceptor reads it. DeclareSalaryDeferred and
 // SynchronizeContractDeferred keep the job, its addressees and the declaration and answer a job
 // key; the first status call of a job finds it processing, later ones finished, with a
 // plausibility computed from the declaration. GetContributionsFromDeclareSalary and
@@ -71,9 +73,6 @@ namespace Elm.StandIn
                 var reply = Envelope(Answer(operation).ToString(SaveOptions.DisableFormatting));
                 if (client != null)
                 {
-                    // Signed, then encrypted twice for the client: the transmitter's interceptor opens
-                    // the outer layer and drops its key, Mono's WCF security requires a key of its
-                    // own in the header and opens the inner one.
                     WsSecurity.Sign(reply, certificate);
                     WsSecurity.Encrypt(reply, client, true);
                     WsSecurity.Encrypt(reply, client);
