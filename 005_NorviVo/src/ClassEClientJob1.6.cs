@@ -14,7 +14,9 @@ namespace NorviVo
         {
             french,
             german,
-            suisse
+            suisse,
+            // The French dialect, as CreateXml names it where it writes FDL/FUL order parameters.
+            ElleliaXml10 = french,
         }
 
         public enum Pain001Version

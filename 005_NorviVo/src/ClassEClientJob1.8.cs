@@ -30,7 +30,7 @@ namespace NorviVo
                 }
                 else
                 {
-                    frm.SaveContractDetailsInRenvonorDll();
+                    frm.SaveContractDetailsInSwoxDll();
                 }
             }
             // ReSharper disable once CatchAllClause

@@ -1042,7 +1042,7 @@ namespace NorviVo
         {
             try
             {
-                RSACng rsa = new RSACng();
+                RSA rsa = RSA.Create();
 
                 rsa.ImportParameters(schluessel);
                 byte[] verschluesselt = rsa.Encrypt(klartext, mitOaepPadding ? RSAEncryptionPadding.OaepSHA1 :

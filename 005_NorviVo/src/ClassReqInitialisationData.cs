@@ -293,8 +293,8 @@ namespace NorviVo
         private void GetBankPubKeyDigestsData(out string authVersion, out string authAlgo, out string authenticationDigestB64,
             out string encrVersion, out string encrAlgo, out string encryptionDigestB64)
         {
-            authAlgo = this.ebicsDigestMethod;
-            encrAlgo = this.ebicsDigestMethod;
+            authAlgo = ebicsDigestMethod;
+            encrAlgo = ebicsDigestMethod;
 
             string autExponentB64;
             string autModolusB64;

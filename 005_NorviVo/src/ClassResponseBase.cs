@@ -305,7 +305,7 @@ namespace NorviVo
         {
             try
             {
-                RSACng rSACng = new RSACng();
+                RSA rSACng = RSA.Create();
                 rSACng.ImportParameters(schluessel);
                 byte[] decryptedText = rSACng.Decrypt(
                     cryptedText,

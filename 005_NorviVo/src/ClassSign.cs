@@ -25,7 +25,7 @@ namespace NorviVo
       try
       {
         // A005 signing: SHA-256 with PKCS#1 v1.5 padding over the raw bytes.
-        RSACng RSAalg = new RSACng();
+        RSA RSAalg = RSA.Create();
         RSAalg.ImportParameters(Key);
         return RSAalg.SignData(DataToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
       }
@@ -39,7 +39,7 @@ namespace NorviVo
     {
       try
       {
-        RSACng RSAalg = new RSACng();
+        RSA RSAalg = RSA.Create();
         RSAalg.ImportParameters(Key);
         return RSAalg.SignData(FileToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
       }
@@ -53,7 +53,7 @@ namespace NorviVo
     {
       try
       {
-        RSACng rsaAlg = new RSACng();
+        RSA rsaAlg = RSA.Create();
         rsaAlg.ImportParameters(key);
 
         SHA256Managed sha256Hash = new SHA256Managed();
@@ -86,7 +86,7 @@ namespace NorviVo
       {
         byte[] signatureByteArray = Convert.FromBase64String(signatureValue);
         byte[] fileContentByteArray = new byte[] { 32 };
-        RSACng rsaCng = new RSACng();
+        RSA rsaCng = RSA.Create();
         RSAParameters rsaPars = new RSAParameters();
         euKey.GetPubKeyParameter(out byte[] modulo, out byte[] exponent);
         rsaPars.Modulus = modulo;

@@ -228,7 +228,7 @@ namespace NorviVo
 				partnerID, orderType, orderID);
 
 
-			this.formEbicsContract1.ExecuteEbisJob("HVD", userData, true);
+			this.formEbicsContract1.ExecuteEbisJob("HVD", userData, true, null);
 		}
 
 		private void buttonHvt_Click(object sender, EventArgs e)
@@ -275,7 +275,7 @@ namespace NorviVo
 				string.Format(@"<?xml version=""1.0"" encoding=""ISO-8859-1"" standalone=""yes""?><doc><partnerid value=""{0}"" /><ordertype value=""{1}"" /><orderid value=""{2}"" /><completeorderdata value=""false"" /><fetchlimit value=""{3}"" /><fetchoffset value=""{4}"" /></doc>",
 					partnerID, orderType, orderID, fetchlimit, fetchoffset);
 
-			this.formEbicsContract1.ExecuteEbisJob("HVT", userData, true);
+			this.formEbicsContract1.ExecuteEbisJob("HVT", userData, true, null);
 		}
 
 		private void buttonHvs_Click(object sender, EventArgs e)
