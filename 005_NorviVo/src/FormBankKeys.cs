@@ -19,6 +19,7 @@ namespace NorviVo
             this.textBoxKeys.Size = new Size(560, 140);
             this.textBoxKeys.Multiline = true;
             this.textBoxKeys.ReadOnly = true;
+            this.textBoxKeys.TabStop = false;
             this.textBoxKeys.Font = new Font(FontFamily.GenericMonospace, 8.25F);
 
             this.buttonAcceptKeys.Location = new Point(336, 164);

@@ -26,7 +26,7 @@ namespace NorviVo
 
             Label labelPrivateKeyFile = new Label();
             labelPrivateKeyFile.Location = new Point(12, 115);
-            labelPrivateKeyFile.Size = new Size(130, 13);
+            labelPrivateKeyFile.Size = new Size(130, 17);
             labelPrivateKeyFile.Text = "Privater Schlüssel (PFX):";
             this.textBoxPrivateKeyFile.Location = new Point(148, 112);
             this.textBoxPrivateKeyFile.Size = new Size(290, 20);
@@ -38,7 +38,7 @@ namespace NorviVo
 
             Label labelPwd = new Label();
             labelPwd.Location = new Point(12, 141);
-            labelPwd.Size = new Size(130, 13);
+            labelPwd.Size = new Size(130, 17);
             labelPwd.Text = "Passwort:";
             this.textBoxPwd.Location = new Point(148, 138);
             this.textBoxPwd.Size = new Size(290, 20);

@@ -17,7 +17,7 @@ namespace NorviVo
         {
             Label labelOrderType = new Label();
             labelOrderType.Location = new Point(12, 15);
-            labelOrderType.Size = new Size(110, 13);
+            labelOrderType.Size = new Size(110, 17);
             labelOrderType.Text = "EBICS-Auftragsart:";
 
             this.textBoxOrderType.Location = new Point(128, 12);

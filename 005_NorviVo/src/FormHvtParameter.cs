@@ -26,7 +26,7 @@ namespace NorviVo
 
             Label labelFetchLimit = new Label();
             labelFetchLimit.Location = new Point(12, 100);
-            labelFetchLimit.Size = new Size(130, 13);
+            labelFetchLimit.Size = new Size(130, 17);
             labelFetchLimit.Text = "Anzahl (fetchLimit):";
             this.numericFetchLimit.Location = new Point(150, 97);
             this.numericFetchLimit.Size = new Size(80, 20);
@@ -35,7 +35,7 @@ namespace NorviVo
 
             Label labelFetchOffset = new Label();
             labelFetchOffset.Location = new Point(12, 126);
-            labelFetchOffset.Size = new Size(130, 13);
+            labelFetchOffset.Size = new Size(130, 17);
             labelFetchOffset.Text = "Ab (fetchOffset):";
             this.numericFetchOffset.Location = new Point(150, 123);
             this.numericFetchOffset.Size = new Size(80, 20);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows.Forms;
 
 namespace NorviVo
 {
@@ -22,7 +21,6 @@ namespace NorviVo
                 Environment.Exit(2);
             }
 
-            Application.EnableVisualStyles();
             new ClassEClientJob1(int.Parse(p[0]), int.Parse(p[1]), p[2], p[3], p[4], p[5], int.Parse(p[6]), p[7], p[8], p[9], p[10]).Execute(true, true, 1);
         }
     }
