@@ -9,7 +9,7 @@ namespace NorviVo
     static class ClassFrenchDialect
     {
         /// <summary>
-        /// Bank codes of the French institutes (8705: Société Générale, host SOGEFRP0XXX).
+        /// Bank codes of the French institutes (8705: host SOGEFRP0XXX, see the contract dialog).
         /// </summary>
         private static readonly string[] FrenchInstitutes = { "8705" };
 
