@@ -1,14 +1,14 @@
 using System;
 using System.Xml;
 using System.ServiceModel.Channels;
-using QuaroLor.Brirelio.Elm.Transmitter4.MessageInterceptor;
+using norletra.Util.MessageInterceptor;
 
 namespace QuaroLor.Brirelio.Elm.Transmitter4
 {
     /// <summary>
     /// Saves replies to a file made unique when the interceptor is constructed.
     /// </summary>
-    internal class ElmSaveResponseInterceptor : ChannelMessageInterceptor
+    public class ElmSaveResponseInterceptor : ChannelMessageInterceptor
     {
         private readonly bool LogMessages;
 
