@@ -107,6 +107,8 @@ namespace Banks.StandIn {
                 MakeCertificate();
             }
             listener = new TcpListener(IPAddress.Loopback, nPort);
+            // A fixed port is free again at once after a run, whatever connections of that run wait to close.
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             thread = new Thread(Accept) { IsBackground = true, Name = GetType().Name };

@@ -44,7 +44,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         static BankBatch()
         {
-            File.Delete("ftx020-tests.db");
             using (var ctx = new FtxDbContext(Store, new UserInfoContent(), null))
             {
                 ctx.Execute(File.ReadAllText("sample-partners.sql"));
@@ -119,30 +118,28 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         /// <summary>
-        /// Runs the items as a batch of the contract (ExecuteBatch) and waits until it has ended,
-        /// answering each question of the batch (user input) with answer.
+        /// Runs the items as a batch of the contract (ExecuteBatch) and waits until its Worker has
+        /// ended, answering each question of the batch (user input) with answer.
         /// </summary>
         public static async Task<BatchLogDTO> Run(ContractDetailDTO contract, Func<MetaXchangeDTO, MetaXchangeDTO> answer, params BatchLogItemDTO[] items)
         {
             var comm = new FtxCommService();
             var batchId = await comm.ExecuteBatch(contract.Id, null, false, items.ToList());
+            var worker = FtxCommImpl.Workers[batchId];
             var started = DateTime.Now;
-            while (true)
+            while (!worker.IsCompleted)
             {
                 KeepConfiguration();
-                var batch = await comm.GetBatchLogById(batchId);
-                if (batch.State == ExecStateDTO.Done || batch.State == ExecStateDTO.Failed)
-                {
-                    return batch;
-                }
                 Assert.True(DateTime.Now - started < TimeSpan.FromMinutes(3), "The batch has not ended.");
                 var question = await comm.GetUserInput(batchId);
                 if (question != null)
                 {
                     await comm.SaveUserInput(batchId, answer(question));
                 }
-                await Task.Delay(200);
+                await Task.WhenAny(worker, Task.Delay(200));
             }
+            KeepConfiguration();
+            return await comm.GetBatchLogById(batchId);
         }
 
         /// <summary>The items of a batch, in their order.</summary>
@@ -174,6 +171,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         public void Dispose()
         {
+            // The store's file may be made anew by another test: no connection stays open on it.
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             Bank.Dispose();
             try { Directory.Delete(Seed, true); } catch (IOException) { }
         }

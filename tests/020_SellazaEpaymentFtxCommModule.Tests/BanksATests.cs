@@ -189,6 +189,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
+        private static async Task Logged(BatchLogDTO batch, string text)
+        {
+            var log = await BankBatch.Log(batch);
+            Assert.True(log.Contains(text), log);
+        }
+
         private static async Task<BatchLogItemDTO> OnlyItem(BatchLogDTO batch)
         {
             return (await BankBatch.Items(batch)).Single();
@@ -207,14 +213,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMOUBS", ContractTypeDTO.UbsOfx, AuthModeDTO.HwTokenNotConnected, "100-200300", part => { });
                 var batch = await BankBatch.Run(contract, q => Answer(q, "Code", "00000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
-                Assert.Contains("ErrorCode = \"1002\" ErrorMessage = \"Die Antwort des Lesegeraets ist falsch.\"", await BankBatch.Log(batch));
+                await Logged(batch, "ErrorCode = \"1002\" ErrorMessage = \"Die Antwort des Lesegeraets ist falsch.\"");
             }
             using (var bank = Avaloq())
             {
                 var contract = await BankBatch.NewContract("769", ContractTypeDTO.Avaloq, AuthModeDTO.MTan, "avq-user", part => ((AvaloqContractDTO)part).Password = "wrong");
                 var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
-                Assert.Contains("Password errata.", await BankBatch.Log(batch));
+                await Logged(batch, "Password errata.");
             }
             using (var bank = PayNet())
             {
@@ -232,8 +238,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var pain = await BankBatch.StoreFile(contract, "pain001.xml", Pain001);
                 var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.OutP001, FileIds = new List<Guid> { pain } });
                 Assert.Equal(ExecStateDTO.Done, batch.State);
-                Assert.Contains("-ERR 0301 Wrong password for KB1234", await BankBatch.Log(batch));
-                Assert.Contains("File upload failed.", await BankBatch.Log(batch));
+                await Logged(batch, "-ERR 0301 Wrong password for KB1234");
+                await Logged(batch, "File upload failed.");
                 Assert.Empty(bank.Bank.Received());
             }
         }
@@ -256,7 +262,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMOUBS", ContractTypeDTO.UbsOfx, AuthModeDTO.HwTokenNotConnected, "100-200300", part => { });
                 var batch = await BankBatch.Run(contract, q => Answer(q, "Code", null, true), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
-                Assert.Contains("Session cancelled by the user.", await BankBatch.Log(batch));
+                await Logged(batch, "Session cancelled by the user.");
             }
         }
 

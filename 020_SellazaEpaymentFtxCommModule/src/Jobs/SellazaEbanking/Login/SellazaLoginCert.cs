@@ -241,7 +241,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 
             //<LastLogin>19.12.2014 22:07:00</LastLogin> 
             string lastLoginDt = XmlUtil.GetFirstOrDefaultNodeValue(xml, "LastLogin", String.Empty);
-            FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" LastLogin = \"{1}\"", logGuid, lastLoginDt);
+            FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" LastLogin = \"{1}\"", logGuid, lastLoginDt).Wait();
             return result;
         }
 
