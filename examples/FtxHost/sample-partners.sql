@@ -26,3 +26,15 @@ INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, na
     ('DEMOPAYNET', 18, 7, 'User id and password', 0, 0),
     ('769', 19, 1, 'mTAN', 0, 0),
     ('DEMOMBSIP', 20, 7, 'User id and password', 0, 0);
+
+-- One contract per bank for the stand-ins (README: stubs/Banks with stubs/Banks/seed): UBS OFX, PayNet and
+-- Avaloq reach theirs through isclnt.config.txt beside FtxHost.exe, MBSIP through the contract's host and port.
+INSERT OR IGNORE INTO contract (id, number, type, auth_mode, init_state, bank_id, bank_name, bank_ort, host, port, protocol_data) VALUES
+    ('26000000-0000-0000-0000-000000000001', '100-200300', 3, 4, 2, 'DEMOUBS', 'Demo Bank UBS OFX', 'Zurich', NULL, 0,
+     '<ContractBaseDTO i:type="UbsOfxContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"/>'),
+    ('26000000-0000-0000-0000-000000000002', '4711', 18, 7, 2, 'DEMOPAYNET', 'Demo PayNet', 'Zurich', NULL, 0,
+     '<ContractBaseDTO i:type="PayNetContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><CertificateFileId>00000000-0000-0000-0000-000000000000</CertificateFileId><CertificatePass i:nil="true"/><Password>secret</Password><UserId i:nil="true"/></ContractBaseDTO>'),
+    ('26000000-0000-0000-0000-000000000003', 'avq-user', 19, 1, 2, '769', 'Demo Bank Avaloq', 'Basel', NULL, 0,
+     '<ContractBaseDTO i:type="AvaloqContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>secret</Password></ContractBaseDTO>'),
+    ('26000000-0000-0000-0000-000000000004', 'KB1234', 20, 7, 2, 'DEMOMBSIP', 'Demo Bank MBS-IP', 'Vienna', 'localhost', 8944,
+     '<ContractBaseDTO i:type="MbsipContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>pw-26</Password><UserID>RZ01</UserID></ContractBaseDTO>');

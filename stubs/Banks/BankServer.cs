@@ -2,7 +2,8 @@
 // talk to can't be had here. A BankServer listens on 127.0.0.1 (a free port unless one is given) and
 // speaks TLS with a certificate made for the run (openssl: self-signed for localhost, kept as PEM and
 // PFX in its certificate folder and made again when it is near its end), so the jobs'
-// https://localhost:PORT URLs reach it once the client trusts it (`cert-sync --user bank-cert.pem`). Each
+// https://localhost:PORT URLs reach it once the client trusts it (Mono: the PEM file in
+// ~/.config/.mono/new-certs/Trust under the name <openssl x509 -subject_hash>.0). Each
 // accepted connection goes to Serve: by default it reads HTTP/1.1 requests and answers them through
 // Handle; a bank whose protocol isn't HTTP overrides Serve. Payment files a bank is sent are kept under
 // <work folder>/received/; its downloads are computed from the files it is seeded with (<folder>): tables
@@ -128,7 +129,10 @@ namespace Banks.StandIn {
             // don't read a half-written file.
             string cWork = Path.Combine(cFolder, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(cWork);
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -addext subjectAltName=DNS:localhost,IP:127.0.0.1"
+            // A subject of its own: Mono's store finds a trusted certificate by its subject, and takes
+            // the first one of that subject it holds.
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN=localhost/O=Bank stand-in " + Guid.NewGuid().ToString("N") + "\""
+                + " -addext subjectAltName=DNS:localhost,IP:127.0.0.1"
                 + " -keyout \"" + Path.Combine(cWork, "key.pem") + "\" -out \"" + Path.Combine(cWork, "cert.pem") + "\"");
             OpenSsl("pkcs12 -export -in \"" + Path.Combine(cWork, "cert.pem") + "\" -inkey \"" + Path.Combine(cWork, "key.pem") + "\" -out \""
                 + Path.Combine(cWork, "cert.pfx") + "\" -passout pass:bank -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");

@@ -30,7 +30,7 @@ namespace Banks.StandIn {
                 Console.WriteLine(args[0] + " stand-in, seed folder " + oServer.Folder);
                 Console.WriteLine("Url " + oServer.Url);
                 if (oServer.CertificateFile != null) {
-                    Console.WriteLine("Certificate " + oServer.CertificateFile + " (a client trusts it after: cert-sync --user " + oServer.CertificateFile + ")");
+                    Console.WriteLine("Certificate " + oServer.CertificateFile + " (Mono trusts it once it is in ~/.config/.mono/new-certs/Trust, named <subject hash>.0)");
                 }
                 Console.WriteLine("Enter stops it.");
                 if (Console.ReadLine() == null) {
