@@ -107,6 +107,7 @@ namespace welmelix.Tests
         {
             string closed = "http://127.0.0.1:1/SalaryDeclaration/20051002";
             string envelope = Path.Combine(output, "offline.xml");
+            transmitter.SdcCertificatesInstall(certificates.Client, "secret", certificates.Server, certificates.Ca);
             XMLFileProcessResults offline = transmitter.XMLFileProcess(declaration, Monitoring, true, false, false, closed, true, envelope,
                 true, true, certificates.Client, "secret", certificates.Server, certificates.Ca);
             Assert.Equal("", offline.lcError);

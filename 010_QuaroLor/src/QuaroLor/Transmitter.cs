@@ -1250,12 +1250,6 @@ namespace QuaroLor
                 // public certificates only. The client certificate is the only one needing a
                 // private key.
                 ServiceCertThumbprint = ElmUtils4.InstallCertificate(StoreName.TrustedPeople, _defaultStoreLocation, ServiceCertificatePathFilename).Thumbprint;
-                // Mono's peer trust looks for the service certificate in the store named "MY" (a
-                // folder of its own on Linux) rather than in TrustedPeople, so it is put there as well.
-                X509Store peerStore = new X509Store("MY", _defaultStoreLocation);
-                peerStore.Open(OpenFlags.ReadWrite);
-                peerStore.Add(new X509Certificate2(ServiceCertificatePathFilename));
-                peerStore.Close();
                 AuthCertThumbprint = ElmUtils4.InstallCertificate(StoreName.AuthRoot, _defaultStoreLocation, CertAuthCertificatePathFilename).Thumbprint;
                 writeLog("installCertificates", true, "Installed");
                 // Set only after all three certificates loaded without an exception.

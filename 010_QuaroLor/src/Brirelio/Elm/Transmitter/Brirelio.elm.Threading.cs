@@ -481,6 +481,13 @@ namespace Brirelio.Elm.Transmitter
                 _clientCredentials.ServiceCertificate.Authentication.CertificateValidationMode =
                     X509CertificateValidationMode.PeerTrust;
                 _clientCredentials.ServiceCertificate.Authentication.RevocationMode = X509RevocationMode.NoCheck;
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    // Mono's PeerTrust looks in the default store ("MY") instead of trusted people;
+                    // the same check is made on the trusted people store here.
+                    _clientCredentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.Custom;
+                    _clientCredentials.ServiceCertificate.Authentication.CustomCertificateValidator = new TrustedPeopleValidator();
+                }
                 var protectionLevelBehavior = new ProtectionLevelBehavior(ProtectionLevel);
                 // Endpoint behaviors are keyed by type, so the default ClientCredentials must be
                 // removed before this one can be added.
@@ -526,5 +533,29 @@ namespace Brirelio.Elm.Transmitter
         }
 
 
+    }
+
+    /// <summary>
+    /// PeerTrust as Windows makes it with the default trusted store location: the certificate must
+    /// stand in the current user's trusted people store.
+    /// </summary>
+    internal class TrustedPeopleValidator : System.IdentityModel.Selectors.X509CertificateValidator
+    {
+        public override void Validate(X509Certificate2 certificate)
+        {
+            X509Store store = new X509Store(StoreName.TrustedPeople, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            try
+            {
+                if (store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false).Count == 0)
+                {
+                    throw new System.IdentityModel.Tokens.SecurityTokenValidationException("The service certificate " + certificate.Subject + " is not in the trusted people store.");
+                }
+            }
+            finally
+            {
+                store.Close();
+            }
+        }
     }
 }
