@@ -15,6 +15,10 @@ namespace Banks.StandIn {
             { "PayNet", cFolder => new PayNetBank(cFolder) },
             { "Avaloq", cFolder => new AvaloqBank(cFolder) },
             { "Mbsip", cFolder => new MbsipBank(cFolder) },
+            { "CyberIbis", cFolder => new CyberIbisBank(cFolder) },
+            { "Sobaco", cFolder => new SobacoBank(cFolder) },
+            { "EFinance", cFolder => new EFinanceBank(cFolder) },
+            { "Alsaria", cFolder => new AlsariaBank(cFolder) },
         };
 
         static int Main(string[] args) {

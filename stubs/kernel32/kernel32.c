@@ -9,13 +9,16 @@
  * the default, and a result longer than the buffer is cut to size - 1 characters. Writing replaces
  * the key's value in place, or adds the key at the end of its section, or adds the section at the
  * end of the file, creating the file when it is missing. Backslashes in the path count as
- * separators, as on Windows.
+ * separators, and a file's name matches without regard to case, as on Windows.
  */
 #include <ctype.h>
+#include <dirent.h>
 #include <errno.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
+#include <unistd.h>
 
 typedef struct {
     char **lines;
@@ -25,10 +28,28 @@ typedef struct {
 
 static char *unix_path(const char *path)
 {
-    char *p = strdup(path), *c;
+    char *p = strdup(path), *c, *name;
+    DIR *dir;
+    struct dirent *entry;
+
     for (c = p; *c; c++)
         if (*c == '\\')
             *c = '/';
+    /* A file that isn't there under this spelling is looked up in its folder regardless of case. */
+    name = strrchr(p, '/');
+    if (name && access(p, F_OK) != 0) {
+        *name = '\0';
+        dir = opendir(*p ? p : "/");
+        *name = '/';
+        while (dir && (entry = readdir(dir)) != NULL) {
+            if (strcasecmp(entry->d_name, name + 1) == 0) {
+                strcpy(name + 1, entry->d_name);
+                break;
+            }
+        }
+        if (dir)
+            closedir(dir);
+    }
     return p;
 }
 

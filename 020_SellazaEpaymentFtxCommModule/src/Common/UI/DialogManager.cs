@@ -395,7 +395,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.UI
                     case QuestionType.StringList:
                         result.ContractNumber = contractDetail.Number;
                         result.Password = password;
-                        result.Code = response.Response1;
+                        result.Code = response.Response2;
                         result.IsCanceled = response.IsCanceled;
                         break;
                     case QuestionType.PasswordAndNextPos:

@@ -10,5 +10,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols
         public string HttpProxyUser { get; set; }
         public string HttpProxyPassword { get; set; }
         public string UserAgent { get; set; }
+        /// <summary>The bank's host, where a job takes it from here (EFinance).</summary>
+        public string Host { get; set; }
     }
 }

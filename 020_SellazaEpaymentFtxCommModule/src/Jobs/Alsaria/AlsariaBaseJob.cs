@@ -101,6 +101,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria
                 default:
                     break;
             }
+            // A section named by the clearing number with OverwriteParameters=Y names another host
+            // in its URL key, as for the other e-banking jobs.
+            if (SpecificPlatform.ConfigManager.GetProfileValue(ContractDetailDto.BankId, "OverwriteParameters", "N", @".\isclnt.config.txt").ToUpper() == "Y")
+            {
+                sellazaParams.BaseUrl = SpecificPlatform.ConfigManager.GetProfileValue(ContractDetailDto.BankId, "URL", sellazaParams.BaseUrl, @".\isclnt.config.txt");
+            }
 
             return sellazaParams;
         }

@@ -129,6 +129,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
                 HttpProxyUser = SpecificPlatform.ConfigManager.GetProfileValue("WinHttpProxy", "WinHttpSetCredentialsU", string.Empty, ".\\isclnt.config.txt"),
                 HttpProxyPassword = SpecificPlatform.ConfigManager.GetProfileValue("WinHttpProxy", "WinHttpSetCredentialsP", string.Empty, ".\\isclnt.config.txt"),
                 UserAgent = "",
+                // A section named by the clearing number with OverwriteParameters=Y names another
+                // host in its URL key, as for the other e-banking jobs.
+                Host = SpecificPlatform.ConfigManager.GetProfileValue(ContractDetailDto.BankId, "OverwriteParameters", "N", ".\\isclnt.config.txt").ToUpper() == "Y"
+                    ? SpecificPlatform.ConfigManager.GetProfileValue(ContractDetailDto.BankId, "URL", "e-finance.postfinance.ch", ".\\isclnt.config.txt")
+                    : "e-finance.postfinance.ch",
             };
         }
 
@@ -232,7 +237,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         {
             // Logout posts the session id in the query string with an empty body; its response is
             // not checked.
-            string bootstrapServerUrl = string.Format("https://{0}/neu/onl_kdl_sess.sw_sess_exit", "e-finance.postfinance.ch");
+            string bootstrapServerUrl = string.Format("https://{0}/neu/onl_kdl_sess.sw_sess_exit", GetSellazaParams().Host);
 
             string requestUrl = string.Format("{0}?p_sess_id={1}",
                bootstrapServerUrl,

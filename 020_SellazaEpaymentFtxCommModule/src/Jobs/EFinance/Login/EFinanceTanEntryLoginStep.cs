@@ -114,7 +114,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
 
         private async Task<string> Post2BankTan(string logGuid, string number, string code, BaseLoginResult lastLoginMessage)
         { 
-            string url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_b", "e-finance.postfinance.ch");
+            string url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_b", _sellazaParams.Host);
             // The passcode and the session id from the previous step go in the query string, and
             // the POST body is left empty.
             string urlString = string.Format("{0}?p_passcode={1}&p_sess_temp_id={2}", url, code, lastLoginMessage.SessionId);

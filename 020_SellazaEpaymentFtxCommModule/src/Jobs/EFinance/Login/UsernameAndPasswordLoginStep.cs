@@ -64,9 +64,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
                 {
                     return result;
                 }
+                sellazaLoginResponse = result;
             }
-            // Reached only after five attempts without a zero code. The result returned here is
-            // the one created before the loop, not the last bank reply.
+            // Reached only after five attempts without a zero code: the last bank reply, an error,
+            // is returned.
             return sellazaLoginResponse;
         }
 
@@ -140,7 +141,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             // The password is percent-encoded before being placed in the query string. It can hold
             // characters such as & or = that would otherwise split the parameters.
             var passwordEscaped = Uri.EscapeDataString(password);
-            var url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_a", "e-finance.postfinance.ch");
+            var url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_a", _sellazaParams.Host);
             // The batch item parameter is read first, and the constructor value is passed as the
             // fallback.
             var ursprung = XmlUtil.GetAttributeValue(batchLogItem.Parameter, "efinanceswcode", "value", _applicatiom);

@@ -39,8 +39,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
 
         private const string Boundary = "---------------------------0123456789012";
 
-        private const string MainHost = "e-finance.postfinance.ch";
-
         private const string PostXmlUploadUrlFormat = "https://{0}/ef/secure/fsw/appl/upload/xmlfile";
 
         private const string PostUploadUrlFormat = "https://{0}/ef/secure/fsw/appl/upload/file";
@@ -85,7 +83,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             string postUrl = isXmlUpload
                                  ? PostXmlUploadUrlFormat
                                  : PostUploadUrlFormat;
-            string composedUrl = string.Format(postUrl, MainHost);
+            string composedUrl = string.Format(postUrl, this._sellazaParams.Host);
 
             // Get content
             string content = await this.GetContent(isXmlUpload, fileInfoExt, fileRef, prio, auftrBest, einzelBest, ausfBest, lohnzahlung, fileFormat, batchLogItem, sessionExit);

@@ -417,7 +417,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             FileData fileData, int exitSessionFlag, string logGuid)
         {
             const string _ConfirmJspFile = "/ef/secure/fsw/onl_kdl_file.sw_file_ok";
-            const string _ConfirmUrl = @"https://e-finance.postfinance.ch";
+            string _ConfirmUrl = "https://" + _sellazaParams.Host;
 
             string confirmUrl = string.Format("{0}{1}", _ConfirmUrl, _ConfirmJspFile);
 
@@ -506,7 +506,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             BatchLogItemDTO batchLogItem)
         {
             const string _DownloadJspFile = "/ef/secure/fsw/appl/download/file";
-            const string _DownloadUrl = @"https://e-finance.postfinance.ch";
+            string _DownloadUrl = "https://" + _sellazaParams.Host;
 
             string downloadUrl = string.Format("{0}{1}", _DownloadUrl, _DownloadJspFile);
 
@@ -813,7 +813,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
         private async Task<CommResponse> HttpGetDownloadTask(string logGuid, string typeByteMap)
         {
             const string _DownloadJspFile = "/ef/secure/fsw/onl_kdl_file.sw_file_list_get";
-            const string _DownloadUrl = @"https://e-finance.postfinance.ch";
+            string _DownloadUrl = "https://" + _sellazaParams.Host;
 
             string downloadUrl = string.Format("{0}{1}", _DownloadUrl, _DownloadJspFile);
 

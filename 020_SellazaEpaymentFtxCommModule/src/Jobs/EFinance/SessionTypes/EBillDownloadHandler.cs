@@ -268,7 +268,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
         {
             Guid logGuid = Guid.NewGuid();
             const string httpsScheme = "https";
-            string Prefix = string.Format("{0}{1}{2}{3}{4}", httpsScheme, Uri.SchemeDelimiter, "e-finance.postfinance.ch", "/ef/secure/fsw/appl/download", "/erechnung");
+            string Prefix = string.Format("{0}{1}{2}{3}{4}", httpsScheme, Uri.SchemeDelimiter, _sellazaParams.Host, "/ef/secure/fsw/appl/download", "/erechnung");
             var pars = string.Format("?p_sess_id={0}&p_ebill_account_id={1}&p_biller_id={2}&p_transaction_id={3}&p_sess_exit=0"
                 , _sessionId
                 , accountId
@@ -468,7 +468,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
         private async Task<CommResponse> DownloadRgList(string logGuid, EFinanceEBillAccountData account)
         {
             const string httpsScheme = "https";
-            string Prefix = string.Format("{0}{1}{2}{3}{4}", httpsScheme, Uri.SchemeDelimiter, "e-finance.postfinance.ch", "/ef/secure/fsw/onl_kdl_erech", ".sw_erech_filelist_get");
+            string Prefix = string.Format("{0}{1}{2}{3}{4}", httpsScheme, Uri.SchemeDelimiter, _sellazaParams.Host, "/ef/secure/fsw/onl_kdl_erech", ".sw_erech_filelist_get");
 
             // File status 2 is requested when the AllFiles profile setting is on, 1 otherwise; the
             // date range parameters are always sent empty.

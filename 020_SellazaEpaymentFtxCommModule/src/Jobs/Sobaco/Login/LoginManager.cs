@@ -312,11 +312,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
             {
                 await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" User response received: UserCredentialResponse.IsCanceled = \"{1}\"", logGuid, response.IsCanceled);
             }
-            // The batch log state is set before returning: Error when credentials were entered,
-            // Cancel when the dialog was cancelled or returned null.
+            // The batch log state is set before returning: running attended when credentials were
+            // entered, Failed when the dialog was cancelled or returned null.
             if (response != null && !response.IsCanceled)
             {
-                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.Failed, batchLog, FtxIntra, FtxLogger);
+                await CommModule.Common.BatchLogUtil.SetBatchLogDTOStateTask(LogType, ExecStateDTO.RunAttended, batchLog, FtxIntra, FtxLogger);
             }
             else
             {

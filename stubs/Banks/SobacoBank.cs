@@ -1,0 +1,215 @@
+// Stand-in for the Sobaco e-banking server (controlCC) as 020's Sobaco job talks to it: form posts to
+// https://<Url>/controlCC/login, contract, mobileNextToken or loginNextCodeCC, downloadMT940,
+// downloadBesr (list, file, confirm), transferDta (multipart) and logout, each answered with a
+// BEGIN_TRANSMISSION ... END_TRANSMISSION page that names the next URL and the session id, an error
+// message when something is wrong, and the data (GOBANKING_DATA, FILE, FILE_LIST).
+// The seed folder holds users.txt (one line a user: user name;password;contract[,contract...]; a user
+// with more than one contract chooses one), mt940/ (statements, given for the account of their :25:
+// line and the day of their closing balance) and esr/<account>/ (ESR files, listed until confirmed).
+// The second factor is the code the bank sends by SMS (mobile) or that the token shows (hard): here it
+// is made for each login and printed, as the SMS would bring it. The session is kept in a cookie.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Banks.StandIn {
+    public sealed class SobacoBank : BankServer {
+        sealed class User {
+            public string Name, Password;
+            public string[] Contracts;
+        }
+
+        sealed class Session {
+            public string Id;
+            public User User;
+            public string Contract, Code;
+            public bool LoggedIn;
+        }
+
+        readonly Dictionary<string, User> oUsers = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
+        readonly HashSet<string> oConfirmed = new HashSet<string>();
+        readonly Random oRandom = new Random();
+
+        public SobacoBank(string cFolder) : base(cFolder) {
+            string cFile = Path.Combine(Folder, "users.txt");
+            if (File.Exists(cFile)) {
+                foreach (string cLine in File.ReadAllLines(cFile).Where(c => c.Trim().Length > 0 && !c.StartsWith("#"))) {
+                    string[] a = cLine.Split(';');
+                    oUsers[a[0].Trim()] = new User { Name = a[0].Trim(), Password = a[1], Contracts = a[2].Split(',').Select(c => c.Trim()).ToArray() };
+                }
+            }
+        }
+
+        /// <summary>The code last sent to the user (by SMS, or shown by the token).</summary>
+        public string LastCode { get; private set; }
+
+        static BankResponse Page(Session oSession, string cNextUrl, string cError = null, string cData = null) {
+            var oPage = new StringBuilder("<html><body>BEGIN_TRANSMISSION<br>\r\n");
+            oPage.Append("BEGIN_URL ").Append(cNextUrl).Append(" END_URL<br>\r\n");
+            oPage.Append("BEGIN_SESSION_ID ").Append(oSession == null ? "-" : oSession.Id).Append(" END_SESSION_ID<br>\r\n");
+            if (cError != null) {
+                oPage.Append("BEGIN_ERROR_MSG ").Append(cError).Append(" END_ERROR_MSG<br>\r\n");
+            }
+            if (cData != null) {
+                oPage.Append("BEGIN_GOBANKING_DATA\r\n").Append(cData).Append("\r\nEND_GOBANKING_DATA<br>\r\n");
+            }
+            oPage.Append("END_TRANSMISSION</body></html>\r\n");
+            return BankResponse.Of(oPage.ToString(), "text/html; charset=utf-8");
+        }
+
+        protected override BankResponse Handle(BankRequest oRequest) {
+            string cPage = oRequest.Path.Substring(oRequest.Path.LastIndexOf('/') + 1);
+            lock (oSessions) {
+                Session oSession;
+                oSessions.TryGetValue(FormData.Cookie(oRequest, "SBOSESSION") ?? string.Empty, out oSession);
+                if (cPage == "transferDta" && oSession != null && oSession.LoggedIn) {
+                    return TransferDta(oSession, FormData.Parts(oRequest.Body));
+                }
+                var oFields = FormData.Fields(oRequest);
+                if (cPage == "login") {
+                    return Login(oFields);
+                }
+                if (oSession == null) {
+                    return Page(null, "/controlCC/login", "Sitzung abgelaufen.");
+                }
+                if (cPage == "logout") {
+                    oSessions.Remove(oSession.Id);
+                    return Page(oSession, "/controlCC/logout");
+                }
+                if (!oSession.LoggedIn) {
+                    switch (cPage) {
+                        case "contract":
+                            return Contract(oSession, Field(oFields, "contract"));
+                        case "mobileNextToken":
+                        case "loginNextCodeCC":
+                            if (Field(oFields, "exitApplication") == "cancel" || Field(oFields, "nextCode") != oSession.Code) {
+                                oSessions.Remove(oSession.Id);
+                                return Page(oSession, "/controlCC/login", "Der Code ist ungültig.");
+                            }
+                            oSession.LoggedIn = true;
+                            return Page(oSession, "/controlCC/enterApplication");
+                    }
+                    return Page(oSession, "/controlCC/login", "Nicht angemeldet.");
+                }
+                switch (cPage) {
+                    case "downloadMT940":
+                        return Mt940(oSession, oFields);
+                    case "downloadBesr":
+                        return Besr(oSession, oFields);
+                }
+            }
+            return BankResponse.Of("Not found", nStatus: 404);
+        }
+
+        static string Field(Dictionary<string, string> oFields, string cName) {
+            string c;
+            return oFields.TryGetValue(cName, out c) ? c : null;
+        }
+
+        BankResponse Login(Dictionary<string, string> oFields) {
+            User oUser;
+            if (!oUsers.TryGetValue(Field(oFields, "username") ?? string.Empty, out oUser) || oUser.Password != Field(oFields, "password")) {
+                return Page(null, "/controlCC/login", "Benutzername oder Passwort ungültig.");
+            }
+            var oSession = new Session { Id = Guid.NewGuid().ToString("N"), User = oUser, Code = oRandom.Next(100000, 1000000).ToString() };
+            oSession.Contract = oUser.Contracts.Length == 1 ? oUser.Contracts[0] : null;
+            oSessions[oSession.Id] = oSession;
+            BankResponse oResponse;
+            if (oSession.Contract == null) {
+                oResponse = Page(oSession, "/controlCC/contract", null, string.Join("\r\n", oUser.Contracts.Select(c => "CONTRACT_ID=\"" + c + "\" ")));
+            } else {
+                oResponse = NextCode(oSession, Field(oFields, "tokenType"));
+            }
+            return oResponse.With("Set-Cookie", "SBOSESSION=" + oSession.Id + "; Path=/");
+        }
+
+        /// <summary>Sends the code for the second step (printed, as the SMS brings it) and asks for it.</summary>
+        BankResponse NextCode(Session oSession, string cTokenType) {
+            LastCode = oSession.Code;
+            Console.WriteLine("Sobaco: code for " + oSession.User.Name + " (contract " + oSession.Contract + "): " + oSession.Code);
+            return Page(oSession, cTokenType == "hard" ? "/controlCC/loginNextCodeCC" : "/controlCC/mobileNextToken");
+        }
+
+        BankResponse Contract(Session oSession, string cContract) {
+            if (!oSession.User.Contracts.Contains(cContract)) {
+                return Page(oSession, "/controlCC/contract", "Unbekannter Vertrag " + cContract + ".");
+            }
+            oSession.Contract = cContract;
+            return NextCode(oSession, "mobile");
+        }
+
+        /// <summary>The seeded statements of the account whose closing balance falls within the days asked.</summary>
+        BankResponse Mt940(Session oSession, Dictionary<string, string> oFields) {
+            string cAccount = Field(oFields, "accountMT940ByUser") ?? string.Empty;
+            DateTime dFrom, dTo;
+            if (!DateTime.TryParseExact(Field(oFields, "dateFromMT940"), "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dFrom)
+                || !DateTime.TryParseExact(Field(oFields, "dateToMT940"), "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dTo)) {
+                return Page(oSession, "/controlCC/downloadMT940", "Ungültiges Datum.");
+            }
+            var oStatements = new List<string>();
+            string cFolder = Path.Combine(Folder, "mt940");
+            if (Directory.Exists(cFolder)) {
+                foreach (string cFile in Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal)) {
+                    foreach (string cStatement in Regex.Split(File.ReadAllText(cFile), "(?=:20:)").Where(c => c.Contains(":25:"))) {
+                        Match oClosing = Regex.Match(cStatement, ":62[FM]:[CD](\\d{6})");
+                        DateTime dDay;
+                        if (Regex.Match(cStatement, ":25:([^\r\n]*)").Groups[1].Value.Replace(" ", "").Contains(cAccount.Replace(" ", "")) && oClosing.Success
+                            && DateTime.TryParseExact(oClosing.Groups[1].Value, "yyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out dDay)
+                            && dDay >= dFrom && dDay <= dTo) {
+                            oStatements.Add(cStatement.TrimEnd('\r', '\n'));
+                        }
+                    }
+                }
+            }
+            if (oStatements.Count == 0) {
+                return Page(oSession, "/controlCC/downloadMT940", "Kein MT940 ist verfügbar.");
+            }
+            return Page(oSession, "/controlCC/downloadMT940", null, "BEGIN_FILE\r\n" + string.Join("\r\n", oStatements) + "\r\nEND_FILE");
+        }
+
+        /// <summary>ESR files of an account: the list of those not yet confirmed, one file, or the confirmation.</summary>
+        BankResponse Besr(Session oSession, Dictionary<string, string> oFields) {
+            string cAccount = Field(oFields, "accountBesrByUser") ?? string.Empty;
+            string cFolder = Path.Combine(Folder, "esr", cAccount);
+            string[] aFiles = Directory.Exists(cFolder) && cAccount.Length > 0 && cAccount.IndexOfAny(new[] { '/', '\\', '.' }) < 0
+                ? Directory.GetFiles(cFolder).Select(Path.GetFileName).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
+            // The job sends the file name as the list gave it: FILE_NAME="name".
+            string cName = Regex.Replace(Field(oFields, "besrFileName") ?? string.Empty, "^FILE_NAME=\"(.*)\"$", "$1");
+            switch (Field(oFields, "func")) {
+                case "downloadBesrList":
+                    var aOpen = aFiles.Where(c => !oConfirmed.Contains(cAccount + "/" + c)).Select(c => "FILE_NAME=\"" + c + "\" ");
+                    return Page(oSession, "/controlCC/downloadBesr", null, "BEGIN_FILE_LIST\r\n" + string.Join("\r\n", aOpen) + "\r\nEND_FILE_LIST");
+                case "downloadBesrFile":
+                    if (!aFiles.Contains(cName)) {
+                        return Page(oSession, "/controlCC/downloadBesr", "Datei " + cName + " nicht gefunden.");
+                    }
+                    return Page(oSession, "/controlCC/downloadBesr", null, "BEGIN_FILE\r\n" + File.ReadAllText(Path.Combine(cFolder, cName)).TrimEnd('\r', '\n') + "\r\nEND_FILE");
+                case "confirmESRTransfer":
+                    if (!aFiles.Contains(cName) || Field(oFields, "acknowledgeESR") != "OK") {
+                        return Page(oSession, "/controlCC/downloadBesr", "Datei " + cName + " nicht bestätigt.");
+                    }
+                    oConfirmed.Add(cAccount + "/" + cName);
+                    return Page(oSession, "/controlCC/downloadBesr");
+            }
+            return Page(oSession, "/controlCC/downloadBesr", "Unbekannte Funktion.");
+        }
+
+        /// <summary>Takes a DTA file (part dtaFile), keeps it, and answers what DtaFile finds.</summary>
+        BankResponse TransferDta(Session oSession, List<FormPart> oParts) {
+            FormPart oFile = FormData.Part(oParts, "dtaFile", true);
+            if (oFile == null) {
+                return Page(oSession, "/controlCC/transferDta", "Keine Datei erhalten.");
+            }
+            Keep(oFile.FileName, oFile.Content);
+            int nOrders, nWrong;
+            string cReason = DtaFile.Check(oFile.Text, out nOrders, out nWrong);
+            string cSummary = "Datei " + oFile.FileName + " (Vertrag " + oSession.Contract + "): " + nOrders + " Aufträge, " + nWrong + " fehlerhafte Segmente.";
+            return Page(oSession, "/controlCC/transferDta", cReason == null ? null : "Datei abgewiesen: " + cReason, cSummary);
+        }
+    }
+}
