@@ -20,6 +20,7 @@ namespace Banks.StandIn {
             { "Sobaco", cFolder => new SobacoBank(cFolder) },
             { "EFinance", cFolder => new EFinanceBank(cFolder) },
             { "Alsaria", cFolder => new AlsariaBank(cFolder) },
+            { "Finnova", cFolder => new FinnovaBank(cFolder) },
         };
 
         static int Main(string[] args) {

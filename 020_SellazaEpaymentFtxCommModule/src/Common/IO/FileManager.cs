@@ -243,6 +243,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
                         case ContractTypeDTO.Avaloq:
                             result = "AQ.PDF";
                             break;
+                        case ContractTypeDTO.Finnova:
+                            result = "EDOC.CONTENT.FINNOVA";
+                            break;
                     }
                     break;
                 case SessionTypeDTO.InMt513:

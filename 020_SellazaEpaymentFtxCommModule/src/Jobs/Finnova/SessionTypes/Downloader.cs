@@ -480,10 +480,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                 result.Result = downloadResponse.Result;
             }
 
-            if (!terminate)
-            {
-                result.Result.ResultCode = 12;
-            }
+            result.Result.ResultCode = terminate ? 0 : 12;
 
             return result;
         }
