@@ -102,9 +102,9 @@ namespace ZalviRia
         /// <exception cref="System.ArgumentException"></exception>
         public void WriteProfileValue(string section, string key, string value, string filePath)
         {
-            // Relative paths resolve against XFileManager's ApplicationFolder; a rooted filePath
-            // is used as is.
-            filePath = System.IO.Path.Combine(new XFileManager("").ApplicationFolder, filePath);
+            // Relative paths resolve against the application base directory, as in
+            // GetProfileValue; a rooted filePath is used as is.
+            filePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filePath);
             if (WritePrivateProfileString(section, key, value, filePath) == 0)
             {
                 // A zero return means the write failed. SetLastError on the import makes the Win32
