@@ -252,6 +252,7 @@ namespace Banks.StandIn {
             DateTime dFrom = Day(Field(oFields, "VON_DAT"), DateTime.MinValue), dTo = Day(Field(oFields, "BIS_DAT"), DateTime.Today);
             bool bOld = Field(oFields, "WITH_OLD") == "1" || Field(oFields, "WITH_OLD") == "on";
             var oServed = new List<string>();
+            var oEsr = new List<Booking>();
             string cData = string.Empty, cName = null;
             foreach (string cOne in cAccount.Length > 0 ? new[] { cAccount } : oSession.Contract.Accounts) {
                 var aBookings = Bookings(cOne).Where(b => b.Date >= dFrom && b.Date <= dTo && (bOld || !oConfirmed.Contains(cFunction + "|" + Key(cOne, b)))).ToList();
@@ -263,7 +264,7 @@ namespace Banks.StandIn {
                         break;
                     case "ESRGET":
                         aBookings = aBookings.Where(b => b.Amount > 0 && b.Reference.Length == 27 && b.Reference.All(char.IsDigit)).ToList();
-                        cData += string.Concat(aBookings.Select(b => Esr(b)));
+                        oEsr.AddRange(aBookings);
                         break;
                     case "CAMT053GET":
                     case "CAMT054FILE":
@@ -289,14 +290,12 @@ namespace Banks.StandIn {
                 }
                 oServed.AddRange(aBookings.Select(b => cFunction + "|" + Key(cOne, b)));
             }
+            cData += EsrRecords(oEsr);
             if (cData.Length == 0) {
                 return Answer("I1002", string.Empty, "<INFO_MSG>Keine neuen Daten vorhanden.</INFO_MSG>");
             }
             oSession.Served = oServed;
             oSession.ServedBy = cFunction;
-            if (cFunction == "ESRGET") {
-                cData += EsrTotal(cData);
-            }
             return Answer("I0000", string.Empty, (cName == null ? string.Empty : "<FILENAME>" + cName + "</FILENAME>") + "<FILE>" + cData.TrimEnd('\r', '\n') + "</FILE>");
         }
 
@@ -304,17 +303,24 @@ namespace Banks.StandIn {
             return cAccount + "|" + oBooking.Date.ToString("yyyyMMdd") + "|" + oBooking.Amount.ToString(CultureInfo.InvariantCulture) + "|" + oBooking.Reference + "|" + oBooking.Text;
         }
 
-        /// <summary>An ESR (V11) credit record of 100 characters: transaction 002, participant, reference, amount in cents and the days.</summary>
-        static string Esr(Booking oBooking) {
-            string cDay = oBooking.Date.ToString("yyMMdd");
-            return "002010001628" + oBooking.Reference + ((long)(oBooking.Amount * 100)).ToString("D10") + "0000000000" + cDay + cDay + cDay + "000000000" + "0" + "000000000" + "0000\r\n";
-        }
-
-        /// <summary>The total record (999) of ESR records: their sum in cents and their number.</summary>
-        static string EsrTotal(string cRecords) {
-            var aRecords = cRecords.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            long nSum = aRecords.Sum(c => long.Parse(c.Substring(39, 10)));
-            return ("999010001628" + new string('9', 27) + nSum.ToString("D12") + aRecords.Length.ToString("D12") + DateTime.Today.ToString("yyMMdd")).PadRight(100, '0') + "\r\n";
+        /// <summary>
+        /// ESR (V11) records of credits: one of 100 characters a credit (transaction 002,
+        /// participant, reference, amount in cents, days), then the total record (999) with their sum
+        /// and number; empty without credits.
+        /// </summary>
+        public static string EsrRecords(List<Booking> aCredits) {
+            if (aCredits.Count == 0) {
+                return string.Empty;
+            }
+            var oText = new StringBuilder();
+            foreach (var oCredit in aCredits) {
+                string cDay = oCredit.Date.ToString("yyMMdd");
+                oText.Append("002010001628").Append(oCredit.Reference).Append(((long)(oCredit.Amount * 100)).ToString("D10")).Append("0000000000")
+                     .Append(cDay).Append(cDay).Append(cDay).Append("000000000").Append("0").Append("000000000").Append("0000\r\n");
+            }
+            long nSum = aCredits.Sum(b => (long)(b.Amount * 100));
+            oText.Append(("999010001628" + new string('9', 27) + nSum.ToString("D12") + aCredits.Count.ToString("D12") + DateTime.Today.ToString("yyMMdd")).PadRight(100, '0')).Append("\r\n");
+            return oText.ToString();
         }
 
         /// <summary>A camt.053 statement (or camt.054 notification) of an account's bookings.</summary>
@@ -370,7 +376,7 @@ namespace Banks.StandIn {
             return Answer("I0000", "Die Datei " + cName + " wurde übernommen (" + nOrders + " Aufträge).");
         }
 
-        static string Pain001(string cText, out int nOrders) {
+        public static string Pain001(string cText, out int nOrders) {
             nOrders = 0;
             try {
                 XElement oRoot = XDocument.Parse(cText).Root;

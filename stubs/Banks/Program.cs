@@ -21,6 +21,7 @@ namespace Banks.StandIn {
             { "EFinance", cFolder => new EFinanceBank(cFolder) },
             { "Alsaria", cFolder => new AlsariaBank(cFolder) },
             { "Finnova", cFolder => new FinnovaBank(cFolder) },
+            { "DirectNet", cFolder => new DirectNetBank(cFolder) },
         };
 
         static int Main(string[] args) {

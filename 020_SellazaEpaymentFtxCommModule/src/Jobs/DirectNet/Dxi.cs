@@ -93,9 +93,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             // after each call, including failed ones. Skipping an increment would reuse an id on
             // the next request.
             _sharedData.TransactionIdCounter = _sharedData.TransactionIdCounter + 1;
-            // A file-list call that returns 0, 102 or 121 counts here as needing a login; any
-            // other code means the session is treated as already signed in.
-            var isLoginRequired = ((int)result.ResultCode == 0 || (int)result.ResultCode == 102 || (int)result.ResultCode == 121);
+            // A file-list call that returns 0, 102 or 121 shows a live session; any other code
+            // means a login is needed.
+            var isLoginRequired = !((int)result.ResultCode == 0 || (int)result.ResultCode == 102 || (int)result.ResultCode == 121);
 
             await _ftxLogger.DebugTask(_logType, "Exit IsLoginRequiredTask: IsLoginRequired = \"{0}\"", isLoginRequired);
 

@@ -459,7 +459,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
             // Every request and response XML is logged in full at Info level.
             await _logger.InfoTask(_logType, "LogGuid = \"{0}\" Xml = \"{1}\"", logGuid, xmlMessage);
 
-            var url = String.Format("https://{0}/{1}", "offlineclient.directnet.com", "dn/c/d/dxi20/serviceinterface.do");
+            // The same setting that points DxiHttpManager elsewhere (Dxi's constructor) replaces the whole URL here.
+            var url = _specificPlatform.ConfigManager.GetProfileValue("DirectNetTest", "OverrideUrl", string.Empty, ".\\isclnt.config.txt");
+            url = string.IsNullOrEmpty(url) ? String.Format("https://{0}/{1}", "offlineclient.directnet.com", "dn/c/d/dxi20/serviceinterface.do") : url;
 
             await _logger.InfoTask(_logType, "LogGuid = \"{0}\" Url = \"{1}\" HttpProxy = \"{2}\" ", logGuid, url, _dxiParams.HttpProxy);
 
