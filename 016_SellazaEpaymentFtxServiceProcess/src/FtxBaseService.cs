@@ -51,6 +51,9 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
             InitImpl();
         }
 
+        /// <summary>The batch the service was made for (Init), Guid.Empty for none.</summary>
+        protected Guid BatchLogId { get; private set; }
+
         /// <summary>The init.</summary>
         /// <param name="token">The token.</param>
         /// <param name="batchLogId">The batch log id.</param>
@@ -58,6 +61,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
         /// <param name="culture">The culture.</param>
         protected void Init(string token, Guid batchLogId, string dbConnect, string culture)
         {
+            BatchLogId = batchLogId;
             using (new Tracer("FtxBaseService.Init"))
             {
                 // A caller's token takes precedence. dbConnect and batchLogId are looked at only

@@ -523,9 +523,23 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
 			}
 		}
 
+		/// <summary>
+		/// Closes the dialog the batch of this service waits on, as its user would close the window:
+		/// the question is answered with no button pressed. A batch shows one dialog at a time.
+		/// </summary>
 		public void CloseDialogWindow(string dialogWindowTitle)
 		{
-			throw new NotSupportedException();
+			using (new Tracer(string.Format("FtxIntraService.CloseDialogWindow(dialogWindowTitle[{0}])", dialogWindowTitle)))
+			{
+				try
+				{
+					_ftxIntraImpl.CloseUserInput(BatchLogId);
+				}
+				catch (Exception e)
+				{
+					throw StandardFaultException(e, true);
+				}
+			}
 		}
 	}
 }

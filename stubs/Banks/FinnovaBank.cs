@@ -324,7 +324,7 @@ namespace Banks.StandIn {
         }
 
         /// <summary>A camt.053 statement (or camt.054 notification) of an account's bookings.</summary>
-        static string Camt(bool bStatement, string cAccount, List<Booking> aBookings) {
+        public static string Camt(bool bStatement, string cAccount, List<Booking> aBookings) {
             XNamespace n = bStatement ? "urn:iso:std:iso:20022:tech:xsd:camt.053.001.04" : "urn:iso:std:iso:20022:tech:xsd:camt.054.001.04";
             return new XElement(n + "Document", new XElement(n + (bStatement ? "BkToCstmrStmt" : "BkToCstmrDbtCdtNtfctn"),
                 new XElement(n + "GrpHdr", new XElement(n + "MsgId", "FN-" + cAccount + "-" + DateTime.Now.ToString("yyyyMMddHHmmss")), new XElement(n + "CreDtTm", DateTime.Now.ToString("s"))),

@@ -22,6 +22,7 @@ namespace Banks.StandIn {
             { "Alsaria", cFolder => new AlsariaBank(cFolder) },
             { "Finnova", cFolder => new FinnovaBank(cFolder) },
             { "DirectNet", cFolder => new DirectNetBank(cFolder) },
+            { "EvvizaNet", cFolder => new EvvizaNetBank(cFolder) },
         };
 
         static int Main(string[] args) {

@@ -223,6 +223,21 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
 
         #region User input
 
+        /// <summary>The batch's open question is answered as closed: the question itself, no button pressed.</summary>
+        public void CloseUserInput(Guid batchLogId)
+        {
+            Write(ep =>
+            {
+                var userInput = ep.FindUserInput(batchLogId);
+                if (userInput != null && userInput.Answer == null)
+                {
+                    userInput.Answer = userInput.Request;
+                    userInput.Answer.Buttons.Data = null;
+                    ep.SaveUserInput(userInput);
+                }
+            });
+        }
+
         /// <summary>The batch asks its user: the question is stored and the batch waits for input.</summary>
         public async Task NeedUserInput(Guid batchId, MetaDataPageDTO pg, MetaDataButtonsDTO buttons, string semaphor)
         {

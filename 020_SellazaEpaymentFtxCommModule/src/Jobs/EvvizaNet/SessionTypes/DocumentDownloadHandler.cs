@@ -188,6 +188,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 					rv.ExeResult.Result.ResultCode = (int)response.StatusCode;
 					rv.ExeResult.Result.ResultDescription = "Valid code from server";
 					rv.ExeResult.BankResponse.Message = restResponse.href;
+					// The caller reads the next page's link from Data.
+					rv.Data = response.XmlData;
 				}
 				catch (Exception err)
 				{
