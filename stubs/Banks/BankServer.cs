@@ -79,6 +79,9 @@ namespace Banks.StandIn {
         /// <summary>False serves plain HTTP/TCP (set before Start).</summary>
         public bool Tls { get; set; } = true;
 
+        /// <summary>True asks each client for its certificate (any is taken; Serve finds it on the SslStream).</summary>
+        protected bool ClientCertificates { get; set; }
+
         /// <summary>Where the certificate is kept (default: Folder; set before Start).</summary>
         public string CertificateFolder { get; set; }
 
@@ -164,8 +167,8 @@ namespace Banks.StandIn {
                 try {
                     Stream oStream = oClient.GetStream();
                     if (Tls) {
-                        var oSsl = new SslStream(oStream, false);
-                        oSsl.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+                        var oSsl = new SslStream(oStream, false, (o, c, ch, e) => true);
+                        oSsl.AuthenticateAsServer(Certificate, ClientCertificates, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
                         oStream = oSsl;
                     }
                     using (oStream) {

@@ -23,6 +23,7 @@ namespace Banks.StandIn {
             { "Finnova", cFolder => new FinnovaBank(cFolder) },
             { "DirectNet", cFolder => new DirectNetBank(cFolder) },
             { "EvvizaNet", cFolder => new EvvizaNetBank(cFolder) },
+            { "SellazaEBanking", cFolder => new SellazaEBankingBank(cFolder) },
         };
 
         static int Main(string[] args) {

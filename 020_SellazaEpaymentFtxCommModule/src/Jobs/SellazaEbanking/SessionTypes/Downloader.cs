@@ -295,6 +295,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                 Timeout = requestTimeout, 
                 UserAgent = userAgent,
                 ContentType = contentType, 
+                Message = string.Empty,
                 RequestEncoding = encoding, 
                 ResponseEncoding = encoding
             });
