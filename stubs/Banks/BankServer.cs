@@ -43,8 +43,9 @@ namespace Banks.StandIn {
             return Headers.TryGetValue(cName, out c) ? c : null;
         }
 
+        /// <summary>The body as UTF-8 text, without a byte order mark.</summary>
         public string Text {
-            get { return Encoding.UTF8.GetString(Body); }
+            get { return Encoding.UTF8.GetString(Body).TrimStart('\uFEFF'); }
         }
     }
 
@@ -68,6 +69,7 @@ namespace Banks.StandIn {
     public abstract class BankServer : IDisposable {
         TcpListener listener;
         Thread thread;
+        readonly HashSet<TcpClient> oClients = new HashSet<TcpClient>();
         volatile bool bStopping;
 
         /// <summary>The folder of seeded files.</summary>
@@ -163,6 +165,9 @@ namespace Banks.StandIn {
         }
 
         void Connection(TcpClient oClient) {
+            lock (oClients) {
+                oClients.Add(oClient);
+            }
             using (oClient) {
                 try {
                     Stream oStream = oClient.GetStream();
@@ -177,6 +182,10 @@ namespace Banks.StandIn {
                 } catch (Exception e) {
                     if (!bStopping) {
                         Console.Error.WriteLine(GetType().Name + ": " + e.Message);
+                    }
+                } finally {
+                    lock (oClients) {
+                        oClients.Remove(oClient);
                     }
                 }
             }
@@ -402,6 +411,12 @@ namespace Banks.StandIn {
             bStopping = true;
             if (listener != null) {
                 listener.Stop();
+            }
+            // Connections a client keeps open end with the server.
+            lock (oClients) {
+                foreach (var oClient in oClients) {
+                    oClient.Close();
+                }
             }
         }
     }
