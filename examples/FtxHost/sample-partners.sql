@@ -26,3 +26,34 @@ INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, na
     ('DEMOPAYNET', 18, 7, 'User id and password', 0, 0),
     ('769', 19, 1, 'mTAN', 0, 0),
     ('DEMOMBSIP', 20, 7, 'User id and password', 0, 0);
+
+-- Finnova (its test bank, clearing number 445), DirectNet, EvvizaNet and SellazaEBanking (the model bank
+-- 444) banks, served by the stand-ins of stubs/Banks, with one sample contract each: the contracts and
+-- passwords of the stand-ins' seed folders (stubs/Banks/data/<bank>). The partner id is the bank id
+-- whose section of isclnt.config.txt points the job at the stand-in.
+INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES
+    ('445', 445, 'DEMOCHFN', 'Demo Bank Finnova', 'Lenzburg'),
+    ('DEMODXI', 4835, 'DEMOCHDX', 'Demo Bank DirectNet', 'Zurich'),
+    ('DEMOEVZ', 767, 'DEMOCHEV', 'Demo Bank EvvizaNet', 'Lausanne'),
+    ('444', 444, 'DEMOCHSE', 'Demo Model Bank', 'Bern');
+
+INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
+    ('445', 9, 1, 'mTAN', 0, 0),
+    ('445', 9, 0, 'Soft certificate', 1, 0),
+    ('DEMODXI', 5, 1, 'mTAN', 0, 0),
+    ('DEMOEVZ', 12, 1, 'SMS', 0, 0),
+    ('DEMOEVZ', 12, 10, 'Mobile app', 0, 0),
+    ('444', 8, 1, 'mTAN', 0, 0),
+    ('444', 8, 9, 'E-Matrix', 0, 0),
+    ('444', 8, 0, 'Soft certificate', 1, 0),
+    ('444', 8, 3, 'Hardware token', 1, 0);
+
+INSERT OR IGNORE INTO contract (id, number, type, auth_mode, init_state, bank_id, bank_name, bank_ort, protocol_data) VALUES
+    ('00000000-0000-0000-0007-000000004711', '4711', 9, 1, 2, '445', 'Demo Bank Finnova', 'Lenzburg',
+     '<ContractBaseDTO i:type="FinnovaStandardContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>geheim1</Password></ContractBaseDTO>'),
+    ('00000000-0000-0000-0009-000000123456', 'DN123456', 5, 1, 2, 'DEMODXI', 'Demo Bank DirectNet', 'Zurich',
+     '<ContractBaseDTO i:type="DirectNetContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>geheim123</Password></ContractBaseDTO>'),
+    ('00000000-0000-0000-0010-000000001001', 'EV1001', 12, 1, 2, 'DEMOEVZ', 'Demo Bank EvvizaNet', 'Lausanne',
+     '<ContractBaseDTO i:type="EvvizaNetContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>geheim12</Password></ContractBaseDTO>'),
+    ('00000000-0000-0000-0013-000000004711', '4711', 8, 1, 2, '444', 'Demo Model Bank', 'Bern',
+     '<ContractBaseDTO i:type="SellazaEBankingStandardContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>geheim12</Password></ContractBaseDTO>');

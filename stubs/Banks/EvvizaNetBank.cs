@@ -28,6 +28,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 
 namespace Banks.StandIn {
@@ -83,8 +84,11 @@ namespace Banks.StandIn {
         /// <summary>The challenge last shown to the mobile app (as its QR code).</summary>
         public string LastChallenge { get; private set; }
 
+        // The job reads some answers as ISO-8859-1 (its requests' encoding) and others (uploads,
+        // downloads) with the reader's default UTF-8, so the JSON escapes every non-ASCII character.
         static BankResponse Answer(int nStatus, object oBody = null) {
-            return new BankResponse { Status = nStatus, ContentType = "application/json; charset=ISO-8859-1", Body = oBody == null ? new byte[0] : Latin1.GetBytes(Json.Serialize(oBody)) };
+            string cJson = oBody == null ? "" : Regex.Replace(Json.Serialize(oBody), "[^\\x00-\\x7F]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
+            return new BankResponse { Status = nStatus, ContentType = "application/json; charset=UTF-8", Body = Encoding.ASCII.GetBytes(cJson) };
         }
 
         static BankResponse Error(int nStatus, string cId, string cMessage) {

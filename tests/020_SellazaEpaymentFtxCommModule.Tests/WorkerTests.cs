@@ -16,15 +16,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
     // SQLite store (this assembly's configuration) with the sample partners of examples/FtxHost.
     public class WorkerTests
     {
-        private const string Store = "Data Source=ftx020-tests.db";
+        private const string Store = BankBatch.Store;
 
+        // The store is made once for the assembly, by BankBatch: made again here after a bank
+        // batch test, the file was replaced under the connections still open to it ("attempt to
+        // write a readonly database").
         static WorkerTests()
         {
-            File.Delete("ftx020-tests.db");
-            using (var ctx = new FtxDbContext(Store, new UserInfoContent(), null))
-            {
-                ctx.Execute(File.ReadAllText("sample-partners.sql"));
-            }
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BankBatch).TypeHandle);
         }
 
         // B5: the EBICS job stops at its licence check; the batch ends failed with the FS003

@@ -1,0 +1,465 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Banks.StandIn;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
+using Sellaza.Epayment.Ftx.InternalContracts;
+using Sellaza.Epayment.Ftx.Service.ProcessLogic;
+using Xunit;
+
+namespace Sellaza.Epayment.Ftx.CommModule.Tests
+{
+    // B7 Finnova, B9 DirectNet, B10 EvvizaNet, B13 SellazaEBanking: each job runs a batch from
+    // ExecuteBatch against its bank's stand-in (stubs/Banks, seeded with stubs/Banks/data/<bank>), the
+    // second factors answered as the batch's user input.
+    public class BanksCTests : IDisposable
+    {
+        /// <summary>
+        /// The banks' settings in isclnt.config.txt point the jobs at the stand-ins; they are undone
+        /// after each test, as other tests (BankLoginTests) use the same banks (445, 444) unchanged.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var bank in new[] { "445", "DEMOEVZ", "444" })
+            {
+                BankBatch.Config(bank, "OverwriteParameters", "N");
+            }
+            BankBatch.Config("DirectNetTest", "OverrideUrl", "");
+        }
+
+        /// <summary>The stand-in of a bank, seeded with the sample data of stubs/Banks/data.</summary>
+        private static BankBatch Bank(string name, Func<string, BankServer> create)
+        {
+            return new BankBatch(seed =>
+            {
+                Copy(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/Banks/data", name)), seed);
+                return create(seed);
+            });
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+            {
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+            }
+            foreach (var folder in Directory.GetDirectories(from))
+            {
+                Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+            }
+        }
+
+        /// <summary>The answer to a question: each field to fill in gets the value, a choice its first item, and OK (Cancel for null) is pressed.</summary>
+        private static MetaXchangeDTO Fill(MetaXchangeDTO question, string value)
+        {
+            foreach (var field in question.MetaPage.Items.OfType<MetaDataStringDTO>().Where(f => !f.IsReadOnly))
+            {
+                field.Data = value;
+            }
+            foreach (var choice in question.MetaPage.Items.OfType<MetaDataChoiceDTO>())
+            {
+                choice.Data = choice.Items.First();
+            }
+            question.Buttons.Data = value == null ? question.Buttons.Cancel : question.Buttons.Default;
+            return question;
+        }
+
+        /// <summary>A DTA file with one payment order (827) and its total record (890), one 128-character record a line.</summary>
+        private static readonly string Dta = string.Concat(new[]
+        {
+            "01000000            000002612141234567ABCDE0000182700ABCDEREF0000001CH9300762011623852957   261215CHF1250,50",
+            "02Muster AG               Bahnhofstrasse 1        8001 Zuerich",
+            "03/C/CH5604835012345678009      Lieferant GmbH",
+            "04Rechnung 4711",
+            "01000000            000002612141234567ABCDE00002890001250,500",
+        }.Select(r => r.PadRight(128) + "\r\n"));
+
+        private const string Pain001 = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\"><CstmrCdtTrfInitn>"
+            + "<GrpHdr><MsgId>MSG-28</MsgId><NbOfTxs>1</NbOfTxs></GrpHdr><PmtInf><CdtTrfTxInf><Amt><InstdAmt Ccy=\"CHF\">99.50</InstdAmt></Amt></CdtTrfTxInf></PmtInf></CstmrCdtTrfInitn></Document>";
+
+        /// <summary>A file of the FTX file store to be sent, with the path it came from (the DTA uploads send it as the file's name).</summary>
+        private static Task<Guid> Store(ContractDetailDTO contract, string name, string content)
+        {
+            var bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
+            return new FtxIntraService().StartUploadFile(contract.Id, Guid.Empty, name, @"C:\out\" + name, name.ToUpperInvariant(), @"C:\OUT\" + name.ToUpperInvariant(), Path.GetExtension(name).TrimStart('.'), false, bytes, bytes.Length);
+        }
+
+        /// <summary>A soft certificate made for the test: its public part written to cer, the PFX (password zertifikat) stored for the contract.</summary>
+        private static async Task<Guid> SoftCertificate(ContractDetailDTO contract, string cer)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "soft-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (var arguments in new[]
+            {
+                "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + contract.Number + " -keyout key.pem -out cert.pem",
+                "pkcs12 -export -in cert.pem -inkey key.pem -out soft.pfx -passout pass:zertifikat -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1",
+                "x509 -in cert.pem -outform der -out \"" + cer + "\"",
+            })
+            {
+                using (var openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    openssl.StandardError.ReadToEnd();
+                    openssl.WaitForExit();
+                }
+            }
+            var pfx = File.ReadAllBytes(Path.Combine(folder, "soft.pfx"));
+            Directory.Delete(folder, true);
+            return await new FtxIntraService().StartUploadFile(contract.Id, Guid.Empty, "soft.pfx", @"C:\keys\soft.pfx", "SOFT.PFX", @"C:\KEYS\SOFT.PFX", "PFX", true, pfx, pfx.Length);
+        }
+
+        /// <summary>
+        /// The batch run to its end: BankBatch.Run returns once the batch log tells it ended, which a
+        /// job may set before its Worker is done (SellazaEBanking, when its code has been given).
+        /// </summary>
+        private static async Task<BatchLogDTO> Run(ContractDetailDTO contract, Func<MetaXchangeDTO, MetaXchangeDTO> answer, params BatchLogItemDTO[] items)
+        {
+            var batch = await BankBatch.Run(contract, answer, items);
+            await FtxCommImpl.Workers[batch.Id];
+            return await new FtxCommService().GetBatchLogById(batch.Id);
+        }
+
+        /// <summary>The batch's items, which must have ended in the states given.</summary>
+        private static async Task<List<BatchLogItemDTO>> Items(BatchLogDTO batch, params ItemExecStateDTO[] states)
+        {
+            var items = await BankBatch.Items(batch);
+            Assert.True(states.SequenceEqual(items.Select(i => i.State)), string.Join("\n", items.Select(i => i.State + " " + i.DetailInfo)) + await BankBatch.Log(batch));
+            return items;
+        }
+
+        private static BankBatch Finnova()
+        {
+            var bank = Bank("Finnova", seed => new FinnovaBank(seed));
+            BankBatch.Config("445", "OverwriteParameters", "Y");
+            BankBatch.Config("445", "URL", "localhost:" + bank.Bank.Port);
+            BankBatch.Config("445", "HTTPS", "Y");
+            return bank;
+        }
+
+        private static Task<ContractDetailDTO> FinnovaContract(string number, string password)
+        {
+            return BankBatch.NewContract("445", ContractTypeDTO.Finnova, AuthModeDTO.MTan, number, part => ((FinnovaStandardContractDTO)part).Password = password);
+        }
+
+        private static BankBatch DirectNet()
+        {
+            var bank = Bank("DirectNet", seed => new DirectNetBank(seed));
+            BankBatch.Config("DirectNetTest", "OverrideUrl", bank.Bank.Url + "/dn/c/d/dxi20/serviceinterface.do");
+            return bank;
+        }
+
+        private static BankBatch EvvizaNet()
+        {
+            var bank = Bank("EvvizaNet", seed => new EvvizaNetBank(seed));
+            foreach (var value in new[] { "EVVIZA_BASE_AUTH_USER=ftx", "EVVIZA_BASE_AUTH_PWD=ftx-secret", "FILE_UPLOAD_URL_OPERATION=/payment/files", "FILE_DOWNLOAD_URL_OPERATION=/documents/files" })
+            {
+                BankBatch.Config("EvvizaNet", value.Split('=')[0], value.Split('=')[1]);
+            }
+            foreach (var value in new[] { "OverwriteParameters=Y", "fqdn=localhost:" + bank.Bank.Port, "CredentialsU=ftx", "CredentialsP=ftx-secret" })
+            {
+                BankBatch.Config("DEMOEVZ", value.Split('=')[0], value.Split('=')[1]);
+            }
+            return bank;
+        }
+
+        private static BankBatch Sellaza()
+        {
+            var bank = Bank("SellazaEBanking", seed => new SellazaEBankingBank(seed));
+            BankBatch.Config("444", "OverwriteParameters", "Y");
+            BankBatch.Config("444", "Fqdn", "localhost:" + bank.Bank.Port);
+            return bank;
+        }
+
+        // B7 (standard contract): the password and the SMS code, a DTA upload and the MT940 download of
+        // the contract's accounts (the account overview first, then each account, each confirmed).
+        [Fact]
+        public async Task B7_FinnovaBatchUploadsDtaAndDownloadsMt940()
+        {
+            using (var bank = Finnova())
+            {
+                var contract = await FinnovaContract("4711", "geheim1");
+                var dta = await Store(contract, "pay.dta", Dta);
+
+                var batch = await Run(contract, q => Fill(q, ((FinnovaBank)bank.Bank).LastCode),
+                    new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
+                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                Assert.Contains("übernommen (1 Aufträge)", items[0].DetailInfo);
+                var statements = await BankBatch.Content(BankBatch.Files(items[1]).Single());
+                Assert.Contains(":25:4451111111", statements);
+                Assert.Contains(":25:4452222222", statements);
+                Assert.Contains(":86:Zahlung Lieferant Muster AG", statements);
+            }
+        }
+
+        // B7 (soft certificate contract): the bank's challenge signed with the contract's key, an ESR
+        // download of the credits up to yesterday.
+        [Fact]
+        public async Task B7_FinnovaSoftCertificateSignsTheChallenge()
+        {
+            using (var bank = Finnova())
+            {
+                var contract = await BankBatch.NewContract("445", ContractTypeDTO.Finnova, AuthModeDTO.SoftCert, "4712", part => { });
+                var certificate = await SoftCertificate(contract, Path.Combine(bank.Seed, "4712.cer"));
+                await new FtxIntraService().SaveContract(new FinnovaSoftCertContractDTO { Contract = contract, Password = "geheim1", CertificateFileId = certificate, CertificatePass = "zertifikat" });
+
+                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var records = (await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single())).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(new[] { "002", "002", "999" }, records.Select(r => r.Substring(0, 3)).ToArray());
+                Assert.Contains("000000000000000000000471101", records[0]);
+            }
+        }
+
+        // B9: user id, password, the SMS code and the contract collection, a DTA upload, the MT940
+        // file (confirmed by its status update) and an e-document (with its modify ticket).
+        [Fact]
+        public async Task B9_DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
+        {
+            using (var bank = DirectNet())
+            {
+                var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
+                var dta = await Store(contract, "pay.dta", Dta);
+
+                var batch = await Run(contract, q => Fill(q, ((DirectNetBank)bank.Bank).LastCode),
+                    new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
+                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                Assert.Contains(":25:0815-2", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
+                var documents = BankBatch.Files(items[2]);
+                Assert.Contains("<Filename>Kontoauszug.pdf</Filename>", await BankBatch.Content(documents[0]));
+                Assert.StartsWith("%PDF", await BankBatch.Content(documents[1]));
+            }
+        }
+
+        // B10: SMS login, a DTA upload signed with the SMS code, a pain.001 signed in the mobile app
+        // (the login too), and the MT940 documents as a ZIP in pages, each acknowledged.
+        [Fact]
+        public async Task B10_EvvizaNetBatchesSignUploadsAndDownloadDocuments()
+        {
+            using (var bank = EvvizaNet())
+            {
+                var evviza = (EvvizaNetBank)bank.Bank;
+                var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
+                var dta = await Store(contract, "pay.dta", Dta);
+
+                var batch = await Run(contract, q => Fill(q, evviza.LastCode),
+                    new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.DoneNoData);
+                Assert.Contains("\"paymentCount\":\"1\"", items[0].DetailInfo);
+                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                var zip = await new FtxIntraService().GetFilePath(BankBatch.Files(items[1]).Single());
+                using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                {
+                    Assert.Equal(3, archive.Entries.Count(e => e.Name.StartsWith("MT_940_CH9300762011623852957_")));
+                }
+
+                var app = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.PhotoTan, "EV1002", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
+                var pain = await Store(app, "pain.xml", Pain001);
+                batch = await Run(app, q =>
+                {
+                    using (var client = new WebClient { Credentials = new NetworkCredential("ftx", "ftx-secret") })
+                    {
+                        client.UploadString(bank.Bank.Url + "/app/confirm", evviza.LastChallenge);
+                    }
+                    return Fill(q, string.Empty);
+                }, new BatchLogItemDTO { Type = SessionTypeDTO.OutP001, FileIds = new List<Guid> { pain } });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                Assert.Equal(ItemExecStateDTO.Done, (await BankBatch.Items(batch)).Single().State);
+                Assert.Equal(Pain001, File.ReadAllText(bank.Bank.Received().Last()));
+            }
+        }
+
+        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload and the new MT940
+        // statements; e-documents have no query of their own ("Unknown Downloadtype").
+        [Fact]
+        public async Task B13_SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
+        {
+            using (var bank = Sellaza())
+            {
+                var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
+                var dta = await Store(contract, "pay.dta", Dta);
+
+                var batch = await Run(contract, q => Fill(q, ((SellazaEBankingBank)bank.Bank).LastCode),
+                    new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Failed);
+                Assert.Contains("DtaPaymentsCount", items[0].DetailInfo);
+                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                Assert.Contains(":86:Abonnement", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
+                Assert.Contains("Unknown Downloadtype", items[2].DetailInfo);
+            }
+        }
+
+        // B13 (matrix card, soft certificate, hardware token): the code at the card's position asked;
+        // the client certificate's first login activates it and replaces its initial password; the
+        // hardware token is a device: no token is present.
+        [Fact]
+        public async Task B13_SellazaEBankingMatrixCardSoftCertificateAndHardwareToken()
+        {
+            using (var bank = Sellaza())
+            {
+                var sellaza = (SellazaEBankingBank)bank.Bank;
+                var matrix = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.EMatrix, "4712", part => ((SellazaEBankingEMatrixContractDTO)part).Password = "geheim12");
+                var batch = await Run(matrix, q => Fill(q, sellaza.MatrixCode("4712", Regex.Match(q.MetaPage.Items.First().Label, "Position '(..)'").Groups[1].Value)),
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                Assert.Contains("000000000000000000000471201", await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single()));
+
+                var cert = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.SoftCert, "4713", part => { });
+                var certificate = await SoftCertificate(cert, Path.Combine(bank.Seed, "4713.cer"));
+                await new FtxIntraService().SaveContract(new SellazaEBankingSoftCertContractDTO
+                {
+                    Contract = cert, Password = "meins123", InitialPassword = "start123", CodeA = "ACODE-4713", CodeB = "BCODE-4713", CertificateFileId = certificate, CertificatePass = "zertifikat"
+                });
+                batch = await Run(cert, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                Assert.Contains(":86:Lohn", await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single()));
+                Assert.Contains("new_password=xxx", await BankBatch.Log(batch));
+
+                var token = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.HwTokenConnected, "4714", part => { });
+                batch = await Run(token, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("No hardware token present.", await BankBatch.Log(batch));
+            }
+        }
+
+        // A wrong password ends the login with each bank's own refusal: Finnova's E1062 (fatal),
+        // DirectNet's code 10, EvvizaNet's 10010, SellazaEBanking's code 1 after three attempts.
+        [Fact]
+        public async Task WrongPasswordsEndTheLoginWithTheBanksRefusal()
+        {
+            var cases = new List<Tuple<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>>
+            {
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(Finnova, () => FinnovaContract("4711", "falsch"), "Vertragsnummer oder Passwort ungültig."),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "falsch12"), "Identifikation oder Passwort ungültig."),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "falsch"), "Das Passwort ist falsch."),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "falsch"), "Vertragsnummer oder Passwort ungültig."),
+            };
+            foreach (var c in cases)
+            {
+                using (var bank = c.Item1())
+                {
+                    var batch = await Run(await c.Item2(), q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    Assert.Equal(ExecStateDTO.Failed, batch.State);
+                    Assert.Contains(c.Item3, await BankBatch.Log(batch));
+                    Assert.Empty(BankBatch.Files((await BankBatch.Items(batch)).Single()));
+                }
+            }
+        }
+
+        // A wrong code: Finnova asks again after "Streichlistencode falsch." and gives up at the
+        // third (E1063); DirectNet's code 11 and EvvizaNet's 10013 end the login; a cancelled
+        // SellazaEBanking code ends it as cancelled by the user.
+        [Fact]
+        public async Task WrongCodesEndTheLogin()
+        {
+            using (var bank = Finnova())
+            {
+                var asked = 0;
+                var batch = await Run(await FinnovaContract("4711", "geheim1"), q => Fill(q, (++asked).ToString("D6")), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(3, asked);
+                Assert.Contains("Zu viele Fehlversuche.", await BankBatch.Log(batch));
+            }
+            using (var bank = DirectNet())
+            {
+                var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
+                var batch = await Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der Code ist ungültig.", await BankBatch.Log(batch));
+            }
+            using (var bank = EvvizaNet())
+            {
+                var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
+                var batch = await Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der SMS-Code ist falsch.", await BankBatch.Log(batch));
+            }
+            using (var bank = Sellaza())
+            {
+                var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
+                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("TAN / CODE not received! Session cancelled by the user!", await BankBatch.Log(batch));
+            }
+        }
+
+        // A signature the bank rejects: Finnova's challenge signed with a key that is not the
+        // contract's (E1064), a SellazaEBanking client certificate the bank doesn't know (code 2).
+        [Fact]
+        public async Task SignaturesWithAnotherKeyAreRejected()
+        {
+            using (var bank = Finnova())
+            {
+                var contract = await BankBatch.NewContract("445", ContractTypeDTO.Finnova, AuthModeDTO.SoftCert, "4712", part => { });
+                await SoftCertificate(contract, Path.Combine(bank.Seed, "4712.cer"));
+                var other = await SoftCertificate(contract, Path.Combine(bank.Seed, "other.cer"));
+                await new FtxIntraService().SaveContract(new FinnovaSoftCertContractDTO { Contract = contract, Password = "geheim1", CertificateFileId = other, CertificatePass = "zertifikat" });
+                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Die Signatur der Challenge ist ungültig.", await BankBatch.Log(batch));
+            }
+            using (var bank = Sellaza())
+            {
+                var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.SoftCert, "4713", part => { });
+                await SoftCertificate(contract, Path.Combine(bank.Seed, "4713.cer"));
+                var other = await SoftCertificate(contract, Path.Combine(bank.Seed, "other.cer"));
+                await new FtxIntraService().SaveContract(new SellazaEBankingSoftCertContractDTO { Contract = contract, Password = "meins123", CertificateFileId = other, CertificatePass = "zertifikat" });
+                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Kein gültiges Zertifikat.", await BankBatch.Log(batch));
+            }
+        }
+
+        // A file the bank refuses (a DTA without payment orders) is kept by none and reported by
+        // each job: Finnova's E2002 and DirectNet's code 20 fail the item, EvvizaNet's 422 ends it
+        // (terminated), SellazaEBanking's code 20 gives a warning.
+        [Fact]
+        public async Task RefusedFilesAreReportedAsTheJobsReportThem()
+        {
+            var cases = new List<Tuple<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>>
+            {
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(Finnova, () => FinnovaContract("4711", "geheim1"), b => ((FinnovaBank)b.Bank).LastCode, ItemExecStateDTO.DoneWithWarning),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123"), b => ((DirectNetBank)b.Bank).LastCode, ItemExecStateDTO.Failed),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12"), b => ((EvvizaNetBank)b.Bank).LastCode, ItemExecStateDTO.Failed),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12"), b => ((SellazaEBankingBank)b.Bank).LastCode, ItemExecStateDTO.DoneWithWarning),
+            };
+            foreach (var c in cases)
+            {
+                using (var bank = c.Item1())
+                {
+                    var contract = await c.Item2();
+                    var dta = await Store(contract, "empty.dta", "Keine Zahlungen\r\n");
+                    var batch = await Run(contract, q => Fill(q, c.Item3(bank)), new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } });
+                    var item = (await BankBatch.Items(batch)).Single();
+                    Assert.True(c.Item4 == item.State, item.State + " " + item.DetailInfo + await BankBatch.Log(batch));
+                    var log = await BankBatch.Log(batch);
+                    Assert.True(log.Contains("abgewiesen: Keine gültigen Aufträge."), log);
+                    Assert.Empty(bank.Bank.Received());
+                }
+            }
+        }
+    }
+}
