@@ -121,7 +121,7 @@ namespace Banks.StandIn {
             oSessions[oSession.Id] = oSession;
             BankResponse oResponse;
             if (oSession.Contract == null) {
-                oResponse = Page(oSession, "/controlCC/contract", null, string.Join("\r\n", oUser.Contracts.Select(c => "CONTRACT_ID=\"" + c + "\" ")));
+                oResponse = Page(oSession, "/controlCC/contract", null, string.Join("\r\n", oUser.Contracts.Select(c => "<CONTRACT CONTRACT_ID=\"" + c + "\" NAME=\"Vertrag " + c + "\"/>")));
             } else {
                 oResponse = NextCode(oSession, Field(oFields, "tokenType"));
             }

@@ -5,6 +5,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols
     /// </summary>
     public class CommResponse<T>
     {
+        /// <summary>
+        /// Result starts out non-null, as ExeResult's does, so callers can set its code without a
+        /// null check.
+        /// </summary>
+        public CommResponse()
+        {
+            Result = new Result();
+        }
+
         public Result Result { get; set; }
         public T Data { get; set; }
         public bool IsCanceled { get; set; }

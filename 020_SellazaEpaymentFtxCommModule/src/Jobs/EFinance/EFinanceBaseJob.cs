@@ -41,7 +41,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         {
             get
             {
-                return ExecStateDTO.Done;
+                return ExecStateDTO.RunAttended;
             }
         }
 
