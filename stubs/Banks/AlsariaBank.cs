@@ -5,9 +5,8 @@
 // again under the same alias they come again) and DTASEND (multipart, a DTA file). Each answer carries
 // <STATUS> (I0000 when all is right, Ennnn else), <ERR_MSG>, <INFO_MSG>, <SID> and the data in <FILE>.
 // The seed folder holds contracts.txt (one line a contract: contract;password;the list's codes
-// separated by blanks, used in order), accounts/<account>.txt (first line: Saldo;current balance, then
-// one booking a line: yyyy-MM-dd;text;amount, debits negative) and esr/ (ESR files, each delivered
-// once). The smart card login needs a card reader: the job reports that no card is present, so it
+// separated by blanks, used in order), bookings/<account>.csv (the accounts and their bookings) and
+// esr/ (ESR files, each delivered once). The smart card login needs a card reader: the job reports that no card is present, so it
 // never reaches this stand-in.
 using System;
 using System.Collections.Generic;
@@ -32,12 +31,8 @@ namespace Banks.StandIn {
         readonly Dictionary<string, Contract> oSessions = new Dictionary<string, Contract>();
 
         public AlsariaBank(string cFolder) : base(cFolder) {
-            string cFile = Path.Combine(Folder, "contracts.txt");
-            if (File.Exists(cFile)) {
-                foreach (string cLine in File.ReadAllLines(cFile).Where(c => c.Trim().Length > 0 && !c.StartsWith("#"))) {
-                    string[] a = cLine.Split(';');
-                    oContracts[a[0].Trim()] = new Contract { Number = a[0].Trim(), Password = a[1], Codes = a[2].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) };
-                }
+            foreach (string[] a in Table("contracts.txt")) {
+                oContracts[a[0]] = new Contract { Number = a[0], Password = a[1], Codes = a[2].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) };
             }
         }
 
@@ -114,15 +109,15 @@ namespace Banks.StandIn {
         }
 
         string[] Accounts() {
-            string cFolder = Path.Combine(Folder, "accounts");
-            return Directory.Exists(cFolder) ? Directory.GetFiles(cFolder, "*.txt").Select(Path.GetFileNameWithoutExtension).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
+            string cFolder = Path.Combine(Folder, "bookings");
+            return Directory.Exists(cFolder) ? Directory.GetFiles(cFolder, "*.csv").Select(Path.GetFileNameWithoutExtension).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
         }
 
         /// <summary>The account overview: a header with "Kontonummer", then one account a line, the number in its first 25 columns.</summary>
         string Overview() {
             var oText = new StringBuilder("Kontoübersicht\r\nKontonummer              Saldo\r\n");
             foreach (string cAccount in Accounts()) {
-                oText.Append(cAccount.PadRight(25)).Append(File.ReadAllLines(Path.Combine(Folder, "accounts", cAccount + ".txt"))[0].Split(';')[1].Trim()).Append("\r\n");
+                oText.Append(cAccount.PadRight(25)).Append(Balance(cAccount, DateTime.Today).ToString("0.00", Invariant)).Append("\r\n");
             }
             return oText.ToString();
         }
@@ -142,15 +137,11 @@ namespace Banks.StandIn {
                 || !DateTime.TryParseExact(Field(oFields, "BIS_DAT"), "dd.MM.yy", Invariant, DateTimeStyles.None, out dTo)) {
                 return Answer("E0202", cSid, "Ungültiges Datum.");
             }
-            string[] aLines = File.ReadAllLines(Path.Combine(Folder, "accounts", cAccount + ".txt"), Latin1);
-            decimal nBalance = decimal.Parse(aLines[0].Split(';')[1], Invariant);
-            var aBookings = aLines.Skip(1).Where(c => c.Trim().Length > 0).Select(c => c.Split(';'))
-                .Select(a => new { Date = DateTime.ParseExact(a[0], "yyyy-MM-dd", Invariant), Text = a[1], Amount = decimal.Parse(a[2], Invariant) }).ToList();
-            nBalance -= aBookings.Where(b => b.Date > dTo).Sum(b => b.Amount);
+            decimal nBalance = Balance(cAccount, dTo);
             var oText = new StringBuilder("Kontoauszug\r\nKonto-Nummer " + cAccount + "\r\nSaldo: " + nBalance.ToString("0.00", Invariant) + "\r\n\r\n");
             oText.Append("Datum     Text                               Betrag      Valuta\r\n");
             oText.Append(new string('-', 70)).Append("\r\n");
-            foreach (var oBooking in aBookings.Where(b => b.Date >= dFrom && b.Date <= dTo).OrderByDescending(b => b.Date)) {
+            foreach (var oBooking in Bookings(cAccount).Where(b => b.Date >= dFrom && b.Date <= dTo).OrderByDescending(b => b.Date)) {
                 string cText = oBooking.Text.Length > 35 ? oBooking.Text.Substring(0, 35) : oBooking.Text;
                 oText.Append(oBooking.Date.ToString("dd.MM.yy", Invariant)).Append("  ").Append(cText.PadRight(35))
                     .Append(Math.Abs(oBooking.Amount).ToString("0.00", Invariant).PadLeft(11)).Append(oBooking.Amount < 0 ? '-' : ' ')

@@ -4,8 +4,9 @@
 // security token), mt940Download.download.jspa, besrDownload.download.jspa, dtaUpload.jspa (multipart,
 // with the token) and logout.jspa. Every answer carries the job's marker <!-- COMFORTLINK STATUS=n ... -->.
 // The seed folder holds logins.txt (one line a contract: CyberIbisId;contract;password;list id;the
-// list's codes separated by blanks), mt940/ (statements) and esr/ (ESR/BESR records); each file is
-// delivered once per contract. The session is kept in a cookie.
+// list's codes separated by blanks), bookings/<account>.csv (the statements give the days not yet
+// delivered to the contract) and esr/ (ESR/BESR files, each delivered once per contract). The session
+// is kept in a cookie.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,7 @@ namespace Banks.StandIn {
             public string[] Codes;
             public int NextPosition = 1;
             public HashSet<string> Delivered = new HashSet<string>();
+            public Dictionary<string, DateTime> Delivered940 = new Dictionary<string, DateTime>();
         }
 
         sealed class Session {
@@ -32,15 +34,9 @@ namespace Banks.StandIn {
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
 
         public CyberIbisBank(string cFolder) : base(cFolder) {
-            string cFile = Path.Combine(Folder, "logins.txt");
-            if (!File.Exists(cFile)) {
-                return;
-            }
-            foreach (string cLine in File.ReadAllLines(cFile).Where(c => c.Trim().Length > 0 && !c.StartsWith("#"))) {
-                string[] a = cLine.Split(';');
-                oLogins[a[0].Trim() + "/" + a[1].Trim()] = new Login {
-                    BankId = a[0].Trim(), Contract = a[1].Trim(), Password = a[2], ListId = a[3].Trim(),
-                    Codes = a[4].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+            foreach (string[] a in Table("logins.txt")) {
+                oLogins[a[0] + "/" + a[1]] = new Login {
+                    BankId = a[0], Contract = a[1], Password = a[2], ListId = a[3], Codes = a[4].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 };
             }
         }
@@ -81,9 +77,9 @@ namespace Banks.StandIn {
                 }
                 switch (cPage) {
                     case "mt940Download.download.jspa":
-                        return Download(oSession.Login, "mt940", oFields, null);
+                        return Mt940(oSession.Login, oFields);
                     case "besrDownload.download.jspa":
-                        return Download(oSession.Login, "esr", oFields, UntilDate(oFields));
+                        return Besr(oSession.Login, oFields, UntilDate(oFields));
                     case "dtaUpload.jspa":
                         return Upload(oSession, FormData.Parts(oRequest.Body));
                 }
@@ -130,33 +126,54 @@ namespace Banks.StandIn {
             return new DateTime(nYear, nMonth, nDay).ToString("yyMMdd");
         }
 
-        /// <summary>
-        /// The seeded files of the kind not yet delivered to the contract, for the account asked
-        /// (accountAndBCN=account@clearing, all@all for every account); ESR files only when their
-        /// last credit date (columns 72-77 of a record) is not after the date asked.
-        /// </summary>
-        BankResponse Download(Login oLogin, string cKind, Dictionary<string, string> oFields, string cUntil) {
-            string cFolder = Path.Combine(Folder, cKind);
-            string cAccount = (Field(oFields, "accountAndBCN") ?? "all@all").Split('@')[0];
-            var oContent = new StringBuilder();
-            if (Directory.Exists(cFolder)) {
-                foreach (string cFile in Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal)) {
-                    string cText = File.ReadAllText(cFile, Latin1);
-                    string cKey = cKind + "/" + Path.GetFileName(cFile);
-                    if (oLogin.Delivered.Contains(cKey) || (cAccount != "all" && !cText.Contains(cAccount))) {
-                        continue;
-                    }
-                    if (cUntil != null && cText.Split('\n').Where(c => c.Length >= 77 && !c.StartsWith("999")).Any(c => string.CompareOrdinal(c.Substring(71, 6), cUntil) > 0)) {
-                        continue;
-                    }
-                    oLogin.Delivered.Add(cKey);
-                    oContent.Append(cText.TrimEnd('\r', '\n')).Append("\r\n");
-                }
-            }
+        static string Account(Dictionary<string, string> oFields) {
+            return (Field(oFields, "accountAndBCN") ?? "all@all").Split('@')[0];
+        }
+
+        static BankResponse Data(StringBuilder oContent) {
             if (oContent.Length == 0) {
                 return Page("1 ", "Keine Daten vorhanden.");
             }
             return new BankResponse { ContentType = "text/plain; charset=ISO-8859-1", Body = Latin1.GetBytes(oContent.ToString()) };
+        }
+
+        /// <summary>
+        /// MT940 statements of the account asked (accountAndBCN=account@clearing, all@all for every
+        /// account) for the booking days not yet delivered to the contract, up to today.
+        /// </summary>
+        BankResponse Mt940(Login oLogin, Dictionary<string, string> oFields) {
+            string cAccount = Account(oFields), cFolder = Path.Combine(Folder, "bookings");
+            var oContent = new StringBuilder();
+            foreach (string cFile in (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder, "*.csv") : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+                string cBooked = Path.GetFileNameWithoutExtension(cFile);
+                DateTime dLast;
+                if (cAccount != "all" && cAccount != cBooked) {
+                    continue;
+                }
+                oLogin.Delivered940.TryGetValue(cBooked, out dLast);
+                oContent.Append(Mt940(cBooked, "CHF", dLast.AddDays(1), DateTime.Today));
+                oLogin.Delivered940[cBooked] = DateTime.Today;
+            }
+            return Data(oContent);
+        }
+
+        /// <summary>
+        /// The seeded ESR files not yet delivered to the contract, for the account asked, when their
+        /// last credit date (columns 72-77 of a record) is not after the date asked.
+        /// </summary>
+        BankResponse Besr(Login oLogin, Dictionary<string, string> oFields, string cUntil) {
+            string cFolder = Path.Combine(Folder, "esr"), cAccount = Account(oFields);
+            var oContent = new StringBuilder();
+            foreach (string cFile in (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder) : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+                string cText = File.ReadAllText(cFile, Latin1);
+                if (oLogin.Delivered.Contains(cFile) || (cAccount != "all" && !cText.Contains(cAccount))
+                    || cText.Split('\n').Where(c => c.Length >= 77 && !c.StartsWith("999")).Any(c => string.CompareOrdinal(c.Substring(71, 6), cUntil) > 0)) {
+                    continue;
+                }
+                oLogin.Delivered.Add(cFile);
+                oContent.Append(cText.TrimEnd('\r', '\n')).Append("\r\n");
+            }
+            return Data(oContent);
         }
 
         /// <summary>

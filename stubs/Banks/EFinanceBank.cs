@@ -6,9 +6,10 @@
 // appl/download/erechnung) and onl_kdl_sess.sw_sess_exit. Answers are BEGIN_x ... END_x fields, led by
 // the error number (0 when all is right).
 // The seed folder holds users.txt (one line a contract: contract;user id;password;card secret;e-bill
-// accounts as id=name separated by commas), files/<position>/ (files to download, by the position of
-// their kind in the job's file type map: 0 ESR, 1 direct debit, 2 account statements, 3 pain.002
-// ...; a file's format is the number its name starts with, e.g. 6-statement.940) and
+// accounts as id=name separated by commas), bookings/<account>.csv (an account statement, MT940, of the
+// booking days since its last pickup), files/<position>/ (more files to download, by the position of
+// their kind in the job's file type map: 0 ESR, 1 direct debit, 2 account statements, 3 pain.002 ...;
+// a file's format is the number its name starts with, e.g. 1-esr.v11 is ESR) and
 // ebill/<account>/<biller>_<transaction>.xml (e-bills). A file counts as new until its download is
 // confirmed. The card reader's answer is computed from the challenge and the card secret; the stand-in
 // prints it, as the reader would show it.
@@ -37,19 +38,16 @@ namespace Banks.StandIn {
         readonly Dictionary<string, Session> oPending = new Dictionary<string, Session>();
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
         readonly HashSet<string> oPickedUp = new HashSet<string>();
+        readonly Dictionary<string, DateTime> oStatements = new Dictionary<string, DateTime>();
 
         public EFinanceBank(string cFolder) : base(cFolder) {
-            string cFile = Path.Combine(Folder, "users.txt");
-            if (File.Exists(cFile)) {
-                foreach (string cLine in File.ReadAllLines(cFile).Where(c => c.Trim().Length > 0 && !c.StartsWith("#"))) {
-                    string[] a = cLine.Split(';');
-                    var oUser = new User { Contract = a[0].Trim(), UserId = a[1].Trim(), Password = a[2], Secret = a[3].Trim() };
-                    foreach (string cAccount in (a.Length > 4 ? a[4] : string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) {
-                        string[] b = cAccount.Split('=');
-                        oUser.EBillAccounts.Add(new KeyValuePair<string, string>(b[0].Trim(), b.Length > 1 ? b[1].Trim() : b[0].Trim()));
-                    }
-                    oUsers.Add(oUser);
+            foreach (string[] a in Table("users.txt")) {
+                var oUser = new User { Contract = a[0], UserId = a[1], Password = a[2], Secret = a[3] };
+                foreach (string cAccount in (a.Length > 4 ? a[4] : string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) {
+                    string[] b = cAccount.Split('=');
+                    oUser.EBillAccounts.Add(new KeyValuePair<string, string>(b[0].Trim(), b.Length > 1 ? b[1].Trim() : b[0].Trim()));
                 }
+                oUsers.Add(oUser);
             }
         }
 
@@ -202,67 +200,85 @@ namespace Banks.StandIn {
             return null;
         }
 
-        /// <summary>The seeded files of the kinds whose position p_file_type marks (new ones only when p_file_status is 1).</summary>
-        IEnumerable<string> Files(string cTypeMap, bool bNewOnly) {
-            string cFolder = Path.Combine(Folder, "files");
+        /// <summary>A file to download: its delivery number (AUNR), name, format and content.</summary>
+        sealed class Delivery {
+            public string Aunr, Name;
+            public int Format;
+            public Func<string> Content;
+        }
+
+        /// <summary>
+        /// The files of the kinds whose position p_file_type marks (new ones only when p_file_status is
+        /// 1): at position 2 one MT940 statement per account (format 6) of its booking days since its
+        /// last pickup, at every position the seeded files of files/&lt;position&gt;/.
+        /// </summary>
+        List<Delivery> Deliveries(string cTypeMap) {
+            var oFiles = new List<Delivery>();
+            string cBookings = Path.Combine(Folder, "bookings");
             for (int i = 0; i < (cTypeMap ?? string.Empty).Length; i++) {
-                string cKind = Path.Combine(cFolder, i.ToString());
-                if (cTypeMap[i] != '1' || !Directory.Exists(cKind)) {
+                string cKind = Path.Combine(Folder, "files", i.ToString());
+                if (cTypeMap[i] != '1') {
                     continue;
                 }
-                foreach (string cFile in Directory.GetFiles(cKind).OrderBy(c => c, StringComparer.Ordinal)) {
-                    if (!bNewOnly || !oPickedUp.Contains(Key(cFile))) {
-                        yield return cFile;
+                if (i == 2 && Directory.Exists(cBookings)) {
+                    foreach (string cAccount in Directory.GetFiles(cBookings, "*.csv").Select(Path.GetFileNameWithoutExtension).OrderBy(c => c, StringComparer.Ordinal)) {
+                        DateTime dLast;
+                        oStatements.TryGetValue(cAccount, out dLast);
+                        oFiles.Add(new Delivery { Aunr = "2/" + cAccount, Name = "6-" + cAccount + ".940", Format = 6, Content = () => Mt940(cAccount, "CHF", dLast.AddDays(1), DateTime.Today) });
                     }
                 }
+                foreach (string cFile in (Directory.Exists(cKind) ? Directory.GetFiles(cKind) : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+                    int n;
+                    oFiles.Add(new Delivery {
+                        Aunr = i + "/" + Path.GetFileName(cFile), Name = Path.GetFileName(cFile), Format = int.TryParse(Path.GetFileName(cFile).Split('-')[0], out n) ? n : 0,
+                        Content = () => File.ReadAllText(cFile, Latin9)
+                    });
+                }
             }
+            return oFiles;
         }
 
-        string Key(string cFile) {
-            return Path.GetFileName(Path.GetDirectoryName(cFile)) + "/" + Path.GetFileName(cFile);
+        bool IsNew(Delivery oFile) {
+            return oFile.Aunr.StartsWith("2/") && oFile.Format == 6 ? oFile.Content().Length > 0 : !oPickedUp.Contains(oFile.Aunr);
         }
 
-        static int Format(string cFile) {
-            int n;
-            return int.TryParse(Path.GetFileName(cFile).Split('-')[0], out n) ? n : 0;
-        }
-
-        /// <summary>The file of a delivery number (its position and name), null when there is none.</summary>
-        string Delivery(string cAunr) {
-            string cPath = Path.Combine(Folder, "files", (cAunr ?? string.Empty).Replace("..", string.Empty));
-            return File.Exists(cPath) ? cPath : null;
+        Delivery Find(string cAunr) {
+            string[] a = (cAunr ?? string.Empty).Split('/');
+            return a.Length == 2 ? Deliveries(new string('1', int.Parse("0" + a[0]) + 1)).FirstOrDefault(f => f.Aunr == cAunr) : null;
         }
 
         // Each file's fields are given with the name last among the BEGIN_FILE... fields, then the
         // delivery number and dates, the order in which the job reads them.
         BankResponse FileList(Session oSession, Dictionary<string, string> oFields) {
-            var aFiles = Files(Field(oFields, "p_file_type"), Field(oFields, "p_file_status") == "1").ToList();
+            var aFiles = Deliveries(Field(oFields, "p_file_type")).Where(f => Field(oFields, "p_file_status") != "1" || IsNew(f)).ToList();
             var oData = new StringBuilder(Tag("NBR_OF_FILES", aFiles.Count));
-            foreach (string cFile in aFiles) {
-                oData.Append(Tag("FILE_FORMAT", Format(cFile))).Append(Tag("FILETYP", Format(cFile) <= 2 ? 0 : 2)).Append(Tag("FILE_STATUS", oPickedUp.Contains(Key(cFile)) ? 2 : 1));
-                oData.Append(Tag("FILE_NAME", Path.GetFileName(cFile))).Append(Tag("AUNR", Key(cFile)));
-                oData.Append(Tag("ANZ_RECORDS", File.ReadAllLines(cFile).Length));
-                oData.Append(Tag("ERSTELLDATUM", File.GetLastWriteTime(cFile).ToString("dd.MM.yyyy"))).Append(Tag("ABHOLDATUM", string.Empty));
+            foreach (Delivery oFile in aFiles) {
+                oData.Append(Tag("FILE_FORMAT", oFile.Format)).Append(Tag("FILETYP", oFile.Format <= 2 ? 0 : 2)).Append(Tag("FILE_STATUS", IsNew(oFile) ? 1 : 2));
+                oData.Append(Tag("FILE_NAME", oFile.Name)).Append(Tag("AUNR", oFile.Aunr));
+                oData.Append(Tag("ANZ_RECORDS", oFile.Content().Split('\n').Length - 1));
+                oData.Append(Tag("ERSTELLDATUM", DateTime.Today.ToString("dd.MM.yyyy"))).Append(Tag("ABHOLDATUM", string.Empty));
             }
             return Answer(0, null, "BEGIN_DATA\r\n" + oData + "END_DATA\r\n");
         }
 
         BankResponse DownloadFile(Session oSession, Dictionary<string, string> oFields) {
-            string cFile = Delivery(Field(oFields, "p_aunr"));
-            if (cFile == null || Path.GetFileName(cFile) != Field(oFields, "p_filename")) {
+            Delivery oFile = Find(Field(oFields, "p_aunr"));
+            if (oFile == null || oFile.Name != Field(oFields, "p_filename")) {
                 return Answer(5, "Datei " + Field(oFields, "p_filename") + " nicht gefunden.");
             }
             // Formats 0 to 2 (ESR) are given as they are, the others after a line break.
-            string cContent = File.ReadAllText(cFile, Latin9);
-            return Answer(0, null, "BEGIN_FILE" + (Format(cFile) <= 2 ? string.Empty : "\n") + cContent + "END_FILE\r\n");
+            return Answer(0, null, "BEGIN_FILE" + (oFile.Format <= 2 ? string.Empty : "\n") + oFile.Content() + "END_FILE\r\n");
         }
 
         BankResponse Confirm(Session oSession, Dictionary<string, string> oFields) {
-            string cFile = Delivery(Field(oFields, "p_aunr"));
-            if (cFile == null) {
+            Delivery oFile = Find(Field(oFields, "p_aunr"));
+            if (oFile == null) {
                 return Answer(5, "Datei " + Field(oFields, "p_filename") + " nicht gefunden.");
             }
-            oPickedUp.Add(Key(cFile));
+            if (oFile.Aunr.StartsWith("2/") && oFile.Format == 6) {
+                oStatements[oFile.Aunr.Substring(2)] = DateTime.Today;
+            }
+            oPickedUp.Add(oFile.Aunr);
             return Answer(0, null, Tag("ABHOLDATUM", DateTime.Today.ToString("dd.MM.yyyy")));
         }
 
@@ -279,7 +295,7 @@ namespace Banks.StandIn {
                 return Answer(6, "Unbekanntes E-Rechnungskonto.");
             }
             var aBills = (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder) : new string[0])
-                .Where(c => Field(oFields, "p_file_status") != "1" || !oPickedUp.Contains(Key(c))).OrderBy(c => c, StringComparer.Ordinal).ToList();
+                .Where(c => Field(oFields, "p_file_status") != "1" || !oPickedUp.Contains(c)).OrderBy(c => c, StringComparer.Ordinal).ToList();
             var oData = new StringBuilder(Tag("NBR_OF_FILES", aBills.Count));
             foreach (string cBill in aBills) {
                 string[] aName = Path.GetFileNameWithoutExtension(cBill).Split('_');
@@ -296,7 +312,7 @@ namespace Banks.StandIn {
             if (cBill == null || cBill.Contains("..") || !File.Exists(cBill)) {
                 return Answer(5, "E-Rechnung nicht gefunden.");
             }
-            oPickedUp.Add(Key(cBill));
+            oPickedUp.Add(cBill);
             return Answer(0, null, "BEGIN_DATA" + File.ReadAllText(cBill, Latin9) + "END_DATA\r\n");
         }
     }

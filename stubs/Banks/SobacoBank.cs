@@ -4,8 +4,8 @@
 // BEGIN_TRANSMISSION ... END_TRANSMISSION page that names the next URL and the session id, an error
 // message when something is wrong, and the data (GOBANKING_DATA, FILE, FILE_LIST).
 // The seed folder holds users.txt (one line a user: user name;password;contract[,contract...]; a user
-// with more than one contract chooses one), mt940/ (statements, given for the account of their :25:
-// line and the day of their closing balance) and esr/<account>/ (ESR files, listed until confirmed).
+// with more than one contract chooses one), bookings/<account>.csv (an account's statements for the
+// days asked are computed from them) and esr/<account>/ (ESR files, listed until confirmed).
 // The second factor is the code the bank sends by SMS (mobile) or that the token shows (hard): here it
 // is made for each login and printed, as the SMS would bring it. The session is kept in a cookie.
 using System;
@@ -36,12 +36,8 @@ namespace Banks.StandIn {
         readonly Random oRandom = new Random();
 
         public SobacoBank(string cFolder) : base(cFolder) {
-            string cFile = Path.Combine(Folder, "users.txt");
-            if (File.Exists(cFile)) {
-                foreach (string cLine in File.ReadAllLines(cFile).Where(c => c.Trim().Length > 0 && !c.StartsWith("#"))) {
-                    string[] a = cLine.Split(';');
-                    oUsers[a[0].Trim()] = new User { Name = a[0].Trim(), Password = a[1], Contracts = a[2].Split(',').Select(c => c.Trim()).ToArray() };
-                }
+            foreach (string[] a in Table("users.txt")) {
+                oUsers[a[0]] = new User { Name = a[0], Password = a[1], Contracts = a[2].Split(',').Select(c => c.Trim()).ToArray() };
             }
         }
 
@@ -143,7 +139,7 @@ namespace Banks.StandIn {
             return NextCode(oSession, "mobile");
         }
 
-        /// <summary>The seeded statements of the account whose closing balance falls within the days asked.</summary>
+        /// <summary>The statements of the account for the days asked, computed from its bookings.</summary>
         BankResponse Mt940(Session oSession, Dictionary<string, string> oFields) {
             string cAccount = Field(oFields, "accountMT940ByUser") ?? string.Empty;
             DateTime dFrom, dTo;
@@ -151,25 +147,14 @@ namespace Banks.StandIn {
                 || !DateTime.TryParseExact(Field(oFields, "dateToMT940"), "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dTo)) {
                 return Page(oSession, "/controlCC/downloadMT940", "Ungültiges Datum.");
             }
-            var oStatements = new List<string>();
-            string cFolder = Path.Combine(Folder, "mt940");
-            if (Directory.Exists(cFolder)) {
-                foreach (string cFile in Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal)) {
-                    foreach (string cStatement in Regex.Split(File.ReadAllText(cFile), "(?=:20:)").Where(c => c.Contains(":25:"))) {
-                        Match oClosing = Regex.Match(cStatement, ":62[FM]:[CD](\\d{6})");
-                        DateTime dDay;
-                        if (Regex.Match(cStatement, ":25:([^\r\n]*)").Groups[1].Value.Replace(" ", "").Contains(cAccount.Replace(" ", "")) && oClosing.Success
-                            && DateTime.TryParseExact(oClosing.Groups[1].Value, "yyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out dDay)
-                            && dDay >= dFrom && dDay <= dTo) {
-                            oStatements.Add(cStatement.TrimEnd('\r', '\n'));
-                        }
-                    }
-                }
+            if (cAccount.IndexOfAny(new[] { '/', '\\', '.' }) >= 0 || !File.Exists(Path.Combine(Folder, "bookings", cAccount + ".csv"))) {
+                return Page(oSession, "/controlCC/downloadMT940", "Konto " + cAccount + " unbekannt.");
             }
-            if (oStatements.Count == 0) {
+            string cStatements = Mt940(cAccount, "CHF", dFrom, dTo);
+            if (cStatements.Length == 0) {
                 return Page(oSession, "/controlCC/downloadMT940", "Kein MT940 ist verfügbar.");
             }
-            return Page(oSession, "/controlCC/downloadMT940", null, "BEGIN_FILE\r\n" + string.Join("\r\n", oStatements) + "\r\nEND_FILE");
+            return Page(oSession, "/controlCC/downloadMT940", null, "BEGIN_FILE\r\n" + cStatements + "END_FILE");
         }
 
         /// <summary>ESR files of an account: the list of those not yet confirmed, one file, or the confirmation.</summary>
