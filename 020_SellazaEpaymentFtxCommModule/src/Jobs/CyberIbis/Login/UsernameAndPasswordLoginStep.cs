@@ -111,6 +111,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
                         string.Format("LogGuid = \"{0}\" Exception in SellazaLoginCode.LoginWithContractAndPasswordTask: Message = \"{1}\"",
                             logGuid, ex.Message)
                 };
+                // -1 is none of the codes that go on, as above: the login ends.
+                loginResult.Status = ExeStatus.IspTerminate;
             }
 
             if (capturedException != null && capturedException.SourceException != null)
