@@ -163,7 +163,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             try
             {
                 string response = await Post2Bank(logGuid, password, newPassword, p12FilePath, p12Password);
-                result = GetResult(logGuid, response);
+                result = await GetResult(logGuid, response);
             }
             catch (Exception ex)
             {
@@ -182,7 +182,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             try
             {
                 string response = await Post2BankCertActivation(logGuid, codeA, codeB);
-                result = GetResult(logGuid, response);
+                result = await GetResult(logGuid, response);
             }
             catch (Exception ex)
             {
@@ -199,7 +199,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
         /// Turns the server XML into a Result. The code comes from ErrorCode, the text from
         /// StatusMsg, and LastLogin is only logged.
         /// </summary>
-        private Result GetResult(string logGuid, string xml)
+        private async Task<Result> GetResult(string logGuid, string xml)
         {
             Result result = new Result();
             // Starts at 0, but every path below overwrites it with 99 or the parsed server code.
@@ -241,7 +241,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 
             //<LastLogin>19.12.2014 22:07:00</LastLogin> 
             string lastLoginDt = XmlUtil.GetFirstOrDefaultNodeValue(xml, "LastLogin", String.Empty);
-            FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" LastLogin = \"{1}\"", logGuid, lastLoginDt);
+            // Awaited: the next line of the log must not be written while this one still is (the
+            // log file is open for one writer at a time).
+            await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" LastLogin = \"{1}\"", logGuid, lastLoginDt);
             return result;
         }
 
