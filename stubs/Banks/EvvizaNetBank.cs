@@ -48,6 +48,7 @@ namespace Banks.StandIn {
             public string Id, Code, Challenge, FileType, FileName;
             public byte[] Content;
             public int Orders;
+            public decimal Total;
             public bool Signed, Confirmed;
         }
 
@@ -89,6 +90,17 @@ namespace Banks.StandIn {
         static BankResponse Answer(int nStatus, object oBody = null) {
             string cJson = oBody == null ? "" : Regex.Replace(Json.Serialize(oBody), "[^\\x00-\\x7F]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
             return new BankResponse { Status = nStatus, ContentType = "application/json; charset=UTF-8", Body = Encoding.ASCII.GetBytes(cJson) };
+        }
+
+        /// <summary>The amount of a DTA file's total record (890): its 16 characters after the 51 of the header, a decimal comma.</summary>
+        static decimal DtaTotal(string cText) {
+            string[] aSegments = cText.Contains("\n")
+                ? cText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                : Enumerable.Range(0, (cText.Length + 127) / 128).Select(i => cText.Substring(i * 128, Math.Min(128, cText.Length - i * 128))).ToArray();
+            string cTotal = aSegments.Where(c => c.StartsWith("01") && c.Length > 51 && c.Substring(48, 3) == "890")
+                .Select(c => c.Substring(51, Math.Min(16, c.Length - 51)).Trim().Replace(',', '.')).FirstOrDefault();
+            decimal nTotal;
+            return cTotal != null && decimal.TryParse(cTotal, NumberStyles.Number, CultureInfo.InvariantCulture, out nTotal) ? nTotal : 0m;
         }
 
         static BankResponse Error(int nStatus, string cId, string cMessage) {
@@ -263,7 +275,8 @@ namespace Banks.StandIn {
             if (cReason != null) {
                 return Error(422, "50500", "Die Datei " + cName + " wurde abgewiesen: " + cReason);
             }
-            var oTransaction = new Transaction { Id = Guid.NewGuid().ToString("N"), FileType = cType, FileName = cName, Content = aContent, Orders = nOrders };
+            var oTransaction = new Transaction { Id = Guid.NewGuid().ToString("N"), FileType = cType, FileName = cName, Content = aContent, Orders = nOrders,
+                Total = cType == "DTA" ? DtaTotal(Latin1.GetString(aContent)) : 0m };
             oTransactions[oTransaction.Id] = oTransaction;
             string cTransaction = "/IHB_Mobile/transactions/" + oTransaction.Id;
             if (oSession.Contract.TokenType == "MAUTH") {
@@ -305,7 +318,7 @@ namespace Banks.StandIn {
                         return Answer(204);
                     }
                     return Answer(200, new Dictionary<string, object> { { "status", "OK" }, { "paymentCount", oTransaction.Orders.ToString(CultureInfo.InvariantCulture) },
-                        { "paymentErrorCount", "0" }, { "totalAmount", "0" }, { "warningFlagType", new string[0] } });
+                        { "paymentErrorCount", "0" }, { "totalAmount", oTransaction.Total.ToString("0.00", CultureInfo.InvariantCulture) }, { "warningFlagType", new string[0] } });
                 case "DELETE ":
                     oTransactions.Remove(oTransaction.Id);
                     return Answer(204);

@@ -264,6 +264,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.DoneNoData);
                 Assert.Contains("\"paymentCount\":\"1\"", items[0].DetailInfo);
+                Assert.Contains("\"totalAmount\":\"1250.50\"", items[0].DetailInfo);
                 Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
                 var zip = await new FtxIntraService().GetFilePath(BankBatch.Files(items[1]).Single());
                 using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
