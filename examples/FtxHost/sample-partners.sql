@@ -27,42 +27,41 @@ INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, na
     ('769', 19, 1, 'mTAN', 0, 0),
     ('DEMOMBSIP', 20, 7, 'User id and password', 0, 0);
 
--- CyberIbis (B6): a bank on the shared CyberIbis host and its contract 700100; the job asks for the
--- password and the code of the printed list through the batch's user input. The section [6964] of
--- isclnt.config.txt points it at the stand-in (stubs/Banks, data/CyberIbis).
-INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('DEMOCYBERIBIS', 6964, 'DEMOCHCI', 'Demo Bank CyberIbis', 'Zuzwil');
+-- CyberIbis (B6), Sobaco (B8), EFinance (B11) and Alsaria (B12) banks, each with a sample contract, served
+-- by the stand-ins of stubs/Banks (data/<bank>); a partner's id is its bank id, whose section of
+-- isclnt.config.txt points the job at the stand-in.
+-- CyberIbis: a bank on the shared CyberIbis host and its contract 700100; the job asks for the password
+-- and the code of the printed list through the batch's user input.
+INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('6964', 6964, 'DEMOCHCI', 'Demo Bank CyberIbis', 'Zuzwil');
 INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
-    ('DEMOCYBERIBIS', 10, 2, 'Printed code list', 0, 0);
+    ('6964', 10, 2, 'Printed code list', 0, 0);
 INSERT OR IGNORE INTO contract (id, number, description, type, auth_mode, init_state, bank_id, bank_name, bank_ort) VALUES
     ('c1be1b15-0000-4000-8000-000000000b06', '700100', 'CyberIbis sample', 10, 2, 0, '6964', 'Demo Bank CyberIbis', 'Zuzwil');
 
--- Sobaco (B8): contract 8001002 of a user with two contracts, logging in with mTAN; the job asks
--- for user name and password (none stored) and for the mTAN through the batch's user input. Its
--- account list is a file of format SBO.ACC.LIST that the caller attaches to the batch item. The
--- section [8252] of isclnt.config.txt points it at the stand-in (data/Sobaco).
-INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('DEMOSOBACO', 8252, 'DEMOCHSO', 'Demo Bank Sobaco', 'Geneve');
+-- Sobaco: contract 8001002 of a user with two contracts, logging in with mTAN; the job asks for the
+-- password (none stored; the contract number is the user name) and for the mTAN through the batch's
+-- user input. Its account list is a file of format SBO.ACC.LIST that the caller attaches to the item.
+INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('8252', 8252, 'DEMOCHSO', 'Demo Bank Sobaco', 'Geneve');
 INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
-    ('DEMOSOBACO', 11, 1, 'mTAN', 0, 0);
+    ('8252', 11, 1, 'mTAN', 0, 0);
 INSERT OR IGNORE INTO contract (id, number, description, type, auth_mode, init_state, bank_id, bank_name, bank_ort) VALUES
     ('50bac000-0000-4000-8000-000000000b08', '8001002', 'Sobaco sample', 11, 1, 0, '8252', 'Demo Bank Sobaco', 'Geneve');
 
--- EFinance (B11): e-finance contract 100200300 with a card reader; the job asks for password and
--- user id, then for the reader's answer to the bank's challenge, through the batch's user input.
--- The section [9000] of isclnt.config.txt points it at the stand-in (data/EFinance).
-INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('DEMOEFINANCE', 9000, 'DEMOCHEF', 'Demo Bank EFinance', 'Bern');
+-- EFinance: e-finance contract 100200300 with a card reader; the job asks for password and user id,
+-- then for the reader's answer to the bank's challenge, through the batch's user input.
+INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('9000', 9000, 'DEMOCHEF', 'Demo Bank EFinance', 'Bern');
 INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
-    ('DEMOEFINANCE', 4, 4, 'Card reader', 0, 0);
+    ('9000', 4, 4, 'Card reader', 0, 0);
 INSERT OR IGNORE INTO contract (id, number, description, type, auth_mode, init_state, bank_id, bank_name, bank_ort) VALUES
     ('ef000000-0000-4000-8000-000000000b11', '100200300', 'EFinance sample', 4, 4, 0, '9000', 'Demo Bank EFinance', 'Bern');
 
--- Alsaria (B12): contract 55501 with its password stored and a strike-off list, whose next code the
--- job asks through the batch's user input; contract 55502 logs in with a smart card, which is a
--- device: its login ends with "No smart card found.". The section [8307] of isclnt.config.txt points
--- the job at the stand-in (data/Alsaria).
-INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('DEMOALSARIA', 8307, 'DEMOCHAL', 'Demo Bank Alsaria', 'Lugano');
+-- Alsaria: contract 55501 with its password stored and a strike-off list, whose next code the job
+-- asks through the batch's user input; contract 55502 logs in with a smart card, which is a device:
+-- its login ends with "No smart card found.".
+INSERT OR IGNORE INTO partner (id, clearing_number, bic, name, city) VALUES ('8307', 8307, 'DEMOCHAL', 'Demo Bank Alsaria', 'Lugano');
 INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, name, needs_secure_client, needs_local_ftx) VALUES
-    ('DEMOALSARIA', 15, 2, 'Strike-off list', 0, 0),
-    ('DEMOALSARIA', 15, 3, 'Smart card', 1, 1);
+    ('8307', 15, 2, 'Strike-off list', 0, 0),
+    ('8307', 15, 3, 'Smart card', 1, 1);
 INSERT OR IGNORE INTO contract (id, number, description, type, auth_mode, init_state, bank_id, bank_name, bank_ort, protocol_data) VALUES
     ('a15a0000-0000-4000-8000-000000000b12', '55501', 'Alsaria sample', 15, 2, 0, '8307', 'Demo Bank Alsaria', 'Lugano',
      '<ContractBaseDTO i:type="AlsariaContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>Lugano-5</Password></ContractBaseDTO>'),

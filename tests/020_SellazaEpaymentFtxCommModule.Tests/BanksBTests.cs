@@ -1,43 +1,24 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Banks.StandIn;
-using Sellaza.Epayment.Common.Database;
-using Sellaza.Epayment.Ftx.Data;
 using Sellaza.Epayment.Ftx.DataContracts;
-using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
+using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Xunit;
-using ZalviRia;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
-    // B6, B8, B11, B12: CyberIbis, Sobaco, EFinance and Alsaria batches as the FTX service runs them.
-    // ExecuteBatch on FtxCommService starts the Worker for a sample contract of examples/FtxHost; the
-    // job talks to its bank's stand-in (stubs/Banks, seeded from stubs/Banks/data, its host in
-    // isclnt.config.txt) and asks its user through the batch's user input, which the test answers as
-    // the user's client does (GetUserInput, SaveUserInput).
+    // B6 CyberIbis, B8 Sobaco, B11 EFinance, B12 Alsaria: each job runs a batch from ExecuteBatch
+    // against its bank's stand-in (stubs/Banks, seeded from stubs/Banks/data), the login's questions
+    // answered as the batch's user input.
     public class BanksBTests
     {
-        private static readonly Guid CyberIbis = Guid.Parse("c1be1b15-0000-4000-8000-000000000b06");
-        private static readonly Guid Sobaco = Guid.Parse("50bac000-0000-4000-8000-000000000b08");
-        private static readonly Guid EFinance = Guid.Parse("ef000000-0000-4000-8000-000000000b11");
-        private static readonly Guid Alsaria = Guid.Parse("a15a0000-0000-4000-8000-000000000b12");
-        private static readonly Guid AlsariaSmartCard = Guid.Parse("a15a0000-0000-4000-8000-000000000b13");
         private static readonly string Repository = FindRepository();
-
-        static BanksBTests()
-        {
-            using (var ctx = new FtxDbContext("Data Source=ftx020-tests.db", new UserInfoContent(), null))
-            {
-                ctx.Execute(File.ReadAllText("sample-partners.sql"));
-            }
-        }
 
         private static string FindRepository()
         {
@@ -49,38 +30,49 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return folder;
         }
 
-        private class Batch
+        private static string Example(string file)
         {
-            public BatchLogDTO Log;
-            public List<BatchLogItemDTO> Items;
-            public readonly List<string> Questions = new List<string>();
-            public string LogText;
+            return Path.Combine(Repository, "examples", "FtxHost", file);
         }
 
-        /// <summary>Starts the bank's stand-in, has the client trust it and points the bank's section of isclnt.config.txt at it.</summary>
-        private static T Start<T>(T bank, string bankId, string path) where T : BankServer
+        /// <summary>The bank's stand-in with its seeds of stubs/Banks/data, and the bank's section of isclnt.config.txt pointing the job at it.</summary>
+        private static BankBatch Start(string name, Func<string, BankServer> create, string bankId, string path = "")
         {
-            bank.WorkFolder = Path.Combine(Path.GetTempPath(), "banks-b-" + Guid.NewGuid().ToString("N"));
-            bank.CertificateFolder = Path.Combine(Path.GetTempPath(), "banks-standin-cert");
-            bank.Start();
-            Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user " + bank.CertificateFile) { UseShellExecute = false }).WaitForExit();
-            var config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "isclnt.config.txt");
-            new XConfigManager().WriteProfileValue(bankId, "OverwriteParameters", "Y", config);
-            new XConfigManager().WriteProfileValue(bankId, "URL", "localhost:" + bank.Port + path, config);
-            new XConfigManager().WriteProfileValue(bankId, "CyberIbisId", "123", config);
+            var bank = new BankBatch(seed =>
+            {
+                var from = Path.Combine(Repository, "stubs", "Banks", "data", name);
+                foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                {
+                    var to = Path.Combine(seed, file.Substring(from.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(file, to);
+                }
+                return create(seed);
+            });
+            BankBatch.Config(bankId, "OverwriteParameters", "Y");
+            BankBatch.Config(bankId, "URL", "localhost:" + bank.Bank.Port + path);
+            if (name == "CyberIbis")
+            {
+                BankBatch.Config(bankId, "CyberIbisId", "123");
+            }
             return bank;
         }
 
-        private static string Seed(string bank)
+        private static Task<ContractDetailDTO> Contract(string bankId, ContractTypeDTO type, AuthModeDTO mode, string number, string password = null)
         {
-            return Path.Combine(Repository, "stubs", "Banks", "data", bank);
+            return BankBatch.NewContract(bankId, type, mode, number, p =>
+            {
+                if (password != null)
+                {
+                    ((AlsariaContractDTO)p).Password = password;
+                }
+            });
         }
 
-        private static async Task<Guid> Upload(Guid contractId, string file, string format)
+        private static async Task<Guid> Upload(ContractDetailDTO contract, string path, string format)
         {
-            var path = Path.Combine(Repository, "examples", "FtxHost", file);
             var content = File.ReadAllBytes(path);
-            return await new FtxCommService().StartUploadFile(contractId, Guid.Empty, Path.GetFileName(file), path, null, null, format, false, content, content.Length);
+            return await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, Path.GetFileName(path), path, null, null, format, false, content, content.Length);
         }
 
         private static BatchLogItemDTO Item(SessionTypeDTO type, params Guid[] files)
@@ -89,25 +81,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         /// <summary>
-        /// Runs the contract's batch: answers each question field by field (field name, the page's
-        /// text; null presses Cancel) until the Worker has ended.
+        /// Answers a question field by field (field name, the page's text) and presses OK, or Cancel
+        /// when a field's answer is null; each question's text is kept in asked.
         /// </summary>
-        private static async Task<Batch> Run(Guid contractId, List<BatchLogItemDTO> items, Func<string, string, string> answer)
+        private static Func<MetaXchangeDTO, MetaXchangeDTO> Answer(List<string> asked, Func<string, string, string> answer)
         {
-            var comm = new FtxCommService();
-            var id = await comm.ExecuteBatch(contractId, null, false, items);
-            var worker = FtxCommImpl.Workers[id];
-            var batch = new Batch();
-            while (!worker.IsCompleted)
+            return question =>
             {
-                var question = await comm.GetUserInput(id);
-                if (question == null)
-                {
-                    await Task.WhenAny(worker, Task.Delay(100));
-                    continue;
-                }
                 var text = string.Join(" ", question.MetaPage.Items.Select(i => i.Label));
-                batch.Questions.Add(text);
+                asked.Add(text);
                 var ok = true;
                 foreach (var field in question.MetaPage.Items)
                 {
@@ -117,20 +99,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     if (field is MetaDataStringDTO) ((MetaDataStringDTO)field).Data = value;
                 }
                 question.Buttons.Data = ok ? question.Buttons.Default : question.Buttons.Cancel;
-                await comm.SaveUserInput(id, question);
-            }
-            await worker;
-            batch.Log = await comm.GetBatchLogById(id);
-            batch.Items = (await comm.GetBatchLogItemListByBatchLog(id)).List.OrderBy(i => i.Sequence).ToList();
-            batch.LogText = File.ReadAllText(await new FtxIntraService().GetFilePath(batch.Log.LogId));
-            return batch;
+                return question;
+            };
         }
 
         /// <summary>The content of the first file of that format attached to the item.</summary>
         private static async Task<string> Attached(BatchLogItemDTO item, string format)
         {
             var file = (await new FtxCommService().GetAttachedFiles(item.Id)).List.First(f => f.Format == format);
-            return File.ReadAllText(await new FtxIntraService().GetFilePath(file.Id));
+            return await BankBatch.Content(file.Id);
+        }
+
+        private static string ListCode(BankBatch bank, string text)
+        {
+            return ((CyberIbisBank)bank.Bank).ListCode("123", "700100", int.Parse(Regex.Match(text, "Position '(\\d+)'").Groups[1].Value));
         }
 
         // B6: contract and password, then the code of the printed list at the position the bank
@@ -139,17 +121,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task B6_CyberIbisBatchUploadsAndDownloads()
         {
-            using (var bank = Start(new CyberIbisBank(Seed("CyberIbis")), "6964", "/cyberibis/"))
+            using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
-                var dta = await Upload(CyberIbis, "payments.dta", "DTA");
-                var batch = await Run(CyberIbis, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, dta), Item(SessionTypeDTO.InMt940) },
-                    (field, text) => field == "pwdP2" ? "Zuzwil-17" : bank.ListCode("123", "700100", int.Parse(Regex.Match(text, "Position '(\\d+)'").Groups[1].Value)));
+                var contract = await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Zuzwil-17" : ListCode(bank, text)),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
 
-                Assert.Equal(ExecStateDTO.Done, batch.Log.State);
-                Assert.All(batch.Items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
-                Assert.Equal(File.ReadAllBytes(Path.Combine(Repository, "examples", "FtxHost", "payments.dta")), File.ReadAllBytes(bank.Received().Single()));
-                Assert.Contains(": 1 Auftr", await Attached(batch.Items[0], "AUTO.PTK.SELLAZA"));
-                Assert.Contains(":86:Kartenbezug Migros", await Attached(batch.Items[1], "940"));
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Equal(2, asked.Count);
+                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains(": 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
+                Assert.Contains(":86:Kartenbezug Migros", await Attached(items[1], "940"));
             }
         }
 
@@ -159,23 +144,26 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task B8_SobacoBatchUploadsAndDownloads()
         {
+            // The statements start after the last day fetched (Sobaco.Ini); each test starts afresh.
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sobaco.Ini"));
-            using (var bank = Start(new SobacoBank(Seed("Sobaco")), "8252", string.Empty))
+            using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
-                var dta = await Upload(Sobaco, "payments.dta", "DTA");
+                var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
                 var download = Item(SessionTypeDTO.InMt940);
-                var accounts = await new FtxCommService().StartUploadFile(Sobaco, Guid.Empty, "accounts.txt", "accounts.txt", null, null, "SBO.ACC.LIST", false,
+                var accounts = await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, "accounts.txt", "accounts.txt", null, null, "SBO.ACC.LIST", false,
                     Encoding.ASCII.GetBytes("CH4408252000056781234\r\n"), 23);
                 await new FtxCommService().AttachFile(download.Id, accounts, "SBO.ACC.LIST");
-                var batch = await Run(Sobaco, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, dta), download },
-                    (field, text) => field == "pwdP2" ? "Geneve-1" : bank.LastCode);
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download);
+                var items = await BankBatch.Items(batch);
 
-                Assert.Equal(ExecStateDTO.Done, batch.Log.State);
-                Assert.All(batch.Items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
-                Assert.Equal(2, batch.Questions.Count);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(Repository, "examples", "FtxHost", "payments.dta")), File.ReadAllBytes(bank.Received().Single()));
-                Assert.Contains("(Vertrag 8001002): 1 Auftr", await Attached(batch.Items[0], "AUTO.PTK.SBO"));
-                Assert.Contains(":86:Zahlung Kunde 1044", await Attached(batch.Items[1], "SBO.ACC.LIST"));
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Equal(2, asked.Count);
+                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains("(Vertrag 8001002): 1 Auftr", await Attached(items[0], "AUTO.PTK.SBO"));
+                Assert.Contains(":86:Zahlung Kunde 1044", await Attached(items[1], "SBO.ACC.LIST"));
             }
         }
 
@@ -184,17 +172,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task B11_EFinanceBatchUploadsAndDownloads()
         {
-            using (var bank = Start(new EFinanceBank(Seed("EFinance")), "9000", string.Empty))
+            using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
-                var pain = await Upload(EFinance, "pain001.xml", "P001");
-                var batch = await Run(EFinance, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutP001, pain), Item(SessionTypeDTO.InMt940) },
-                    (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : bank.LastReaderAnswer);
+                var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
+                    Item(SessionTypeDTO.OutP001, await Upload(contract, Example("pain001.xml"), "P001")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
 
-                Assert.Equal(ExecStateDTO.Done, batch.Log.State);
-                Assert.All(batch.Items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
-                Assert.Contains("Eingabe für Lesegerät", batch.Questions[1]);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(Repository, "examples", "FtxHost", "pain001.xml")), File.ReadAllBytes(bank.Received().Single()));
-                Assert.Contains(":86:Einzahlung Kunde 12", await Attached(batch.Items[1], "940"));
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Contains("Eingabe für Lesegerät", asked[1]);
+                Assert.Equal(File.ReadAllBytes(Example("pain001.xml")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains(":86:Einzahlung Kunde 12", await Attached(items[1], "940"));
             }
         }
 
@@ -203,35 +193,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task B12_AlsariaBatchUploadsAndDownloads()
         {
-            await ForgetAlsariaDownloads();
-            using (var bank = Start(new AlsariaBank(Seed("Alsaria")), "8307", string.Empty))
+            using (var bank = Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
             {
-                var dta = await Upload(Alsaria, "payments.dta", "DTA");
-                var batch = await Run(Alsaria, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, dta), Item(SessionTypeDTO.InMt940) },
-                    (field, text) => bank.NextListCode("55501"));
+                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
 
-                Assert.Equal(ExecStateDTO.Done, batch.Log.State);
-                Assert.All(batch.Items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
-                Assert.Single(batch.Questions);
-                Assert.Equal(DtaFile(), Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(bank.Received().Single())));
-                Assert.Contains("angenommen: 1 Auftr", await Attached(batch.Items[0], "AUTO.PTK.SELLAZA"));
-                Assert.Contains(":86:Kartenbezug Tankstelle", await Attached(batch.Items[1], "940"));
-            }
-        }
-
-        /// <summary>The sample DTA file as Alsaria's job sends it: its records of 128 characters, back to back.</summary>
-        private static string DtaFile()
-        {
-            return string.Concat(File.ReadAllLines(Path.Combine(Repository, "examples", "FtxHost", "payments.dta")).Where(l => l.Length > 0));
-        }
-
-        /// <summary>The job keeps the day of its last statement download in an INI file attached to the contract.</summary>
-        private static async Task ForgetAlsariaDownloads()
-        {
-            var comm = new FtxCommService();
-            foreach (var ini in (await comm.GetAttachedFilesByTag(Alsaria, "Alsaria.ini")).List)
-            {
-                await comm.DetachFile(Alsaria, ini.Id);
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Single(asked);
+                // The job sends the file's records of 128 characters back to back.
+                Assert.Equal(string.Concat(File.ReadAllLines(Example("payments.dta"))), File.ReadAllText(bank.Bank.Received().Single()));
+                Assert.Contains("angenommen: 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
+                Assert.Contains(":86:Kartenbezug Tankstelle", await Attached(items[1], "940"));
             }
         }
 
@@ -240,25 +216,29 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task WrongPasswordEndsTheBatch()
         {
-            using (var bank = Start(new CyberIbisBank(Seed("CyberIbis")), "6964", "/cyberibis/"))
+            using (Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
-                var batch = await Run(CyberIbis, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) },
-                    (field, text) => text.Contains("Fehlerhafte Autorisierung") ? null : "falsch");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Equal(2, batch.Questions.Count);
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100"),
+                    Answer(asked, (field, text) => text.Contains("Fehlerhafte Autorisierung") ? null : "falsch"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(2, asked.Count);
             }
-            using (Start(new SobacoBank(Seed("Sobaco")), "8252", string.Empty))
+            using (Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
-                var batch = await Run(Sobaco, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta) }, (field, text) => "falsch");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Contains("Benutzername oder Passwort ungültig.", batch.LogText);
+                var batch = await BankBatch.Run(await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002"),
+                    Answer(new List<string>(), (field, text) => "falsch"), Item(SessionTypeDTO.OutDta));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Benutzername oder Passwort ungültig.", await BankBatch.Log(batch));
             }
-            using (Start(new EFinanceBank(Seed("EFinance")), "9000", string.Empty))
+            using (Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
-                var batch = await Run(EFinance, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) }, (field, text) => "falsch");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Equal(5, batch.Questions.Count);
-                Assert.Contains("Teilnehmernummer, Benutzer-ID oder Passwort falsch.", batch.LogText);
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
+                    Answer(asked, (field, text) => "falsch"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(5, asked.Count);
+                Assert.Contains("Teilnehmernummer, Benutzer-ID oder Passwort falsch.", await BankBatch.Log(batch));
             }
         }
 
@@ -267,36 +247,42 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task WrongCodeEndsTheBatch()
         {
-            using (Start(new CyberIbisBank(Seed("CyberIbis")), "6964", "/cyberibis/"))
+            using (Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
-                var batch = await Run(CyberIbis, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) }, (field, text) => field == "pwdP2" ? "Zuzwil-17" : "000000");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Contains("Code falsch.", batch.LogText);
+                var batch = await BankBatch.Run(await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100"),
+                    Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Zuzwil-17" : "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Code falsch.", await BankBatch.Log(batch));
             }
-            using (Start(new SobacoBank(Seed("Sobaco")), "8252", string.Empty))
+            using (Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
-                var batch = await Run(Sobaco, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta) }, (field, text) => field == "pwdP2" ? "Geneve-1" : "000000");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Contains("Der Code ist ungültig.", batch.LogText);
+                var batch = await BankBatch.Run(await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002"),
+                    Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : "000000"), Item(SessionTypeDTO.OutDta));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der Code ist ungültig.", await BankBatch.Log(batch));
             }
-            using (Start(new EFinanceBank(Seed("EFinance")), "9000", string.Empty))
+            using (Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
-                var batch = await Run(EFinance, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) },
-                    (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : "00000000");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Contains("Der Code des Lesegeräts ist falsch.", batch.LogText);
+                var batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
+                    Answer(new List<string>(), (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : "00000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der Code des Lesegeräts ist falsch.", await BankBatch.Log(batch));
             }
-            using (Start(new AlsariaBank(Seed("Alsaria")), "8307", string.Empty))
+            using (Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
             {
-                var batch = await Run(Alsaria, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) }, (field, text) => "000000");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Equal(3, batch.Questions.Count);
-                Assert.Contains("Der Code der Streichliste ist falsch.", batch.LogText);
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5"),
+                    Answer(asked, (field, text) => "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(3, asked.Count);
+                Assert.Contains("Der Code der Streichliste ist falsch.", await BankBatch.Log(batch));
 
-                batch = await Run(AlsariaSmartCard, new List<BatchLogItemDTO> { Item(SessionTypeDTO.InMt940) }, (field, text) => "000000");
-                Assert.Equal(ExecStateDTO.Failed, batch.Log.State);
-                Assert.Empty(batch.Questions);
-                Assert.Contains("No smart card found.", batch.LogText);
+                asked.Clear();
+                batch = await BankBatch.Run(await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.HwTokenConnected, "55502"),
+                    Answer(asked, (field, text) => "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Empty(asked);
+                Assert.Contains("No smart card found.", await BankBatch.Log(batch));
             }
         }
 
@@ -307,41 +293,49 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         public async Task RefusedFileIsReported()
         {
             var dta = Path.Combine(Path.GetTempPath(), "refused-" + Guid.NewGuid().ToString("N") + ".dta");
-            File.WriteAllLines(dta, File.ReadAllLines(Path.Combine(Repository, "examples", "FtxHost", "payments.dta")).Take(4));
+            File.WriteAllLines(dta, File.ReadAllLines(Example("payments.dta")).Take(4));
             var pain = Path.Combine(Path.GetTempPath(), "refused-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(pain, File.ReadAllText(Path.Combine(Repository, "examples", "FtxHost", "pain001.xml")).Replace("<NbOfTxs>2<", "<NbOfTxs>3<"));
+            File.WriteAllText(pain, File.ReadAllText(Example("pain001.xml")).Replace("<NbOfTxs>2<", "<NbOfTxs>3<"));
 
-            using (var bank = Start(new CyberIbisBank(Seed("CyberIbis")), "6964", "/cyberibis/"))
+            using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
-                var batch = await Run(CyberIbis, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, await Upload(CyberIbis, dta, "DTA")) },
-                    (field, text) => field == "pwdP2" ? "Zuzwil-17" : bank.ListCode("123", "700100", int.Parse(Regex.Match(text, "Position '(\\d+)'").Groups[1].Value)));
-                Assert.Equal(ItemExecStateDTO.DoneWithWarning, batch.Items.Single().State);
-                Assert.Contains("<P0><![CDATA[999]]>", batch.Items.Single().DetailInfo);
-                Assert.Single(bank.Received());
+                var contract = await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Zuzwil-17" : ListCode(bank, text)),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
+                Assert.Contains("<P0><![CDATA[999]]>", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
             }
-            using (var bank = Start(new SobacoBank(Seed("Sobaco")), "8252", string.Empty))
+            using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
-                var batch = await Run(Sobaco, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, await Upload(Sobaco, dta, "DTA")) },
-                    (field, text) => field == "pwdP2" ? "Geneve-1" : bank.LastCode);
-                Assert.Equal(ItemExecStateDTO.Failed, batch.Items.Single().State);
-                Assert.Contains("Datei abgewiesen: Totalrecord (890) fehlt.", batch.Items.Single().DetailInfo);
-                Assert.Single(bank.Received());
+                var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Datei abgewiesen: Totalrecord (890) fehlt.", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
             }
-            using (var bank = Start(new EFinanceBank(Seed("EFinance")), "9000", string.Empty))
+            using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
-                var batch = await Run(EFinance, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutP001, await Upload(EFinance, pain, "P001")) },
-                    (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : bank.LastReaderAnswer);
-                Assert.Equal(ItemExecStateDTO.Failed, batch.Items.Single().State);
-                Assert.Contains("Datei abgewiesen: NbOfTxs 3 statt 2", batch.Items.Single().DetailInfo);
-                Assert.Single(bank.Received());
+                var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
+                    Item(SessionTypeDTO.OutP001, await Upload(contract, pain, "P001")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Datei abgewiesen: NbOfTxs 3 statt 2", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
             }
-            using (var bank = Start(new AlsariaBank(Seed("Alsaria")), "8307", string.Empty))
+            using (var bank = Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
             {
-                var batch = await Run(Alsaria, new List<BatchLogItemDTO> { Item(SessionTypeDTO.OutDta, await Upload(Alsaria, dta, "DTA")) },
-                    (field, text) => bank.NextListCode("55501"));
-                Assert.Equal(ItemExecStateDTO.DoneWithWarning, batch.Items.Single().State);
-                Assert.Contains("abgewiesen: Totalrecord (890) fehlt.", batch.Items.Single().DetailInfo);
-                Assert.Single(bank.Received());
+                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
+                Assert.Contains("abgewiesen: Totalrecord (890) fehlt.", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
             }
         }
     }
