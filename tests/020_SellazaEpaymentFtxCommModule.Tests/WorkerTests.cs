@@ -20,8 +20,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         static WorkerTests()
         {
-            // The other test classes share the store: connections they left open would keep the old file.
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             File.Delete("ftx020-tests.db");
             using (var ctx = new FtxDbContext(Store, new UserInfoContent(), null))
             {
