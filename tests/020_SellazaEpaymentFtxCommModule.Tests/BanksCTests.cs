@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Banks.StandIn;
 using Sellaza.Epayment.Ftx.DataContracts;
-using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.Ftx.InternalContracts;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Xunit;
@@ -114,17 +113,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return await new FtxIntraService().StartUploadFile(contract.Id, Guid.Empty, "soft.pfx", @"C:\keys\soft.pfx", "SOFT.PFX", @"C:\KEYS\SOFT.PFX", "PFX", true, pfx, pfx.Length);
         }
 
-        /// <summary>
-        /// The batch run to its end: BankBatch.Run returns once the batch log tells it ended, which a
-        /// job may set before its Worker is done (SellazaEBanking, when its code has been given).
-        /// </summary>
-        private static async Task<BatchLogDTO> Run(ContractDetailDTO contract, Func<MetaXchangeDTO, MetaXchangeDTO> answer, params BatchLogItemDTO[] items)
-        {
-            var batch = await BankBatch.Run(contract, answer, items);
-            await FtxCommImpl.Workers[batch.Id];
-            return await new FtxCommService().GetBatchLogById(batch.Id);
-        }
-
         /// <summary>The batch's items, which must have ended in the states given.</summary>
         private static async Task<List<BatchLogItemDTO>> Items(BatchLogDTO batch, params ItemExecStateDTO[] states)
         {
@@ -186,7 +174,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await FinnovaContract("4711", "geheim1");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await Run(contract, q => Fill(q, ((FinnovaBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, ((FinnovaBank)bank.Bank).LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
 
@@ -212,7 +200,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var certificate = await SoftCertificate(contract, Path.Combine(bank.Seed, "4712.cer"));
                 await new FtxIntraService().SaveContract(new FinnovaSoftCertContractDTO { Contract = contract, Password = "geheim1", CertificateFileId = certificate, CertificatePass = "zertifikat" });
 
-                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
+                var batch = await BankBatch.Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var records = (await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single())).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -231,7 +219,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await Run(contract, q => Fill(q, ((DirectNetBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, ((DirectNetBank)bank.Bank).LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
@@ -257,7 +245,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await Run(contract, q => Fill(q, evviza.LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, evviza.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
 
@@ -274,7 +262,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
                 var app = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.PhotoTan, "EV1002", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
                 var pain = await Store(app, "pain.xml", Pain001);
-                batch = await Run(app, q =>
+                batch = await BankBatch.Run(app, q =>
                 {
                     using (var client = new WebClient { Credentials = new NetworkCredential("ftx", "ftx-secret") })
                     {
@@ -299,7 +287,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await Run(contract, q => Fill(q, ((SellazaEBankingBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, ((SellazaEBankingBank)bank.Bank).LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
@@ -323,7 +311,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 var sellaza = (SellazaEBankingBank)bank.Bank;
                 var matrix = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.EMatrix, "4712", part => ((SellazaEBankingEMatrixContractDTO)part).Password = "geheim12");
-                var batch = await Run(matrix, q => Fill(q, sellaza.MatrixCode("4712", Regex.Match(q.MetaPage.Items.First().Label, "Position '(..)'").Groups[1].Value)),
+                var batch = await BankBatch.Run(matrix, q => Fill(q, sellaza.MatrixCode("4712", Regex.Match(q.MetaPage.Items.First().Label, "Position '(..)'").Groups[1].Value)),
                     new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 Assert.Contains("000000000000000000000471201", await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single()));
@@ -334,13 +322,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 {
                     Contract = cert, Password = "meins123", InitialPassword = "start123", CodeA = "ACODE-4713", CodeB = "BCODE-4713", CertificateFileId = certificate, CertificatePass = "zertifikat"
                 });
-                batch = await Run(cert, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                batch = await BankBatch.Run(cert, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 Assert.Contains(":86:Lohn", await BankBatch.Content(BankBatch.Files((await BankBatch.Items(batch)).Single()).Single()));
                 Assert.Contains("new_password=xxx", await BankBatch.Log(batch));
 
                 var token = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.HwTokenConnected, "4714", part => { });
-                batch = await Run(token, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                batch = await BankBatch.Run(token, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("No hardware token present.", await BankBatch.Log(batch));
             }
@@ -362,7 +350,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 using (var bank = c.Item1())
                 {
-                    var batch = await Run(await c.Item2(), q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    var batch = await BankBatch.Run(await c.Item2(), q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                     Assert.Equal(ExecStateDTO.Failed, batch.State);
                     Assert.Contains(c.Item3, await BankBatch.Log(batch));
                     Assert.Empty(BankBatch.Files((await BankBatch.Items(batch)).Single()));
@@ -379,7 +367,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             using (var bank = Finnova())
             {
                 var asked = 0;
-                var batch = await Run(await FinnovaContract("4711", "geheim1"), q => Fill(q, (++asked).ToString("D6")), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                var batch = await BankBatch.Run(await FinnovaContract("4711", "geheim1"), q => Fill(q, (++asked).ToString("D6")), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Equal(3, asked);
                 Assert.Contains("Zu viele Fehlversuche.", await BankBatch.Log(batch));
@@ -387,21 +375,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             using (var bank = DirectNet())
             {
                 var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
-                var batch = await Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                var batch = await BankBatch.Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("Der Code ist ungültig.", await BankBatch.Log(batch));
             }
             using (var bank = EvvizaNet())
             {
                 var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
-                var batch = await Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                var batch = await BankBatch.Run(contract, q => Fill(q, "000000"), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("Der SMS-Code ist falsch.", await BankBatch.Log(batch));
             }
             using (var bank = Sellaza())
             {
                 var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
-                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                var batch = await BankBatch.Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("TAN / CODE not received! Session cancelled by the user!", await BankBatch.Log(batch));
             }
@@ -418,7 +406,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 await SoftCertificate(contract, Path.Combine(bank.Seed, "4712.cer"));
                 var other = await SoftCertificate(contract, Path.Combine(bank.Seed, "other.cer"));
                 await new FtxIntraService().SaveContract(new FinnovaSoftCertContractDTO { Contract = contract, Password = "geheim1", CertificateFileId = other, CertificatePass = "zertifikat" });
-                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
+                var batch = await BankBatch.Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InEsr });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("Die Signatur der Challenge ist ungültig.", await BankBatch.Log(batch));
             }
@@ -428,7 +416,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 await SoftCertificate(contract, Path.Combine(bank.Seed, "4713.cer"));
                 var other = await SoftCertificate(contract, Path.Combine(bank.Seed, "other.cer"));
                 await new FtxIntraService().SaveContract(new SellazaEBankingSoftCertContractDTO { Contract = contract, Password = "meins123", CertificateFileId = other, CertificatePass = "zertifikat" });
-                var batch = await Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                var batch = await BankBatch.Run(contract, q => Fill(q, null), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Contains("Kein gültiges Zertifikat.", await BankBatch.Log(batch));
             }
@@ -453,7 +441,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 {
                     var contract = await c.Item2();
                     var dta = await Store(contract, "empty.dta", "Keine Zahlungen\r\n");
-                    var batch = await Run(contract, q => Fill(q, c.Item3(bank)), new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } });
+                    var batch = await BankBatch.Run(contract, q => Fill(q, c.Item3(bank)), new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } });
                     var item = (await BankBatch.Items(batch)).Single();
                     Assert.True(c.Item4 == item.State, item.State + " " + item.DetailInfo + await BankBatch.Log(batch));
                     var log = await BankBatch.Log(batch);
