@@ -337,6 +337,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.Contains("abgewiesen: Totalrecord (890) fehlt.", item.DetailInfo);
                 Assert.Single(bank.Bank.Received());
             }
+            File.Delete(dta);
+            File.Delete(pain);
         }
     }
 }
