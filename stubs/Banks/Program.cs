@@ -16,6 +16,14 @@ namespace Banks.StandIn {
             { "PayNet", cFolder => new PayNetBank(cFolder) },
             { "Avaloq", cFolder => new AvaloqBank(cFolder) },
             { "Mbsip", cFolder => new MbsipBank(cFolder) },
+            { "CyberIbis", cFolder => new CyberIbisBank(cFolder) },
+            { "Sobaco", cFolder => new SobacoBank(cFolder) },
+            { "EFinance", cFolder => new EFinanceBank(cFolder) },
+            { "Alsaria", cFolder => new AlsariaBank(cFolder) },
+            { "Finnova", cFolder => new FinnovaBank(cFolder) },
+            { "DirectNet", cFolder => new DirectNetBank(cFolder) },
+            { "EvvizaNet", cFolder => new EvvizaNetBank(cFolder) },
+            { "SellazaEBanking", cFolder => new SellazaEBankingBank(cFolder) },
         };
 
         static int Main(string[] args) {

@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Banks.StandIn;
+using Sellaza.Epayment.Ftx.DataContracts;
+using Sellaza.Epayment.Ftx.InternalContracts;
+using Sellaza.Epayment.Ftx.Service.ProcessLogic;
+using Xunit;
+
+namespace Sellaza.Epayment.Ftx.CommModule.Tests
+{
+    // B6 CyberIbis, B8 Sobaco, B11 EFinance, B12 Alsaria: each job runs a batch from ExecuteBatch
+    // against its bank's stand-in (stubs/Banks, seeded from stubs/Banks/data), the login's questions
+    // answered as the batch's user input.
+    public class BanksBTests
+    {
+        private static readonly string Repository = FindRepository();
+
+        private static string FindRepository()
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Program.sln")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return folder;
+        }
+
+        private static string Example(string file)
+        {
+            return Path.Combine(Repository, "examples", "FtxHost", file);
+        }
+
+        /// <summary>The bank's stand-in with its seeds of stubs/Banks/data, and the bank's section of isclnt.config.txt pointing the job at it.</summary>
+        private static BankBatch Start(string name, Func<string, BankServer> create, string bankId, string path = "")
+        {
+            var bank = new BankBatch(seed =>
+            {
+                var from = Path.Combine(Repository, "stubs", "Banks", "data", name);
+                foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                {
+                    var to = Path.Combine(seed, file.Substring(from.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(file, to);
+                }
+                return create(seed);
+            });
+            BankBatch.Config(bankId, "OverwriteParameters", "Y");
+            BankBatch.Config(bankId, "URL", "localhost:" + bank.Bank.Port + path);
+            if (name == "CyberIbis")
+            {
+                BankBatch.Config(bankId, "CyberIbisId", "123");
+            }
+            return bank;
+        }
+
+        private static Task<ContractDetailDTO> Contract(string bankId, ContractTypeDTO type, AuthModeDTO mode, string number, string password = null)
+        {
+            return BankBatch.NewContract(bankId, type, mode, number, p =>
+            {
+                if (password != null)
+                {
+                    ((AlsariaContractDTO)p).Password = password;
+                }
+            });
+        }
+
+        private static async Task<Guid> Upload(ContractDetailDTO contract, string path, string format)
+        {
+            var content = File.ReadAllBytes(path);
+            return await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, Path.GetFileName(path), path, null, null, format, false, content, content.Length);
+        }
+
+        private static BatchLogItemDTO Item(SessionTypeDTO type, params Guid[] files)
+        {
+            return new BatchLogItemDTO { Id = Guid.NewGuid(), Type = type, FileIds = files.ToList() };
+        }
+
+        /// <summary>
+        /// Answers a question field by field (field name, the page's text) and presses OK, or Cancel
+        /// when a field's answer is null; each question's text is kept in asked.
+        /// </summary>
+        private static Func<MetaXchangeDTO, MetaXchangeDTO> Answer(List<string> asked, Func<string, string, string> answer)
+        {
+            return question =>
+            {
+                var text = string.Join(" ", question.MetaPage.Items.Select(i => i.Label));
+                asked.Add(text);
+                var ok = true;
+                foreach (var field in question.MetaPage.Items)
+                {
+                    var value = field is MetaDataPasswordDTO || field is MetaDataStringDTO ? answer(field.PropertyName, text) : string.Empty;
+                    ok &= value != null;
+                    if (field is MetaDataPasswordDTO) ((MetaDataPasswordDTO)field).Data = value;
+                    if (field is MetaDataStringDTO) ((MetaDataStringDTO)field).Data = value;
+                }
+                question.Buttons.Data = ok ? question.Buttons.Default : question.Buttons.Cancel;
+                return question;
+            };
+        }
+
+        /// <summary>The content of the first file of that format attached to the item.</summary>
+        private static async Task<string> Attached(BatchLogItemDTO item, string format)
+        {
+            var file = (await new FtxCommService().GetAttachedFiles(item.Id)).List.First(f => f.Format == format);
+            return await BankBatch.Content(file.Id);
+        }
+
+        private static string ListCode(BankBatch bank, string text)
+        {
+            return ((CyberIbisBank)bank.Bank).ListCode("123", "700100", int.Parse(Regex.Match(text, "Position '(\\d+)'").Groups[1].Value));
+        }
+
+        // B6: contract and password, then the code of the printed list at the position the bank
+        // names; the DTA file reaches the bank, whose answer comes back to the upload item, and the
+        // statements of the bookings to the download item.
+        [Fact]
+        public async Task B6_CyberIbisBatchUploadsAndDownloads()
+        {
+            using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
+            {
+                var contract = await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Zuzwil-17" : ListCode(bank, text)),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
+
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Equal(2, asked.Count);
+                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains(": 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
+                Assert.Contains(":86:Kartenbezug Migros", await Attached(items[1], "940"));
+            }
+        }
+
+        // B8: with no credentials stored, the password is asked (the contract number is the user
+        // name), the user's second contract chosen and the mTAN asked; the batch runs on to its end.
+        // The statements go into the account list file that the caller attached to the item.
+        [Fact]
+        public async Task B8_SobacoBatchUploadsAndDownloads()
+        {
+            // The statements start after the last day fetched (Sobaco.Ini); each test starts afresh.
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sobaco.Ini"));
+            using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
+            {
+                var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
+                var download = Item(SessionTypeDTO.InMt940);
+                var accounts = await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, "accounts.txt", "accounts.txt", null, null, "SBO.ACC.LIST", false,
+                    Encoding.ASCII.GetBytes("CH4408252000056781234\r\n"), 23);
+                await new FtxCommService().AttachFile(download.Id, accounts, "SBO.ACC.LIST");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download);
+                var items = await BankBatch.Items(batch);
+
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Equal(2, asked.Count);
+                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains("(Vertrag 8001002): 1 Auftr", await Attached(items[0], "AUTO.PTK.SBO"));
+                Assert.Contains(":86:Zahlung Kunde 1044", await Attached(items[1], "SBO.ACC.LIST"));
+            }
+        }
+
+        // B11: password and user id, then the card reader's answer to the bank's challenge; the
+        // pain.001 file reaches the bank and the statement the download item.
+        [Fact]
+        public async Task B11_EFinanceBatchUploadsAndDownloads()
+        {
+            using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
+            {
+                var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
+                    Item(SessionTypeDTO.OutP001, await Upload(contract, Example("pain001.xml"), "P001")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
+
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Contains("Eingabe für Lesegerät", asked[1]);
+                Assert.Equal(File.ReadAllBytes(Example("pain001.xml")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Contains(":86:Einzahlung Kunde 12", await Attached(items[1], "940"));
+            }
+        }
+
+        // B12: the password is stored, the next code of the strike-off list asked; the DTA file
+        // reaches the bank, and the job turns the bank's account report into MT940.
+        [Fact]
+        public async Task B12_AlsariaBatchUploadsAndDownloads()
+        {
+            using (var bank = Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
+            {
+                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                var items = await BankBatch.Items(batch);
+
+                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
+                Assert.Single(asked);
+                // The job sends the file's records of 128 characters back to back.
+                Assert.Equal(string.Concat(File.ReadAllLines(Example("payments.dta"))), File.ReadAllText(bank.Bank.Received().Single()));
+                Assert.Contains("angenommen: 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
+                Assert.Contains(":86:Kartenbezug Tankstelle", await Attached(items[1], "940"));
+            }
+        }
+
+        // A wrong password: CyberIbis asks again with the bank's answer until the user cancels,
+        // Sobaco ends at once, EFinance gives up after five attempts with the bank's last answer.
+        [Fact]
+        public async Task WrongPasswordEndsTheBatch()
+        {
+            using (Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
+            {
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100"),
+                    Answer(asked, (field, text) => text.Contains("Fehlerhafte Autorisierung") ? null : "falsch"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(2, asked.Count);
+            }
+            using (Start("Sobaco", seed => new SobacoBank(seed), "8252"))
+            {
+                var batch = await BankBatch.Run(await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002"),
+                    Answer(new List<string>(), (field, text) => "falsch"), Item(SessionTypeDTO.OutDta));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Benutzername oder Passwort ungültig.", await BankBatch.Log(batch));
+            }
+            using (Start("EFinance", seed => new EFinanceBank(seed), "9000"))
+            {
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
+                    Answer(asked, (field, text) => "falsch"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(5, asked.Count);
+                Assert.Contains("Teilnehmernummer, Benutzer-ID oder Passwort falsch.", await BankBatch.Log(batch));
+            }
+        }
+
+        // A wrong second step (list code, mTAN, reader answer) ends the login with the bank's answer;
+        // Alsaria asks three times. Alsaria's smart card is a device that isn't there.
+        [Fact]
+        public async Task WrongCodeEndsTheBatch()
+        {
+            using (Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
+            {
+                var batch = await BankBatch.Run(await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100"),
+                    Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Zuzwil-17" : "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Code falsch.", await BankBatch.Log(batch));
+            }
+            using (Start("Sobaco", seed => new SobacoBank(seed), "8252"))
+            {
+                var batch = await BankBatch.Run(await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002"),
+                    Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : "000000"), Item(SessionTypeDTO.OutDta));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der Code ist ungültig.", await BankBatch.Log(batch));
+            }
+            using (Start("EFinance", seed => new EFinanceBank(seed), "9000"))
+            {
+                var batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
+                    Answer(new List<string>(), (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : "00000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Contains("Der Code des Lesegeräts ist falsch.", await BankBatch.Log(batch));
+            }
+            using (Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
+            {
+                var asked = new List<string>();
+                var batch = await BankBatch.Run(await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5"),
+                    Answer(asked, (field, text) => "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(3, asked.Count);
+                Assert.Contains("Der Code der Streichliste ist falsch.", await BankBatch.Log(batch));
+
+                asked.Clear();
+                batch = await BankBatch.Run(await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.HwTokenConnected, "55502"),
+                    Answer(asked, (field, text) => "000000"), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Empty(asked);
+                Assert.Contains("No smart card found.", await BankBatch.Log(batch));
+            }
+        }
+
+        // A payment file the bank refuses (a DTA file without its total record, a pain.001 whose
+        // count is wrong): the bank keeps it, the item reports the bank's answer, with a warning
+        // (CyberIbis, Alsaria) or failed (Sobaco, EFinance).
+        [Fact]
+        public async Task RefusedFileIsReported()
+        {
+            var dta = Path.Combine(Path.GetTempPath(), "refused-" + Guid.NewGuid().ToString("N") + ".dta");
+            File.WriteAllLines(dta, File.ReadAllLines(Example("payments.dta")).Take(4));
+            var pain = Path.Combine(Path.GetTempPath(), "refused-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(pain, File.ReadAllText(Example("pain001.xml")).Replace("<NbOfTxs>2<", "<NbOfTxs>3<"));
+
+            using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
+            {
+                var contract = await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Zuzwil-17" : ListCode(bank, text)),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
+                Assert.Contains("<P0><![CDATA[999]]>", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
+            }
+            using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
+            {
+                var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Datei abgewiesen: Totalrecord (890) fehlt.", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
+            }
+            using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
+            {
+                var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
+                    Item(SessionTypeDTO.OutP001, await Upload(contract, pain, "P001")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Datei abgewiesen: NbOfTxs 3 statt 2", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
+            }
+            using (var bank = Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
+            {
+                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
+                Assert.Contains("abgewiesen: Totalrecord (890) fehlt.", item.DetailInfo);
+                Assert.Single(bank.Bank.Received());
+            }
+            File.Delete(dta);
+            File.Delete(pain);
+        }
+    }
+}
