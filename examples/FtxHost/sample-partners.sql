@@ -27,7 +27,7 @@ INSERT OR IGNORE INTO partner_protocol (partner_id, protocol_type, auth_mode, na
     ('769', 19, 1, 'mTAN', 0, 0),
     ('DEMOMBSIP', 20, 7, 'User id and password', 0, 0);
 
--- One contract per bank for the stand-ins (README: stubs/Banks with stubs/Banks/seed): UBS OFX, PayNet and
+-- One contract per bank for the stand-ins (README: stubs/Banks with stubs/Banks/data/<bank>): UBS OFX, PayNet and
 -- Avaloq reach theirs through isclnt.config.txt beside FtxHost.exe, MBSIP through the contract's host and port.
 INSERT OR IGNORE INTO contract (id, number, type, auth_mode, init_state, bank_id, bank_name, bank_ort, host, port, protocol_data) VALUES
     ('26000000-0000-0000-0000-000000000001', '100-200300', 3, 4, 2, 'DEMOUBS', 'Demo Bank UBS OFX', 'Zurich', NULL, 0,
