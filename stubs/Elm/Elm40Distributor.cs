@@ -1,59 +1,35 @@
 // Stand-in for the ELM 4.0 (sd/20130514) side of the Swissdec salary declaration distributor that
-// QuaroLor's Transmitter (013) talks to. Ping answers in the clear with the distributor's clock
-// (ClockOffset shifts it). Every other operation must come signed and with its body encrypted for
-// the distributor's certificate; the distributor opens it, checks the signature with the client's
-// token and answers signed and encrypted for that client; a SOAP fault (with a
-// SalaryDeclarationFault detail when the distributor refuses the request) goes back unsigned.
-// DeclareSalary and SynchronizeContract
-// keep the job, the addressees and the declaration and answer a job key; the first status call
-// of a job finds it processing, later ones finished. Results are computed per domain from the
-// kept declaration: processing while the job runs, then the number of persons and the salary
-// total of an addressed domain, or NotSupported / an error for one it did not address. Domain
-// keys and passwords are not checked; a result is found by the request ID of its context.
-// Mono 6.8's XmlSerializer message formatter writes and reads a message contract's plain parts
-// (JobKey, JobFinished) in the wrapper's namespace rather than the one the contract names, so the
-// stand-in reads JobKey in either and answers both in the wrapper's.
+// QuaroLor's Transmitter (013) talks to; what it shares with the ELM 3.0 side (jobs, status, results,
+// faults) is in ElmDistributor.cs. Ping and CheckInteroperability report the distributor's clock,
+// which ClockOffset shifts. Replies are signed and encrypted for the client in one layer.
+// DeclareSalary and SynchronizeContract keep the job, the addressees and the declaration and answer a
+// job key. GetResultFromDeclareSalary and GetResultFromSynchronizeContract answer per domain from the
+// kept declaration: processing while the job runs, then the number of persons and the salary total of
+// an addressed domain, or NotSupported (AHV-AVS, FAK-CAF, UVG-LAA, UVGZ-LAAC, KTG-AMC) / an error
+// (BVG-LPP, TaxAtSource, Statistic) for one it did not address; other domains have no results. A
+// refused request's SalaryDeclarationFault holds code 4000 and the notification within an Error.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using System.Xml.Linq;
 
 namespace Elm.StandIn
 {
-    public class Elm40Distributor : SoapServer
+    public class Elm40Distributor : ElmDistributor
     {
-        private static readonly XNamespace St = "http://www.brirelio.ch/schema/sd/20130514/SalaryDeclarationServiceTypes";
-        private static readonly XNamespace C = "http://www.brirelio.ch/schema/sd/20130514/SalaryDeclarationContainer";
-        private static readonly XNamespace Sd = "http://www.brirelio.ch/schema/sd/20130514/SalaryDeclaration";
-        private const string Umlauts = "ÄËÖÜÁÉÓÚÀÈÒÙÂÊÔÛ";
-        private const decimal FirstOperand = 999000000000.00M;
         private static readonly string[] ChoiceDomains = { "AHV-AVS", "FAK-CAF", "UVG-LAA", "UVGZ-LAAC", "KTG-AMC" };
         private static readonly string[] ResultDomains = ChoiceDomains.Concat(new[] { "BVG-LPP", "TaxAtSource", "Statistic" }).ToArray();
 
-        private class Job
-        {
-            public string Key, Kind, RequestId;
-            public List<string> Addressees;
-            public XElement Declaration;
-            public int StatusCalls;
-            public bool Finished { get { return StatusCalls > 1; } }
-        }
-
-        private class ElmFault : Exception
-        {
-            public ElmFault(string message) : base(message) { }
-        }
-
-        private readonly X509Certificate2 certificate;
-        private readonly List<Job> jobs = new List<Job>();
-
         /// <summary>The distributor answers with its own certificate, which must hold the private key.</summary>
         public Elm40Distributor(X509Certificate2 certificate)
+            : base(certificate, "20130514", new Dictionary<string, string>
+            {
+                { "DeclareSalary", "GetResultFromDeclareSalary" },
+                { "SynchronizeContract", "GetResultFromSynchronizeContract" },
+            })
         {
-            this.certificate = certificate;
         }
 
         /// <summary>How far the distributor's clock, as Ping reports it, is off.</summary>
@@ -61,140 +37,34 @@ namespace Elm.StandIn
 
         protected override string Path { get { return "elm40"; } }
 
-        protected override XmlDocument Handle(XmlDocument request)
-        {
-            X509Certificate2 client = null;
-            if (WsSecurity.Decrypt(request, (RSA)certificate.PrivateKey) && (client = WsSecurity.Verify(request)) == null)
-                return Envelope(Fault("Client", "The signature of the request is not valid.", null));
-            var operation = XElement.Parse(WsSecurity.BodyContent(request).OuterXml);
-            if (client == null && operation.Name != St + "Ping")
-                return Envelope(Fault("Client", operation.Name.LocalName + " must be signed and encrypted for the distributor.", null));
+        protected override DateTime SystemDateTime { get { return DateTime.Now + ClockOffset; } }
 
-            try
-            {
-                var reply = Envelope(Answer(operation).ToString(SaveOptions.DisableFormatting));
-                if (client != null)
-                    WsSecurity.Seal(reply, certificate, client);
-                return reply;
-            }
-            catch (ElmFault e)
-            {
-                return Envelope(Fault("Client", e.Message, SalaryDeclarationFault(e.Message, operation)));
-            }
+        protected override void Seal(XmlDocument reply, X509Certificate2 client)
+        {
+            WsSecurity.Seal(reply, certificate, client);
         }
 
-        private XElement Answer(XElement operation)
+        protected override string ResultDomain(string operation, XElement domain)
         {
-            var name = operation.Name.LocalName;
-            var context = operation.Element(C + "RequestContext");
-            switch (name)
-            {
-                case "Ping":
-                    return new XElement(St + "PingResponse", new XElement(St + "SystemDateTime", XmlConvert.ToString(DateTime.Now + ClockOffset, XmlDateTimeSerializationMode.RoundtripKind)));
-                case "CheckInteroperability":
-                    var umlauts = (string)operation.Element(St + "UmlautString");
-                    var first = (decimal)operation.Element(St + "FirstOperand");
-                    var second = (decimal)operation.Element(St + "SecondOperand");
-                    return new XElement(St + "CheckInteroperabilityResponse",
-                        new XElement(St + "UmlautStringIsCorrect", umlauts == Umlauts),
-                        new XElement(St + "FirstOperandIsCorrect", first == FirstOperand),
-                        new XElement(St + "UmlautString", umlauts),
-                        new XElement(St + "AdditionResult", first + second),
-                        new XElement(St + "SubtractionResult", first - second),
-                        new XElement(St + "SystemDateTime", XmlConvert.ToString(DateTime.Now + ClockOffset, XmlDateTimeSerializationMode.RoundtripKind)));
-                case "DeclareSalary":
-                case "SynchronizeContract":
-                    var job = new Job
-                    {
-                        Key = Guid.NewGuid().ToString("N"),
-                        Kind = name,
-                        RequestId = (string)context?.Element(C + "RequestID"),
-                        Addressees = operation.Elements(C + "Job").Elements(C + "Addressee").Select(a => a.Value).ToList(),
-                        Declaration = operation.Element(C + "SalaryDeclaration") ?? throw new ElmFault(name + " holds no salary declaration."),
-                    };
-                    lock (jobs) jobs.Add(job);
-                    return new XElement(St + (name + "Response"), ResponseContext("ResponseContext", context), new XElement(St + "JobKey", job.Key));
-                case "GetStatusFromDeclareSalary":
-                case "GetStatusFromSynchronizeContract":
-                    var key = (string)(operation.Element(C + "JobKey") ?? operation.Element(St + "JobKey"));
-                    var kind = name.Substring("GetStatusFrom".Length);
-                    Job status;
-                    lock (jobs)
-                    {
-                        status = jobs.FirstOrDefault(j => j.Key == key && j.Kind == kind) ?? throw new ElmFault("Unknown job key " + key + ".");
-                        status.StatusCalls++;
-                    }
-                    return new XElement(St + (name + "Response"), ResponseContext("ResponseContext", context), Plausibility(status), new XElement(St + "JobFinished", status.Finished));
-                case "GetResultFromDeclareSalary":
-                case "GetResultFromSynchronizeContract":
-                    var requestId = (string)context?.Element(C + "RequestID");
-                    var of = name.Substring("GetResultFrom".Length);
-                    Job result;
-                    lock (jobs) result = jobs.LastOrDefault(j => j.RequestId == requestId && j.Kind == of) ?? throw new ElmFault("No " + of + " job for request " + requestId + ".");
-                    var domain = operation.Element(C + "Domain")?.Elements().FirstOrDefault()?.Name.LocalName;
-                    return new XElement(St + (name + "Response"), ResponseContext("ResponseContext", context), new XElement(C + "SalaryResult", new XElement(C + domain, Result(result, domain))));
-                default:
-                    throw new ElmFault("Unknown operation " + name + ".");
-            }
+            var name = domain?.Elements().FirstOrDefault()?.Name.LocalName;
+            if (!ResultDomains.Contains(name))
+                throw new ElmFault("The distributor has no results for the domain " + name + ".");
+            return name;
         }
 
-        /// <summary>Processing while the job runs, then the domain's persons and salary total.</summary>
-        private static XElement Result(Job job, string domain)
+        protected override bool NotSupported(string domain)
         {
-            if (!ResultDomains.Contains(domain))
-                throw new ElmFault("The distributor has no results for the domain " + domain + ".");
-            if (!job.Finished)
-                return new XElement(C + "Processing", new XElement(C + "ExpectedAvailability", XmlConvert.ToString(DateTime.Today, "yyyy-MM-dd")));
-            if (!job.Addressees.Contains(domain))
-                return ChoiceDomains.Contains(domain)
-                    ? new XElement(C + "NotSupported")
-                    : new XElement(C + "Error", new XElement(C + "EndUserInformation", "The declaration does not address " + domain + "."), new XElement(C + "DetailInformation", "Job " + job.Key));
-            var salaries = Salaries(job, domain).ToList();
-            return new XElement(C + "Success",
-                new XElement(C + "PersonCount", salaries.Select(s => s.Parent).Distinct().Count()),
-                new XElement(C + "SalaryTotal", salaries.Sum(s => (decimal)s)));
+            return ChoiceDomains.Contains(domain);
         }
 
-        private static IEnumerable<XElement> Salaries(Job job, string domain)
+        protected override IEnumerable<XElement> UserAgentVersion()
         {
-            return job.Declaration.Descendants(Sd + "Salary").Where(s => (string)s.Attribute("Domain") == domain);
+            return new[] { new XElement(C + "Version", "4.0"), new XElement(C + "Certificate", "none"), new XElement(C + "ELM-SalaryStandardVersion", "4.0") };
         }
 
-        /// <summary>Tells how many persons the job declares and warns of addressed domains without salaries.</summary>
-        private static XElement Plausibility(Job job)
+        protected override XElement FaultState(string text)
         {
-            var persons = job.Declaration.Descendants(Sd + "Person").Count();
-            var warnings = job.Addressees.Where(d => !Salaries(job, d).Any()).Select(d => Notification("Warning", 2, "No salary is declared for " + d + "."));
-            return new XElement(C + "PlausibilityState",
-                warnings.Any() ? new XElement(C + "Warning", warnings) : null,
-                new XElement(C + "Info", Notification("Info", 1, persons + " persons declared for " + string.Join(", ", job.Addressees) + ".")));
-        }
-
-        private static XElement Notification(string level, int code, string text)
-        {
-            return new XElement(C + "Notification", new XElement(C + "QualityLevel", level), new XElement(C + "DescriptionCode", code), new XElement(C + "Description", text));
-        }
-
-        private static XElement ResponseContext(string name, XElement requestContext)
-        {
-            return new XElement(C + name,
-                new XElement(C + "UserAgent",
-                    new XElement(C + "Producer", "Program"),
-                    new XElement(C + "Name", "ELM distributor stand-in"),
-                    new XElement(C + "Version", "4.0"),
-                    new XElement(C + "Certificate", "none"),
-                    new XElement(C + "ELM-SalaryStandardVersion", "4.0")),
-                new XElement(C + "InstitutionName", "ELM distributor stand-in"),
-                new XElement(C + "TransmissionDate", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.RoundtripKind)),
-                new XElement(C + "ResponseID", Guid.NewGuid().ToString("N")),
-                new XElement(C + "RequestID", (string)requestContext?.Element(C + "RequestID") ?? ""));
-        }
-
-        private static string SalaryDeclarationFault(string text, XElement operation)
-        {
-            return new XElement(St + "SalaryDeclarationFault",
-                ResponseContext("FaultContext", operation.Element(C + "RequestContext")),
-                new XElement(C + "FaultState", new XElement(C + "Code", "4000"), new XElement(C + "Error", Notification("Error", 4000, text)))).ToString(SaveOptions.DisableFormatting);
+            return new XElement(C + "FaultState", new XElement(C + "Code", "4000"), new XElement(C + "Error", Notification("Notification", "Error", 4000, text)));
         }
     }
 }

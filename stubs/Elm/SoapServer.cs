@@ -1,9 +1,9 @@
 // Stand-in for the ELM salary declaration distributor: its HTTP side. Each ELM version the
 // distributor speaks is a class deriving from SoapServer (Elm40Distributor: ELM 4.0,
-// Elm30Distributor: ELM 3.0); this class listens on 127.0.0.1, hands every posted SOAP 1.1 envelope
-// to the version class and sends back its answer. A SOAP fault goes back with HTTP status 200 as
-// well: Mono 6.8's HTTP channel turns a 500 reply into an exception of its own before the client's
-// channel interceptors can read it.
+// Elm30Distributor: ELM 3.0, both through ElmDistributor, which holds what they share); this class
+// listens on 127.0.0.1, hands every posted SOAP 1.1 envelope to the version class and sends back its
+// answer. A SOAP fault goes back with HTTP status 200 as well: Mono 6.8's HTTP channel turns a 500
+// reply into an exception of its own before the client's channel interceptors can read it.
 using System;
 using System.IO;
 using System.Net;
