@@ -465,7 +465,7 @@ namespace NorviVo
                     }
 
                 }
-                string msg = string.Format(Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {1}\r\n\t" + Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "HPB", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode);
+                string msg = string.Format(Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {2}\r\n\t" + Properties.Resources.ReportText + ": {3} ('{4}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {5}", "HPB", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode);
                 if (success)
                     msg += "\r\n\r\n" + Properties.Resources.DieOeffentlichenSchluesselWurden;
                 MessageBox.Show(msg,
@@ -822,7 +822,7 @@ namespace NorviVo
 				bool success = headerReturnCode == "000000" && reportTextCode == "[EBICS_OK]" && bodyReturnCode == "000000";
                 if (success)
                     ErfolgIniMeldungSpeichern();
-                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {1}\r\n\t" + Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "INI", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), reportTextCode, reportTextText, bodyReturnCode),
+                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {2}\r\n\t" + Properties.Resources.ReportText + ": {3} ('{4}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {5}", "INI", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
                     (success ? string.Format(Properties.Resources.MeldungSenden, "INI") : Properties.Resources.Fehler + ": " + string.Format(Properties.Resources.MeldungSenden, "INI")),
                     MessageBoxButtons.OK, (success ? MessageBoxIcon.Information : MessageBoxIcon.Error));
             }
@@ -879,7 +879,7 @@ namespace NorviVo
                 // On success all nine paths and passwords are saved with state 1.
                 if (success)
                     ErfolgIniMeldungSpeichern(pubKeyFileSign, privateKeyFileSign, privateKeyFilePwdSign, pubKeyFileAuth, privateKeyFileAuth, privateKeyFilePwdAuth, pubKeyFileCrypt, privateKeyFileCrypt, privateKeyFilePwdCrypt);
-                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {1}\r\n\t" + Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "INI", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), reportTextCode, reportTextText, bodyReturnCode),
+                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {2}\r\n\t" + Properties.Resources.ReportText + ": {3} ('{4}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {5}", "INI", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
                     (success ? string.Format(Properties.Resources.MeldungSenden, "INI") : Properties.Resources.Fehler + ": " + string.Format(Properties.Resources.MeldungSenden, "INI")),
                     MessageBoxButtons.OK, (success ? MessageBoxIcon.Information : MessageBoxIcon.Error));
             }
@@ -1262,7 +1262,7 @@ namespace NorviVo
 				bool success = headerReturnCode == "000000" && reportTextCode == "[EBICS_OK]" && bodyReturnCode == "000000";
                 if (success)
                     ErfolgHiaMeldungSpeichern();
-                MessageBox.Show(string.Format( Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t"+ Properties.Resources.ReturnCode + ": {1}\r\n\t"+ Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t"+ Properties.Resources.ReturnCode + ": {4}", "HIA", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
+                MessageBox.Show(string.Format( Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t"+ Properties.Resources.ReturnCode + ": {2}\r\n\t"+ Properties.Resources.ReportText + ": {3} ('{4}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t"+ Properties.Resources.ReturnCode + ": {5}", "HIA", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
                     (success ? string.Format(Properties.Resources.MeldungSenden, "HIA") : Properties.Resources.Fehler + ": " + string.Format(Properties.Resources.MeldungSenden, "HIA")),
                     MessageBoxButtons.OK, (success ? MessageBoxIcon.Information : MessageBoxIcon.Error));
             }
@@ -1398,7 +1398,7 @@ namespace NorviVo
 				bool success = headerReturnCode == "000000" && reportTextCode == "[EBICS_OK]" && bodyReturnCode == "000000";
                 if (success)
                     ErfolgH3KMeldungSpeichern(filename, privateKeyFile, privateKeyFilePwd);
-                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {1}\r\n\t" + Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "H3K", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
+                MessageBox.Show(string.Format(Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {2}\r\n\t" + Properties.Resources.ReportText + ": {3} ('{4}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {5}", "H3K", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), headerReturnCode, reportTextCode, reportTextText, bodyReturnCode),
                     (success ? string.Format(Properties.Resources.MeldungSenden, "H3K") : Properties.Resources.Fehler + ": " + string.Format(Properties.Resources.MeldungSenden, "H3K")),
                     MessageBoxButtons.OK, (success ? MessageBoxIcon.Information : MessageBoxIcon.Error));
             }
@@ -1473,7 +1473,7 @@ namespace NorviVo
 
                 string resultCode, bankCode, ga;
                 job.GetEbicsReturnCodes(out resultCode, out bankCode, out ga);
-                string userMsg = string.Format(Properties.Resources.DieUebermittlungWar + " {0}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {1}\r\n\t" + Properties.Resources.ReportText + ": {2} ('{3}')\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "SPR", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), resultCode, bankCode, ga);
+                string userMsg = string.Format(Properties.Resources.DieUebermittlungWar + " {1}.\r\n\n\r" + Properties.Resources.DetailsTechnischeRueckmeldungen + ":\r\n\t" + Properties.Resources.ReturnCode + ": {2}\r\n\t" + Properties.Resources.ReportText + ": {3}\r\n" + Properties.Resources.DetailsFachlicheRueckmeldung + ":\r\n\t" + Properties.Resources.ReturnCode + ": {4}", "SPR", (success ? Properties.Resources.erfolgreich : Properties.Resources.fehlerhaft), resultCode, bankCode, ga);
                 string userMsgTitle = success ? string.Format(Properties.Resources.MeldungSenden, "SPR") : Properties.Resources.Fehler + ": " + string.Format(Properties.Resources.MeldungSenden, "SPR");
              
                 MessageBox.Show(userMsg, userMsgTitle, MessageBoxButtons.OK, (success ? MessageBoxIcon.Information : MessageBoxIcon.Error));

@@ -151,8 +151,11 @@ namespace ZalviRia
             requestStream.Write(requestBytes, 0, requestBytes.Length);
             requestStream.Close();
 
-            var objTempReader = new StreamReader(((HttpWebResponse)objRequest.GetResponse()).GetResponseStream());
-            responseText = objTempReader.ReadToEnd();
+            // The response is closed, so that its connection serves the next request (Mono frees it no sooner).
+            using (var objResponse = (HttpWebResponse)objRequest.GetResponse())
+            {
+                responseText = new StreamReader(objResponse.GetResponseStream()).ReadToEnd();
+            }
         }
 
         private static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain,

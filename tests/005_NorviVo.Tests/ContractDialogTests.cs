@@ -134,7 +134,7 @@ namespace NorviVo.Tests
             Assert.Equal(3, storedState);
         }
 
-        private static string NewFolder(out string ftx, out string log)
+        internal static string NewFolder(out string ftx, out string log)
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             ftx = Directory.CreateDirectory(Path.Combine(folder, "ftx")).FullName;
@@ -144,22 +144,22 @@ namespace NorviVo.Tests
         }
 
         /// <summary>
-        /// The contract as the dialog stores it, for the local test bank 98, at initState.
+        /// The contract as the dialog stores it, for the local test bank 98 (at port), at initState.
         /// </summary>
-        private static ClassClientConfiguration CreateContract(string db, int initState)
+        internal static ClassClientConfiguration CreateContract(string db, int initState, int port = 2534)
         {
             var config = new ClassClientConfiguration(Path.Combine(db, "SELLAZA.Ebics.001"));
             config.LoadConfigData();
-            config.SaveDataTableInstitute("98", "http", "localhost", "EBICS.aspx", 2534, "CSEBICS", "PARTNER1", "USER1", "EBICS Testbank", "Zuerich", "H004");
+            config.SaveDataTableInstitute("98", "http", "localhost", "EBICS.aspx", port, "CSEBICS", "PARTNER1", "USER1", "EBICS Testbank", "Zuerich", "H004");
             config.SaveInitstate(ref initState);
             return config;
         }
 
         /// <summary>
         /// NorviVo.exe jobNr jobCode jobDetail contractXml filename modemIniString bc logPath dbPath
-        /// logFileFullPath ftxInstallPath, started in folder.
+        /// logFileFullPath ftxInstallPath, started in folder; filename is the job's file.
         /// </summary>
-        private static void StartNorviVo(string folder, string jobCode, string db, string ftx, string log)
+        internal static void StartNorviVo(string folder, string jobCode, string db, string ftx, string log, string filename = "data.txt")
         {
             string before = Environment.CurrentDirectory;
             try
@@ -167,7 +167,7 @@ namespace NorviVo.Tests
                 Environment.CurrentDirectory = folder;
                 typeof(ClassEClientJob1).Assembly.EntryPoint.Invoke(null, new object[]
                 {
-                    new[] { "7", jobCode, string.Empty, "SELLAZA.Ebics.001.xml", Path.Combine(folder, "data.txt"), string.Empty, "98", log, db, Path.Combine(log, "norvivo.log"), ftx },
+                    new[] { "7", jobCode, string.Empty, Path.Combine(db, "SELLAZA.Ebics.001.xml"), Path.Combine(folder, filename), string.Empty, "98", log, db, Path.Combine(log, "norvivo.log"), ftx },
                 });
             }
             finally

@@ -25,6 +25,20 @@ namespace NorviVo.Tests
             return this;
         }
 
+        /// <summary>
+        /// A message box (on Mono a form of its own type): act gets its text, then the box closes
+        /// with answer.
+        /// </summary>
+        public DialogScript OnMessage(Action<string> act, DialogResult answer = DialogResult.OK)
+        {
+            this.steps.Add(new KeyValuePair<Type, Action<Form>>(typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic), form =>
+            {
+                act(Field<string>(form, "msgbox_text"));
+                form.DialogResult = answer;
+            }));
+            return this;
+        }
+
         public void Run(Action start, TimeSpan timeLimit)
         {
             var thread = new Thread(() =>
