@@ -115,6 +115,25 @@ namespace NorviVo.Tests
         }
 
         /// <summary>
+        /// Clicks a button of form as soon as it can be clicked: Mono enables the owner of a modal
+        /// dialog only a moment after the dialog has closed.
+        /// </summary>
+        public static void Click(Form form, string name)
+        {
+            Button button = Field<Button>(form, name);
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                if (button.CanSelect)
+                {
+                    timer.Dispose();
+                    form.BeginInvoke((Action)button.PerformClick);
+                }
+            };
+            timer.Start();
+        }
+
+        /// <summary>
         /// A control or other field of a form, by its name in the form's code.
         /// </summary>
         public static T Field<T>(object owner, string name)

@@ -72,7 +72,7 @@ namespace NorviVo.Tests
                 config.SaveConfigData();
 
                 new DialogScript()
-                    .On<FormEbicsContract1>(form => DialogScript.Field<Button>(form, "buttonSendHpb").PerformClick())
+                    .On<FormEbicsContract1>(form => DialogScript.Click(form, "buttonSendHpb"))
                     .OnMessage(text => Assert.Contains("Invalid EncryptionPubKeyDigest", text))
                     .On<FormEbicsContract1>(form => form.Close())
                     .Run(() => ContractDialogTests.StartNorviVo(bank.Folder, "1", bank.Db, bank.Ftx, bank.Log), TimeLimit);
@@ -145,9 +145,9 @@ namespace NorviVo.Tests
             public void SendIniAndHia()
             {
                 new DialogScript()
-                    .On<FormEbicsContract1>(form => DialogScript.Field<Button>(form, "buttonSendIniMsg").PerformClick())
+                    .On<FormEbicsContract1>(form => DialogScript.Click(form, "buttonSendIniMsg"))
                     .OnMessage(text => Assert.Contains("erfolgreich", text))
-                    .On<FormEbicsContract1>(form => DialogScript.Field<Button>(form, "buttonSendHiaMsg").PerformClick())
+                    .On<FormEbicsContract1>(form => DialogScript.Click(form, "buttonSendHiaMsg"))
                     .OnMessage(text => Assert.Contains("Return-Code: 000000", text))
                     .On<FormEbicsContract1>(form =>
                     {
@@ -165,15 +165,15 @@ namespace NorviVo.Tests
             public void FetchAndAcceptBankKeys()
             {
                 new DialogScript()
-                    .On<FormEbicsContract1>(form => DialogScript.Field<Button>(form, "buttonSendHpb").PerformClick())
+                    .On<FormEbicsContract1>(form => DialogScript.Click(form, "buttonSendHpb"))
                     .OnMessage(text => Assert.Contains("Die Übermittlung war erfolgreich.", text))
-                    .On<FormEbicsContract1>(form => DialogScript.Field<Button>(form, "buttonShowBankkeys").PerformClick())
+                    .On<FormEbicsContract1>(form => DialogScript.Click(form, "buttonShowBankkeys"))
                     .On<FormBankKeys>(bankKeys =>
                     {
                         string keys = DialogScript.Field<TextBox>(bankKeys, "textBoxKeys").Text;
                         Assert.Contains(BitConverter.ToString(Convert.FromBase64String(this.Server.AuthKeyHash)).Replace('-', ' '), keys);
                         Assert.Contains(BitConverter.ToString(Convert.FromBase64String(this.Server.EncryptionKeyHash)).Replace('-', ' '), keys);
-                        DialogScript.Field<Button>(bankKeys, "buttonAcceptKeys").PerformClick();
+                        DialogScript.Click(bankKeys, "buttonAcceptKeys");
                     })
                     .On<FormEbicsContract1>(form => form.Close())
                     .Run(() => ContractDialogTests.StartNorviVo(this.Folder, "1", this.Db, this.Ftx, this.Log), TimeLimit);
