@@ -25,6 +25,20 @@ namespace NorviVo.Tests
             return this;
         }
 
+        /// <summary>
+        /// A message box (on Mono a form of its own type): act gets its text, then the box closes
+        /// with answer.
+        /// </summary>
+        public DialogScript OnMessage(Action<string> act, DialogResult answer = DialogResult.OK)
+        {
+            this.steps.Add(new KeyValuePair<Type, Action<Form>>(typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic), form =>
+            {
+                act(Field<string>(form, "msgbox_text"));
+                form.DialogResult = answer;
+            }));
+            return this;
+        }
+
         public void Run(Action start, TimeSpan timeLimit)
         {
             var thread = new Thread(() =>
@@ -98,6 +112,25 @@ namespace NorviVo.Tests
             {
                 form.Close();
             }
+        }
+
+        /// <summary>
+        /// Clicks a button of form as soon as it can be clicked: Mono enables the owner of a modal
+        /// dialog only a moment after the dialog has closed.
+        /// </summary>
+        public static void Click(Form form, string name)
+        {
+            Button button = Field<Button>(form, name);
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                if (button.CanSelect)
+                {
+                    timer.Dispose();
+                    form.BeginInvoke((Action)button.PerformClick);
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>
