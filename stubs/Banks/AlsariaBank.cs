@@ -25,7 +25,6 @@ namespace Banks.StandIn {
             public Dictionary<string, string> Aliases = new Dictionary<string, string>();
         }
 
-        static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         readonly Dictionary<string, Contract> oContracts = new Dictionary<string, Contract>();
         readonly Dictionary<string, Contract> oSessions = new Dictionary<string, Contract>();
@@ -55,12 +54,7 @@ namespace Banks.StandIn {
                 oText.Append("<FILE>").Append(cFile).Append("</FILE>\r\n");
             }
             oText.Append("</BODY></HTML>\r\n");
-            return new BankResponse { ContentType = "text/html; charset=ISO-8859-1", Body = Latin1.GetBytes(oText.ToString()) };
-        }
-
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
+            return BankResponse.Of(oText.ToString(), "text/html; charset=ISO-8859-1");
         }
 
         protected override BankResponse Handle(BankRequest oRequest) {

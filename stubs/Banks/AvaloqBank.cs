@@ -148,39 +148,21 @@ namespace Banks.StandIn {
         }
 
         BankResponse Upload(BankRequest oRequest) {
-            string cType = oRequest.Header("Content-Type") ?? string.Empty;
-            int i = cType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-            if (i < 0) {
+            List<FormPart> oParts = FormData.Parts(oRequest.Body);
+            if (oParts.Count == 0) {
                 return Notification(400, "ERROR", "No multipart body.");
             }
-            string cBoundary = "--" + cType.Substring(i + 9).Trim('"', ' ');
-            var oLatin = Encoding.GetEncoding("ISO-8859-1");
-            string cBody = oLatin.GetString(oRequest.Body), cAdvice = null, cName = null;
-            byte[] aData = null;
-            foreach (string cPart in cBody.Split(new[] { cBoundary }, StringSplitOptions.None)) {
-                int nHead = cPart.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (nHead < 0) {
-                    continue;
-                }
-                string cHead = cPart.Substring(0, nHead), cContent = cPart.Substring(nHead + 4);
-                cContent = cContent.EndsWith("\r\n") ? cContent.Substring(0, cContent.Length - 2) : cContent;
-                if (cHead.Contains("name=\"adviceOption\"") || cHead.Contains("name=adviceOption")) {
-                    cAdvice = cContent;
-                } else if (cHead.Contains("filename")) {
-                    int f = cHead.IndexOf("filename=", StringComparison.Ordinal) + 9;
-                    cName = cHead.Substring(f).Split(';', '\r')[0].Trim('"', ' ');
-                    aData = oLatin.GetBytes(cContent);
-                }
-            }
-            if (aData == null) {
+            FormPart oAdvice = FormData.Part(oParts, "adviceOption"), oFile = oParts.Find(p => p.FileName != null);
+            if (oFile == null) {
                 return Notification(400, "ERROR", "No payment file.");
             }
-            Keep(cName ?? "upload.dta", aData);
-            int nPayments = DtaPayments(oLatin.GetString(aData));
+            Keep(oFile.FileName, oFile.Content);
+            int nPayments = DtaPayments(oFile.Text);
             if (nPayments == 0) {
-                return Notification(422, "ERROR", "The file " + cName + " holds no DTA payment.");
+                return Notification(422, "ERROR", "The file " + oFile.FileName + " holds no DTA payment.");
             }
-            return BankResponse.Of("{\"notifications\":[{\"severity\":\"INFO\",\"message\":\"" + nPayments + " payments received (" + cAdvice + ")\"}],\"payments\":" + nPayments + "}", "application/json");
+            return BankResponse.Of("{\"notifications\":[{\"severity\":\"INFO\",\"message\":\"" + nPayments + " payments received (" + (oAdvice == null ? null : oAdvice.Text)
+                + ")\"}],\"payments\":" + nPayments + "}", "application/json");
         }
 
         static DateTime? Day(string cValue) {
@@ -189,12 +171,12 @@ namespace Banks.StandIn {
         }
 
         BankResponse Download(Session oSession, string cType, string cQuery) {
-            var oQuery = cQuery.Split('&').Where(c => c.Contains("=")).ToDictionary(c => c.Substring(0, c.IndexOf('=')), c => Uri.UnescapeDataString(c.Substring(c.IndexOf('=') + 1)));
-            string cValue;
-            DateTime dFrom = Day(oQuery.TryGetValue("dateFrom", out cValue) ? cValue : null) ?? DateTime.Today.AddDays(-30);
-            DateTime dTo = Day(oQuery.TryGetValue("dateTo", out cValue) ? cValue : null) ?? DateTime.Today;
+            var oQuery = FormData.Fields(cQuery);
+            DateTime dFrom = Day(Field(oQuery, "dateFrom")) ?? DateTime.Today.AddDays(-30);
+            DateTime dTo = Day(Field(oQuery, "dateTo")) ?? DateTime.Today;
             var aAccounts = oSession.User[3].Split(',').Where(c => c.Length > 0).ToList();
-            if (oQuery.TryGetValue("accountNumber", out cValue) && cValue.Length > 0) {
+            string cValue = Field(oQuery, "accountNumber");
+            if (!string.IsNullOrEmpty(cValue)) {
                 if (!aAccounts.Contains(cValue)) {
                     return Notification(404, "ERROR", "Unknown account " + cValue + ".");
                 }

@@ -57,8 +57,11 @@ namespace Banks.StandIn {
         public byte[] Body = new byte[0];
         public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
 
+        /// <summary>A text answer, in the charset its content type names (UTF-8 when it names none).</summary>
         public static BankResponse Of(string cText, string cContentType = "text/plain; charset=utf-8", int nStatus = 200) {
-            return new BankResponse { Status = nStatus, ContentType = cContentType, Body = Encoding.UTF8.GetBytes(cText ?? string.Empty) };
+            int i = cContentType.IndexOf("charset=", StringComparison.OrdinalIgnoreCase);
+            var oEncoding = i < 0 ? Encoding.UTF8 : Encoding.GetEncoding(cContentType.Substring(i + 8).Trim());
+            return new BankResponse { Status = nStatus, ContentType = cContentType, Body = oEncoding.GetBytes(cText ?? string.Empty) };
         }
 
         public BankResponse With(string cName, string cValue) {
@@ -68,6 +71,9 @@ namespace Banks.StandIn {
     }
 
     public abstract class BankServer : IDisposable {
+        /// <summary>ISO-8859-1, in which most banks' forms, answers and files are written.</summary>
+        public static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
+
         TcpListener listener;
         Thread thread;
         readonly HashSet<TcpClient> oClients = new HashSet<TcpClient>();
@@ -344,6 +350,12 @@ namespace Banks.StandIn {
             return !File.Exists(cPath) ? new List<string[]>()
                 : File.ReadAllLines(cPath).Where(c => c.Trim().Length > 0 && !c.TrimStart().StartsWith("#"))
                       .Select(c => c.Split(';').Select(f => f.Trim()).ToArray()).ToList();
+        }
+
+        /// <summary>A field of a form or query (FormData.Fields); null when it wasn't sent.</summary>
+        protected static string Field(Dictionary<string, string> oFields, string cName) {
+            string c;
+            return oFields.TryGetValue(cName, out c) ? c : null;
         }
 
         /// <summary>A booking of an account: its day, signed amount, text and reference.</summary>

@@ -29,8 +29,7 @@ namespace Banks.StandIn {
             public string Token;
         }
 
-        static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
-            readonly Dictionary<string, Login> oLogins = new Dictionary<string, Login>();
+        readonly Dictionary<string, Login> oLogins = new Dictionary<string, Login>();
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
 
         public CyberIbisBank(string cFolder) : base(cFolder) {
@@ -47,10 +46,7 @@ namespace Banks.StandIn {
         }
 
         static BankResponse Page(string cStatus, string cBody = "") {
-            return new BankResponse {
-                ContentType = "text/html; charset=ISO-8859-1",
-                Body = Latin1.GetBytes("<html><body>\r\n<!-- COMFORTLINK STATUS=" + cStatus + "-->\r\n" + cBody + "</body></html>\r\n")
-            };
+            return BankResponse.Of("<html><body>\r\n<!-- COMFORTLINK STATUS=" + cStatus + "-->\r\n" + cBody + "</body></html>\r\n", "text/html; charset=ISO-8859-1");
         }
 
         protected override BankResponse Handle(BankRequest oRequest) {
@@ -111,11 +107,6 @@ namespace Banks.StandIn {
             return Page("0 SECURITYTOKEN=" + oSession.Token);
         }
 
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
-        }
-
         /// <summary>originalUntilDate{Day,Month,Year} of a BESR request as yyMMdd.</summary>
         static string UntilDate(Dictionary<string, string> oFields) {
             int nDay, nMonth, nYear;
@@ -134,7 +125,7 @@ namespace Banks.StandIn {
             if (oContent.Length == 0) {
                 return Page("1 ", "Keine Daten vorhanden.");
             }
-            return new BankResponse { ContentType = "text/plain; charset=ISO-8859-1", Body = Latin1.GetBytes(oContent.ToString()) };
+            return BankResponse.Of(oContent.ToString(), "text/plain; charset=ISO-8859-1");
         }
 
         /// <summary>

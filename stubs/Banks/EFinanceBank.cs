@@ -64,16 +64,11 @@ namespace Banks.StandIn {
 
         static BankResponse Answer(int nError, string cMessage, string cFields = "") {
             string cText = "BEGIN_ERROR_NUMB\r\n" + nError + "\r\nEND_ERROR_NUMB\r\n" + (nError == 0 ? string.Empty : "BEGIN_ERROR_MSG" + cMessage + "END_ERROR_MSG\r\n") + cFields;
-            return new BankResponse { ContentType = "text/plain; charset=ISO-8859-15", Body = Latin9.GetBytes(cText) };
+            return BankResponse.Of(cText, "text/plain; charset=ISO-8859-15");
         }
 
         static string Tag(string cName, object oValue) {
             return "BEGIN_" + cName + "\r\n" + oValue + "\r\nEND_" + cName + "\r\n";
-        }
-
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
         }
 
         protected override BankResponse Handle(BankRequest oRequest) {

@@ -58,7 +58,6 @@ namespace Banks.StandIn {
         }
 
         const int PageSize = 600;
-        static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
         readonly Dictionary<string, Contract> oContracts = new Dictionary<string, Contract>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
@@ -89,7 +88,7 @@ namespace Banks.StandIn {
         // downloads) with the reader's default UTF-8, so the JSON escapes every non-ASCII character.
         static BankResponse Answer(int nStatus, object oBody = null) {
             string cJson = oBody == null ? "" : Regex.Replace(Json.Serialize(oBody), "[^\\x00-\\x7F]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
-            return new BankResponse { Status = nStatus, ContentType = "application/json; charset=UTF-8", Body = Encoding.ASCII.GetBytes(cJson) };
+            return BankResponse.Of(cJson, "application/json; charset=UTF-8", nStatus);
         }
 
         /// <summary>The amount of a DTA file's total record (890): its 16 characters after the 51 of the header, a decimal comma.</summary>

@@ -41,8 +41,6 @@ namespace Banks.StandIn {
             public List<string> Served = new List<string>();
         }
 
-        static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
-
         /// <summary>The downloads and the functions that confirm them.</summary>
         static readonly Dictionary<string, string> Downloads = new Dictionary<string, string> {
             { "MT940GET", "MT940CONFIRM" }, { "ESRGET", "ESRCONFIRM" }, { "CAMT053GET", "CAMTO53CONFIRM" }, { "CAMT054FILE", null }, { "EDOCGET", "EDOCCONFIRM" },
@@ -68,12 +66,7 @@ namespace Banks.StandIn {
 
         static BankResponse Answer(string cStatus, string cMessage, string cFields = "") {
             string cText = "<RESPONSE><STATUS>" + cStatus + "</STATUS><ERR_MSG>" + cMessage + "</ERR_MSG>" + cFields + "</RESPONSE>";
-            return new BankResponse { ContentType = "text/xml; charset=ISO-8859-1", Body = Latin1.GetBytes(cText) };
-        }
-
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
+            return BankResponse.Of(cText, "text/xml; charset=ISO-8859-1");
         }
 
         protected override BankResponse Handle(BankRequest oRequest) {

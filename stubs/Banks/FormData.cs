@@ -1,4 +1,4 @@
-// Request bodies as the CyberIbis, Sobaco, EFinance and Alsaria stand-ins read them: query strings
+// Request bodies as the bank stand-ins read them: query strings
 // and url-encoded forms (name=value&...), multipart/form-data parts, the session cookie, and the
 // DTA payment files they are sent.
 using System;
@@ -14,13 +14,11 @@ namespace Banks.StandIn {
         public byte[] Content;
 
         public string Text {
-            get { return Encoding.GetEncoding("ISO-8859-1").GetString(Content); }
+            get { return BankServer.Latin1.GetString(Content); }
         }
     }
 
     public static class FormData {
-        static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
-
         /// <summary>name=value pairs of a query or url-encoded form; a name given twice keeps its first value.</summary>
         public static Dictionary<string, string> Fields(string cText) {
             var oFields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -40,7 +38,7 @@ namespace Banks.StandIn {
         /// <summary>The query's fields and the body's (url-encoded) fields together.</summary>
         public static Dictionary<string, string> Fields(BankRequest oRequest) {
             var oFields = Fields(oRequest.Query);
-            foreach (var oField in Fields(Latin1.GetString(oRequest.Body))) {
+            foreach (var oField in Fields(BankServer.Latin1.GetString(oRequest.Body))) {
                 if (!oFields.ContainsKey(oField.Key)) {
                     oFields[oField.Key] = oField.Value;
                 }
@@ -59,7 +57,7 @@ namespace Banks.StandIn {
         /// <summary>The parts of a multipart body; the boundary is read from its first line.</summary>
         public static List<FormPart> Parts(byte[] aBody) {
             var oParts = new List<FormPart>();
-            string cBody = Latin1.GetString(aBody);
+            string cBody = BankServer.Latin1.GetString(aBody);
             int nEnd = cBody.IndexOf("\r\n", StringComparison.Ordinal);
             if (!cBody.StartsWith("--", StringComparison.Ordinal) || nEnd < 0) {
                 return oParts;
@@ -77,7 +75,7 @@ namespace Banks.StandIn {
                 oParts.Add(new FormPart {
                     Name = Attribute(cHead, "name"),
                     FileName = Attribute(cHead, "filename"),
-                    Content = Latin1.GetBytes(nHead < 0 ? string.Empty : cPart.Substring(nHead + 4))
+                    Content = BankServer.Latin1.GetBytes(nHead < 0 ? string.Empty : cPart.Substring(nHead + 4))
                 });
                 nStart = nNext + cDelimiter.Length;
                 if (cBody.Substring(nStart).StartsWith("--", StringComparison.Ordinal)) {

@@ -75,8 +75,7 @@ namespace Banks.StandIn {
         static BankResponse Answer(int nError, string cMessage, params object[] aContent) {
             var oXml = new XElement("Response", new XElement("ErrorCode", nError), nError == 0 ? null : new XElement("StatusMsg", cMessage),
                 nError == 0 ? null : new XElement("ErrorDescription", cMessage), aContent);
-            return new BankResponse { ContentType = "text/xml; charset=ISO-8859-1", Body = Encoding.GetEncoding("ISO-8859-1").GetBytes(oXml.ToString(SaveOptions.DisableFormatting)) }
-                .With("Connection", "close");
+            return BankResponse.Of(oXml.ToString(SaveOptions.DisableFormatting), "text/xml; charset=ISO-8859-1").With("Connection", "close");
         }
 
         protected override void Serve(Stream oStream) {
@@ -89,11 +88,6 @@ namespace Banks.StandIn {
         static Dictionary<string, string> Raw(string cBody) {
             return cBody.Split('&').Where(c => c.Contains("=")).GroupBy(c => c.Substring(0, c.IndexOf('=')))
                 .ToDictionary(g => g.Key, g => g.First().Substring(g.Key.Length + 1));
-        }
-
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
         }
 
         static string Base64(string cText) {
@@ -110,15 +104,16 @@ namespace Banks.StandIn {
                 oSessions.TryGetValue(FormData.Cookie(oRequest, "EBSESSION") ?? string.Empty, out oSession);
                 string cPath = oRequest.Path.TrimEnd('/');
                 if (cPath.EndsWith("/offlinetool", StringComparison.Ordinal)) {
-                    var oFields = Raw(Encoding.GetEncoding("ISO-8859-1").GetString(oRequest.Body));
+                    string cBody = Latin1.GetString(oRequest.Body);
+                    var oFields = Raw(cBody);
                     if (oFields.ContainsKey("codeA")) {
                         return Activate(Field(oFields, "codeA"), Field(oFields, "codeB"));
                     }
                     if (oFields.ContainsKey("contractid") || oFields.ContainsKey("CID_NUM")) {
-                        return StepOne(oSession, FormData.Fields(Encoding.GetEncoding("ISO-8859-1").GetString(oRequest.Body)));
+                        return StepOne(oSession, FormData.Fields(cBody));
                     }
                     if (oFields.ContainsKey("TAN") || oFields.ContainsKey("TAN0")) {
-                        return StepTwo(oSession, FormData.Fields(Encoding.GetEncoding("ISO-8859-1").GetString(oRequest.Body)));
+                        return StepTwo(oSession, FormData.Fields(cBody));
                     }
                     return CertificateLogin(Base64(Field(oFields, "password")), oFields.ContainsKey("new_password") ? Base64(Field(oFields, "new_password")) : null);
                 }

@@ -102,11 +102,6 @@ namespace Banks.StandIn {
             return BankResponse.Of("Not found", nStatus: 404);
         }
 
-        static string Field(Dictionary<string, string> oFields, string cName) {
-            string c;
-            return oFields.TryGetValue(cName, out c) ? c : null;
-        }
-
         BankResponse Login(Dictionary<string, string> oFields) {
             User oUser;
             if (!oUsers.TryGetValue(Field(oFields, "username") ?? string.Empty, out oUser) || oUser.Password != Field(oFields, "password")) {

@@ -64,8 +64,7 @@ namespace Banks.StandIn {
             if (oRequest.Path.EndsWith("/empty.html")) {
                 return BankResponse.Of(string.Empty, "text/html");
             }
-            var oFields = oRequest.Text.Split('&').Where(c => c.Contains("="))
-                .ToDictionary(c => c.Substring(0, c.IndexOf('=')), c => Uri.UnescapeDataString(c.Substring(c.IndexOf('=') + 1)));
+            var oFields = FormData.Fields(oRequest.Text);
             string cSession;
             Login oLogin = null;
             lock (oLock) {
@@ -80,8 +79,7 @@ namespace Banks.StandIn {
                 }
             }
             if (oRequest.Path.EndsWith("/login/contract")) {
-                string cContract;
-                oFields.TryGetValue("isiwebuserid", out cContract);
+                string cContract = Field(oFields, "isiwebuserid");
                 if (!Table("contracts.txt").Any(a => a[0] == cContract)) {
                     return Dialog("AuthGetContractNrDialog", cBase + "/ofx/login/contract", cSession,
                         "<GuiElem name=\"isiwebuserid\" value=\"\"/><GuiElem name=\"errorcode\" label=\"Unbekannte Vertragsnummer.\" value=\"1001\"/>");
@@ -90,7 +88,7 @@ namespace Banks.StandIn {
                 return SignDialog(cBase, cSession, oLogin, null);
             }
             if (oRequest.Path.EndsWith("/login/sign") && oLogin.Challenge != null) {
-                string cResponse = string.Concat(new[] { "response1", "response2", "response3", "response4" }.Select(c => oFields.ContainsKey(c) ? oFields[c] : string.Empty));
+                string cResponse = string.Concat(new[] { "response1", "response2", "response3", "response4" }.Select(c => Field(oFields, c)));
                 if (cResponse != ReaderResponse(oLogin.Contract, oLogin.Challenge)) {
                     return SignDialog(cBase, cSession, oLogin, "<GuiElem name=\"errorcode\" label=\"Die Antwort des Lesegeraets ist falsch.\" value=\"1002\"/>");
                 }
