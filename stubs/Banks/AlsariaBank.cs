@@ -102,11 +102,6 @@ namespace Banks.StandIn {
             return Answer("I0000", cSid, null, null, "Angemeldet, Vertrag " + oContract.Number + ".");
         }
 
-        string[] Accounts() {
-            string cFolder = Path.Combine(Folder, "bookings");
-            return Directory.Exists(cFolder) ? Directory.GetFiles(cFolder, "*.csv").Select(Path.GetFileNameWithoutExtension).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
-        }
-
         /// <summary>The account overview: a header with "Kontonummer", then one account a line, the number in its first 25 columns.</summary>
         string Overview() {
             var oText = new StringBuilder("Kontoübersicht\r\nKontonummer              Saldo\r\n");
@@ -152,8 +147,7 @@ namespace Banks.StandIn {
             string cRecords;
             if (!oContract.Aliases.TryGetValue(cAlias, out cRecords)) {
                 var oRecords = new StringBuilder();
-                string cFolder = Path.Combine(Folder, "esr");
-                foreach (string cFile in (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder) : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+                foreach (string cFile in Files("esr")) {
                     if (oContract.Delivered.Add(Path.GetFileName(cFile))) {
                         oRecords.Append(File.ReadAllText(cFile, Latin1).TrimEnd('\r', '\n')).Append("\r\n");
                     }

@@ -189,12 +189,12 @@ namespace Banks.StandIn {
                     return cMt940.Length == 0 ? BankResponse.Of(string.Empty, nStatus: 422) : Attachment("MT940-" + cStamp + ".txt", Encoding.ASCII.GetBytes(cMt940));
                 case "ESR":
                     // Type 3 ESR credit records whose credit date (yyMMdd at 72-77) falls in the time asked.
-                    var aRecords = aAccounts.SelectMany(c => Files("esr", c)).SelectMany(File.ReadAllLines).Where(c => c.Length >= 77 && !c.StartsWith("99"))
+                    var aRecords = aAccounts.SelectMany(c => Files(Path.Combine("esr", c))).SelectMany(File.ReadAllLines).Where(c => c.Length >= 77 && !c.StartsWith("99"))
                         .Where(c => { var d = DateTime.ParseExact(c.Substring(71, 6), "yyMMdd", CultureInfo.InvariantCulture); return d >= dFrom && d <= dTo; }).ToList();
                     return aRecords.Count == 0 ? BankResponse.Of(string.Empty, nStatus: 422)
                         : Attachment("ESR-" + cStamp + ".v11", Encoding.ASCII.GetBytes(string.Join("\r\n", aRecords) + "\r\n"));
                 case "EDOC":
-                    var aDocuments = aAccounts.SelectMany(c => Files("edoc", c)).Where(c => File.GetLastWriteTime(c).Date >= dFrom && File.GetLastWriteTime(c).Date <= dTo).ToList();
+                    var aDocuments = aAccounts.SelectMany(c => Files(Path.Combine("edoc", c))).Where(c => File.GetLastWriteTime(c).Date >= dFrom && File.GetLastWriteTime(c).Date <= dTo).ToList();
                     if (aDocuments.Count == 0) {
                         return BankResponse.Of(string.Empty, nStatus: 422);
                     }
@@ -211,11 +211,6 @@ namespace Banks.StandIn {
                 default:
                     return Notification(400, "ERROR", "Unknown file type " + cType + ".");
             }
-        }
-
-        IEnumerable<string> Files(string cKind, string cAccount) {
-            string cFolder = Path.Combine(Folder, cKind, cAccount);
-            return Directory.Exists(cFolder) ? Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal) : Enumerable.Empty<string>();
         }
 
         static BankResponse Attachment(string cName, byte[] aContent) {

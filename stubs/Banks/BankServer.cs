@@ -7,7 +7,8 @@
 // accepted connection goes to Serve: by default it reads HTTP/1.1 requests and answers them through
 // Handle; a bank whose protocol isn't HTTP overrides Serve. Payment files a bank is sent are kept under
 // <work folder>/received/; its downloads are computed from the files it is seeded with (<folder>): tables
-// of ';'-separated lines (Table) and bookings per account (Bookings, bookings/<account>.csv).
+// of ';'-separated lines (Table), bookings per account (Bookings, bookings/<account>.csv) and the files
+// of its folders (Files).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -350,6 +351,18 @@ namespace Banks.StandIn {
             return !File.Exists(cPath) ? new List<string[]>()
                 : File.ReadAllLines(cPath).Where(c => c.Trim().Length > 0 && !c.TrimStart().StartsWith("#"))
                       .Select(c => c.Split(';').Select(f => f.Trim()).ToArray()).ToList();
+        }
+
+        /// <summary>The files of a seeded folder (for example esr/&lt;account&gt;), in the order of their
+        /// names; none when the folder is missing.</summary>
+        public string[] Files(string cName, string cPattern = "*") {
+            string cPath = Path.Combine(Folder, cName);
+            return Directory.Exists(cPath) ? Directory.GetFiles(cPath, cPattern).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
+        }
+
+        /// <summary>The accounts seeded with bookings (bookings/&lt;account&gt;.csv).</summary>
+        public string[] Accounts() {
+            return Files("bookings", "*.csv").Select(Path.GetFileNameWithoutExtension).ToArray();
         }
 
         /// <summary>A field of a form or query (FormData.Fields); null when it wasn't sent.</summary>

@@ -133,10 +133,9 @@ namespace Banks.StandIn {
         /// account) for the booking days not yet delivered to the contract, up to today.
         /// </summary>
         BankResponse Mt940(Login oLogin, Dictionary<string, string> oFields) {
-            string cAccount = Account(oFields), cFolder = Path.Combine(Folder, "bookings");
+            string cAccount = Account(oFields);
             var oContent = new StringBuilder();
-            foreach (string cFile in (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder, "*.csv") : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
-                string cBooked = Path.GetFileNameWithoutExtension(cFile);
+            foreach (string cBooked in Accounts()) {
                 DateTime dLast;
                 if (cAccount != "all" && cAccount != cBooked) {
                     continue;
@@ -153,9 +152,9 @@ namespace Banks.StandIn {
         /// last credit date (columns 72-77 of a record) is not after the date asked.
         /// </summary>
         BankResponse Besr(Login oLogin, Dictionary<string, string> oFields, string cUntil) {
-            string cFolder = Path.Combine(Folder, "esr"), cAccount = Account(oFields);
+            string cAccount = Account(oFields);
             var oContent = new StringBuilder();
-            foreach (string cFile in (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder) : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+            foreach (string cFile in Files("esr")) {
                 string cText = File.ReadAllText(cFile, Latin1);
                 if (oLogin.Delivered.Contains(cFile) || (cAccount != "all" && !cText.Contains(cAccount))
                     || cText.Split('\n').Where(c => c.Length >= 77 && !c.StartsWith("999")).Any(c => string.CompareOrdinal(c.Substring(71, 6), cUntil) > 0)) {

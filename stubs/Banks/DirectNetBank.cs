@@ -262,8 +262,7 @@ namespace Banks.StandIn {
             oSession.Documents.Clear();
             var aEntries = new List<XElement>();
             foreach (string cAccount in oSession.User.Accounts) {
-                string cFolder = Path.Combine(Folder, "edoc", cAccount);
-                foreach (string cFile in Directory.Exists(cFolder) ? Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0]) {
+                foreach (string cFile in Files(Path.Combine("edoc", cAccount))) {
                     string cId = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(cAccount + "/" + Path.GetFileName(cFile)))).Replace("-", string.Empty).Substring(0, 16);
                     if (oConfirmedDocuments.Contains(cId)) {
                         continue;

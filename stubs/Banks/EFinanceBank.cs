@@ -209,20 +209,18 @@ namespace Banks.StandIn {
         /// </summary>
         List<Delivery> Deliveries(string cTypeMap) {
             var oFiles = new List<Delivery>();
-            string cBookings = Path.Combine(Folder, "bookings");
             for (int i = 0; i < (cTypeMap ?? string.Empty).Length; i++) {
-                string cKind = Path.Combine(Folder, "files", i.ToString());
                 if (cTypeMap[i] != '1') {
                     continue;
                 }
-                if (i == 2 && Directory.Exists(cBookings)) {
-                    foreach (string cAccount in Directory.GetFiles(cBookings, "*.csv").Select(Path.GetFileNameWithoutExtension).OrderBy(c => c, StringComparer.Ordinal)) {
+                if (i == 2) {
+                    foreach (string cAccount in Accounts()) {
                         DateTime dLast;
                         oStatements.TryGetValue(cAccount, out dLast);
                         oFiles.Add(new Delivery { Aunr = "2/" + cAccount, Name = "6-" + cAccount + ".940", Format = 6, Content = () => Mt940(cAccount, "CHF", dLast.AddDays(1), DateTime.Today) });
                     }
                 }
-                foreach (string cFile in (Directory.Exists(cKind) ? Directory.GetFiles(cKind) : new string[0]).OrderBy(c => c, StringComparer.Ordinal)) {
+                foreach (string cFile in Files(Path.Combine("files", i.ToString()))) {
                     int n;
                     oFiles.Add(new Delivery {
                         Aunr = i + "/" + Path.GetFileName(cFile), Name = Path.GetFileName(cFile), Format = int.TryParse(Path.GetFileName(cFile).Split('-')[0], out n) ? n : 0,
@@ -281,7 +279,7 @@ namespace Banks.StandIn {
             if (!oSession.User.EBillAccounts.Any(a => a.Key == cAccount)) {
                 return null;
             }
-            return Path.Combine(Folder, "ebill", cAccount);
+            return Path.Combine("ebill", cAccount);
         }
 
         BankResponse EBillList(Session oSession, Dictionary<string, string> oFields) {
@@ -289,8 +287,7 @@ namespace Banks.StandIn {
             if (cFolder == null) {
                 return Answer(6, "Unbekanntes E-Rechnungskonto.");
             }
-            var aBills = (Directory.Exists(cFolder) ? Directory.GetFiles(cFolder) : new string[0])
-                .Where(c => Field(oFields, "p_file_status") != "1" || !oPickedUp.Contains(c)).OrderBy(c => c, StringComparer.Ordinal).ToList();
+            var aBills = Files(cFolder).Where(c => Field(oFields, "p_file_status") != "1" || !oPickedUp.Contains(c)).ToList();
             var oData = new StringBuilder(Tag("NBR_OF_FILES", aBills.Count));
             foreach (string cBill in aBills) {
                 string[] aName = Path.GetFileNameWithoutExtension(cBill).Split('_');
@@ -303,7 +300,7 @@ namespace Banks.StandIn {
 
         BankResponse EBill(Session oSession, Dictionary<string, string> oFields) {
             string cFolder = EBillFolder(oSession, Field(oFields, "p_ebill_account_id"));
-            string cBill = cFolder == null ? null : Path.Combine(cFolder, Field(oFields, "p_biller_id") + "_" + Field(oFields, "p_transaction_id") + ".xml");
+            string cBill = cFolder == null ? null : Path.Combine(Folder, cFolder, Field(oFields, "p_biller_id") + "_" + Field(oFields, "p_transaction_id") + ".xml");
             if (cBill == null || cBill.Contains("..") || !File.Exists(cBill)) {
                 return Answer(5, "E-Rechnung nicht gefunden.");
             }

@@ -271,8 +271,7 @@ namespace Banks.StandIn {
                         }
                         break;
                     case "EDOCGET":
-                        string cFolder = Path.Combine(Folder, "edoc", cOne);
-                        string cFile = cName != null || !Directory.Exists(cFolder) ? null : Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal)
+                        string cFile = cName != null ? null : Files(Path.Combine("edoc", cOne))
                             .FirstOrDefault(c => File.GetLastWriteTime(c).Date >= dFrom && File.GetLastWriteTime(c).Date <= dTo && (bOld || !oConfirmed.Contains(cFunction + "|" + c)));
                         if (cFile != null) {
                             cName = Path.GetFileName(cFile);

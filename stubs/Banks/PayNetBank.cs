@@ -105,8 +105,7 @@ namespace Banks.StandIn {
         }
 
         List<Shipment> Shipments(string cUser) {
-            string cInbox = Path.Combine(Folder, "inbox", cUser);
-            var oList = (Directory.Exists(cInbox) ? Directory.GetFiles(cInbox) : new string[0]).OrderBy(c => c, StringComparer.Ordinal).Select(c => new Shipment {
+            var oList = Files(Path.Combine("inbox", cUser)).Select(c => new Shipment {
                 Id = Path.GetFileNameWithoutExtension(c), User = cUser, Name = Path.GetFileNameWithoutExtension(c), Extension = Path.GetExtension(c).TrimStart('.'),
                 Date = File.GetLastWriteTime(c), Content = File.ReadAllBytes(c),
             }).ToList();

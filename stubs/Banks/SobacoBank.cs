@@ -155,9 +155,8 @@ namespace Banks.StandIn {
         /// <summary>ESR files of an account: the list of those not yet confirmed, one file, or the confirmation.</summary>
         BankResponse Besr(Session oSession, Dictionary<string, string> oFields) {
             string cAccount = Field(oFields, "accountBesrByUser") ?? string.Empty;
-            string cFolder = Path.Combine(Folder, "esr", cAccount);
-            string[] aFiles = Directory.Exists(cFolder) && cAccount.Length > 0 && cAccount.IndexOfAny(new[] { '/', '\\', '.' }) < 0
-                ? Directory.GetFiles(cFolder).Select(Path.GetFileName).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
+            string cFolder = Path.Combine("esr", cAccount);
+            string[] aFiles = cAccount.Length > 0 && cAccount.IndexOfAny(new[] { '/', '\\', '.' }) < 0 ? Files(cFolder).Select(Path.GetFileName).ToArray() : new string[0];
             // The job sends the file name as the list gave it: FILE_NAME="name".
             string cName = Regex.Replace(Field(oFields, "besrFileName") ?? string.Empty, "^FILE_NAME=\"(.*)\"$", "$1");
             switch (Field(oFields, "func")) {
@@ -168,7 +167,7 @@ namespace Banks.StandIn {
                     if (!aFiles.Contains(cName)) {
                         return Page(oSession, "/controlCC/downloadBesr", "Datei " + cName + " nicht gefunden.");
                     }
-                    return Page(oSession, "/controlCC/downloadBesr", null, "BEGIN_FILE\r\n" + File.ReadAllText(Path.Combine(cFolder, cName)).TrimEnd('\r', '\n') + "\r\nEND_FILE");
+                    return Page(oSession, "/controlCC/downloadBesr", null, "BEGIN_FILE\r\n" + File.ReadAllText(Path.Combine(Folder, cFolder, cName)).TrimEnd('\r', '\n') + "\r\nEND_FILE");
                 case "confirmESRTransfer":
                     if (!aFiles.Contains(cName) || Field(oFields, "acknowledgeESR") != "OK") {
                         return Page(oSession, "/controlCC/downloadBesr", "Datei " + cName + " nicht bestätigt.");

@@ -248,11 +248,6 @@ namespace Banks.StandIn {
                 new XElement("LEDGERBAL", new XElement("BALAMT", Amount(Balance(cAccount, dTo))), new XElement("DTASOF", Date(dTo)))) };
         }
 
-        string[] EsrFiles(string cAccount) {
-            string cFolder = Path.Combine(Folder, "esr", cAccount);
-            return Directory.Exists(cFolder) ? Directory.GetFiles(cFolder).OrderBy(c => c, StringComparer.Ordinal).ToArray() : new string[0];
-        }
-
         IEnumerable<XElement> EsrList(List<string[]> aAccounts, XElement oRequest) {
             string cAccount = (string)oRequest.Element("BANKACCTFROM").Element("ACCTID");
             var aAccount = aAccounts.FirstOrDefault(a => a[1] == cAccount);
@@ -261,7 +256,7 @@ namespace Banks.StandIn {
             }
             bool bUnread = (string)oRequest.Element("UBS.INCLUDEUNREAD") != "N", bRead = (string)oRequest.Element("UBS.INCLUDEREAD") == "Y";
             var oList = new XElement("UBS.BESRLISTRS", Account(aAccount));
-            foreach (string cFile in EsrFiles(cAccount)) {
+            foreach (string cFile in Files(Path.Combine("esr", cAccount))) {
                 string cId = cAccount + ":" + Path.GetFileName(cFile);
                 bool bIsRead;
                 lock (oLock) {
@@ -281,7 +276,7 @@ namespace Banks.StandIn {
         }
 
         IEnumerable<XElement> EsrFile(List<string[]> aAccounts, string cId) {
-            string cFile = aAccounts.SelectMany(a => EsrFiles(a[1]).Where(c => a[1] + ":" + Path.GetFileName(c) == cId)).FirstOrDefault();
+            string cFile = aAccounts.SelectMany(a => Files(Path.Combine("esr", a[1])).Where(c => a[1] + ":" + Path.GetFileName(c) == cId)).FirstOrDefault();
             if (cFile == null) {
                 return new[] { Status(10500, "ESR file " + cId + " not found.") };
             }
