@@ -157,7 +157,8 @@ namespace Banks.StandIn {
                 return Notification(400, "ERROR", "No payment file.");
             }
             Keep(oFile.FileName, oFile.Content);
-            int nPayments = DtaPayments(oFile.Text);
+            int nPayments, nWrong;
+            DtaFile.Check(oFile.Text, out nPayments, out nWrong);
             if (nPayments == 0) {
                 return Notification(422, "ERROR", "The file " + oFile.FileName + " holds no DTA payment.");
             }

@@ -22,6 +22,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace Banks.StandIn {
     /// <summary>An HTTP request as a bank stand-in receives it.</summary>
@@ -377,6 +378,11 @@ namespace Banks.StandIn {
             public decimal Amount;
             public string Text;
             public string Reference;
+
+            /// <summary>A credit with a 27-digit ESR reference.</summary>
+            public bool IsEsrCredit {
+                get { return Amount > 0 && Reference.Length == 27 && Reference.All(char.IsDigit); }
+            }
         }
 
         /// <summary>The bookings seeded for an account in bookings/&lt;account&gt;.csv, oldest first. Each
@@ -403,8 +409,9 @@ namespace Banks.StandIn {
         public string Mt940(string cAccount, string cCurrency, DateTime dFrom, DateTime dTo) {
             var oText = new StringBuilder();
             int nNumber = 0;
-            foreach (var oDay in Bookings(cAccount).Where(b => b.Date >= dFrom.Date && b.Date <= dTo.Date).GroupBy(b => b.Date)) {
-                decimal nBalance = Balance(cAccount, oDay.Key.AddDays(-1));
+            var aBookings = Bookings(cAccount);
+            foreach (var oDay in aBookings.Where(b => b.Date >= dFrom.Date && b.Date <= dTo.Date).GroupBy(b => b.Date)) {
+                decimal nBalance = aBookings.Where(b => b.Date < oDay.Key).Sum(b => b.Amount);
                 oText.Append(":20:STMT").Append(oDay.Key.ToString("yyyyMMdd")).Append("\r\n");
                 oText.Append(":25:").Append(cAccount).Append("\r\n");
                 oText.Append(":28C:").Append(++nNumber).Append("/1\r\n");
@@ -425,19 +432,39 @@ namespace Banks.StandIn {
             return (nAmount < 0 ? "D" : "C") + dDay.ToString("yyMMdd") + cCurrency + Math.Abs(nAmount).ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',');
         }
 
-        /// <summary>The payments of a DTA file: its records (a first segment of 128 characters starts
-        /// with 01) other than the total record (transaction type 890 at 49-51).</summary>
-        public static int DtaPayments(string cDta) {
-            string cSegments = cDta.Replace("\r", string.Empty).Replace("\n", string.Empty);
-            int nPayments = 0;
-            for (int i = 0; i + 51 <= cSegments.Length; i += 128) {
-                if (cSegments.Substring(i, 2) == "01" && cSegments.Substring(i + 48, 3) != "890") {
-                    nPayments++;
-                }
+        /// <summary>
+        /// ESR (V11) records of credits: one of 100 characters a credit (transaction 002,
+        /// participant, reference, amount in cents, days), then the total record (999) with their sum
+        /// and number; empty without credits.
+        /// </summary>
+        public static string EsrRecords(List<Booking> aCredits) {
+            if (aCredits.Count == 0) {
+                return string.Empty;
             }
-            return nPayments;
+            var oText = new StringBuilder();
+            foreach (var oCredit in aCredits) {
+                string cDay = oCredit.Date.ToString("yyMMdd");
+                oText.Append("002010001628").Append(oCredit.Reference).Append(((long)(oCredit.Amount * 100)).ToString("D10")).Append("0000000000")
+                     .Append(cDay).Append(cDay).Append(cDay).Append("000000000").Append("0").Append("000000000").Append("0000\r\n");
+            }
+            long nSum = aCredits.Sum(b => (long)(b.Amount * 100));
+            oText.Append(("999010001628" + new string('9', 27) + nSum.ToString("D12") + aCredits.Count.ToString("D12") + DateTime.Today.ToString("yyMMdd")).PadRight(100, '0')).Append("\r\n");
+            return oText.ToString();
         }
 
+        /// <summary>A camt.053 statement (or camt.054 notification) of an account's bookings.</summary>
+        public static string Camt(bool bStatement, string cAccount, List<Booking> aBookings) {
+            XNamespace n = bStatement ? "urn:iso:std:iso:20022:tech:xsd:camt.053.001.04" : "urn:iso:std:iso:20022:tech:xsd:camt.054.001.04";
+            return new XElement(n + "Document", new XElement(n + (bStatement ? "BkToCstmrStmt" : "BkToCstmrDbtCdtNtfctn"),
+                new XElement(n + "GrpHdr", new XElement(n + "MsgId", "FN-" + cAccount + "-" + DateTime.Now.ToString("yyyyMMddHHmmss")), new XElement(n + "CreDtTm", DateTime.Now.ToString("s"))),
+                new XElement(n + (bStatement ? "Stmt" : "Ntfctn"), new XElement(n + "Id", "FN-" + cAccount),
+                    new XElement(n + "Acct", new XElement(n + "Id", new XElement(n + "Othr", new XElement(n + "Id", cAccount))), new XElement(n + "Ccy", "CHF")),
+                    aBookings.Select(b => new XElement(n + "Ntry",
+                        new XElement(n + "Amt", new XAttribute("Ccy", "CHF"), Math.Abs(b.Amount).ToString("0.00", CultureInfo.InvariantCulture)),
+                        new XElement(n + "CdtDbtInd", b.Amount < 0 ? "DBIT" : "CRDT"), new XElement(n + "Sts", "BOOK"),
+                        new XElement(n + "BookgDt", new XElement(n + "Dt", b.Date.ToString("yyyy-MM-dd"))),
+                        new XElement(n + "AddtlNtryInf", b.Text + (b.Reference.Length > 0 ? " " + b.Reference : string.Empty))))))).ToString();
+        }
         public void Dispose() {
             bStopping = true;
             if (listener != null) {

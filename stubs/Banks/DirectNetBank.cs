@@ -196,7 +196,7 @@ namespace Banks.StandIn {
             DateTime dConfirmed;
             oConfirmedUntil.TryGetValue(cKind + "|" + cAccount, out dConfirmed);
             return Bookings(cAccount).Where(b => b.Date > dConfirmed && b.Date <= DateTime.Today
-                && (cKind == "mt940" || (b.Amount > 0 && b.Reference.Length == 27 && b.Reference.All(char.IsDigit)))).ToList();
+                && (cKind == "mt940" || b.IsEsrCredit)).ToList();
         }
 
         BankResponse FileList(XElement oXml, Session oSession, string cKind) {
@@ -228,7 +228,7 @@ namespace Banks.StandIn {
             var aOpen = Open(cKind, cAccount).Where(b => b.Date <= dDay).ToList();
             string cContent = cKind == "mt940"
                 ? string.Concat(aOpen.GroupBy(b => b.Date).Select(g => Mt940(cAccount, "CHF", g.Key, g.Key)))
-                : FinnovaBank.EsrRecords(aOpen);
+                : EsrRecords(aOpen);
             var oFile = new XElement(cKind == "mt940" ? "MT940File" : "ZedFile", new XElement("Filename", cName), new XElement("FileContent", cContent));
             return Dxi(oXml, 0, "OK", new XElement(cKind == "mt940" ? "MT940DownloadFileResponse" : "ZedDownloadFileResponse", new XElement("NumberOfFiles", aOpen.Count == 0 ? 0 : 1), aOpen.Count == 0 ? null : oFile));
         }
@@ -248,7 +248,7 @@ namespace Banks.StandIn {
         BankResponse Upload(XElement oXml, Session oSession, XElement oAsked) {
             string cName = (string)oAsked.Element("Filename") ?? "upload", cContent = (string)oAsked.Element("DtaContent") ?? string.Empty;
             int nOrders, nWrong;
-            string cReason = cContent.Contains("<?xml") ? FinnovaBank.Pain001(cContent, out nOrders) : DtaFile.Check(cContent, out nOrders, out nWrong);
+            string cReason = cContent.Contains("<?xml") ? Pain001File.Check(cContent, out nOrders) : DtaFile.Check(cContent, out nOrders, out nWrong);
             if (cReason != null) {
                 return Dxi(oXml, 20, "Die Datei " + cName + " wurde abgewiesen: " + cReason);
             }

@@ -93,10 +93,7 @@ namespace Banks.StandIn {
 
         /// <summary>The amount of a DTA file's total record (890): its 16 characters after the 51 of the header, a decimal comma.</summary>
         static decimal DtaTotal(string cText) {
-            string[] aSegments = cText.Contains("\n")
-                ? cText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
-                : Enumerable.Range(0, (cText.Length + 127) / 128).Select(i => cText.Substring(i * 128, Math.Min(128, cText.Length - i * 128))).ToArray();
-            string cTotal = aSegments.Where(c => c.StartsWith("01") && c.Length > 51 && c.Substring(48, 3) == "890")
+            string cTotal = DtaFile.Segments(cText).Where(c => c.StartsWith("01") && c.Length > 51 && c.Substring(48, 3) == "890")
                 .Select(c => c.Substring(51, Math.Min(16, c.Length - 51)).Trim().Replace(',', '.')).FirstOrDefault();
             decimal nTotal;
             return cTotal != null && decimal.TryParse(cTotal, NumberStyles.Number, CultureInfo.InvariantCulture, out nTotal) ? nTotal : 0m;
@@ -265,7 +262,7 @@ namespace Banks.StandIn {
                     cReason = DtaFile.Check(Latin1.GetString(aContent), out nOrders, out nWrong);
                     break;
                 case "PAIN001":
-                    cReason = FinnovaBank.Pain001(Encoding.UTF8.GetString(aContent), out nOrders);
+                    cReason = Pain001File.Check(Encoding.UTF8.GetString(aContent), out nOrders);
                     break;
                 default:
                     cReason = "Unbekannter Dateityp " + cType + ".";
@@ -337,7 +334,7 @@ namespace Banks.StandIn {
                         if (oRead.Contains(cName) || aBookings.Count == 0 || (cType != "MT_940" && cType != "CAMT_053" && cType != "CAMT_054")) {
                             continue;
                         }
-                        string cContent = cType == "MT_940" ? Mt940(cAccount, "CHF", oDay.Key, oDay.Key) : FinnovaBank.Camt(cType == "CAMT_053", cAccount, aBookings);
+                        string cContent = cType == "MT_940" ? Mt940(cAccount, "CHF", oDay.Key, oDay.Key) : Camt(cType == "CAMT_053", cAccount, aBookings);
                         using (var oEntry = new StreamWriter(oArchive.CreateEntry(cName).Open(), Latin1)) {
                             oEntry.Write(cContent);
                         }

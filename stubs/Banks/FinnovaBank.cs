@@ -256,7 +256,7 @@ namespace Banks.StandIn {
                         }
                         break;
                     case "ESRGET":
-                        aBookings = aBookings.Where(b => b.Amount > 0 && b.Reference.Length == 27 && b.Reference.All(char.IsDigit)).ToList();
+                        aBookings = aBookings.Where(b => b.IsEsrCredit).ToList();
                         oEsr.AddRange(aBookings);
                         break;
                     case "CAMT053GET":
@@ -295,40 +295,6 @@ namespace Banks.StandIn {
             return cAccount + "|" + oBooking.Date.ToString("yyyyMMdd") + "|" + oBooking.Amount.ToString(CultureInfo.InvariantCulture) + "|" + oBooking.Reference + "|" + oBooking.Text;
         }
 
-        /// <summary>
-        /// ESR (V11) records of credits: one of 100 characters a credit (transaction 002,
-        /// participant, reference, amount in cents, days), then the total record (999) with their sum
-        /// and number; empty without credits.
-        /// </summary>
-        public static string EsrRecords(List<Booking> aCredits) {
-            if (aCredits.Count == 0) {
-                return string.Empty;
-            }
-            var oText = new StringBuilder();
-            foreach (var oCredit in aCredits) {
-                string cDay = oCredit.Date.ToString("yyMMdd");
-                oText.Append("002010001628").Append(oCredit.Reference).Append(((long)(oCredit.Amount * 100)).ToString("D10")).Append("0000000000")
-                     .Append(cDay).Append(cDay).Append(cDay).Append("000000000").Append("0").Append("000000000").Append("0000\r\n");
-            }
-            long nSum = aCredits.Sum(b => (long)(b.Amount * 100));
-            oText.Append(("999010001628" + new string('9', 27) + nSum.ToString("D12") + aCredits.Count.ToString("D12") + DateTime.Today.ToString("yyMMdd")).PadRight(100, '0')).Append("\r\n");
-            return oText.ToString();
-        }
-
-        /// <summary>A camt.053 statement (or camt.054 notification) of an account's bookings.</summary>
-        public static string Camt(bool bStatement, string cAccount, List<Booking> aBookings) {
-            XNamespace n = bStatement ? "urn:iso:std:iso:20022:tech:xsd:camt.053.001.04" : "urn:iso:std:iso:20022:tech:xsd:camt.054.001.04";
-            return new XElement(n + "Document", new XElement(n + (bStatement ? "BkToCstmrStmt" : "BkToCstmrDbtCdtNtfctn"),
-                new XElement(n + "GrpHdr", new XElement(n + "MsgId", "FN-" + cAccount + "-" + DateTime.Now.ToString("yyyyMMddHHmmss")), new XElement(n + "CreDtTm", DateTime.Now.ToString("s"))),
-                new XElement(n + (bStatement ? "Stmt" : "Ntfctn"), new XElement(n + "Id", "FN-" + cAccount),
-                    new XElement(n + "Acct", new XElement(n + "Id", new XElement(n + "Othr", new XElement(n + "Id", cAccount))), new XElement(n + "Ccy", "CHF")),
-                    aBookings.Select(b => new XElement(n + "Ntry",
-                        new XElement(n + "Amt", new XAttribute("Ccy", "CHF"), Math.Abs(b.Amount).ToString("0.00", CultureInfo.InvariantCulture)),
-                        new XElement(n + "CdtDbtInd", b.Amount < 0 ? "DBIT" : "CRDT"), new XElement(n + "Sts", "BOOK"),
-                        new XElement(n + "BookgDt", new XElement(n + "Dt", b.Date.ToString("yyyy-MM-dd"))),
-                        new XElement(n + "AddtlNtryInf", b.Text + (b.Reference.Length > 0 ? " " + b.Reference : string.Empty))))))).ToString();
-        }
-
         static DateTime Day(string cDate, DateTime dDefault) {
             DateTime d;
             return DateTime.TryParseExact(cDate, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : dDefault;
@@ -354,7 +320,7 @@ namespace Banks.StandIn {
                     cReason = nOrders == 0 ? "Keine LSV-Belastungen." : null;
                     break;
                 case "SENDPAIN001":
-                    cReason = Pain001(oFile.Text, out nOrders);
+                    cReason = Pain001File.Check(oFile.Text, out nOrders);
                     break;
                 default:
                     return Answer("E9999", "Unbekannte Funktion '" + cFunction + "'.");
@@ -366,17 +332,6 @@ namespace Banks.StandIn {
             string cName = oFile.FileName.Substring(oFile.FileName.LastIndexOfAny(new[] { '/', '\\' }) + 1);
             Keep(oSession.Contract.Number + "-" + cName, oFile.Content);
             return Answer("I0000", "Die Datei " + cName + " wurde übernommen (" + nOrders + " Aufträge).");
-        }
-
-        public static string Pain001(string cText, out int nOrders) {
-            nOrders = 0;
-            try {
-                XElement oRoot = XDocument.Parse(cText).Root;
-                nOrders = oRoot.Descendants().Count(e => e.Name.LocalName == "CdtTrfTxInf");
-                return oRoot.Descendants().Any(e => e.Name.LocalName == "CstmrCdtTrfInitn") && nOrders > 0 ? null : "Keine Überweisungen (pain.001).";
-            } catch (System.Xml.XmlException e) {
-                return "Kein XML: " + e.Message;
-            }
         }
     }
 }

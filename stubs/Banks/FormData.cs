@@ -1,10 +1,11 @@
 // Request bodies as the bank stand-ins read them: query strings
 // and url-encoded forms (name=value&...), multipart/form-data parts, the session cookie, and the
-// DTA payment files they are sent.
+// DTA and pain.001 payment files they are sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 
 namespace Banks.StandIn {
     /// <summary>One part of a multipart/form-data body.</summary>
@@ -128,10 +129,7 @@ namespace Banks.StandIn {
 
         /// <summary>Null when the file is usable, else why not; counts its payment orders and its wrong segments.</summary>
         public static string Check(string cText, out int nOrders, out int nWrong) {
-            string[] aSegments = cText.Contains("\n")
-                ? cText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
-                : Enumerable.Range(0, (cText.Length + 127) / 128).Select(i => cText.Substring(i * 128, Math.Min(128, cText.Length - i * 128))).ToArray();
-            aSegments = aSegments.Where(c => c.Trim().Length > 0).ToArray();
+            string[] aSegments = Segments(cText).Where(c => c.Trim().Length > 0).ToArray();
             Func<string, string> fType = c => c.StartsWith("01") && c.Length >= 51 && Types.Contains(c.Substring(48, 3)) ? c.Substring(48, 3) : null;
             nOrders = aSegments.Count(c => fType(c) != null && fType(c) != "890");
             nWrong = aSegments.Count(c => c.Length < 2 || c[0] != '0' || c[1] < '1' || c[1] > '5' || (c.StartsWith("01") && fType(c) == null));
@@ -139,6 +137,28 @@ namespace Banks.StandIn {
                 return "Keine gültigen Aufträge.";
             }
             return aSegments.Any(c => fType(c) == "890") ? null : "Totalrecord (890) fehlt.";
+        }
+
+        /// <summary>The file's segments: its lines, or its runs of 128 characters when it has no line breaks.</summary>
+        public static string[] Segments(string cText) {
+            return cText.Contains("\n")
+                ? cText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                : Enumerable.Range(0, (cText.Length + 127) / 128).Select(i => cText.Substring(i * 128, Math.Min(128, cText.Length - i * 128))).ToArray();
+        }
+    }
+
+    /// <summary>A pain.001 credit transfer initiation as the stand-ins check it.</summary>
+    public static class Pain001File {
+        /// <summary>Null when it is a pain.001 with transfers, else why not; counts its transfers (CdtTrfTxInf).</summary>
+        public static string Check(string cText, out int nOrders) {
+            nOrders = 0;
+            try {
+                XElement oRoot = XDocument.Parse(cText).Root;
+                nOrders = oRoot.Descendants().Count(e => e.Name.LocalName == "CdtTrfTxInf");
+                return oRoot.Descendants().Any(e => e.Name.LocalName == "CstmrCdtTrfInitn") && nOrders > 0 ? null : "Keine Überweisungen (pain.001).";
+            } catch (System.Xml.XmlException e) {
+                return "Kein XML: " + e.Message;
+            }
         }
     }
 }

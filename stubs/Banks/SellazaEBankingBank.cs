@@ -240,7 +240,7 @@ namespace Banks.StandIn {
                 var aBookings = Bookings(cAccount).Where(b => b.Date >= dFrom && b.Date <= dTo
                     && (cType.StartsWith("all") || (cType.StartsWith("old") ? b.Date <= dFetched : b.Date > dFetched))).ToList();
                 if (cKind == "esr") {
-                    aBookings = aBookings.Where(b => b.Amount > 0 && b.Reference.Length == 27 && b.Reference.All(char.IsDigit)).ToList();
+                    aBookings = aBookings.Where(b => b.IsEsrCredit).ToList();
                     oCredits.AddRange(aBookings);
                 } else {
                     cData += string.Concat(aBookings.GroupBy(b => b.Date).Select(g => Mt940(cAccount, "CHF", g.Key, g.Key)));
@@ -249,7 +249,7 @@ namespace Banks.StandIn {
                     oFetchedUntil[cKind + "|" + cAccount] = aBookings.Max(b => b.Date);
                 }
             }
-            cData += FinnovaBank.EsrRecords(oCredits);
+            cData += EsrRecords(oCredits);
             return cData.Length == 0 ? Answer(5000, "Keine Daten vorhanden.") : Answer(0, null, new XElement("EXPORT_DATA", cData));
         }
 

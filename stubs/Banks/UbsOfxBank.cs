@@ -185,7 +185,8 @@ namespace Banks.StandIn {
                     string cDtaName = (string)oDta.Element("UBS.DTAFILENAME");
                     byte[] aDta = Convert.FromBase64String(((string)oDta.Element("UBS.DTA")).Replace("&lt;", "<").Replace("&gt;", ">"));
                     Keep(cDtaName + ".dta", aDta);
-                    int nRecords = DtaPayments(Encoding.GetEncoding("ISO-8859-1").GetString(aDta));
+                    int nRecords, nWrong;
+                    DtaFile.Check(Latin1.GetString(aDta), out nRecords, out nWrong);
                     oResponse.Add(nRecords == 0 ? Status(2000, "The file " + cDtaName + " holds no DTA payment.") : Status(0, "OK"),
                         new XElement("UBS.DTAULRS", new XElement("UBS.DTAINFO", new XElement("UBS.DTAFILENAME", cDtaName), new XElement("DTPOSTED", Date(DateTime.Today)),
                             new XElement("UBS.NINSTS_OK", nRecords), new XElement("UBS.NINSTS_UNAPPROVED", 0), new XElement("UBS.NINSTS_UNSIGNED", 0),
