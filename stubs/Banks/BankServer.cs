@@ -79,6 +79,7 @@ namespace Banks.StandIn {
         TcpListener listener;
         Thread thread;
         readonly HashSet<TcpClient> oClients = new HashSet<TcpClient>();
+        readonly Random oCodes = new Random();
         volatile bool bStopping;
 
         /// <summary>The folder of seeded files.</summary>
@@ -103,6 +104,9 @@ namespace Banks.StandIn {
         public string CertificateFile { get; private set; }
 
         public int Port { get; private set; }
+
+        /// <summary>The code last sent by SMS (SendCode).</summary>
+        public string LastCode { get; private set; }
 
         /// <summary>https://localhost:PORT (http:// without Tls).</summary>
         public string Url {
@@ -364,6 +368,18 @@ namespace Banks.StandIn {
         /// <summary>The accounts seeded with bookings (bookings/&lt;account&gt;.csv).</summary>
         public string[] Accounts() {
             return Files("bookings", "*.csv").Select(Path.GetFileNameWithoutExtension).ToArray();
+        }
+
+        /// <summary>Sends a new six-digit code by SMS: here it is printed, as the SMS would bring it,
+        /// and kept in LastCode.</summary>
+        protected string SendCode(string cFor) {
+            string cCode;
+            lock (oCodes) {
+                cCode = oCodes.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
+            }
+            LastCode = cCode;
+            Console.WriteLine(GetType().Name + ": SMS for " + cFor + ": " + cCode);
+            return cCode;
         }
 
         /// <summary>A field of a form or query (FormData.Fields); null when it wasn't sent.</summary>

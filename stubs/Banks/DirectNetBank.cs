@@ -46,7 +46,6 @@ namespace Banks.StandIn {
         /// <summary>The last day confirmed per "mt940|account" or "esr|account", and the e-documents confirmed.</summary>
         readonly Dictionary<string, DateTime> oConfirmedUntil = new Dictionary<string, DateTime>();
         readonly HashSet<string> oConfirmedDocuments = new HashSet<string>();
-        readonly Random oRandom = new Random();
 
         public DirectNetBank(string cFolder) : base(cFolder) {
             foreach (string[] a in Table("users.txt")) {
@@ -57,9 +56,6 @@ namespace Banks.StandIn {
                 };
             }
         }
-
-        /// <summary>The SMS code last sent.</summary>
-        public string LastCode { get; private set; }
 
         static BankResponse Dxi(XElement oRequest, int nCode, string cDescription, params object[] aContent) {
             XElement oAsked = oRequest == null ? null : oRequest.Element("RequestContent");
@@ -160,10 +156,8 @@ namespace Banks.StandIn {
                     if ((string)oAsked.Element("TokenIndex") != "0") {
                         return Dxi(oXml, 13, "Unbekanntes Sicherheitsmittel.");
                     }
-                    oSession.Code = oRandom.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
+                    oSession.Code = SendCode(oSession.User.Id);
                     oSession.CodeSent = true;
-                    LastCode = oSession.Code;
-                    Console.WriteLine("DirectNet: SMS to " + oSession.User.Id + ": " + oSession.Code);
                     return Dxi(oXml, 2, "Bitte geben Sie den Code ein, den Sie per SMS erhalten haben.",
                         new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", oSession.User.Token), new XElement("TokenDesc", "SMS"), new XElement("TokenChallenge", string.Empty)));
                 case "DxiLoginChallengeRequest":

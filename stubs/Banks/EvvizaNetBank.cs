@@ -64,7 +64,6 @@ namespace Banks.StandIn {
         readonly Dictionary<string, Transaction> oTransactions = new Dictionary<string, Transaction>();
         readonly Dictionary<string, Download> oDownloads = new Dictionary<string, Download>();
         readonly HashSet<string> oRead = new HashSet<string>();
-        readonly Random oRandom = new Random();
         readonly string cAuthorization;
 
         public EvvizaNetBank(string cFolder) : base(cFolder) {
@@ -77,9 +76,6 @@ namespace Banks.StandIn {
             string[] aAccess = Table("access.txt").FirstOrDefault() ?? new[] { string.Empty, string.Empty };
             cAuthorization = "Basic " + Convert.ToBase64String(Latin1.GetBytes(aAccess[0] + ":" + aAccess[1]));
         }
-
-        /// <summary>The SMS code last sent.</summary>
-        public string LastCode { get; private set; }
 
         /// <summary>The challenge last shown to the mobile app (as its QR code).</summary>
         public string LastChallenge { get; private set; }
@@ -198,12 +194,6 @@ namespace Banks.StandIn {
             return LastChallenge;
         }
 
-        string SendCode(string cWhat) {
-            LastCode = oRandom.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
-            Console.WriteLine("EvvizaNet: SMS for the " + cWhat + ": " + LastCode);
-            return LastCode;
-        }
-
         BankResponse LoginStep(Session oSession, string cStep, Dictionary<string, object> oBody) {
             switch (cStep) {
                 case "PUT password":
@@ -213,7 +203,7 @@ namespace Banks.StandIn {
                             { "response", new Dictionary<string, object> { { "authentication", new Dictionary<string, object> { { "remainingAttempts", "2" } } } } } });
                     }
                     oSession.PasswordChecked = true;
-                    oSession.Code = SendCode("login of contract " + oSession.Contract.Number);
+                    oSession.Code = SendCode("the login of contract " + oSession.Contract.Number);
                     return Answer(200, new Dictionary<string, object> { { "challenge", "SMS" }, { "link", Links("challenge", Link("/IHB_Mobile/security/sessions/" + oSession.Id + "/challenge")) } });
                 case "PUT challenge":
                     if (!oSession.PasswordChecked || Field(oBody, "challenge-response") != oSession.Code) {
@@ -278,7 +268,7 @@ namespace Banks.StandIn {
             if (oSession.Contract.TokenType == "MAUTH") {
                 oTransaction.Challenge = NewChallenge("signature of " + cName);
             } else {
-                oTransaction.Code = SendCode("signature of " + cName);
+                oTransaction.Code = SendCode("the signature of " + cName);
             }
             return Answer(200, new Dictionary<string, object> {
                 { "transactionId", oTransaction.Challenge ?? oTransaction.Id }, { "transactionTimeoutInSec", "300" },

@@ -49,7 +49,6 @@ namespace Banks.StandIn {
         readonly Dictionary<string, Contract> oContracts = new Dictionary<string, Contract>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
         readonly HashSet<string> oConfirmed = new HashSet<string>();
-        readonly Random oRandom = new Random();
 
         public FinnovaBank(string cFolder) : base(cFolder) {
             foreach (string[] a in Table("contracts.txt")) {
@@ -60,9 +59,6 @@ namespace Banks.StandIn {
                 };
             }
         }
-
-        /// <summary>The SMS code last sent.</summary>
-        public string LastCode { get; private set; }
 
         static BankResponse Answer(string cStatus, string cMessage, string cFields = "") {
             string cText = "<RESPONSE><STATUS>" + cStatus + "</STATUS><ERR_MSG>" + cMessage + "</ERR_MSG>" + cFields + "</RESPONSE>";
@@ -133,7 +129,7 @@ namespace Banks.StandIn {
                     if (oSession == null || !oSession.PasswordChecked) {
                         return Answer("E0100", "Keine gültige Sitzung.");
                     }
-                    SendCode(oSession);
+                    oSession.Code = SendCode("contract " + oSession.Contract.Number);
                     return Answer("I0000", "Die SMS wurde erneut versendet.");
                 case "CHANGEPW":
                     if (oSession == null || !oSession.Contract.Initial || !oSession.PasswordChecked) {
@@ -172,15 +168,9 @@ namespace Banks.StandIn {
             }
             oSession.Challenge = Guid.NewGuid().ToString("N").ToUpperInvariant();
             if (!oContract.TokenType.StartsWith("K", StringComparison.Ordinal)) {
-                SendCode(oSession);
+                oSession.Code = SendCode("contract " + oContract.Number);
             }
             return Answer("I0000", "Bitte bestätigen Sie die Anmeldung.", "<PWD_NEEDED>0</PWD_NEEDED>" + cToken + "<CHALLENGE>" + oSession.Challenge + "</CHALLENGE>");
-        }
-
-        void SendCode(Session oSession) {
-            oSession.Code = oRandom.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
-            LastCode = oSession.Code;
-            Console.WriteLine("Finnova: SMS to contract " + oSession.Contract.Number + ": " + oSession.Code);
         }
 
         /// <summary>The code sent by SMS, or for a KEYFILE contract the challenge signed with its soft certificate.</summary>

@@ -62,9 +62,6 @@ namespace Banks.StandIn {
             }
         }
 
-        /// <summary>The SMS code last sent.</summary>
-        public string LastCode { get; private set; }
-
         /// <summary>The code at a position (row letter and column, e.g. B3) of the contract's matrix card, as its holder reads it.</summary>
         public string MatrixCode(string cContract, string cPosition) {
             string[] aRow = Table(Path.Combine("matrix", cContract + ".txt")).Skip(1).FirstOrDefault(a => a[0] == cPosition.Substring(0, 1));
@@ -158,9 +155,7 @@ namespace Banks.StandIn {
             oSession = NewSession(oContract);
             BankResponse oResponse;
             if (oContract.Auth == "MTAN") {
-                oSession.Code = oRandom.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
-                LastCode = oSession.Code;
-                Console.WriteLine("SellazaEBanking: SMS to contract " + oContract.Number + ": " + oSession.Code);
+                oSession.Code = SendCode("contract " + oContract.Number);
                 oResponse = Answer(0, null, new XElement("AuthType", 4));
             } else {
                 var aCard = Table(Path.Combine("matrix", oContract.Number + ".txt"));

@@ -33,16 +33,12 @@ namespace Banks.StandIn {
         readonly Dictionary<string, User> oUsers = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Session> oSessions = new Dictionary<string, Session>();
         readonly HashSet<string> oConfirmed = new HashSet<string>();
-        readonly Random oRandom = new Random();
 
         public SobacoBank(string cFolder) : base(cFolder) {
             foreach (string[] a in Table("users.txt")) {
                 oUsers[a[0]] = new User { Name = a[0], Password = a[1], Contracts = a[2].Split(',').Select(c => c.Trim()).ToArray() };
             }
         }
-
-        /// <summary>The code last sent to the user (by SMS, or shown by the token).</summary>
-        public string LastCode { get; private set; }
 
         static BankResponse Page(Session oSession, string cNextUrl, string cError = null, string cData = null) {
             var oPage = new StringBuilder("<html><body>BEGIN_TRANSMISSION<br>\r\n");
@@ -83,7 +79,7 @@ namespace Banks.StandIn {
                             return Contract(oSession, Field(oFields, "contract"));
                         case "mobileNextToken":
                         case "loginNextCodeCC":
-                            if (Field(oFields, "exitApplication") == "cancel" || Field(oFields, "nextCode") != oSession.Code) {
+                            if (oSession.Code == null || Field(oFields, "exitApplication") == "cancel" || Field(oFields, "nextCode") != oSession.Code) {
                                 oSessions.Remove(oSession.Id);
                                 return Page(oSession, "/controlCC/login", "Der Code ist ungültig.");
                             }
@@ -107,7 +103,7 @@ namespace Banks.StandIn {
             if (!oUsers.TryGetValue(Field(oFields, "username") ?? string.Empty, out oUser) || oUser.Password != Field(oFields, "password")) {
                 return Page(null, "/controlCC/login", "Benutzername oder Passwort ungültig.");
             }
-            var oSession = new Session { Id = Guid.NewGuid().ToString("N"), User = oUser, Code = oRandom.Next(100000, 1000000).ToString() };
+            var oSession = new Session { Id = Guid.NewGuid().ToString("N"), User = oUser };
             oSession.Contract = oUser.Contracts.Length == 1 ? oUser.Contracts[0] : null;
             oSessions[oSession.Id] = oSession;
             BankResponse oResponse;
@@ -121,8 +117,7 @@ namespace Banks.StandIn {
 
         /// <summary>Sends the code for the second step (printed, as the SMS brings it) and asks for it.</summary>
         BankResponse NextCode(Session oSession, string cTokenType) {
-            LastCode = oSession.Code;
-            Console.WriteLine("Sobaco: code for " + oSession.User.Name + " (contract " + oSession.Contract + "): " + oSession.Code);
+            oSession.Code = SendCode(oSession.User.Name + " (contract " + oSession.Contract + ")");
             return Page(oSession, cTokenType == "hard" ? "/controlCC/loginNextCodeCC" : "/controlCC/mobileNextToken");
         }
 
