@@ -146,25 +146,31 @@ namespace Banks.StandIn {
             Directory.CreateDirectory(cWork);
             // A subject of its own: Mono's store finds a trusted certificate by its subject, and takes
             // the first one of that subject it holds.
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN=localhost/O=Bank stand-in " + Guid.NewGuid().ToString("N") + "\""
-                + " -addext subjectAltName=DNS:localhost,IP:127.0.0.1"
-                + " -keyout \"" + Path.Combine(cWork, "key.pem") + "\" -out \"" + Path.Combine(cWork, "cert.pem") + "\"");
-            OpenSsl("pkcs12 -export -in \"" + Path.Combine(cWork, "cert.pem") + "\" -inkey \"" + Path.Combine(cWork, "key.pem") + "\" -out \""
-                + Path.Combine(cWork, "cert.pfx") + "\" -passout pass:bank -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            SelfSigned(cWork, "/CN=localhost/O=Bank stand-in " + Guid.NewGuid().ToString("N"), 30, "bank", " -addext subjectAltName=DNS:localhost,IP:127.0.0.1");
             File.Copy(Path.Combine(cWork, "cert.pem"), CertificateFile, true);
             File.Copy(Path.Combine(cWork, "cert.pfx"), cPfx, true);
             Directory.Delete(cWork, true);
             Certificate = new X509Certificate2(cPfx, "bank", X509KeyStorageFlags.Exportable);
         }
 
-        static void OpenSsl(string cArguments) {
-            var oStart = new ProcessStartInfo("openssl", cArguments) { UseShellExecute = false, RedirectStandardError = true };
+        /// <summary>Makes a self-signed certificate in a folder: key.pem, cert.pem and cert.pfx (under the
+        /// password, encrypted as Mono reads it).</summary>
+        public static void SelfSigned(string cFolder, string cSubject, int nDays, string cPassword, string cExtensions = "") {
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days " + nDays + " -subj \"" + cSubject + "\"" + cExtensions + " -keyout key.pem -out cert.pem", cFolder);
+            OpenSsl("pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:" + cPassword + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", cFolder);
+        }
+
+        /// <summary>Runs openssl (in a folder, when one is given) and returns what it printed.</summary>
+        public static string OpenSsl(string cArguments, string cFolder = null) {
+            var oStart = new ProcessStartInfo("openssl", cArguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = cFolder ?? string.Empty };
             using (var oProcess = Process.Start(oStart)) {
-                string cError = oProcess.StandardError.ReadToEnd();
+                var tError = oProcess.StandardError.ReadToEndAsync();
+                string cOutput = oProcess.StandardOutput.ReadToEnd();
                 oProcess.WaitForExit();
                 if (oProcess.ExitCode != 0) {
-                    throw new InvalidOperationException("openssl " + cArguments + ": " + cError);
+                    throw new InvalidOperationException("openssl " + cArguments + ": " + tError.Result);
                 }
+                return cOutput;
             }
         }
 

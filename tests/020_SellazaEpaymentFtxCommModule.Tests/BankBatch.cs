@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -66,12 +65,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             var pem = File.ReadAllText(certificate);
             var store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
             Directory.CreateDirectory(store);
-            string hash;
-            using (var openssl = Process.Start(new ProcessStartInfo("openssl", "x509 -noout -subject_hash -in \"" + certificate + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                hash = openssl.StandardOutput.ReadToEnd().Trim();
-                openssl.WaitForExit();
-            }
+            var hash = BankServer.OpenSsl("x509 -noout -subject_hash -in \"" + certificate + "\"").Trim();
             var n = 0;
             for (; File.Exists(Path.Combine(store, hash + "." + n)); n++)
             {

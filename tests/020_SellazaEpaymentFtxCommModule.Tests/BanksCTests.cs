@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -95,20 +94,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "soft-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            foreach (var arguments in new[]
-            {
-                "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + contract.Number + " -keyout key.pem -out cert.pem",
-                "pkcs12 -export -in cert.pem -inkey key.pem -out soft.pfx -passout pass:zertifikat -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1",
-                "x509 -in cert.pem -outform der -out \"" + cer + "\"",
-            })
-            {
-                using (var openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    openssl.StandardError.ReadToEnd();
-                    openssl.WaitForExit();
-                }
-            }
-            var pfx = File.ReadAllBytes(Path.Combine(folder, "soft.pfx"));
+            BankServer.SelfSigned(folder, "/CN=" + contract.Number, 2, "zertifikat");
+            BankServer.OpenSsl("x509 -in cert.pem -outform der -out \"" + cer + "\"", folder);
+            var pfx = File.ReadAllBytes(Path.Combine(folder, "cert.pfx"));
             Directory.Delete(folder, true);
             return await new FtxIntraService().StartUploadFile(contract.Id, Guid.Empty, "soft.pfx", @"C:\keys\soft.pfx", "SOFT.PFX", @"C:\KEYS\SOFT.PFX", "PFX", true, pfx, pfx.Length);
         }
