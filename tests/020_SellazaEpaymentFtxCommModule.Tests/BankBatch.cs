@@ -77,6 +77,35 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             File.WriteAllText(Path.Combine(store, hash + "." + n), pem);
         }
 
+        /// <summary>The checkout's root folder, where Program.sln is.</summary>
+        public static readonly string Repository = FindRepository();
+
+        private static string FindRepository()
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Program.sln")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return folder;
+        }
+
+        /// <summary>The stand-in of a bank seeded with its sample data, stubs/Banks/data/&lt;name&gt;.</summary>
+        public static BankBatch WithData(string name, Func<string, BankServer> create)
+        {
+            return new BankBatch(seed =>
+            {
+                var from = Path.Combine(Repository, "stubs", "Banks", "data", name);
+                foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                {
+                    var to = Path.Combine(seed, file.Substring(from.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(file, to);
+                }
+                return create(seed);
+            });
+        }
+
         /// <summary>Writes a file of the stand-in's seed folder.</summary>
         public void SeedFile(string name, string content)
         {

@@ -18,37 +18,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
     // answered as the batch's user input.
     public class BanksBTests
     {
-        private static readonly string Repository = FindRepository();
-
-        private static string FindRepository()
-        {
-            var folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Program.sln")))
-            {
-                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return folder;
-        }
-
         private static string Example(string file)
         {
-            return Path.Combine(Repository, "examples", "FtxHost", file);
+            return Path.Combine(BankBatch.Repository, "examples", "FtxHost", file);
         }
 
         /// <summary>The bank's stand-in with its seeds of stubs/Banks/data, and the bank's section of isclnt.config.txt pointing the job at it.</summary>
         private static BankBatch Start(string name, Func<string, BankServer> create, string bankId, string path = "")
         {
-            var bank = new BankBatch(seed =>
-            {
-                var from = Path.Combine(Repository, "stubs", "Banks", "data", name);
-                foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-                {
-                    var to = Path.Combine(seed, file.Substring(from.Length + 1));
-                    Directory.CreateDirectory(Path.GetDirectoryName(to));
-                    File.Copy(file, to);
-                }
-                return create(seed);
-            });
+            var bank = BankBatch.WithData(name, create);
             BankBatch.Config(bankId, "OverwriteParameters", "Y");
             BankBatch.Config(bankId, "URL", "localhost:" + bank.Bank.Port + path);
             if (name == "CyberIbis")

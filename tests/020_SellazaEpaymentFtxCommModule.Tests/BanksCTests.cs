@@ -31,29 +31,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             BankBatch.Config("DirectNetTest", "OverrideUrl", "");
         }
 
-        /// <summary>The stand-in of a bank, seeded with the sample data of stubs/Banks/data.</summary>
-        private static BankBatch Bank(string name, Func<string, BankServer> create)
-        {
-            return new BankBatch(seed =>
-            {
-                Copy(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/Banks/data", name)), seed);
-                return create(seed);
-            });
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-            }
-            foreach (var folder in Directory.GetDirectories(from))
-            {
-                Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
-            }
-        }
-
         /// <summary>The answer to a question: each field to fill in gets the value, a choice its first item, and OK (Cancel for null) is pressed.</summary>
         private static MetaXchangeDTO Fill(MetaXchangeDTO question, string value)
         {
@@ -111,7 +88,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         private static BankBatch Finnova()
         {
-            var bank = Bank("Finnova", seed => new FinnovaBank(seed));
+            var bank = BankBatch.WithData("Finnova", seed => new FinnovaBank(seed));
             BankBatch.Config("445", "OverwriteParameters", "Y");
             BankBatch.Config("445", "URL", "localhost:" + bank.Bank.Port);
             BankBatch.Config("445", "HTTPS", "Y");
@@ -125,14 +102,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         private static BankBatch DirectNet()
         {
-            var bank = Bank("DirectNet", seed => new DirectNetBank(seed));
+            var bank = BankBatch.WithData("DirectNet", seed => new DirectNetBank(seed));
             BankBatch.Config("DirectNetTest", "OverrideUrl", bank.Bank.Url + "/dn/c/d/dxi20/serviceinterface.do");
             return bank;
         }
 
         private static BankBatch EvvizaNet()
         {
-            var bank = Bank("EvvizaNet", seed => new EvvizaNetBank(seed));
+            var bank = BankBatch.WithData("EvvizaNet", seed => new EvvizaNetBank(seed));
             foreach (var value in new[] { "EVVIZA_BASE_AUTH_USER=ftx", "EVVIZA_BASE_AUTH_PWD=ftx-secret", "FILE_UPLOAD_URL_OPERATION=/payment/files", "FILE_DOWNLOAD_URL_OPERATION=/documents/files" })
             {
                 BankBatch.Config("EvvizaNet", value.Split('=')[0], value.Split('=')[1]);
@@ -146,7 +123,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         private static BankBatch Sellaza()
         {
-            var bank = Bank("SellazaEBanking", seed => new SellazaEBankingBank(seed));
+            var bank = BankBatch.WithData("SellazaEBanking", seed => new SellazaEBankingBank(seed));
             BankBatch.Config("444", "OverwriteParameters", "Y");
             BankBatch.Config("444", "Fqdn", "localhost:" + bank.Bank.Port);
             return bank;
