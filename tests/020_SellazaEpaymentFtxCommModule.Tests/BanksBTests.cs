@@ -132,7 +132,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     Encoding.ASCII.GetBytes("CH4408252000056781234\r\n"), 23);
                 await new FtxCommService().AttachFile(download.Id, accounts, "SBO.ACC.LIST");
                 var asked = new List<string>();
-                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : bank.Bank.LastCode),
                     Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download);
                 var items = await BankBatch.Items(batch);
 
@@ -288,7 +288,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
                 var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
-                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : ((SobacoBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) => field == "pwdP2" ? "Geneve-1" : bank.Bank.LastCode),
                     Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
                 var item = (await BankBatch.Items(batch)).Single();
                 Assert.Equal(ItemExecStateDTO.Failed, item.State);

@@ -139,7 +139,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await FinnovaContract("4711", "geheim1");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await BankBatch.Run(contract, q => Fill(q, ((FinnovaBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
 
@@ -184,7 +184,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await BankBatch.Run(contract, q => Fill(q, ((DirectNetBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
@@ -210,7 +210,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await BankBatch.Run(contract, q => Fill(q, evviza.LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
 
@@ -252,7 +252,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
                 var dta = await Store(contract, "pay.dta", Dta);
 
-                var batch = await BankBatch.Run(contract, q => Fill(q, ((SellazaEBankingBank)bank.Bank).LastCode),
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
@@ -393,12 +393,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         [Fact]
         public async Task RefusedFilesAreReportedAsTheJobsReportThem()
         {
-            var cases = new List<Tuple<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>>
+            var cases = new List<Tuple<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>>
             {
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(Finnova, () => FinnovaContract("4711", "geheim1"), b => ((FinnovaBank)b.Bank).LastCode, ItemExecStateDTO.DoneWithWarning),
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123"), b => ((DirectNetBank)b.Bank).LastCode, ItemExecStateDTO.Failed),
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12"), b => ((EvvizaNetBank)b.Bank).LastCode, ItemExecStateDTO.Failed),
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, Func<BankBatch, string>, ItemExecStateDTO>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12"), b => ((SellazaEBankingBank)b.Bank).LastCode, ItemExecStateDTO.DoneWithWarning),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(Finnova, () => FinnovaContract("4711", "geheim1"), ItemExecStateDTO.DoneWithWarning),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123"), ItemExecStateDTO.Failed),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12"), ItemExecStateDTO.Failed),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12"), ItemExecStateDTO.DoneWithWarning),
             };
             foreach (var c in cases)
             {
@@ -406,10 +406,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 {
                     var contract = await c.Item2();
                     var dta = await Store(contract, "empty.dta", "Keine Zahlungen\r\n");
-                    var batch = await BankBatch.Run(contract, q => Fill(q, c.Item3(bank)), new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } });
+                    var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode), new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } });
                     var item = (await BankBatch.Items(batch)).Single();
-                    Assert.True(c.Item4 == item.State, item.State + " " + item.DetailInfo + await BankBatch.Log(batch));
                     var log = await BankBatch.Log(batch);
+                    Assert.True(c.Item3 == item.State, item.State + " " + item.DetailInfo + log);
                     Assert.True(log.Contains("abgewiesen: Keine gültigen Aufträge."), log);
                     Assert.Empty(bank.Bank.Received());
                 }
