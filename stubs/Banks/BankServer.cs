@@ -335,13 +335,19 @@ namespace Banks.StandIn {
             }
         }
 
-        /// <summary>Keeps a file the bank was sent under received/ and returns its path.</summary>
+        /// <summary>Keeps a file the bank was sent under received/ (by its name without the client's
+        /// folders) and returns its path.</summary>
         public string Keep(string cName, byte[] aContent) {
             string cFolder = Path.Combine(WorkFolder ?? Folder, "received");
             Directory.CreateDirectory(cFolder);
-            string cPath = Path.Combine(cFolder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + Path.GetFileName(cName));
+            string cPath = Path.Combine(cFolder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + BaseName(cName));
             File.WriteAllBytes(cPath, aContent);
             return cPath;
+        }
+
+        /// <summary>A file's name without the folders of the client's path (Windows or not).</summary>
+        public static string BaseName(string cPath) {
+            return cPath.Substring(cPath.LastIndexOfAny(new[] { '/', '\\' }) + 1);
         }
 
         /// <summary>The files kept so far, oldest first.</summary>

@@ -179,7 +179,7 @@ namespace Banks.StandIn {
             if (oFile == null) {
                 return Page("999 ", "Keine Datei erhalten.");
             }
-            Keep(oFile.FileName.Replace('\\', '/').Split('/').Last(), oFile.Content);
+            Keep(oFile.FileName, oFile.Content);
             int nOrders, nWrong;
             string cReason = DtaFile.Check(oFile.Text, out nOrders, out nWrong);
             string cSummary = "<p>Datei " + oFile.FileName + ": " + nOrders + " Aufträge, " + nWrong + " fehlerhafte Segmente.</p>\r\n";

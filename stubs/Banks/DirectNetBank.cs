@@ -246,7 +246,7 @@ namespace Banks.StandIn {
             if (cReason != null) {
                 return Dxi(oXml, 20, "Die Datei " + cName + " wurde abgewiesen: " + cReason);
             }
-            string cKept = Keep(oSession.User.Id + "-" + cName.Substring(cName.LastIndexOfAny(new[] { '/', '\\' }) + 1), Latin1.GetBytes(cContent));
+            string cKept = Keep(oSession.User.Id + "-" + BaseName(cName), Latin1.GetBytes(cContent));
             return Dxi(oXml, 0, "Die Datei " + cName + " wurde übernommen (" + nOrders + " Aufträge, " + (string)oAsked.Element("DtaExecutionType") + ").",
                 new XElement("DtaUploadFileResponse", new XElement("FileStatus", "received"), new XElement("ProtocolURL", "/dn/c/d/protocol/" + Path.GetFileName(cKept))));
         }

@@ -158,7 +158,7 @@ namespace Banks.StandIn {
             if (oFile == null || oFile.Content.Length == 0) {
                 return Answer(3, "Keine Datei erhalten.");
             }
-            Keep(oFile.FileName.Replace('\\', '/').Split('/').Last(), oFile.Content);
+            Keep(oFile.FileName, oFile.Content);
             if (bXml) {
                 string cReason = CheckPain(oFile.Content, Field(oFields, "p_file_format") == "8" ? "pain.008" : "pain.001");
                 if (cReason != null) {

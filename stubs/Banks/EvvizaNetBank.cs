@@ -299,7 +299,7 @@ namespace Banks.StandIn {
                         return Error(403, "50403", "Die Transaktion ist nicht signiert.");
                     }
                     oTransactions.Remove(oTransaction.Id);
-                    Keep(oSession.Contract.Number + "-" + oTransaction.FileName, oTransaction.Content);
+                    Keep(oSession.Contract.Number + "-" + BaseName(oTransaction.FileName), oTransaction.Content);
                     if (oTransaction.FileType == "PAIN001") {
                         return Answer(204);
                     }

@@ -319,7 +319,7 @@ namespace Banks.StandIn {
                 return Answer("E2002", "Die Datei " + oFile.FileName + " wurde abgewiesen: " + cReason);
             }
             oSession.Contract.Uploads.Add(cHash);
-            string cName = oFile.FileName.Substring(oFile.FileName.LastIndexOfAny(new[] { '/', '\\' }) + 1);
+            string cName = BaseName(oFile.FileName);
             Keep(oSession.Contract.Number + "-" + cName, oFile.Content);
             return Answer("I0000", "Die Datei " + cName + " wurde übernommen (" + nOrders + " Aufträge).");
         }

@@ -254,7 +254,7 @@ namespace Banks.StandIn {
                 return Answer(20, "Keine Datei erhalten.");
             }
             int nOrders, nWrong;
-            string cReason = DtaFile.Check(oFile.Text, out nOrders, out nWrong), cName = oFile.FileName.Substring(oFile.FileName.LastIndexOfAny(new[] { '/', '\\' }) + 1);
+            string cReason = DtaFile.Check(oFile.Text, out nOrders, out nWrong), cName = BaseName(oFile.FileName);
             if (cReason != null) {
                 return Answer(20, "Die Datei " + cName + " wurde abgewiesen: " + cReason);
             }
