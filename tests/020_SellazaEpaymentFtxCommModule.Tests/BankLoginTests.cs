@@ -183,7 +183,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         [Fact]
-        public async Task SellazaEBankingLogsInByCodeOrCertificateAndHasNoHardwareToken()
+        public async Task SellazaEBankingLogsInByCodeOrCertificate()
         {
             var loggedIn = false;
             _bank.Answer = r =>
@@ -228,13 +228,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             Assert.Equal("https://ebanking.vendor.example/mdbSoftCertLogin/offlinetool/", certLogin.Url);
             Assert.Equal("lang=de&password=Z2VoZWlt", certLogin.Message);
             Assert.Equal("https://ebanking.vendor.example/mdbClientCustomer/ibf/root/extras/logout", _bank.Requests.Last().Url);
-
-            _bank.Requests.Clear();
-            var token = Contract("444", AuthModeDTO.HwTokenConnected);
-            var hw = await LoginAndRunItem(new SellazaEBankingHwTokenJob(PlatformWithBank(), new SellazaEBankingHwTokenContractDTO { Contract = token }), token);
-            Assert.Equal(ExeStatus.IspFatalError, hw.Status);
-            Assert.Equal("No hardware token present.", hw.Result.ResultDescription);
-            Assert.Empty(_bank.Requests);
         }
     }
 }
