@@ -238,19 +238,14 @@ namespace Banks.StandIn {
             return BankResponse.Of("Not found", nStatus: 404);
         }
 
-        static string ReadLine(Stream oStream) {
+        /// <summary>A line of the stream (UTF-8, without its line break); null at its end.</summary>
+        protected static string ReadLine(Stream oStream) {
             var oLine = new List<byte>();
             int n;
-            while ((n = oStream.ReadByte()) >= 0) {
-                if (n == '\n') {
-                    break;
-                }
+            while ((n = oStream.ReadByte()) >= 0 && n != '\n') {
                 oLine.Add((byte)n);
             }
-            if (n < 0 && oLine.Count == 0) {
-                return null;
-            }
-            return Encoding.ASCII.GetString(oLine.ToArray()).TrimEnd('\r');
+            return n < 0 && oLine.Count == 0 ? null : Encoding.UTF8.GetString(oLine.ToArray()).TrimEnd('\r');
         }
 
         static byte[] ReadExactly(Stream oStream, int nLength) {

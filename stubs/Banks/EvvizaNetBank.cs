@@ -167,7 +167,7 @@ namespace Banks.StandIn {
         }
 
         string Link(string cPath) {
-            return "https://localhost:" + Port + cPath;
+            return Url + cPath;
         }
 
         BankResponse CreateSession(string cContract) {

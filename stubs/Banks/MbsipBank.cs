@@ -33,15 +33,6 @@ namespace Banks.StandIn {
         public MbsipBank(string cFolder) : base(cFolder) {
         }
 
-        static string ReadLine(Stream oStream) {
-            var oLine = new List<byte>();
-            int n;
-            while ((n = oStream.ReadByte()) >= 0 && n != '\n') {
-                oLine.Add((byte)n);
-            }
-            return n < 0 && oLine.Count == 0 ? null : Encoding.UTF8.GetString(oLine.ToArray()).TrimEnd('\r');
-        }
-
         static void Write(Stream oStream, string cLine) {
             byte[] aLine = Encoding.UTF8.GetBytes(cLine + "\r\n");
             oStream.Write(aLine, 0, aLine.Length);
