@@ -389,6 +389,12 @@ namespace Banks.StandIn {
             return cCode;
         }
 
+        /// <summary>A day sent as dd.MM.yyyy, or the default when none (or none such) was sent.</summary>
+        protected static DateTime Day(string cDate, DateTime dDefault) {
+            DateTime d;
+            return DateTime.TryParseExact(cDate, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : dDefault;
+        }
+
         /// <summary>A field of a form or query (FormData.Fields); null when it wasn't sent.</summary>
         protected static string Field(Dictionary<string, string> oFields, string cName) {
             string c;

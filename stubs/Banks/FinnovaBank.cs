@@ -285,11 +285,6 @@ namespace Banks.StandIn {
             return cAccount + "|" + oBooking.Date.ToString("yyyyMMdd") + "|" + oBooking.Amount.ToString(CultureInfo.InvariantCulture) + "|" + oBooking.Reference + "|" + oBooking.Text;
         }
 
-        static DateTime Day(string cDate, DateTime dDefault) {
-            DateTime d;
-            return DateTime.TryParseExact(cDate, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : dDefault;
-        }
-
         /// <summary>Keeps a DTA, LSV or pain.001 file; refuses one sent before (CHECKDUPLICATE) or one whose content is not of its kind.</summary>
         BankResponse Upload(Session oSession, string cFunction, Dictionary<string, string> oFields, FormPart oFile) {
             if (oFile == null || oFile.Content.Length == 0) {

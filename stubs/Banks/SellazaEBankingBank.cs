@@ -220,13 +220,7 @@ namespace Banks.StandIn {
                 return Answer(5000, "Keine Daten vorhanden.");
             }
             string cType = Field(oFields, cKind == "mt940" ? "MT940DataType" : "ESRDataType") ?? "new";
-            DateTime dFrom, dTo;
-            if (!DateTime.TryParseExact(Field(oFields, "StartDate"), "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dFrom)) {
-                dFrom = DateTime.MinValue;
-            }
-            if (!DateTime.TryParseExact(Field(oFields, "EndDate"), "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dTo)) {
-                dTo = DateTime.Today;
-            }
+            DateTime dFrom = Day(Field(oFields, "StartDate"), DateTime.MinValue), dTo = Day(Field(oFields, "EndDate"), DateTime.Today);
             string cData = string.Empty;
             var oCredits = new List<Booking>();
             foreach (string cAccount in oSession.Contract.Accounts) {
