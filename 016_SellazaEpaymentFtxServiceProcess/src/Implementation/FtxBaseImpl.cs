@@ -445,7 +445,6 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
             return List(take > 0 ? items.Take(take) : items);
         }
 
-        /// <summary>Tells the batch's caller (its callback URL) the batch's state; a callback that fails is logged and does not fail the batch.</summary>
         /// <summary>The public batch log, with the times that BatchLogDTO.CopyTo leaves out.</summary>
         protected static BatchLogDTO Public(BatchLog batchLog)
         {
@@ -456,6 +455,7 @@ namespace Sellaza.Epayment.Ftx.Implementation.ProcessLogic
             return dto;
         }
 
+        /// <summary>Tells the batch's caller (its callback URL) the batch's state; a callback that fails is logged and does not fail the batch.</summary>
         protected async Task NotifyStateChanged(Guid batchLogId)
         {
             BatchLog batchLog = null;
