@@ -237,13 +237,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
         {
             // Logout posts the session id in the query string with an empty body; its response is
             // not checked.
-            string bootstrapServerUrl = string.Format("https://{0}/neu/onl_kdl_sess.sw_sess_exit", GetSellazaParams().Host);
+            SellazaParams _params = GetSellazaParams();
+            string bootstrapServerUrl = string.Format("https://{0}/neu/onl_kdl_sess.sw_sess_exit", _params.Host);
 
             string requestUrl = string.Format("{0}?p_sess_id={1}",
                bootstrapServerUrl,
                _sessionId);
-
-            SellazaParams _params = GetSellazaParams();
             
             //Initiate credential  
             ICredentials proxyCredentials = null;
