@@ -679,7 +679,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 		/// Output uses lower-case digits, which callers upper-case for display. With blanks there
 		/// is also a trailing space after the last byte.
 		/// </summary>
-		private static string ToHexString(byte[] bytes, bool withBlanks)
+		internal static string ToHexString(byte[] bytes, bool withBlanks)
 		{
 			int i = withBlanks ? 3 : 2;
 			var hexDigits = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' };

@@ -47,7 +47,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto
                 Key = TransactionKey.Key,
                 IV = TransactionKey.IV,
                 CipherB64 = Convert.ToBase64String(TransactionKey.Encrypt(ZlibStream.CompressString(plainText))),
-                EncryptionDigestB64 = KeyHandling.PublicKeyDigest(_cryptoManager, exponent, modulus),
+                EncryptionDigestB64 = Convert.ToBase64String(KeyHandling.PublicKeyHash(_cryptoManager, exponent, modulus)),
                 TransactionKeyB64 = Convert.ToBase64String(bankKey.Encrypt(TransactionKey.Key, false))
             };
         }

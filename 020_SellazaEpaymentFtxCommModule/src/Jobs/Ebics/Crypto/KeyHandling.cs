@@ -38,12 +38,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto
 
         public string GetModulusString(bool withBlanks)
         {
-            return ToHexString(RsaKeys.ExportParameters(false).Modulus, withBlanks);
+            return ClientConfiguration.ToHexString(RsaKeys.ExportParameters(false).Modulus, withBlanks);
         }
 
         public string GetExponentString(bool withBlanks)
         {
-            return ToHexString(RsaKeys.ExportParameters(false).Exponent, withBlanks);
+            return ClientConfiguration.ToHexString(RsaKeys.ExportParameters(false).Exponent, withBlanks);
         }
 
         /// <summary>
@@ -71,28 +71,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto
         }
 
         /// <summary>
-        /// The digest EBICS gives a public key: Base64 of the SHA-256 hash of "exponent modulus",
-        /// both as lower-case hex without leading zeros.
+        /// The hash EBICS gives a public key: SHA-256 of "exponent modulus", both as lower-case hex
+        /// without leading zeros. Requests carry it in Base64 (the digest), the key letter in hex.
         /// </summary>
-        internal static string PublicKeyDigest(ICryptoManager cryptoManager, byte[] exponent, byte[] modulus)
+        internal static byte[] PublicKeyHash(ICryptoManager cryptoManager, byte[] exponent, byte[] modulus)
         {
-            string text = string.Format("{0} {1}", ToHexString(exponent, false).TrimStart('0'), ToHexString(modulus, false).TrimStart('0'));
+            string text = string.Format("{0} {1}", ClientConfiguration.ToHexString(exponent, false).TrimStart('0'), ClientConfiguration.ToHexString(modulus, false).TrimStart('0'));
             using (ISHA256 sha = cryptoManager.Sha256())
             {
-                return Convert.ToBase64String(sha.ComputeHash(text));
+                return sha.ComputeHash(text);
             }
-        }
-
-        internal static string ToHexString(byte[] bytes, bool withBlanks)
-        {
-            var hex = new StringBuilder();
-            foreach (byte b in bytes)
-            {
-                hex.Append(b.ToString("x2"));
-                if (withBlanks)
-                    hex.Append(' ');
-            }
-            return hex.ToString();
         }
 
         private static string CreateOrderData(string rootElementName, string xmlns, string partnerId, string userId, Action<XmlWriter> writeKeys)

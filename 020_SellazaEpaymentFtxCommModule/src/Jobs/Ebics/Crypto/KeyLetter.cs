@@ -47,18 +47,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Crypto
 
         private void AppendKey(StringBuilder html, string orderType, string version, KeyHandling key, string partnerId, string userId)
         {
-            string exponent = key.GetExponentString(false).TrimStart('0');
-            string modulus = key.GetModulusString(false).TrimStart('0');
-            byte[] hash;
-            using (ISHA256 sha = _specificPlatform.CryptoManager.Sha256())
-            {
-                hash = sha.ComputeHash(exponent + " " + modulus);
-            }
+            var parameters = key.RsaKeys.ExportParameters(false);
+            byte[] hash = KeyHandling.PublicKeyHash(_specificPlatform.CryptoManager, parameters.Exponent, parameters.Modulus);
 
             html.AppendFormat("<h2>Initialisierungsbrief {0} ({1})</h2><p>Datum: {2:dd.MM.yyyy HH:mm}<br>Kunden-ID: {3}<br>Teilnehmer-ID: {4}</p>",
                 orderType, version, DateTime.Now, WebUtility.HtmlEncode(partnerId), WebUtility.HtmlEncode(userId));
             html.AppendFormat("<p>Exponent:<br><code>{0}</code></p><p>Modulus:<br><code>{1}</code></p><p>Hashwert (SHA-256):<br><code>{2}</code></p>",
-                key.GetExponentString(true).ToUpper(), key.GetModulusString(true).ToUpper(), KeyHandling.ToHexString(hash, true).ToUpper());
+                key.GetExponentString(true).ToUpper(), key.GetModulusString(true).ToUpper(), ClientConfiguration.ToHexString(hash, true).ToUpper());
             html.Append("<p>Ort/Datum, Unterschrift: ______________________________</p><hr>");
         }
     }

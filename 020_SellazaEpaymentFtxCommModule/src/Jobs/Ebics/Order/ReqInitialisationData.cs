@@ -127,7 +127,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics.Order {
             XmlElement element = doc.CreateElement(elementName, xmlns);
             element.SetAttribute("Version", version);
             element.SetAttribute("Algorithm", ebicsDigestMethod);
-            element.InnerText = KeyHandling.PublicKeyDigest(_specificPlatform.CryptoManager, Convert.FromBase64String(exponentB64), Convert.FromBase64String(modulusB64));
+            element.InnerText = Convert.ToBase64String(KeyHandling.PublicKeyHash(_specificPlatform.CryptoManager, Convert.FromBase64String(exponentB64), Convert.FromBase64String(modulusB64)));
             return element;
         }
 
