@@ -132,7 +132,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 this._ebicsVersion = "H003";
                 this._useCertsAsKeys = false;
                 // The bank keys count as accepted only when the contract's init state is exactly
-                // BankKeysAccepted.
+                // Ready.
                 this._bankKeysAccepted = (this._contract.InitState ==
                     EbicsBaseContractDTO.EbicsInitState.Ready);
                 await getIniMethodConfiguration.LoadConfigData(

@@ -91,7 +91,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 _useCertsAsKeys = false;
 
                 // The bank keys count as accepted only if the stored contract state is
-                // EbicsKeyLetterSent. In every other state this is false.
+                // KeyLetterSent. In every other state this is false.
                 _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.KeyLetterSent;
 
                 await config.LoadConfigData(_bic, _name, _ort, _protocol, _port, _dns, _path, _hostId, _partnerId, _userId, _initState, _ebicsVersion, _useCertsAsKeys, _bankKeysAccepted);
@@ -119,7 +119,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 // Only the logged copy gets the URL and timestamp comments after the XML
                 // declaration. postData itself goes to the bank unchanged.
                 AddFile2BatchLogItem(postData.Replace(xmlFragment, fileName), "ReqIni.xml", "Ebi.001");
-                // resultFromBank is filled through the ref argument. The same variable is reused
+                // resultFromBank is filled through the out argument. The same variable is reused
                 // for the HIA response, so the INI response is overwritten there.
                 _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, out resultFromBank);
                 AddFile2BatchLogItem(resultFromBank, "RespIni.xml", "Ebi.002");

@@ -141,7 +141,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 _ebicsVersion = "H003";
                 _useCertsAsKeys = false;
                 // Bank keys count as accepted only when the contract reached the
-                // ClientIniLetterAccepted state; any other state passes false.
+                // Ready state; any other state passes false.
                 _bankKeysAccepted = _contract.InitState == EbicsBaseContractDTO.EbicsInitState.Ready;
 
                 await clientCfg.LoadConfigData(_bic, _name, _ort, _protocol, _port, _dns, _path, _hostId, _partnerId, _userId, _initState, _ebicsVersion, _useCertsAsKeys, _bankKeysAccepted);

@@ -242,7 +242,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         }
 
         /// <summary>
-        /// A success always sets IniDone. A failure is recorded only while the state is still None;
+        /// A success always sets InitSent. A failure is recorded only while the state is still Start;
         /// in any other state nothing is changed or saved.
         /// </summary>
         protected async Task CheckBankStateWithIni(bool isOk)
@@ -265,7 +265,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         }
 
         /// <summary>
-        /// A success always sets HiaDone. A failure is recorded only when the state is IniDone, so
+        /// A success always sets ClientKeysSent. A failure is recorded only when the state is InitSent, so
         /// it is never applied before INI has succeeded.
         /// </summary>
         protected async Task CheckBankStateWithHia(bool isOk)
@@ -287,8 +287,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         }
 
         /// <summary>
-        /// A success always sets HpbDone. A failure is recorded only when the state is
-        /// BankActivated; in any other state the contract is left untouched.
+        /// A success always sets BankKeysReceived. A failure is recorded only when the state is
+        /// KeyLetterSent; in any other state the contract is left untouched.
         /// </summary>
         protected async Task CheckBankStateWithHpb(bool isOk)
         {

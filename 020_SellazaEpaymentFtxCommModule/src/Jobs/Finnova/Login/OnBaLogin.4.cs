@@ -177,7 +177,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 		private async Task<ResendSmsResponse> ResendSmsTask(string logGuid)
 		{
 			// Starts with an empty response so the catch block can fill in Result when
-			// Post2BankResendSms or parsing throws.
+			// GetLoginStep1RawXml or parsing throws.
 			ResendSmsResponse r = new ResendSmsResponse();
 			ExceptionDispatchInfo exceptionDispatchInfo = null;
 			try
