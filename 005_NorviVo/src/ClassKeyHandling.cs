@@ -73,7 +73,8 @@ namespace NorviVo
         /// </summary>
         public void CreateXmlSigVersionA005(string partnerId, string userId, out string publicKeyXml)
         {
-            this.CreateSignaturePubKeyOrderData(partnerId, userId, null, this.RsaKeys.ExportParameters(false), out publicKeyXml);
+            publicKeyXml = CreateOrderData("SignaturePubKeyOrderData", XmlnsS001, partnerId, userId,
+                writer => WritePubKeyInfo(writer, "SignaturePubKeyInfo", XmlnsS001, null, null, this.RsaKeys.ExportParameters(false), "SignatureVersion", "A005"));
         }
 
         /// <summary>
@@ -84,7 +85,8 @@ namespace NorviVo
         {
             XX509Certificate privateKey = new XX509Certificate(privateKeyFile, null);
             privateKey.SetPassword(privateKeyFilePwd);
-            this.CreateSignaturePubKeyOrderData(partnerId, userId, new[] { certificate.GetCertificateBase64() }, GetPublicKey(privateKey), out publicKeyXml);
+            publicKeyXml = CreateOrderData("SignaturePubKeyOrderData", XmlnsS001, partnerId, userId,
+                writer => WritePubKeyInfo(writer, "SignaturePubKeyInfo", XmlnsS001, new[] { certificate.GetCertificateBase64() }, null, GetPublicKey(privateKey), "SignatureVersion", "A005"));
         }
 
         /// <summary>
@@ -93,7 +95,11 @@ namespace NorviVo
         /// </summary>
         public void CreateXmlKeyVersionXandE002(ClassKeyHandling authKeys, string partnerId, string userId, string ebicsXmlns, out string publicKeyXml)
         {
-            this.CreateHiaRequestOrderData(partnerId, userId, ebicsXmlns, null, null, authKeys.RsaKeys.ExportParameters(false), null, null, this.RsaKeys.ExportParameters(false), out publicKeyXml);
+            publicKeyXml = CreateOrderData("HIARequestOrderData", ebicsXmlns, partnerId, userId, writer =>
+            {
+                WritePubKeyInfo(writer, "AuthenticationPubKeyInfo", ebicsXmlns, null, null, authKeys.RsaKeys.ExportParameters(false), "AuthenticationVersion", "X002");
+                WritePubKeyInfo(writer, "EncryptionPubKeyInfo", ebicsXmlns, null, null, this.RsaKeys.ExportParameters(false), "EncryptionVersion", "E002");
+            });
         }
 
         /// <summary>
@@ -105,9 +111,11 @@ namespace NorviVo
         {
             XX509Certificate authCert = new XX509Certificate(authCertFile, null);
             XX509Certificate cryptCert = new XX509Certificate(cryptCertFile, null);
-            this.CreateHiaRequestOrderData(partnerId, userId, ebicsXmlns,
-                GetCertificates(authCert, authChainFile), authRevocationFile, GetPublicKey(authCert),
-                GetCertificates(cryptCert, cryptChainFile), cryptRevocationFile, GetPublicKey(cryptCert), out publicKeyXml);
+            publicKeyXml = CreateOrderData("HIARequestOrderData", ebicsXmlns, partnerId, userId, writer =>
+            {
+                WritePubKeyInfo(writer, "AuthenticationPubKeyInfo", ebicsXmlns, GetCertificates(authCert, authChainFile), authRevocationFile, GetPublicKey(authCert), "AuthenticationVersion", "X002");
+                WritePubKeyInfo(writer, "EncryptionPubKeyInfo", ebicsXmlns, GetCertificates(cryptCert, cryptChainFile), cryptRevocationFile, GetPublicKey(cryptCert), "EncryptionVersion", "E002");
+            });
         }
 
         private static string[] GetCertificates(XX509Certificate certificate, string chainFile)
@@ -124,39 +132,24 @@ namespace NorviVo
             return rsa.ExportParameters(false);
         }
 
-        private void CreateSignaturePubKeyOrderData(string partnerId, string userId, string[] certificatesB64, RSAParameters publicKey, out string publicKeyXml)
+        /// <summary>
+        /// The order data document: its root in ns with the ds prefix declared, the keys that
+        /// writeKeys writes, then partner and user id; declared as utf-8, the way it is sent.
+        /// </summary>
+        private static string CreateOrderData(string rootName, string ns, string partnerId, string userId, Action<XmlWriter> writeKeys)
         {
             StringBuilder stringBuilder = new StringBuilder();
             XmlWriter writer = XmlWriter.Create(stringBuilder);
             writer.WriteStartDocument();
-            writer.WriteStartElement("SignaturePubKeyOrderData", XmlnsS001);
+            writer.WriteStartElement(rootName, ns);
             writer.WriteAttributeString("xmlns", "ds", null, XmlnsDs);
-            WritePubKeyInfo(writer, "SignaturePubKeyInfo", XmlnsS001, certificatesB64, null, publicKey, "SignatureVersion", "A005");
-            writer.WriteElementString("PartnerID", XmlnsS001, partnerId);
-            writer.WriteElementString("UserID", XmlnsS001, userId);
+            writeKeys(writer);
+            writer.WriteElementString("PartnerID", ns, partnerId);
+            writer.WriteElementString("UserID", ns, userId);
             writer.WriteEndElement();
             writer.WriteEndDocument();
             writer.Close();
-            publicKeyXml = stringBuilder.ToString().Replace("\"utf-16\"", "\"utf-8\"");
-        }
-
-        private void CreateHiaRequestOrderData(string partnerId, string userId, string ebicsXmlns,
-            string[] authCertificatesB64, string authRevocationFile, RSAParameters authKey,
-            string[] cryptCertificatesB64, string cryptRevocationFile, RSAParameters cryptKey, out string publicKeyXml)
-        {
-            StringBuilder stringBuilder = new StringBuilder();
-            XmlWriter writer = XmlWriter.Create(stringBuilder);
-            writer.WriteStartDocument();
-            writer.WriteStartElement("HIARequestOrderData", ebicsXmlns);
-            writer.WriteAttributeString("xmlns", "ds", null, XmlnsDs);
-            WritePubKeyInfo(writer, "AuthenticationPubKeyInfo", ebicsXmlns, authCertificatesB64, authRevocationFile, authKey, "AuthenticationVersion", "X002");
-            WritePubKeyInfo(writer, "EncryptionPubKeyInfo", ebicsXmlns, cryptCertificatesB64, cryptRevocationFile, cryptKey, "EncryptionVersion", "E002");
-            writer.WriteElementString("PartnerID", ebicsXmlns, partnerId);
-            writer.WriteElementString("UserID", ebicsXmlns, userId);
-            writer.WriteEndElement();
-            writer.WriteEndDocument();
-            writer.Close();
-            publicKeyXml = stringBuilder.ToString().Replace("\"utf-16\"", "\"utf-8\"");
+            return stringBuilder.ToString().Replace("\"utf-16\"", "\"utf-8\"");
         }
 
         private static void WritePubKeyInfo(XmlWriter writer, string elementName, string ns, string[] certificatesB64, string revocationFile,
