@@ -152,11 +152,12 @@ namespace EbicsBank
         public int Port { get; private set; }
 
         /// <summary>
-        /// The hashes of the bank's authentication and encryption keys, as its letter shows them.
+        /// The hashes of the bank's authentication and encryption keys, as its letter shows them:
+        /// upper-case hex pairs separated by blanks.
         /// </summary>
-        public string AuthKeyHash { get { return KeyHash(this.authKey); } }
+        public string AuthKeyHash { get { return LetterHash(this.authKey); } }
 
-        public string EncryptionKeyHash { get { return KeyHash(this.encryptionKey); } }
+        public string EncryptionKeyHash { get { return LetterHash(this.encryptionKey); } }
 
         /// <summary>
         /// A subscriber the bank has set up, in state New until INI and HIA have come.
@@ -824,6 +825,11 @@ namespace EbicsBank
             RSAParameters parameters = Rsa(key).ExportParameters(false);
             Func<byte[], string> hex = bytes => string.Concat(bytes.Select(b => b.ToString("x2"))).TrimStart('0');
             return Convert.ToBase64String(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(hex(parameters.Exponent) + " " + hex(parameters.Modulus))));
+        }
+
+        private static string LetterHash(string key)
+        {
+            return BitConverter.ToString(Convert.FromBase64String(KeyHash(key))).Replace('-', ' ');
         }
 
         private static RSA Rsa(string keyXml)

@@ -171,8 +171,8 @@ namespace NorviVo.Tests
                     .On<FormBankKeys>(bankKeys =>
                     {
                         string keys = DialogScript.Field<TextBox>(bankKeys, "textBoxKeys").Text;
-                        Assert.Contains(BitConverter.ToString(Convert.FromBase64String(this.Server.AuthKeyHash)).Replace('-', ' '), keys);
-                        Assert.Contains(BitConverter.ToString(Convert.FromBase64String(this.Server.EncryptionKeyHash)).Replace('-', ' '), keys);
+                        Assert.Contains(this.Server.AuthKeyHash, keys);
+                        Assert.Contains(this.Server.EncryptionKeyHash, keys);
                         DialogScript.Click(bankKeys, "buttonAcceptKeys");
                     })
                     .On<FormEbicsContract1>(form => form.Close())
