@@ -9,14 +9,14 @@ namespace NorviVo
     class ClassHttp : XHttpWebRequest
     {
         /// <summary>
-        /// A failure is written to logFile before it is thrown on. reqMillisecsTimeout (-1 for the
-        /// default) is not applied: 018's Post waits as long as HttpWebRequest does by default.
+        /// A failure is written to logFile before it is thrown on. reqMillisecsTimeout is how long
+        /// the answer is waited for (-1 for HttpWebRequest's default).
         /// </summary>
         public void Post(string protocol, string dns, int port, string path, string requestXml, out string responseXml, int reqMillisecsTimeout, string logFile)
         {
             try
             {
-                this.Post(protocol, dns, port, path, requestXml, out responseXml);
+                this.Post(protocol, dns, port, path, requestXml, out responseXml, reqMillisecsTimeout);
             }
             catch (Exception ex)
             {

@@ -113,7 +113,13 @@ namespace ZalviRia
 
         public void Post(String protocol, string dns, int port, string pathValue, string buffer, out string responseText)
         {
-            start_post(protocol, dns, port, pathValue, buffer, out responseText);
+            start_post(protocol, dns, port, pathValue, buffer, out responseText, 0);
+        }
+
+        /// <summary>As Post, waiting timeoutMilliseconds for the answer when it is above 0.</summary>
+        public void Post(String protocol, string dns, int port, string pathValue, string buffer, out string responseText, int timeoutMilliseconds)
+        {
+            start_post(protocol, dns, port, pathValue, buffer, out responseText, timeoutMilliseconds);
         }
         #endregion
 
@@ -129,7 +135,7 @@ namespace ZalviRia
         }
 
         private static void start_post(String protocol, string dns, int port, string pathValue, String strBuffer,
-                                      out string responseText)
+                                      out string responseText, int timeoutMilliseconds)
         {
             responseText = string.Empty;
 
@@ -144,6 +150,10 @@ namespace ZalviRia
             objRequest.ServerCertificateValidationCallback = ValidateRemoteCertificate;
 
             objRequest.ContentType = "text/xml; charset=UTF-8";
+            if (timeoutMilliseconds > 0)
+            {
+                objRequest.Timeout = timeoutMilliseconds;
+            }
 
             objRequest.ContentLength = requestBytes.Length;
 
