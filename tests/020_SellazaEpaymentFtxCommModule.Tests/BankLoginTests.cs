@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Sellaza.Epayment.Common.DataContracts;
@@ -20,7 +19,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
     /// <summary>
     /// Finnova and SellazaEBanking jobs as the Worker runs them: SetData, login, one item, logout,
-    /// against a bank that answers each request from the test.
+    /// against a bank that answers each request from the test: the cases the bank stand-ins'
+    /// batches (BanksCTests) don't reach.
     /// </summary>
     public class BankLoginTests : IDisposable
     {
@@ -142,55 +142,30 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return query.Split('&').First(p => p.Contains("FUNCTION=")).Split('=')[1];
         }
 
+        // Finnova (bank 445, the mTAN login): Cancel on the code question ends the login.
         [Fact]
-        public async Task FinnovaLogsInWithTheCodeTheUserTypesAndEndsWhenTheUserCancels()
+        public async Task FinnovaEndsTheLoginWhenTheUserCancelsTheCode()
         {
-            var loggedIn = false;
-            _bank.Answer = r =>
-            {
-                switch (Function(r))
-                {
-                    case "LOGON_STEPONE": return "<STATUS>I0000</STATUS><ERR_MSG>ok</ERR_MSG><TOKENTYPE>M_TAN</TOKENTYPE>";
-                    case "LOGON_STEPTWO": loggedIn = r.Url.EndsWith("SECURID=12345"); return loggedIn ? "<STATUS>I0000</STATUS>" : "<STATUS>E0012</STATUS><ERR_MSG>Streichlistencode falsch.</ERR_MSG>";
-                    case "KTOUEBERSICHT": return loggedIn ? "<STATUS>I0000</STATUS>" : "<STATUS>E0001</STATUS><ERR_MSG>keine Session</ERR_MSG>";
-                    case "ESRGET": return "<STATUS>I0000</STATUS><FILE>0020000000000000000000000000</FILE>";
-                    default: return "<STATUS>I0000</STATUS>";
-                }
-            };
-            // Bank 445 is the Finnova test bank (plain http, WEB_XSA_LOGIN); the first code is
-            // refused, so the user is asked twice.
-            _userAnswers.Enqueue("99999");
-            _userAnswers.Enqueue("12345");
+            // No session yet (the account overview is refused), the password accepted, the code asked.
+            _bank.Answer = r => Function(r) == "LOGON_STEPONE" ? "<STATUS>I0000</STATUS><ERR_MSG>ok</ERR_MSG><TOKENTYPE>M_TAN</TOKENTYPE>" : "<STATUS>E0001</STATUS><ERR_MSG>keine Session</ERR_MSG>";
+            _userAnswers.Enqueue(null);
             _item.Type = SessionTypeDTO.InEsr;
             var contract = Contract("445", AuthModeDTO.MTan);
-            var login = await LoginAndRunItem(new FinnovaStandardJob(PlatformWithBank(), new FinnovaStandardContractDTO { Contract = contract, Password = "geheim" }), contract);
-
-            Assert.Equal(ExeStatus.IspContinue, login.Status);
-            var sent = _bank.Requests.Select(r => r.Url.Substring("http://ebanking-int.finnova.ch/".Length)).ToList();
-            Assert.Equal("WEB_XSA_LOGIN/autologin.eval?FUNCTION=LOGON_STEPONE&BANK=finnova&LANGUAGE=german&VERTRAG=4711&PASSWORT=%67%65%68%65%69%6D", sent[1]);
-            Assert.EndsWith("SECURID=12345", sent[3]);
-            Assert.Contains("ebanking/extInterface.file?FUNCTION=ESRGET&BANK=finnova&LANGUAGE=german&BIS_DAT=", sent[4]);
-            Assert.Equal("ebanking/extInterface.file?FUNCTION=ESRCONFIRM&BANK=finnova&LANGUAGE=german", sent[5]);
-            Assert.Equal("ebanking/extInterface.file?FUNCTION=LOGOFF", sent.Last());
-            Assert.Equal(ItemExecStateDTO.Done, _item.State);
-
-            _bank.Requests.Clear();
-            _userAnswers.Enqueue(null);
-            loggedIn = false;
             var cancelled = await LoginAndRunItem(new FinnovaStandardJob(PlatformWithBank(), new FinnovaStandardContractDTO { Contract = contract, Password = "geheim" }), contract);
             Assert.Equal(ExeStatus.IspTerminate, cancelled.Status);
             Assert.Contains("Session cancelled by the user!", cancelled.Result.ResultDescription);
         }
 
+        // The multibank (ServerType 3) logs in through the offline tool and fetches from its Url.
         [Fact]
-        public async Task SellazaEBankingLogsInByCodeOrCertificate()
+        public async Task SellazaEBankingMultibankLogsInThroughTheOfflineTool()
         {
             var loggedIn = false;
             _bank.Answer = r =>
             {
                 if (r.Url.EndsWith("/offlinetool/"))
                 {
-                    loggedIn = r.Message.StartsWith("TAN0=12345") || r.Message.Contains("password=Z2VoZWlt");
+                    loggedIn = r.Message.StartsWith("TAN0=12345");
                     return "<Response><ErrorCode>0</ErrorCode><AuthType>4</AuthType></Response>";
                 }
                 if (r.Url.EndsWith("/sessionstatus"))
@@ -200,7 +175,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 return "<Response><ErrorCode>0</ErrorCode><EXPORT_DATA>:20:A</EXPORT_DATA></Response>";
             };
 
-            // The multibank (ServerType 3) logs in through the offline tool and fetches from its Url.
             _userAnswers.Enqueue("12345");
             var multibank = Contract("80001", AuthModeDTO.MTan);
             var login = await LoginAndRunItem(new SellazaEBankingMTanJob(PlatformWithBank(), new SellazaEBankingStandardContractDTO { Contract = multibank, Password = "geheim" }), multibank);
@@ -214,20 +188,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 "POST https://ebanking.multibank-group.example/root/extras/logout/ logout"
             }, _bank.Requests.Select(r => r.Method.ToString().ToUpper() + " " + r.Url + " " + r.Message));
             Assert.Equal(ItemExecStateDTO.Done, _item.State);
-
-            // The soft certificate posts its password (Base64) to the bank's certificate login.
-            _bank.Requests.Clear();
-            loggedIn = false;
-            var certId = Guid.NewGuid();
-            File.WriteAllBytes(_folder.PathOf("store-" + certId), new byte[] { 1 });
-            var certContract = Contract("444", AuthModeDTO.SoftCert);
-            var cert = await LoginAndRunItem(new SellazaEBankingSoftCertJob(PlatformWithBank(), new SellazaEBankingSoftCertContractDTO { Contract = certContract, Password = "geheim", CertificateFileId = certId }), certContract);
-            Assert.Equal(ExeStatus.IspContinue, cert.Status);
-            var certLogin = _bank.Requests[1];
-            Assert.Equal(HttpMethod.Post, certLogin.Method);
-            Assert.Equal("https://ebanking.vendor.example/mdbSoftCertLogin/offlinetool/", certLogin.Url);
-            Assert.Equal("lang=de&password=Z2VoZWlt", certLogin.Message);
-            Assert.Equal("https://ebanking.vendor.example/mdbClientCustomer/ibf/root/extras/logout", _bank.Requests.Last().Url);
         }
     }
 }

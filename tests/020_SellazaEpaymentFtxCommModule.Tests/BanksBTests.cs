@@ -190,7 +190,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // A wrong password: CyberIbis asks again with the bank's answer until the user cancels,
-        // Sobaco ends at once, EFinance gives up after five attempts with the bank's last answer.
+        // Sobaco ends at once, EFinance gives up after five attempts with the bank's last answer;
+        // a cancel (CyberIbis, EFinance) ends the batch without an exception.
         [Fact]
         public async Task WrongPasswordEndsTheBatch()
         {
@@ -201,6 +202,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     Answer(asked, (field, text) => text.Contains("Fehlerhafte Autorisierung") ? null : "falsch"), Item(SessionTypeDTO.InMt940));
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Equal(2, asked.Count);
+                var log = await BankBatch.Log(batch);
+                Assert.Contains("Session cancelled by the user.", log);
+                Assert.DoesNotContain("Exception", log);
             }
             using (Start("Sobaco", seed => new SobacoBank(seed), "8252"))
             {
@@ -217,6 +221,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Equal(5, asked.Count);
                 Assert.Contains("Teilnehmernummer, Benutzer-ID oder Passwort falsch.", await BankBatch.Log(batch));
+
+                batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
+                    Answer(new List<string>(), (field, text) => null), Item(SessionTypeDTO.InMt940));
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.DoesNotContain("Exception", await BankBatch.Log(batch));
             }
         }
 

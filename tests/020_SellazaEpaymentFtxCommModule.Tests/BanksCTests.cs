@@ -20,7 +20,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
     {
         /// <summary>
         /// The banks' settings in isclnt.config.txt point the jobs at the stand-ins; they are undone
-        /// after each test, as other tests (BankLoginTests) use the same banks (445, 444) unchanged.
+        /// after each test, as other tests (BankLoginTests) use the same bank (445) unchanged.
         /// </summary>
         public void Dispose()
         {

@@ -445,7 +445,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis
             return new ExeResult
             {
                 Status = baseLoginResult.Status,
-                Result = baseLoginResult.Result
+                // A cancelled login has no result; ExeResult keeps its empty one.
+                Result = baseLoginResult.Result ?? new Result()
             };
         }
 

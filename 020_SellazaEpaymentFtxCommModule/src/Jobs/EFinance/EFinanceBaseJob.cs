@@ -189,7 +189,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance
             return new ExeResult()
             {
                 Status = result.Status,
-                Result = result.Result
+                // A cancelled login has no result; ExeResult keeps its empty one.
+                Result = result.Result ?? new Result()
             };
         }
 

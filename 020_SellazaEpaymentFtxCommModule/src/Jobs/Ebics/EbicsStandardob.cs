@@ -105,7 +105,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
         public override ExecStateDTO UserInteractionRequired
         {
-            // Needing user interaction always maps to Interrupt.
+            // Needing user interaction always maps to RunAttended.
             get { return ExecStateDTO.RunAttended; }
         }
 

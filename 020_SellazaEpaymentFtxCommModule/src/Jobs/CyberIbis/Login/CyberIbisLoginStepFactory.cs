@@ -33,9 +33,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
 
         public IStep GetStep(BaseLoginResult lastResult)
         {
-            if (_lastStep != _usernameAndPasswordStep)
+            if (_lastStep != _usernameAndPasswordStep || lastResult.Result == null)
             {
-                // The code was the last step.
+                // The code was the last step, or the user cancelled (no result).
                 return null;
             }
 

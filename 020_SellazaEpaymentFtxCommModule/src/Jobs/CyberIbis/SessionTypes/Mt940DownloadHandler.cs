@@ -73,9 +73,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
 
 			if (downloadResponse.Result.ResultCode != 0) // 1: No data available
 			{
-				// Status 1 (no data) ends the job as Ok; any other nonzero code, including 2
-				// (already downloaded), 9, 99 and -1 from a caught exception, lets the job
-				// continue without writing a file.
+				// Any nonzero code, 1 (no data) as well as 2 (already downloaded), 9, 99 and -1
+				// from a caught exception, lets the job continue without writing a file.
 				exeResult.Status = downloadResponse.Result.ResultCode == 1 ? ExeStatus.IspContinue : ExeStatus.IspContinue;
 				return exeResult;
 			}

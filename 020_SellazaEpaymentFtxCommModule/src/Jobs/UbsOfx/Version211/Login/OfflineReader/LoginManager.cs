@@ -88,9 +88,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineRe
             {
                 result.Result.ResultCode = resultWithOfflineReader.Result.ResultCode;
                 result.Result.ResultDescription = resultWithOfflineReader.Result.ResultDescription;
-                // -1 is the code used when the bank's form itself reports an error. That case is
-                // classed as a server-side fatal error, and every other code as a local fatal
-                // error.
+                // -1 is the code used when the bank's form itself reports an error. That case and
+                // every other code end the login as a fatal error.
                 result.Status = resultWithOfflineReader.Result.ResultCode == -1 ? ExeStatus.IspFatalError : ExeStatus.IspFatalError;
                 result.BankResponse = resultWithOfflineReader.Error;
                 return result;
