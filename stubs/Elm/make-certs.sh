@@ -12,8 +12,15 @@ mkdir -p "$dir"; cd "$dir"
 run=$(openssl rand -hex 4)
 openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=ELM Test Authority $run" -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) 2>/dev/null
 printf "subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\n" > ext.cnf
+# Mono 6.8's store gives a certificate back without its private key when a private part of the key is
+# shorter than its full length (the private exponent as long as the modulus, the primes and the other
+# parts half as long); such a key is made again.
+full_length() {
+  openssl rsa -in "$1" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
+    awk -F: '/INTEGER/ { n++; len = length($NF) / 2; if (n == 2) m = len; if ((n == 4 && len != m) || (n > 4 && len != m / 2)) short = 1 } END { exit short || n != 9 }'
+}
 for name in client distributor; do
-  openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name $run" 2>/dev/null
+  until openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name $run" 2>/dev/null && full_length $name.key; do :; done
   openssl x509 -req -in $name.csr -CA ca.crt -CAkey ca.key -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) -days 3650 -extfile ext.cnf -out $name.crt 2>/dev/null
   openssl pkcs12 -export -in $name.crt -inkey $name.key -out $name.pfx -passout "pass:$pass" -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
 done
