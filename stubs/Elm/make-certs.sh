@@ -15,15 +15,15 @@ printf "subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\n" > ext.cnf
 # Mono 6.8's store gives a certificate back without its private key when a private part of the key is
 # shorter than its full length (the private exponent as long as the modulus, the primes and the other
 # parts half as long); such a key is made again.
-full_length() {
-  openssl rsa -in "$1" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
-    awk -F: '/INTEGER/ { n++; len = length($NF) / 2; if (n == 2) m = len; if ((n == 4 && len != m) || (n > 4 && len != m / 2)) short = 1 } END { exit short || n != 9 }'
-}
 for name in client distributor; do
-  until openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name $run" 2>/dev/null && full_length $name.key; do :; done
+  while :; do
+    openssl req -newkey rsa:2048 -nodes -keyout $name.key -out $name.csr -subj "/CN=ELM Test $name $run" 2>/dev/null
+    openssl rsa -in $name.key -traditional -outform DER -out $name.der 2>/dev/null
+    openssl asn1parse -inform DER -in $name.der | awk -F: '/INTEGER/ { n++; len = length($NF) / 2; if (n == 2) m = len; if ((n == 4 && len != m) || (n > 4 && len != m / 2)) short = 1 } END { exit short || n != 9 }' && break
+  done
   openssl x509 -req -in $name.csr -CA ca.crt -CAkey ca.key -set_serial $(( (RANDOM << 15 | RANDOM) + 1 )) -days 3650 -extfile ext.cnf -out $name.crt 2>/dev/null
   openssl pkcs12 -export -in $name.crt -inkey $name.key -out $name.pfx -passout "pass:$pass" -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
 done
 openssl x509 -in ca.crt -outform DER -out ca.cer
 openssl x509 -in distributor.crt -outform DER -out distributor.cer
-rm -f ca.key ca.crt ext.cnf ./*.csr ./*.key ./*.crt
+rm -f ca.key ca.crt ext.cnf ./*.csr ./*.key ./*.der ./*.crt
