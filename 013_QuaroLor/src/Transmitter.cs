@@ -822,7 +822,7 @@ namespace QuaroLor
                 if (sd.FaultState.Error != null) outs.AppendLine(GetNotifications(sd.FaultState.Error, "Error"));
                 if (sd.FaultState.Warning != null) outs.AppendLine(GetNotifications(sd.FaultState.Warning, "Warning"));
                 if (sd.FaultState.Info != null) outs.AppendLine(GetNotifications(sd.FaultState.Info, "Info"));
-                statusResults.Error = outs.ToString();
+                statusResults.Error = statusResults.SdFault = outs.ToString();
                 WriteLog("GetStatusFromDeclareSalary", false, "SalaryDeclarationFaultType occurs", statusResults.Error);
             }
             catch (FaultException<SalaryDeclarationFaultType> e)
@@ -832,7 +832,7 @@ namespace QuaroLor
                 if (sd.FaultState.Error != null) outs.AppendLine(GetNotifications(sd.FaultState.Error, "Error"));
                 if (sd.FaultState.Warning != null) outs.AppendLine(GetNotifications(sd.FaultState.Warning, "Warning"));
                 if (sd.FaultState.Info != null) outs.AppendLine(GetNotifications(sd.FaultState.Info, "Info"));
-                statusResults.Error = outs.ToString();
+                statusResults.Error = statusResults.SdFault = outs.ToString();
                 WriteLog("GetStatusFromDeclareSalary", false, "SOAPFault occurs", statusResults.Error);
             }
             catch (XmlSchemaValidationException e)
@@ -1358,14 +1358,18 @@ namespace QuaroLor
 
         /// <summary>
         /// Sends the declaration file's job, context, declaration and substitution as a contract
-        /// synchronisation; a proxy failure returns a default status with no message.
+        /// synchronisation; a proxy failure returns ErrorMessage "Communication".
         /// </summary>
         public SendStatus SynchronizeContract()
         {
             var sendStatus = new SendStatus();
 
             if (!GetElmProxy())
+            {
+                sendStatus.IsSuccessful = false;
+                sendStatus.ErrorMessage = "Communication";
                 return sendStatus;
+            }
 
             try
             {

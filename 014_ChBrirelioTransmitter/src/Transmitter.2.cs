@@ -152,7 +152,7 @@ namespace Ch.Brirelio.Transmitter
         #region Private_Methods_and_Variables
         public static string lcSchemaFolder = "";
         public static int lnWorkingMode = 2;
-        string lcEIVDefaultFile = @"C:\eiv.xml";
+        string lcEIVDefaultFile = @"\eiv.xml";
         #endregion
     }
 

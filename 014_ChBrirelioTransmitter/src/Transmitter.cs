@@ -267,12 +267,6 @@ namespace Ch.Brirelio.Transmitter
 
                 // Add the assertion to the policy.
                 xmlViewerservicePolicy.Assertions.Add(assertion);
-
-                // EivAssertion is built from lcContext; assertions are added in this order: schema
-                // validation, then the certificate assertion, then the mutual certificate
-                // assertion, then EivAssertion, and the policy runs them in the order they were
-                // added.
-                xmlViewerservicePolicy.Assertions.Add(new EivAssertion(lcContext));
                 
                 // Set the policy. 
                 serviceProxy.SetPolicy(xmlViewerservicePolicy);

@@ -85,6 +85,23 @@ namespace QuaroLor.Tests
             Assert.Contains("<SalaryTotal>92250.50</SalaryTotal>", File.ReadAllText(Path.Combine(transmitter.XMLWritePath, "response.xml")));
         }
 
+        // A missing MonitoringID stops the declaration, a proxy that can't be made (no endpoint)
+        // the contract synchronisation.
+        [Fact]
+        public void SendingStopsOnInvalidSettingsOrWithoutAProxy()
+        {
+            var transmitter = elm.Transmitter();
+            transmitter.MonitoringID = "";
+            var declared = transmitter.DeclareSalaryDeferred();
+            Assert.Equal("Validation", declared.ErrorMessage);
+            Assert.False(declared.IsSuccessful);
+            Assert.Empty(transmitter.Jobkey);
+
+            var synchronised = elm.Transmitter("").SychronizeContractDeferred();
+            Assert.Equal("Communication", synchronised.ErrorMessage);
+            Assert.False(synchronised.IsSuccessful);
+        }
+
         [Fact]
         public void OfflineDeclarationWritesTheSignedRequestWithoutAServer()
         {

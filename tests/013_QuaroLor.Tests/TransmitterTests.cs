@@ -82,6 +82,21 @@ namespace QuaroLor.Tests
             Assert.Equal(TransmissionResultState.Success, result.ResultState);
             Assert.True(result.IsSuccessful);
             Assert.Contains("<SalaryTotal>142500.50</SalaryTotal>", File.ReadAllText(Path.Combine(transmitter.XMLWritePath, "response.xml")));
+
+            // A fault of the distributor fills Error and SdFault.
+            transmitter.Jobkey = "unknown";
+            var fault = transmitter.GetStatusFromDeclareSalary();
+            Assert.Equal("Error Notification: Error,Unknown job key unknown.,4000", fault.SdFault.Trim());
+            Assert.Equal(fault.SdFault, fault.Error);
+        }
+
+        [Fact]
+        public void ContractSynchronisationWithoutAProxyFails()
+        {
+            var sent = elm.Transmitter("").SynchronizeContract();
+
+            Assert.False(sent.IsSuccessful);
+            Assert.Equal("Communication", sent.ErrorMessage);
         }
 
         [Fact]

@@ -97,6 +97,8 @@ namespace welmelix.Tests
             Assert.True(status.llFinished);
             Assert.Equal(job.ResponseID, status.lcResponseID);
             Assert.Equal("true", Load(status.lcPlausibility).DocumentElement["Plausible", Elm20Distributor.Container].InnerText);
+            // The context file is left as it was, so the status can be checked again.
+            Assert.Equal("", transmitter.SdcStatusCheck(sent.lcContext, sent.lcJobKey, url, certificates.Client, "secret", certificates.Server, certificates.Ca).lcError);
         }
 
         // Offline, the declaration goes through the output pipeline only: the signed envelope is

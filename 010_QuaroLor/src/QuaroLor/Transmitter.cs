@@ -220,7 +220,7 @@ namespace QuaroLor
         public SendStatus DeclareSalaryDeferred()
         {
             SendStatus sendStatus = new SendStatus();
-            if (!ValidateSettings()) { sendStatus.IsSuccessful = false; sendStatus.ErrorMessage = "Validation"; }            
+            if (!ValidateSettings()) { sendStatus.IsSuccessful = false; sendStatus.ErrorMessage = "Validation"; return sendStatus; }            
             sendStatus.IsSuccessful = GetElmProxy(true);         
             if (sendStatus.IsSuccessful)
             {
@@ -716,6 +716,7 @@ namespace QuaroLor
                 
             }else
             {
+                sendStatus.IsSuccessful = false;
                 sendStatus.ErrorMessage = "Communication";
             }
             return sendStatus;
