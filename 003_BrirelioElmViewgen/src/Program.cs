@@ -197,7 +197,7 @@ namespace Brirelio.Elm.Viewgen
 			// The tool's own assembly is listed last. The process then exits with code 0, so
 			// --version never reaches plugin processing.
 			writer.WriteLine("Assembly: " + Assembly.GetExecutingAssembly().GetName().Name, LogLevel.INFO);
-			writer.WriteLine("Assembly: " + shared, LogLevel.INFO);
+			writer.WriteLine("Version: " + shared, LogLevel.INFO);
 			// no problem for the quick return here
 			Environment.Exit(0);
 		}
