@@ -201,12 +201,12 @@ namespace CalGoogleTordeNex
 
                 eventLocation.ValueString = cLocation;
 
-                // Times and Locations are appended to, not replaced, so each update adds another
-                // time and place alongside the ones already on the entry.
                 When eventTime =new When (dDateStart, dDateEnd);
 
+                entry.Times.Clear();
                 entry.Times.Add(eventTime);
 
+                entry.Locations.Clear();
                 entry.Locations.Add(eventLocation);
 
                 entry.Update();

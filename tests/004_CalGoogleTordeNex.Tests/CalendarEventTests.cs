@@ -59,6 +59,7 @@ namespace CalGoogleTordeNex.Tests
             cal.nID = 7;
             cal.cTitle = "Meeting moved";
             cal.cLocation = "Zurich";
+            cal.dDateStart = cal.dDateStart.AddDays(1);
             cal.CalendarEventUpdate();
             cal.nID = 8;
             cal.CalendarEventDelete();
@@ -66,7 +67,8 @@ namespace CalGoogleTordeNex.Tests
             EventEntry entry = Assert.Single(Calendar(cal));
             Assert.Equal("7", Id(entry));
             Assert.Equal("Meeting moved", entry.Title.Text);
-            Assert.Contains("Zurich", entry.Locations.Select(w => w.ValueString));
+            Assert.Equal("Zurich", Assert.Single(entry.Locations).ValueString);
+            Assert.Equal(16, Assert.Single(entry.Times).StartTime.Day);
         }
 
         [Fact]
