@@ -1119,10 +1119,8 @@ namespace selriro_valbera {
 
             System.Xml.XmlDocument oXML = new System.Xml.XmlDocument();
             oXML.XmlResolver = null;
-            // The XML is parsed before the error check, so an empty or malformed reply throws here
-            // instead of returning empty.
-            oXML.LoadXml(cXML);
             if (!this.XMLError(cXML)) {
+                oXML.LoadXml(cXML);
                 cFileName = oXML.DocumentElement.GetAttribute("prefix");
                 cWebPage = (this.User + "print");
                 srvUri = new Uri(this.VALBERAPrintStorageURL + cWebPage);
@@ -1158,10 +1156,10 @@ namespace selriro_valbera {
             string cResult = string.Empty;
             System.Xml.XmlDocument oXML = new System.Xml.XmlDocument();
             oXML.XmlResolver = null;
-            oXML.LoadXml(cXML);
 
             if (!this.XMLError(cXML)) {
                 cXML = this.XMLRemoveErrorLine(cXML);
+                oXML.LoadXml(cXML);
                 System.Xml.XmlNode oNode = oXML.SelectSingleNode("/result/PdfDocument");
                 cResult = this._XMLSearchAttribute(oNode, "url");
             }

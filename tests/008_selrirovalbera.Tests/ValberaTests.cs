@@ -99,6 +99,7 @@ namespace selriro_valbera.Tests {
             string cPdf = File.ReadAllText(oVALBERA.DownloadFile(cPdfUrl, ""));
             Assert.StartsWith("%PDF", cPdf);
             Assert.Contains("(customer: Meier AG)", cPdf);
+            Assert.Equal(string.Empty, oVALBERA.XMLDownloadPdf(oVALBERA.PrintToPdf("9999", "12", true)));
 
             string cData = oVALBERA.PreparePrefilledData("<VFPData><c_prefilled><f>7</f><n>customer</n><v>Keller</v></c_prefilled></VFPData>");
             string cPrint = oVALBERA.printFormById(oVALBERA.DPCURL, "anna", "secret", 7, 1, cData);
@@ -108,6 +109,7 @@ namespace selriro_valbera.Tests {
             string cPs = File.ReadAllText(oVALBERA.DownloadFile(cPsUrl, "form.ps"));
             Assert.Contains("(customer: Keller)", cPs);
             Assert.Contains("(quantity)", cPs);
+            Assert.Equal(string.Empty, oVALBERA.XMLDownloadFile(oVALBERA.printFormById(oVALBERA.DPCURL, "anna", "guess", 7, 1, cData), 10));
         }
 
         [Fact]
