@@ -279,9 +279,8 @@ namespace NorviVo
                                 switch (pain)
                                 {
                                     case Pain001Version.pain_001_001_02:
-                                        // Thrown inside the outer try, so the exception text
-                                        // becomes jobRcText and the job is recorded with the
-                                        // generic SaveJobResult() path.
+                                        // Thrown inside the outer try, so the catch below
+                                        // records the job as an error with the exception text.
                                         throw new Exception("Unsupported data type 'pain.001.001.02'.");
                                     case Pain001Version.pain_001_001_03_ch_02:
                                         usedDataType = DataType.pain001_ch;
@@ -978,10 +977,11 @@ namespace NorviVo
             }
             catch (Exception inv1)
             {
-                // The full exception text becomes the job result text and is stored by
-                // SaveJobResult() below.
+                // The full exception text becomes the job result text, saved as an error unless
+                // a sub-step has already saved a result.
                 this.jobRcText = inv1.Message + "\r\n\r\n" + inv1.ToString();
                 WriteLog("Error. Exception: " + this.jobRcText);
+                this.SaveJobResult(SubJobRcError, this.jobRcText);
             }
 
             // When a sub-step has already saved a result, this overload does not save another one;

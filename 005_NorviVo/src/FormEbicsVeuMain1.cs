@@ -37,6 +37,8 @@ namespace NorviVo
 						MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return;
 			}
+
+			this.LoadDataSet(orderType, targetFile);
 		}
 
 		private void FormEbicsVeuMain1_Load(object sender, EventArgs e)
@@ -65,7 +67,7 @@ namespace NorviVo
 
 		private void LoadDataSet(string sourceFileType, string sourceFile)
 		{
-			// Any other source type throws. Both the load and the file button pass "HVZ".
+			// Any other source type throws. The load, the HVZ button and the file button pass "HVZ".
 			if (sourceFileType != "HVZ")
 			{
 				throw new NotImplementedException("The only supportet format is 'HVZ'.");

@@ -17,18 +17,20 @@ namespace NorviVo.Tests
     {
         private static readonly TimeSpan TimeLimit = TimeSpan.FromMinutes(2);
 
+        /// <summary>A signature folder (HVZ order data) with order A001.</summary>
+        internal const string Hvz = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><HVZResponseOrderData xmlns=\"urn:org:ebics:H004\"><OrderDetails>"
+            + "<OrderType>XE2</OrderType><OrderID>A001</OrderID><DataDigest SignatureVersion=\"A005\">AAEC</DataDigest>"
+            + "<OrderDataAvailable>true</OrderDataAvailable><OrderDataSize>512</OrderDataSize>"
+            + "<OriginatorInfo><PartnerID>PARTNER1</PartnerID><UserID>USER2</UserID><Name>Muster</Name><Timestamp>2024-05-01T10:00:00</Timestamp></OriginatorInfo>"
+            + "</OrderDetails></HVZResponseOrderData>";
+
         [Fact]
         public void JobCode1ShowsTheContractInItsStateAndOpensItsDialogs()
         {
             string folder = NewFolder(out string ftx, out string log);
             string db = Directory.CreateDirectory(Path.Combine(folder, "db")).FullName;
             CreateContract(db, 2);
-            File.WriteAllText(Path.Combine(db, "PARTNER1.USER1.CSEBICS.HVZ.xml"),
-                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><HVZResponseOrderData xmlns=\"urn:org:ebics:H004\"><OrderDetails>"
-                + "<OrderType>XE2</OrderType><OrderID>A001</OrderID><DataDigest SignatureVersion=\"A005\">AAEC</DataDigest>"
-                + "<OrderDataAvailable>true</OrderDataAvailable><OrderDataSize>512</OrderDataSize>"
-                + "<OriginatorInfo><PartnerID>PARTNER1</PartnerID><UserID>USER2</UserID><Name>Muster</Name><Timestamp>2024-05-01T10:00:00</Timestamp></OriginatorInfo>"
-                + "</OrderDetails></HVZResponseOrderData>");
+            File.WriteAllText(Path.Combine(db, "PARTNER1.USER1.CSEBICS.HVZ.xml"), Hvz);
 
             new DialogScript()
                 .On<FormEbicsContract1>(form =>

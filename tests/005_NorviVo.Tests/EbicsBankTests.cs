@@ -28,6 +28,21 @@ namespace NorviVo.Tests
                 ClassClientConfiguration config = bank.LoadContract();
                 config.GetContractParameters(null, out _, out _, out _, out _, out _, out _, out _, out _, out int state, out _, out _);
                 Assert.Equal(5, state);
+
+                // J005c: the VEU dialog's HVZ fetches the bank's signature folder and lists its orders.
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(bank.Folder, "bank", "download", "HVZ")).FullName, "hvz.xml"), ContractDialogTests.Hvz);
+                new DialogScript()
+                    .On<FormEbicsContract1>(form => DialogScript.Field<ToolStripMenuItem>(form, "vEUUnterschriftenmappeToolStripMenuItem").PerformClick())
+                    .OnMessage(text => Assert.Contains("Cannot find file", text))
+                    .On<FormEbicsVeuMain1>(veu => DialogScript.Click(veu, "buttonHVZ"))
+                    .OnMessage(text => Assert.Contains("Receive HVZ: SUCCESS", text))
+                    .On<FormEbicsVeuMain1>(veu =>
+                    {
+                        Assert.Equal("A001", DialogScript.Field<DataGridView>(veu, "dataGridViewOrders").Rows[0].Cells["orderIDDataGridViewTextBoxColumn"].Value);
+                        veu.Close();
+                    })
+                    .On<FormEbicsContract1>(form => form.Close())
+                    .Run(() => ContractDialogTests.StartNorviVo(bank.Folder, "1", bank.Db, bank.Ftx, bank.Log), TimeLimit);
             }
         }
 
@@ -105,10 +120,13 @@ namespace NorviVo.Tests
                 // A user the bank does not know.
                 config.SaveDataTableInstitute("98", "http", "localhost", "EBICS.aspx", bank.Server.Port, "CSEBICS", "PARTNER1", "USER9", "EBICS Testbank", "Zuerich", "H004");
                 ContractDialogTests.StartNorviVo(bank.Folder, "200", bank.Db, bank.Ftx, bank.Log, "statement.sta");
+                // A job that ends in an exception (job 100 reads its missing file) is recorded with its text.
+                ContractDialogTests.StartNorviVo(bank.Folder, "100", bank.Db, bank.Ftx, bank.Log, "missing.dta");
 
                 string[] results = File.ReadAllLines(Path.Combine(bank.Folder, "Renvonor.txt")).Where(l => l.StartsWith("JobResult\t7\t9\t")).ToArray();
                 Assert.Contains("091301 EBICS_SIGNATURE_VERIFICATION_FAILED", results[0]);
                 Assert.Contains("(Code: 091003)", results[1]);
+                Assert.Contains("missing.dta", results[2]);
             }
         }
 
