@@ -618,12 +618,10 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 if (exeResult.Status != ExeStatus.IspContinue) {
                     batchLog.State = ExecStateDTO.Failed;
                     batchLog.FinishedAt = DateTime.Now;
-                    // On this path the item is saved before UpdateState copies the login result
-                    // into it, while LoginTask saves it afterwards.
-                    await job.SaveTask(batchLogItem, logType);
+                    await job.SaveTask(batchLog, logType);
 
                     job.UpdateState(batchLogItem, exeResult);
-                    await job.SaveTask(batchLog, logType);
+                    await job.SaveTask(batchLogItem, logType);
                 }
             }
             catch (Exception ex) {

@@ -1,9 +1,10 @@
 // Stand-in for the ALSARIA bank gateway (auto_fct.eval) as 020's Alsaria job talks to it: form posts
 // whose FUNCTION is LOGON (contract, password and the next code of the contract's strike-off list),
 // KTOUEBERSICHT (the accounts), KTOAUSZUG (an account's bookings between two dates, as the text report
-// the job turns into MT940), ESRGETFILE / ESRGET (ESR records under an alias the job gives; asked
-// again under the same alias they come again) and DTASEND (multipart, a DTA file). Each answer carries
-// <STATUS> (I0000 when all is right, Ennnn else), <ERR_MSG>, <INFO_MSG>, <SID> and the data in <FILE>.
+// the job turns into MT940), ESRGET (the ESR records not yet given, under an alias the job gives),
+// ESRGETFILE (those given before under the alias; E1006 for an alias never asked for) and DTASEND
+// (multipart, a DTA file). Each answer carries <STATUS> (I0000 when all is right, Ennnn else),
+// <ERR_MSG>, <INFO_MSG>, <SID> and the data in <FILE>.
 // The seed folder holds contracts.txt (one line a contract: contract;password;the list's codes
 // separated by blanks, used in order), bookings/<account>.csv (the accounts and their bookings) and
 // esr/ (ESR files, each delivered once). The smart card login needs a card reader: the job reports that no card is present, so it
@@ -79,7 +80,7 @@ namespace Banks.StandIn {
                         return Statement(cSid, oFields);
                     case "ESRGETFILE":
                     case "ESRGET":
-                        return Esr(oContract, cSid, Field(oFields, "ALIAS"));
+                        return Esr(oContract, cSid, Field(oFields, "ALIAS"), Field(oFields, "FUNCTION") == "ESRGETFILE");
                     case "DTASEND":
                         return DtaSend(oContract, cSid, oParts == null ? null : FormData.Part(oParts, "FILE", true));
                 }
@@ -139,13 +140,16 @@ namespace Banks.StandIn {
             return Answer("I0000", cSid, null, oText.ToString());
         }
 
-        /// <summary>The ESR records given under the alias before, or else the records not yet given, now under the alias.</summary>
-        BankResponse Esr(Contract oContract, string cSid, string cAlias) {
+        /// <summary>The ESR records given under the alias before, or else (ESRGET) the records not yet given, now under the alias.</summary>
+        BankResponse Esr(Contract oContract, string cSid, string cAlias, bool bAgain) {
             if (string.IsNullOrEmpty(cAlias)) {
                 return Answer("E0301", cSid, "Alias fehlt.");
             }
             string cRecords;
             if (!oContract.Aliases.TryGetValue(cAlias, out cRecords)) {
+                if (bAgain) {
+                    return Answer("E1006", cSid, "Keine Datei unter dem Alias " + cAlias + ".");
+                }
                 var oRecords = new StringBuilder();
                 foreach (string cFile in Files("esr")) {
                     if (oContract.Delivered.Add(Path.GetFileName(cFile))) {

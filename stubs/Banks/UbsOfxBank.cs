@@ -10,10 +10,10 @@
 // - OFX requests (application/x-ofx) of a signed-on contract (SONRQ USERID): the account list
 //   (ACCTINFOTRNRQ), statements (STMTTRNRQ) computed from the account's bookings between DTSTART and
 //   DTEND, the ESR file list and download (UBS.BESR*), DTA and pain.001 uploads (UBS.DTAULTRNRQ,
-//   UBS.PAINULTRNRQ: kept under received/, their payments counted) and LOGOUT. A request of a contract
-//   that has not signed on gets SONRS code 15500.
-// Seed folder: contracts.txt (contract;card secret), accounts.txt (contract;account id;bank id;IBAN;
-// currency;description;holder), bookings/<account id>.csv, esr/<account id>/*.v11.
+//   UBS.PAINULTRNRQ: kept under received/, their payments counted, as unsigned for a contract that
+//   signs jointly) and LOGOUT. A request of a contract that has not signed on gets SONRS code 15500.
+// Seed folder: contracts.txt (contract;card secret[;joint]), accounts.txt (contract;account id;bank
+// id;IBAN;currency;description;holder), bookings/<account id>.csv, esr/<account id>/*.v11.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -163,6 +163,7 @@ namespace Banks.StandIn {
             string cName = oTransaction.Name.LocalName;
             var oResponse = new XElement(cName.Replace("TRNRQ", "TRNRS"), new XElement("TRNUID", (string)oTransaction.Element("TRNUID")));
             var aAccounts = Table("accounts.txt").Where(a => a[0] == cContract).ToList();
+            bool bJoint = Table("contracts.txt").Any(a => a[0] == cContract && a.Length > 2 && a[2] == "joint");
             switch (cName) {
                 case "ACCTINFOTRNRQ":
                     oResponse.Add(Status(0, "OK"), new XElement("ACCTINFORS", new XElement("DTACCTUP", DateTime.Now.ToString("yyyyMMddHHmmss")),
@@ -189,7 +190,7 @@ namespace Banks.StandIn {
                     DtaFile.Check(Latin1.GetString(aDta), out nRecords, out nWrong);
                     oResponse.Add(nRecords == 0 ? Status(2000, "The file " + cDtaName + " holds no DTA payment.") : Status(0, "OK"),
                         new XElement("UBS.DTAULRS", new XElement("UBS.DTAINFO", new XElement("UBS.DTAFILENAME", cDtaName), new XElement("DTPOSTED", Date(DateTime.Today)),
-                            new XElement("UBS.NINSTS_OK", nRecords), new XElement("UBS.NINSTS_UNAPPROVED", 0), new XElement("UBS.NINSTS_UNSIGNED", 0),
+                            new XElement("UBS.NINSTS_OK", bJoint ? 0 : nRecords), new XElement("UBS.NINSTS_UNAPPROVED", 0), new XElement("UBS.NINSTS_UNSIGNED", bJoint ? nRecords : 0),
                             new XElement("UBS.NINSTS_CHANGED", 0), new XElement("UBS.NINSTS_BAD", 0))));
                     break;
                 case "UBS.PAINULTRNRQ":
@@ -212,7 +213,7 @@ namespace Banks.StandIn {
                     }
                     oResponse.Add(new XElement("Status", new XElement("CODE", 0), new XElement("SEVERITY", "INFO"), new XElement("MESSAGE", "pain.001 " + cPainName + " received")),
                         new XElement("UBS.PAINULRS", new XElement("UBS.PAININFO", new XElement("UBS.PAINFILENAME", cPainName), new XElement("DTPOSTED", Date(DateTime.Today)),
-                            new XElement("UBS.NINSTS_OK", nOk), new XElement("UBS.NINSTS_UNAPPROVED", 0), new XElement("UBS.NINSTS_UNSIGNED", 0),
+                            new XElement("UBS.NINSTS_OK", bJoint ? 0 : nOk), new XElement("UBS.NINSTS_UNAPPROVED", 0), new XElement("UBS.NINSTS_UNSIGNED", bJoint ? nOk : 0),
                             new XElement("UBS.NINSTS_BAD_GEOC", 0), new XElement("UBS.NINSTS_BAD_LIMIT", 0), new XElement("UBS.NINSTS_CHANGED", 0), new XElement("UBS.NINSTS_BAD", nBad))));
                     break;
                 default:

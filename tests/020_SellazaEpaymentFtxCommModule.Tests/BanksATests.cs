@@ -40,7 +40,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         private static BankBatch UbsOfx()
         {
             var bank = new BankBatch(seed => new UbsOfxBank(seed));
-            bank.SeedFile("contracts.txt", "100-200300;card-secret-1\n");
+            bank.SeedFile("contracts.txt", "100-200300;card-secret-1;joint\n");
             bank.SeedFile("accounts.txt", "100-200300;0230-00123456.01;230;CH9300230230123456010;CHF;Privatkonto;Muster AG\n");
             bank.SeedFile("bookings/0230-00123456.01.csv", Bookings);
             BankBatch.Config("DEMOUBS", "OverwriteParameters", "Y");
@@ -58,7 +58,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return Answer(question, "Code", ((UbsOfxBank)bank.Bank).ReaderResponse(contract, challenge));
         }
 
-        // B1: login with the card reader's response, a pain.001 upload and an MT940 download.
+        // B1: login with the card reader's response, a pain.001 upload (its payments unsigned, as the
+        // contract signs jointly) and an MT940 download; the item's software version is logged.
         [Fact]
         public async Task B1_UbsOfxBatchUploadsPain001AndDownloadsMt940()
         {
@@ -69,11 +70,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
                 var batch = await BankBatch.Run(contract, q => ReaderAnswer(bank, q, "100-200300"),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutP001, FileIds = new List<Guid> { pain } },
-                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940, Parameter = "<Parameter><ubsofxswversion value=\"2.6.1.0\"/></Parameter>" });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await BankBatch.Items(batch);
                 Assert.Equal(new[] { ItemExecStateDTO.Done, ItemExecStateDTO.Done }, items.Select(i => i.State).ToArray());
+                Assert.Contains(" 2 nicht signierte Zahlungen", items[0].DetailInfo);
+                Assert.Contains("InterSystem Communication Version 2.6.1.0", await BankBatch.Log(batch));
                 Assert.Equal(Pain001, File.ReadAllText(bank.Bank.Received().Single()));
                 var statement = await BankBatch.Content(BankBatch.Files(items[1]).First());
                 Assert.Contains(":61:", statement);
@@ -96,7 +99,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        // B2: a bill delivered (takeShipment) and a bill of the inbox downloaded and its receipt confirmed.
+        // B2: a bill delivered (takeShipment), a bill of the inbox downloaded and its receipt confirmed,
+        // and the list of the shipments since yesterday.
         [Fact]
         public async Task B2_PayNetBatchDeliversAndDownloadsBills()
         {
@@ -104,16 +108,22 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 var contract = await BankBatch.NewContract("DEMOPAYNET", ContractTypeDTO.Paynet, AuthModeDTO.UseridPassword, "4711", part => ((PayNetContractDTO)part).Password = "secret");
                 var bill = await BankBatch.StoreFile(contract, "invoice.xml", Bill);
+                bank.SeedFile("inbox/4711_PM/SHP-0900.xml", "<Invoice><Number>SHP-0900</Number></Invoice>");
+                File.SetLastWriteTime(Path.Combine(bank.Seed, "inbox/4711_PM/SHP-0900.xml"), DateTime.Today.AddDays(-10));
 
                 var batch = await BankBatch.Run(contract, q => q,
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } },
-                    new BatchLogItemDTO { Type = SessionTypeDTO.InBill, Parameter = "<Parameter><PayNetData SassionId=\"SHP-1001\"/></Parameter>" });
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InBill, Parameter = "<Parameter><PayNetData SassionId=\"SHP-1001\"/></Parameter>" },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InShipList, Parameter = "<Parameter><PayNetData StartTime=\"" + DateTime.Today.AddDays(-1).ToString("yyyyMMddHHmmss") + "\"/></Parameter>" });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await BankBatch.Items(batch);
-                Assert.Equal(new[] { ItemExecStateDTO.Done, ItemExecStateDTO.Done }, items.Select(i => i.State).ToArray());
+                Assert.Equal(new[] { ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done }, items.Select(i => i.State).ToArray());
                 Assert.Equal(Bill, File.ReadAllText(bank.Bank.Received().Single()));
                 Assert.Equal("<Invoice><Number>SHP-1001</Number></Invoice>", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
+                var list = await BankBatch.Content(BankBatch.Files(items[2]).Single());
+                Assert.Contains("SHP-1001", list);
+                Assert.DoesNotContain("SHP-0900", list);
             }
         }
 
@@ -201,10 +211,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // A wrong password (or card reader response) is refused with the protocol's own error: UBS's
-        // errorcode and Avaloq's PASSWORD_WRONG fail the login and the batch (the batch's log tells
-        // why, as the Worker keeps the login result out of the stored item), PayNet's fault 2150
-        // (after its retries) fails the item, and MBSIP's -ERR only reaches the log: its job sends
-        // nothing and still ends the batch done.
+        // errorcode and Avaloq's PASSWORD_WRONG fail the login and the batch (Avaloq's item fails
+        // with the bank's text), PayNet's fault 2150 (after its retries) reaches the bill's and the
+        // shipment list's items, and MBSIP's -ERR only reaches the log: its job sends nothing and
+        // still ends the batch done.
         [Fact]
         public async Task WrongPasswordsAreRefusedWithTheProtocolsError()
         {
@@ -220,16 +230,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await BankBatch.NewContract("769", ContractTypeDTO.Avaloq, AuthModeDTO.MTan, "avq-user", part => ((AvaloqContractDTO)part).Password = "wrong");
                 var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
-                await Logged(batch, "Password errata.");
+                var item = await OnlyItem(batch);
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Password errata.", item.DetailInfo);
             }
             using (var bank = PayNet())
             {
                 var contract = await BankBatch.NewContract("DEMOPAYNET", ContractTypeDTO.Paynet, AuthModeDTO.UseridPassword, "4711", part => ((PayNetContractDTO)part).Password = "wrong");
                 var bill = await BankBatch.StoreFile(contract, "invoice.xml", Bill);
-                var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } });
-                var item = await OnlyItem(batch);
-                Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
-                Assert.Contains("Authentication failed: wrong password for 4711_PM.", item.DetailInfo);
+                var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InShipList });
+                var items = await BankBatch.Items(batch);
+                Assert.Equal(ItemExecStateDTO.DoneWithWarning, items[0].State);
+                Assert.All(items, i => Assert.Contains("Authentication failed: wrong password for 4711_PM.", i.DetailInfo));
                 Assert.Empty(bank.Bank.Received());
             }
             using (var bank = Mbsip())
@@ -245,7 +258,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // The user's input during the batch: a PayNet contract without a stored password asks for it
-        // and completes; a cancelled card reader dialog ends the UBS login as cancelled by the user.
+        // and completes, or fails the bill's delivery when the dialog is cancelled; a cancelled card
+        // reader dialog ends the UBS login as cancelled by the user.
         [Fact]
         public async Task UserInputGivesThePasswordOrCancelsTheLogin()
         {
@@ -256,6 +270,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var batch = await BankBatch.Run(contract, q => Answer(q, "pwdP2", "secret"), new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } });
                 Assert.Equal(ItemExecStateDTO.Done, (await OnlyItem(batch)).State);
                 Assert.Equal(Bill, File.ReadAllText(bank.Bank.Received().Single()));
+
+                batch = await BankBatch.Run(contract, q => Answer(q, "pwdP2", null, true), new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } });
+                Assert.Equal(ItemExecStateDTO.Failed, (await OnlyItem(batch)).State);
+                Assert.Single(bank.Bank.Received());
             }
             using (var bank = UbsOfx())
             {

@@ -146,12 +146,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // B11: password and user id, then the card reader's answer to the bank's challenge; the
-        // pain.001 file reaches the bank and the statement the download item.
+        // pain.001 file reaches the bank and the statement of each account the download item.
         [Fact]
         public async Task B11_EFinanceBatchUploadsAndDownloads()
         {
             using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
+                bank.SeedFile("bookings/CH9300762011623852957.csv", "-2;75.00;Einzahlung Kunde 13;\n");
                 var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
                 var asked = new List<string>();
                 var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
@@ -162,12 +163,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
                 Assert.Contains("Eingabe für Lesegerät", asked[1]);
                 Assert.Equal(File.ReadAllBytes(Example("pain001.xml")), File.ReadAllBytes(bank.Bank.Received().Single()));
-                Assert.Contains(":86:Einzahlung Kunde 12", await Attached(items[1], "940"));
+                var statements = await Task.WhenAll((await new FtxCommService().GetAttachedFiles(items[1].Id)).List.Where(f => f.Format == "940").Select(f => BankBatch.Content(f.Id)));
+                Assert.Single(statements, s => s.Contains(":86:Einzahlung Kunde 12"));
+                Assert.Single(statements, s => s.Contains(":86:Einzahlung Kunde 13"));
             }
         }
 
         // B12: the password is stored, the next code of the strike-off list asked; the DTA file
-        // reaches the bank, and the job turns the bank's account report into MT940.
+        // reaches the bank, the job turns the bank's account report into MT940 and fetches the ESR
+        // records under a new alias.
         [Fact]
         public async Task B12_AlsariaBatchUploadsAndDownloads()
         {
@@ -176,12 +180,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
                 var asked = new List<string>();
                 var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
-                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940), Item(SessionTypeDTO.InEsr));
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
                 Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
                 Assert.Single(asked);
+                Assert.StartsWith("0020100123450210", await BankBatch.Content(BankBatch.Files(items[2]).Single()));
                 // The job sends the file's records of 128 characters back to back.
                 Assert.Equal(string.Concat(File.ReadAllLines(Example("payments.dta"))), File.ReadAllText(bank.Bank.Received().Single()));
                 Assert.Contains("angenommen: 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
@@ -190,8 +195,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // A wrong password: CyberIbis asks again with the bank's answer until the user cancels,
-        // Sobaco ends at once, EFinance gives up after five attempts with the bank's last answer;
-        // a cancel (CyberIbis, EFinance) ends the batch without an exception.
+        // Sobaco ends at once, EFinance asks again with the bank's answer and gives up after five
+        // attempts; a cancel (CyberIbis, EFinance) ends the batch without an exception.
         [Fact]
         public async Task WrongPasswordEndsTheBatch()
         {
@@ -220,6 +225,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     Answer(asked, (field, text) => "falsch"), Item(SessionTypeDTO.InMt940));
                 Assert.Equal(ExecStateDTO.Failed, batch.State);
                 Assert.Equal(5, asked.Count);
+                Assert.Contains("Rückmeldung der Bank: 'Teilnehmernummer, Benutzer-ID oder Passwort falsch.'", asked[1]);
                 Assert.Contains("Teilnehmernummer, Benutzer-ID oder Passwort falsch.", await BankBatch.Log(batch));
 
                 batch = await BankBatch.Run(await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300"),
@@ -291,7 +297,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")));
                 var item = (await BankBatch.Items(batch)).Single();
                 Assert.Equal(ItemExecStateDTO.DoneWithWarning, item.State);
-                Assert.Contains("<P0><![CDATA[999]]>", item.DetailInfo);
+                Assert.Contains("<P0><![CDATA[999]]></P0><P1><![CDATA[Alle Aufträge abgewiesen]]>", item.DetailInfo);
                 Assert.Single(bank.Bank.Received());
             }
             using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))

@@ -109,7 +109,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx
         {
             return Sellaza.Epayment.Ftx.CommModule.Common.Util.XmlUtil.GetAttributeValue(
               BatchLogItemDto.Parameter,
-              "ofsofxswversion",
+              "ubsofxswversion",
               "value",
               UbsOfxConstants.SW_VERSION_DEFAULT_VALUE);
         }

@@ -136,7 +136,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes {
             // behind for the next run to retry.
             var newLastDwnld = GetUniqueEsrAlias(iniFilePath, contractDetail);
             _specificPlatform.ConfigManager.WriteProfileValue(lastDownloadKey, "lastEsrDwnld", newLastDwnld, iniFilePath);
-            var res = await DownloadTask(logGuid, true, false, newLastDwnld);
+            var res = await DownloadTask(logGuid, false, false, newLastDwnld);
 
             if (res.Result.ResultCode == 0 && !string.IsNullOrWhiteSpace(res.Data)) {
                 var comModuleFileInfo = await _fileManager.CreateFile4DownloadedContentTask(contractDetail, batchLogItem);
@@ -247,8 +247,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes {
 
 
         /// <summary>
-        /// Both calls in this class pass isRetry = true, so the ESRGETFILE form is always the one
-        /// sent and withOld has no effect. The ESRGET branch is only reached when isRetry is false.
+        /// The retry of a pending alias (isRetry = true) sends the ESRGETFILE form; a new alias is
+        /// asked for with the ESRGET form, which carries the dates and withOld.
         /// </summary>
         private async Task<CommResponse> HttpGetDownloadTask(string logGuid, bool isRetry, bool withOld, string esrFilename) {
             var url = string.Format("https://{0}{1}", _sellazaParams.BaseUrl, _sellazaParams.Url);

@@ -135,9 +135,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
             }
 
             exeResult.Result.ResultCode = uploadResponse.Result.ResultCode;
-            // The description is taken from the whole UploadResponse, not only from
-            // Result.ResultDescription.
-            exeResult.Result.ResultDescription = uploadResponse.ToString();
+            exeResult.Result.ResultDescription = uploadResponse.Result.ResultDescription;
             // The status depends only on the bank code, so a reply that could not be attached
             // still counts as Processed when the code is 0.
             exeResult.Status = (0 == uploadResponse.Result.ResultCode) ? ExeStatus.IspContinue : ExeStatus.IspError;

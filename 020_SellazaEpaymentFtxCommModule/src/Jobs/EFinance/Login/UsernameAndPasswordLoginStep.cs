@@ -65,6 +65,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
                     return result;
                 }
                 sellazaLoginResponse = result;
+                lastLoginErrorMessage = result;
             }
             // Reached only after five attempts without a zero code: the last bank reply, an error,
             // is returned.

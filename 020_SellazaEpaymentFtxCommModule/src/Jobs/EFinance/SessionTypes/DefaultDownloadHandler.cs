@@ -729,7 +729,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
         }
 
         /// <summary>
-        /// The entries are produced lazily, one per "BEGIN_FILE" marker, and every field is
+        /// The entries are produced lazily, each from a "BEGIN_FILE" marker, and every field is
         /// searched from that marker onward. Numeric fields that are missing or fail to parse
         /// become 0. Because of this, a broken entry looks like format 0 and file type 0.
         /// </summary>
@@ -767,11 +767,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                     StringUtil.ExtractSubString(data, "BEGIN_ABHOLDATUM", "END_ABHOLDATUM", start).Replace("\r", "").Replace("\n", "").Trim();
 
 
-                // The next search starts 10 characters past the current marker, which is the
-                // length of "BEGIN_FILE". Tags such as "BEGIN_FILE_NAME" also begin with
-                // "BEGIN_FILE", so they are found as starts too. Their entries are read from that
-                // point onward.
-                start = data.IndexOf("BEGIN_FILE", start + 10);
+                // The next entry is searched after this entry's last field (ABHOLDATUM), as the
+                // tags of its fields ("BEGIN_FILE_NAME", "BEGIN_FILETYP" ...) begin with
+                // "BEGIN_FILE" too.
+                start = data.IndexOf("BEGIN_FILE", Math.Max(start + 10, data.IndexOf("END_ABHOLDATUM", start)));
 
                 yield
                     return file;

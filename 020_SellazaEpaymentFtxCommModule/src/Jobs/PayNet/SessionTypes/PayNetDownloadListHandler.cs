@@ -47,6 +47,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
         {
             ExeResult exeResult = new ExeResult() { Result = { ResultCode = 0 }, Status = ExeStatus.IspContinue };
             var getList = await GetList(logGuid, batchLogItem);
+            exeResult.Result = getList.Result;
 
             // When the credential dialog is cancelled, no file is written and the batch is told to
             // stop.
@@ -109,9 +110,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                     // yyyyMMddHHmmss form throws FormatException, which this method does not
                     // catch.
                     if (!string.IsNullOrWhiteSpace(fromTimeString))
+                    {
                         list.FromDate = DateTime.ParseExact(fromTimeString, "yyyyMMddHHmmss", null);
+                        list.FromDateSpecified = true;
+                    }
                     if (!string.IsNullOrWhiteSpace(toTimeString))
+                    {
                         list.ToDate = DateTime.ParseExact(toTimeString, "yyyyMMddHHmmss", null);
+                        list.ToDateSpecified = true;
+                    }
 
                     // An unknown fetch mode, or none at all, sends no state filter. The mode is
                     // matched without regard to case.

@@ -70,6 +70,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
             // The Ok code and IspContinue status set just above are overwritten from the upload
             // response below, so they are only placeholders.
             var response = await DoUpload(logGuid, uploadFile); 
+            if (response.IsCanceled)
+            {
+                res.Status = ExeStatus.IspTerminate;
+                return res;
+            }
 
             if (response.Result.ResultCode == (int)ExeStatus.IspContinue)
             {
@@ -99,8 +104,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
             {
                 try
                 {
-                    // A null authorization ends the loop with IsCanceled set while the result code
-                    // stays Ok.
+                    // A null authorization ends the loop with IsCanceled set, which ends the
+                    // session.
                     var authorization = await GetAuthorization(logGuid, loopCnt, lstErrorMessage);
 
                     if (authorization == null)

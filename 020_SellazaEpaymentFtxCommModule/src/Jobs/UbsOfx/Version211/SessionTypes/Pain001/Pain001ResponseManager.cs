@@ -95,7 +95,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
             // The payment counts are read only when the bank's code is 0.
             int numStatusBad = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusBad;
             int numStatusUnapproved = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusUnapproved;
-            int numStatusUnsigned = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusUnapproved;
+            int numStatusUnsigned = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusUnsigned;
             int numStatusChanged = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusChanged;
             int numStatusOk = ofxResponse.PainMsgResponse.UbsPainReturnResponse.PainResponseContent.PainInfo.NumStatusOk;
 
