@@ -5,17 +5,19 @@
 // - Login: DxiLoginRequest (identification and Base64 password; answers the user's tokens, code 1),
 //   DxiLoginTokenSelectionRequest (sends the code by SMS, code 2 with the challenge),
 //   DxiLoginChallengeRequest (the code; code 0, or 3 with the contract collections to choose from),
-//   DxiLoginContractCollectionSelectionRequest; DxiLoginChangeInitialPasswordRequest carries no new
-//   password and is refused.
+//   DxiLoginContractCollectionSelectionRequest (code 4 for a user holding an initial password), and
+//   DxiLoginChangeInitialPasswordRequest (the current password and twice the new one, 6 to 30
+//   characters, Base64: code 5 with the collections, the new password taking the old one's place).
+//   A request whose ClientTimestamp is more than an hour off the bank's clock is refused (999).
 // - MT940 and ESR files (MT940GetFilelistRequest / ZedGetFilelistRequest, the download and the status
 //   update that confirms it), computed from the bookings of the chosen collection's accounts;
 //   DtaUploadFileRequest (DTA or pain.001, kept under received/ unless refused); e-documents
 //   (EDocsGetFilelistRequest, EDocsDownloadFileRequest with the list's modify ticket, the content as
 //   hexadecimal text, EDocsStatusUpdateRequest). Requests of a session that is not logged in get 998.
 // Seed folder: users.txt (identification;password;token type;contract collections separated by
-// commas;accounts separated by commas), bookings/<account>.csv (see BankServer.Bookings) and
-// edoc/<account>/ (e-documents, dated by their last write time). The SMS code is made for each login
-// and printed, as the SMS would bring it. The session is kept in a cookie.
+// commas;accounts separated by commas[;initial: the password must be changed]), bookings/<account>.csv
+// (see BankServer.Bookings) and edoc/<account>/ (e-documents, dated by their last write time). The SMS
+// code is made for each login and printed, as the SMS would bring it. The session is kept in a cookie.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +33,7 @@ namespace Banks.StandIn {
         sealed class User {
             public string Id, Password, Token;
             public string[] Collections, Accounts;
+            public bool Initial;
         }
 
         sealed class Session {
@@ -52,7 +55,8 @@ namespace Banks.StandIn {
                 oUsers[a[0]] = new User {
                     Id = a[0], Password = a[1], Token = a[2],
                     Collections = a[3].Split(',').Select(c => c.Trim()).ToArray(),
-                    Accounts = a[4].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray()
+                    Accounts = a[4].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray(),
+                    Initial = a.Length > 5 && a[5] == "initial"
                 };
             }
         }
@@ -88,6 +92,11 @@ namespace Banks.StandIn {
                     oXml = XDocument.Parse(cBody.StartsWith("requestXML=", StringComparison.Ordinal) ? cBody.Substring("requestXML=".Length) : cBody).Root;
                 } catch (XmlException e) {
                     return Dxi(null, 999, "Ungültige Anfrage: " + e.Message);
+                }
+                DateTime dClient;
+                if (!DateTime.TryParseExact((string)oXml.Element("RequestContent")?.Element("ClientTimestamp"), "yyyy.MM.dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dClient)
+                    || Math.Abs((DateTime.Now - dClient).TotalHours) > 1) {
+                    return Dxi(oXml, 999, "Der Zeitstempel der Anfrage ist ungültig.");
                 }
                 XElement oAsked = (oXml.Element("RequestContent") ?? new XElement("RequestContent")).Elements()
                     .FirstOrDefault(e => e.Name != "ClientTimestamp" && e.Name != "TransactionID" && e.Name != "Transaction") ?? new XElement("None");
@@ -129,15 +138,18 @@ namespace Banks.StandIn {
             }
         }
 
+        /// <summary>A password of the request, sent as Base64 of its UTF-8 bytes (null when it is not).</summary>
+        static string Password(XElement oAsked, string cName) {
+            try {
+                return Encoding.UTF8.GetString(Convert.FromBase64String((string)oAsked.Element(cName) ?? string.Empty));
+            } catch (FormatException) {
+                return null;
+            }
+        }
+
         BankResponse Login(XElement oXml, Session oSession, XElement oAsked) {
             User oUser;
-            string cPassword;
-            try {
-                cPassword = Encoding.UTF8.GetString(Convert.FromBase64String((string)oAsked.Element("Password") ?? string.Empty));
-            } catch (FormatException) {
-                cPassword = null;
-            }
-            if (!oUsers.TryGetValue((string)oAsked.Element("IdentID") ?? string.Empty, out oUser) || oUser.Password != cPassword) {
+            if (!oUsers.TryGetValue((string)oAsked.Element("IdentID") ?? string.Empty, out oUser) || oUser.Password != Password(oAsked, "Password")) {
                 return Dxi(oXml, 10, "Identifikation oder Passwort ungültig.");
             }
             if (oSession != null) {
@@ -165,24 +177,37 @@ namespace Banks.StandIn {
                         oSessions.Remove(oSession.Id);
                         return Dxi(oXml, 11, "Der Code ist ungültig.");
                     }
-                    if (oSession.User.Collections.Length == 1) {
+                    if (oSession.User.Collections.Length == 1 && !oSession.User.Initial) {
                         oSession.Collection = oSession.User.Collections[0];
                         oSession.LoggedIn = true;
                         return Dxi(oXml, 0, "Anmeldung erfolgreich.");
                     }
                     oSession.CodeSent = false;
-                    return Dxi(oXml, 3, "Bitte wählen Sie eine Vertragssammlung.",
-                        oSession.User.Collections.Select((c, i) => new XElement("ContractCollection", new XAttribute("index", i), new XAttribute("alias", c), new XCData(c))));
+                    return Dxi(oXml, 3, "Bitte wählen Sie eine Vertragssammlung.", Collections(oSession.User));
                 case "DxiLoginContractCollectionSelectionRequest":
                     int nIndex;
                     if (oSession.Code == null || oSession.CodeSent || !int.TryParse((string)oAsked.Element("ContractCollectionIndex"), out nIndex) || nIndex < 0 || nIndex >= oSession.User.Collections.Length) {
                         return Dxi(oXml, 14, "Die Vertragssammlung ist ungültig.");
                     }
                     oSession.Collection = oSession.User.Collections[nIndex];
+                    if (oSession.User.Initial) {
+                        return Dxi(oXml, 4, "Bitte ändern Sie Ihr Initialpasswort.");
+                    }
                     oSession.LoggedIn = true;
                     return Dxi(oXml, 0, "Anmeldung erfolgreich.");
             }
-            return Dxi(oXml, 12, "Es wurde kein neues Passwort übermittelt.");
+            string cNew = Password(oAsked, "NewPassword1");
+            if (oSession.Collection == null || !oSession.User.Initial || Password(oAsked, "Password") != oSession.User.Password
+                || cNew == null || cNew != Password(oAsked, "NewPassword2") || cNew.Length < 6 || cNew.Length > 30) {
+                return Dxi(oXml, 12, "Das neue Passwort wurde abgewiesen.");
+            }
+            oSession.User.Password = cNew;
+            oSession.User.Initial = false;
+            return Dxi(oXml, 5, "Das Passwort wurde geändert. Bitte wählen Sie eine Vertragssammlung.", Collections(oSession.User));
+        }
+
+        static IEnumerable<XElement> Collections(User oUser) {
+            return oUser.Collections.Select((c, i) => new XElement("ContractCollection", new XAttribute("index", i), new XAttribute("alias", c), new XCData(c)));
         }
 
         /// <summary>The days of an account's bookings after those confirmed: MT940 statements, or ESR records of its credits with a 27-digit reference.</summary>

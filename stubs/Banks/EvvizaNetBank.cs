@@ -10,7 +10,7 @@
 //   signature link with the SMS code (SMS), or GET it until the app has confirmed (MAUTH: id 10026
 //   before); then PUT its execution link (200 with the payment count for DTA, 204 for pain.001), or
 //   DELETE the transaction to cancel it.
-// - Download: GET /IHB_Mobile<download path>?type=MT_940|CAMT_053|CAMT_054 answers a ZIP of the
+// - Download: GET /IHB_Mobile/documents/files?type=MT_940|CAMT_053|CAMT_054 answers a ZIP of the
 //   documents not yet acknowledged (statements computed from the bookings of the contract's
 //   accounts), Base64 in pages of 600 bytes, each with the link to acknowledge it (POST); the
 //   acknowledgement of a page links the next one, that of the last page (204) marks the documents read.
@@ -159,7 +159,7 @@ namespace Banks.StandIn {
                 if (oRequest.Method == "POST" && oBody != null && oBody.ContainsKey("fileContentBase64")) {
                     return Upload(oSession, oBody);
                 }
-                if (oRequest.Method == "GET" && oRequest.Query.StartsWith("type=", StringComparison.Ordinal)) {
+                if (cPath == "GET /IHB_Mobile/documents/files" && oRequest.Query.StartsWith("type=", StringComparison.Ordinal)) {
                     return StartDownload(oSession, oRequest.Query.Substring(5));
                 }
                 return Error(404, "10004", "Unbekannte Anfrage " + cPath + ".");

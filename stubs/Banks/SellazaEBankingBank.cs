@@ -11,7 +11,8 @@
 // - root/datatransfer/mt940download and esrdownload (MT940 statements and ESR records computed from
 //   the bookings of the contract's accounts; DataType new: the days not yet fetched, old: those
 //   fetched, all: both, within StartDate..EndDate), dta-upload (multipart, part DTAFileName: kept under
-//   received/ unless refused, with the payment counts); the other downloads find nothing (5000).
+//   received/ unless refused, with the payment counts and FileStatus 1 when SignImmediate is 1, which
+//   signs it at once, 0 when it waits to be signed); the other downloads find nothing (5000).
 // Answers are <Response> with ErrorCode, StatusMsg or ErrorDescription and the data.
 // Seed folder: contracts.txt (contract;password;MTAN, EMATRIX or SOFTCERT;accounts separated by
 // commas[;initial password;code A;code B] for a soft certificate, whose password is empty until its
@@ -253,7 +254,7 @@ namespace Banks.StandIn {
                 return Answer(20, "Die Datei " + cName + " wurde abgewiesen: " + cReason);
             }
             string cKept = Keep(oSession.Contract.Number + "-" + cName, oFile.Content);
-            return Answer(0, null, new XElement("FileID", Path.GetFileName(cKept)), new XElement("FileStatus", 1), new XElement("DTA_PAYMENTS_COUNT", nOrders),
+            return Answer(0, null, new XElement("FileID", Path.GetFileName(cKept)), new XElement("FileStatus", FormData.Part(oParts, "SignImmediate")?.Text == "1" ? 1 : 0), new XElement("DTA_PAYMENTS_COUNT", nOrders),
                 new XElement("DTA_VALID_PAYMENTS_COUNT", nOrders), new XElement("DTA_INVALID_PAYMENTS_COUNT", 0), new XElement("DTA_ERROR_PAYMENTS_COUNT", 0));
         }
     }

@@ -56,7 +56,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             // One certificate for all runs, trusted once for this user in Mono's (BTLS) store.
             Bank.CertificateFolder = Path.Combine(Path.GetTempPath(), "banks-standin-certificate");
             Bank.Start(port);
-            Trust(Bank.CertificateFile);
+            if (Bank.Tls)
+            {
+                Trust(Bank.CertificateFile);
+            }
         }
 
         /// <summary>Puts a certificate into the user's trusted roots of Mono (named by its subject hash, as OpenSSL looks them up).</summary>

@@ -118,7 +118,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         // B8: with no credentials stored, the password is asked (the contract number is the user
         // name), the user's second contract chosen and the mTAN asked; the batch runs on to its end.
-        // The statements go into the account list file that the caller attached to the item.
+        // The statements and ESR files go into the account list file that the caller attached to the
+        // item; an account without ESR files is passed over.
         [Fact]
         public async Task B8_SobacoBatchUploadsAndDownloads()
         {
@@ -128,12 +129,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
                 var download = Item(SessionTypeDTO.InMt940);
-                var accounts = await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, "accounts.txt", "accounts.txt", null, null, "SBO.ACC.LIST", false,
-                    Encoding.ASCII.GetBytes("CH4408252000056781234\r\n"), 23);
-                await new FtxCommService().AttachFile(download.Id, accounts, "SBO.ACC.LIST");
+                var esr = Item(SessionTypeDTO.InEsr);
+                foreach (var item in new[] { download, esr })
+                {
+                    var list = (item == esr ? "CH0000000000000000001\r\n" : string.Empty) + "CH4408252000056781234\r\n";
+                    var accounts = await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, "accounts.txt", "accounts.txt", null, null, "SBO.ACC.LIST", false,
+                        Encoding.ASCII.GetBytes(list), list.Length);
+                    await new FtxCommService().AttachFile(item.Id, accounts, "SBO.ACC.LIST");
+                }
                 var asked = new List<string>();
                 var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : bank.Bank.LastCode),
-                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download);
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download, esr);
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
@@ -142,6 +148,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
                 Assert.Contains("(Vertrag 8001002): 1 Auftr", await Attached(items[0], "AUTO.PTK.SBO"));
                 Assert.Contains(":86:Zahlung Kunde 1044", await Attached(items[1], "SBO.ACC.LIST"));
+                Assert.Contains("999010012345999999999999999999999999999000000017290", await Attached(items[2], "SBO.ACC.LIST"));
             }
         }
 

@@ -107,14 +107,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        private static BankBatch EvvizaNet()
+        private static BankBatch EvvizaNet(bool http = false)
         {
-            var bank = BankBatch.WithData("EvvizaNet", seed => new EvvizaNetBank(seed));
+            var bank = BankBatch.WithData("EvvizaNet", seed => new EvvizaNetBank(seed) { Tls = !http });
             foreach (var value in new[] { "EVVIZA_BASE_AUTH_USER=ftx", "EVVIZA_BASE_AUTH_PWD=ftx-secret", "FILE_UPLOAD_URL_OPERATION=/payment/files", "FILE_DOWNLOAD_URL_OPERATION=/documents/files" })
             {
                 BankBatch.Config("EvvizaNet", value.Split('=')[0], value.Split('=')[1]);
             }
-            foreach (var value in new[] { "OverwriteParameters=Y", "fqdn=localhost:" + bank.Bank.Port, "CredentialsU=ftx", "CredentialsP=ftx-secret" })
+            foreach (var value in new[] { "OverwriteParameters=Y", "fqdn=localhost:" + bank.Bank.Port, "CredentialsU=ftx", "CredentialsP=ftx-secret", "ForceHTTP=" + (http ? "Y" : "N") })
             {
                 BankBatch.Config("DEMOEVZ", value.Split('=')[0], value.Split('=')[1]);
             }
@@ -130,7 +130,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // B7 (standard contract): the password and the SMS code, a DTA upload and the MT940 download of
-        // the contract's accounts (the account overview first, then each account, each confirmed).
+        // the contract's accounts (the account overview first, then each account, each confirmed), and
+        // the camt.054 credit notifications (which have no confirmation).
         [Fact]
         public async Task B7_FinnovaBatchUploadsDtaAndDownloadsMt940()
         {
@@ -141,12 +142,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
                 var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
-                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InC054 });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
-                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
                 Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
                 Assert.Contains("übernommen (1 Aufträge)", items[0].DetailInfo);
+                Assert.Contains("<Amt Ccy=\"CHF\">120.50</Amt>", await BankBatch.Content(BankBatch.Files(items[2]).First()));
                 var statements = await BankBatch.Content(BankBatch.Files(items[1]).Single());
                 Assert.Contains(":25:4451111111", statements);
                 Assert.Contains(":25:4452222222", statements);
@@ -175,7 +178,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // B9: user id, password, the SMS code and the contract collection, a DTA upload, the MT940
-        // file (confirmed by its status update) and an e-document (with its modify ticket).
+        // file (confirmed by its status update) and an e-document (with its modify ticket). A user
+        // holding an initial password is asked for a new one, which the bank takes and the next
+        // login uses.
         [Fact]
         public async Task B9_DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
         {
@@ -196,11 +201,26 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var documents = BankBatch.Files(items[2]);
                 Assert.Contains("<Filename>Kontoauszug.pdf</Filename>", await BankBatch.Content(documents[0]));
                 Assert.StartsWith("%PDF", await BankBatch.Content(documents[1]));
+
+                var initial = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN777777", part => ((DirectNetContractDTO)part).Password = "start123");
+                var asked = 0;
+                for (var run = 0; run < 2; run++)
+                {
+                    batch = await BankBatch.Run(initial, q =>
+                    {
+                        var password = q.MetaPage.Items.OfType<MetaDataPasswordDTO>().Any();
+                        asked += password ? 1 : 0;
+                        return Fill(q, password ? "neu-7777" : bank.Bank.LastCode);
+                    }, new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    await Items(batch, ItemExecStateDTO.Done);
+                }
+                Assert.Equal(1, asked);
             }
         }
 
         // B10: SMS login, a DTA upload signed with the SMS code, a pain.001 signed in the mobile app
-        // (the login too), and the MT940 documents as a ZIP in pages, each acknowledged.
+        // (the login too), and the MT940 documents as a ZIP in pages, each acknowledged; a download
+        // path the bank doesn't know (404) ends the item. With ForceHTTP all of it goes over HTTP.
         [Fact]
         public async Task B10_EvvizaNetBatchesSignUploadsAndDownloadDocuments()
         {
@@ -239,11 +259,23 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 Assert.Equal(ItemExecStateDTO.Done, (await BankBatch.Items(batch)).Single().State);
                 Assert.Equal(Pain001, File.ReadAllText(bank.Bank.Received().Last()));
+
+                BankBatch.Config("EvvizaNet", "FILE_DOWNLOAD_URL_OPERATION", "/documents/unknown");
+                batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                await Items(batch, ItemExecStateDTO.Failed);
+                Assert.Contains("Unbekannte Anfrage GET /IHB_Mobile/documents/unknown.", await BankBatch.Log(batch));
+            }
+            using (var bank = EvvizaNet(true))
+            {
+                var contract = await BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12");
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                await Items(batch, ItemExecStateDTO.DoneNoData);
             }
         }
 
-        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload and the new MT940
-        // statements; e-documents have no query of their own ("Unknown Downloadtype").
+        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once) and
+        // the new MT940 statements; e-documents have no query of their own ("Unknown Downloadtype");
+        // no MT571 is waiting.
         [Fact]
         public async Task B13_SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
         {
@@ -255,11 +287,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
-                    new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc });
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InEDoc },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InMt571 });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
-                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Failed);
-                Assert.Contains("DtaPaymentsCount", items[0].DetailInfo);
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Failed, ItemExecStateDTO.DoneNoData);
+                Assert.Contains("FileStatus = \"1\"", items[0].DetailInfo);
                 Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
                 Assert.Contains(":86:Abonnement", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
                 Assert.Contains("Unknown Downloadtype", items[2].DetailInfo);
@@ -308,7 +341,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(Finnova, () => FinnovaContract("4711", "falsch"), "Vertragsnummer oder Passwort ungültig."),
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "falsch12"), "Identifikation oder Passwort ungültig."),
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "falsch"), "Das Passwort ist falsch."),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(() => EvvizaNet(), () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "falsch"), "Das Passwort ist falsch."),
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, string>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "falsch"), "Vertragsnummer oder Passwort ungültig."),
             };
             foreach (var c in cases)
@@ -397,7 +430,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(Finnova, () => FinnovaContract("4711", "geheim1"), ItemExecStateDTO.DoneWithWarning),
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(DirectNet, () => BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123"), ItemExecStateDTO.Failed),
-                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(EvvizaNet, () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12"), ItemExecStateDTO.Failed),
+                Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(() => EvvizaNet(), () => BankBatch.NewContract("DEMOEVZ", ContractTypeDTO.EvvizaNet, AuthModeDTO.MTan, "EV1001", part => ((EvvizaNetContractDTO)part).Password = "geheim12"), ItemExecStateDTO.Failed),
                 Tuple.Create<Func<BankBatch>, Func<Task<ContractDetailDTO>>, ItemExecStateDTO>(Sellaza, () => BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12"), ItemExecStateDTO.DoneWithWarning),
             };
             foreach (var c in cases)

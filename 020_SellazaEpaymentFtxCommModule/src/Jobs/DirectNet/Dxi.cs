@@ -503,7 +503,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                     }
                     else
                     {
-                        // The batch log is set to Aborted before the login is repeated with the
+                        // The batch log is set to Failed before the login is repeated with the
                         // new password.
                         await BatchLogUtil.SetBatchLogDTOStateTask(_logType, ExecStateDTO.Failed, _batchLog, _ftxIntra, _ftxLogger);
 
@@ -724,7 +724,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 
             #region ChangeInitialPassword
 
-            var result = await _loginMng.ChangeInitialPasswordTask(request.NewPassword, _sharedData.TransactionIdCounter);
+            var result = await _loginMng.ChangeInitialPasswordTask(request.Password, request.NewPassword, _sharedData.TransactionIdCounter);
             await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" TransactionResult: {1}", logGuid, result.Result);
             _sharedData.TransactionIdCounter = _sharedData.TransactionIdCounter + 1;
 

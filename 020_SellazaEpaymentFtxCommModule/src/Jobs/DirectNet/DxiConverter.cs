@@ -62,12 +62,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             return request;
         }
 
-        public static LoginChangeInitialPasswordRequest GetLoginChangeInitialPasswordRequest(string languageCode, string vendorApp, string vendorVersion, string transactionId)
+        public static LoginChangeInitialPasswordRequest GetLoginChangeInitialPasswordRequest(string languageCode, string vendorApp, string vendorVersion, string transactionId, string password, string newPassword)
         {
             var request = new LoginChangeInitialPasswordRequest { Header = new Header(vendorApp, vendorVersion, languageCode) };
             request.RequestContent.ClientTimestamp = GetClientTimestamp();
             request.RequestContent.TransactionId = transactionId;
             request.RequestContent.Transaction = LoginTransaction;
+            request.RequestContent.LoginRequestParams.Password = password;
+            request.RequestContent.LoginRequestParams.NewPassword1 = newPassword;
+            request.RequestContent.LoginRequestParams.NewPassword2 = newPassword;
             return request;
         }
 

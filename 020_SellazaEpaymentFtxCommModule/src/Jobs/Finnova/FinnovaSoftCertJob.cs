@@ -81,7 +81,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
         {
             get
             {
-                // This job always reports UserData as the kind of user interaction it needs.
+                // This job always reports RunAttended as the kind of user interaction it needs.
                 return ExecStateDTO.RunAttended;
             }
         }

@@ -79,9 +79,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
             // The counter is raised after every id taken with GetTransactionIdWithSeed, so no two
             // requests in the session share a transaction id.
             _sharedData.TransactionIdCounter += 1;                                                                     // Each change of transactionId should iterate SessionSharedData.TransactionIdCounter
-            // The timestamp uses "hh", the 12-hour clock with no AM/PM marker, and DateTime.Now,
-            // the local time.
-            var request = new EDocsGetFileListRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss"), transactionId, "0");
+            // The timestamp uses "HH", the 24-hour clock, and DateTime.Now, the local time.
+            var request = new EDocsGetFileListRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), transactionId, "0");
             commResponse = await GetEDocsGetFileListTask(logGuid, request);
             // A transport failure deletes the empty download file before returning, so an aborted
             // run leaves no stray file behind.
@@ -163,7 +162,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
                 // status update below.
                 transactionId = _sharedData.GetTransactionIdWithSeed("edocs", _sharedData.TransactionIdCounter);       
                 _sharedData.TransactionIdCounter += 1;                                                                 // Each change of transactionId should iterate SessionSharedData.TransactionIdCounter
-                var downLoadRequest = new EDocsDownloadFileRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss"), 
+                var downLoadRequest = new EDocsDownloadFileRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), 
                                                                    transactionId, eDocEntry.DocumentId, eDocEntry.RecipientCif, eDocEntry.DocIdChar, eDocEntry.ModifyTicket);
 
                 commResponse = await EDocsDownloadFileTask(logGuid, downLoadRequest);
@@ -219,7 +218,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
                     }
                     transactionId = _sharedData.GetTransactionIdWithSeed("edocs", _sharedData.TransactionIdCounter);
                     _sharedData.TransactionIdCounter += 1;                                                             // Each change of transactionId should iterate SessionSharedData.TransactionIdCounter
-                    var eDocStatusUpdateRequest = new EDocsStatusUpdateRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss"), 
+                    var eDocStatusUpdateRequest = new EDocsStatusUpdateRequest(_dxiParams.VendorApplication, _dxiParams.VendorVersion, _dxiParams.LanguageCode, DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), 
                                                                                transactionId, eDocEntry.RecipientCif, eDocEntry.DocumentId, "successful", eDocEntry.ModifyTicket);
 
                     commResponse = await EDocsStatusUpdateTask(logGuid, eDocStatusUpdateRequest);

@@ -109,10 +109,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 					rv.Status = ExeStatus.IspNoMoreData;
 					finished = true;
 				}
-				else if (responseCode == "550" || responseCode == "560" || responseCode == "403")
+				else if (responseCode != "200")
 				{
-					// For 550, 560 and 403 the body is parsed as the bank's error JSON, and the
-					// HTTP code then overwrites the bank response code.
+					// For any other status (550, 560, 403, ...) the body is parsed as the bank's
+					// error JSON, and the HTTP code then overwrites the bank response code.
 					rv = await processFailedDownloadResult(fileResult);
 					rv.BankResponse.Code = responseCode;
 					finished = true;
@@ -120,6 +120,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 				else if (responseCode == "200")
 				{
 					rv = await processValidDownloadResult(fileResult, content);
+					finished = rv.Status != ExeStatus.IspContinue;
 					if (rv.Status == ExeStatus.IspContinue)
 					{
 						// The ack target comes from the page just parsed in
@@ -166,7 +167,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 			var isHttp = _sellazaParams.ForceHTTP == "Y";
 
 			// link
-			var acklink = string.Format("https://{0}{1}", _sellazaParams.Url, linkToAck);
+			var acklink = string.Format(isHttp ? "http://{0}{1}" : "https://{0}{1}", _sellazaParams.Url, linkToAck);
 
 			await _ftxLogger.InfoTask(_logType, "Entered 'PostDownloadAckTask', with url={0}", acklink);
 
@@ -271,7 +272,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
 
 			// link
 			var link = overrideUrl == null
-				? string.Format("https://{0}{1}?type={2}", _sellazaParams.Url + "/IHB_Mobile", EvvizaNetConstants.FILE_DOWNLOAD_URL_OPERATION, _documentType)
+				? string.Format(isHttp ? "http://{0}{1}?type={2}" : "https://{0}{1}?type={2}", _sellazaParams.Url + "/IHB_Mobile", EvvizaNetConstants.FILE_DOWNLOAD_URL_OPERATION, _documentType)
 				: overrideUrl;
 
 			// The request method is GET, even though the call below goes through

@@ -34,8 +34,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 
         protected override string GetConfirmString()
         {
-            // Only the "CAMT053GET" command has a confirm function; any other command sends
-            // "FUNCTION=" with no value.
+            // Only the "CAMT053GET" command has a confirm function; GetDownloadResponse confirms
+            // for no other command.
             return "FUNCTION=" + (_command == "CAMT053GET" ? "CAMTO53CONFIRM" : string.Empty);
         }
 
@@ -78,17 +78,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                 }
                 else
                 {
-                    // The file is confirmed before it is handed back, and the confirm result
-                    // replaces the download result.
-                    await Task.Run(() =>
+                    // Where the command has a confirm function, the file is confirmed before it is
+                    // handed back, and the confirm result replaces the download result.
+                    if (_command == "CAMT053GET")
                     {
-                        var confirmResponse = Confirm(logGuid).Result;
-                        downloadResponse.Result.ResultCode = confirmResponse.Result.ResultCode;
-                        downloadResponse.Result.ResultDescription = confirmResponse.Result.ResultDescription;
-                    });
+                        await Task.Run(() =>
+                        {
+                            var confirmResponse = Confirm(logGuid).Result;
+                            downloadResponse.Result.ResultCode = confirmResponse.Result.ResultCode;
+                            downloadResponse.Result.ResultDescription = confirmResponse.Result.ResultDescription;
+                        });
+                    }
 
-                    // The file is attached only when the confirmation returned 0, so an
-                    // unconfirmed file is never returned as data.
+                    // The file is attached only when the result (the confirmation's, where there
+                    // is one) is 0, so a file whose confirmation failed is never returned as data.
                     if (downloadResponse.Result.ResultCode == 0)
                     {
                         downloadResponse.Data = downloadedFile;

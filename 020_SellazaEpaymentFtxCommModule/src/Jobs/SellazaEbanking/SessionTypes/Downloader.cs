@@ -354,7 +354,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                     }
 		            break;
 
-                case SessionTypeDTO.InP002:
+                case SessionTypeDTO.InMt571:
                     queryString = "mt571download?CustodyAccountNumber=all&Download=Abholen&output=xml";
                     break;
 

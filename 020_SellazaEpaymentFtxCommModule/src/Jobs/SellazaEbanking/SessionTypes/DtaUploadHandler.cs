@@ -106,9 +106,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             ExeResult exeResult = new ExeResult();
 
             string adviceTypeWithDepreciationStr = BatchLogUtil.GetAdviceTypeCodeStr(batchLogItem);
-            // Only the PaymentUploadDta__CLXEBanking session type counts as DTA data here. It
-            // sends SignImmediate as "0"; every other type sends "1".
-            bool isDtaData = batchLogItem.Type == SessionTypeDTO.OutDta;
+            // Only OutDtaOhne (114, DTA without debit) counts as DTA data here. It sends
+            // SignImmediate as "0"; every other type sends "1".
+            bool isDtaData = batchLogItem.Type == SessionTypeDTO.OutDtaOhne;
 
             int tryCount = 0;
             // Holds the full multipart body returned by DoCorrection, boundary included. Retries

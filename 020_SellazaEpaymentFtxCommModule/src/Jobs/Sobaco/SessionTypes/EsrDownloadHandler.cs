@@ -56,12 +56,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
                     return exeresult;
                 }
 
-                // A null or empty list for this account ends the whole run with IspNoMoreData, and
-                // nothing is saved.
+                // A null or empty list for this account skips it; the next account is asked.
                 if (esrfileListResponse.EsrFileList == null || esrfileListResponse.EsrFileList.Count == 0)
                 {
-                    exeresult.Status = ExeStatus.IspNoMoreData;
-                    return exeresult;
+                    continue;
                 }
                 foreach (var esrFile in esrfileListResponse.EsrFileList)
                 {

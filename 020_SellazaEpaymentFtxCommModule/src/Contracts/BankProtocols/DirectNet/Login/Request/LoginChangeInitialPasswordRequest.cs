@@ -37,8 +37,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.DirectNet.Logi
     }
 
     /// <summary>
-    /// All three passwords go out as plain strings; this class does not check that NewPassword1
-    /// matches NewPassword2.
+    /// All three passwords go out as the caller encoded them (Base64, as at login); this class does
+    /// not check that NewPassword1 matches NewPassword2.
     /// </summary>
     public class DxiLoginChangeInitialPasswordRequestParams
     {

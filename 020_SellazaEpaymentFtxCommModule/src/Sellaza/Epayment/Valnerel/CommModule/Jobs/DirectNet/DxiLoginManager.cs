@@ -91,7 +91,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             await this._valnerelLogger.DebugTask(this._logType, @"LogGuid = ""{0}"" User response received: UserCredentialResponse.IsCanceled = ""{1}""", logGuid, result.IsCanceled);
             if (!result.IsCanceled)
             {
-                // The batch moves to ConfirmPending only when the user actually entered
+                // The batch moves to WaitInput only when the user actually entered
                 // credentials. A cancel leaves the state unchanged.
                 await BatchLogUtil.SetBatchLogDTOStateTask(this._logType, ExecStateDTO.WaitInput, batchLog, this._valnerelIntra, this._valnerelLogger);
             }
@@ -313,7 +313,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
         }
 
         public async Task<DxiResponse<List<ContractCollection>>> ChangeInitialPasswordTask(
-            String newPassword, int transactionIdCounter)
+            String password, String newPassword, int transactionIdCounter)
         {
             String logGuid = Guid.NewGuid().ToString();
             //
@@ -333,13 +333,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             }
 
             String transactionId = GetTransactionId("4714", transactionIdCounter);
-            // newPassword is not passed into this request; it is only used for the length check
-            // above.
+            // The current password and the new one (twice) go out as the login sends its password:
+            // Base64 of the UTF-8 bytes.
             var loginChangeInitialPasswordRequest = DxiConverter.GetLoginChangeInitialPasswordRequest(
                     this._languageCode,
                     this._vendorApp, 
                     this._vendorVersion,
-                    transactionId);
+                    transactionId,
+                    Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(password)),
+                    Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(newPassword)));
 
             DxiRequest request = new DxiRequest();
             request.LogGuid = logGuid;
@@ -403,18 +405,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                 case "securesign":
                     response.Code = await this.GetResponseCodeBySecureSignTask(logGuid, result.Challenge, result.Token.Value,
                     contractDetail, batchLogItem);
-                    // In the securesign branch responseCode is never assigned, so the check below
-                    // always takes the "not received" path and ends user interaction, even when a
-                    // code was entered.
                     response.IsCanceled = false;
+                    responseCode = response.Code;
 
                     break;
 
                 case "one_time_password":
                 case "mobile":
                     response = await this.GetSecureIdTask(logGuid, errorText, result.Token.Value, contractDetail, batchLog);
-                    // Only the one-time password and mobile paths fill responseCode. That value
-                    // decides whether user interaction continues.
+                    // responseCode, filled in each branch, decides whether user interaction
+                    // continues.
                     responseCode = response.Code;
 
                     break;
