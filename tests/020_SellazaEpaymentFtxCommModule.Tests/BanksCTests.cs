@@ -292,6 +292,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Failed, ItemExecStateDTO.DoneNoData);
+                Assert.Contains("DtaPaymentsCount", items[0].DetailInfo);
                 Assert.Contains("FileStatus = \"1\"", items[0].DetailInfo);
                 Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
                 Assert.Contains(":86:Abonnement", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
