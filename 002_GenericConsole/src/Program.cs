@@ -108,9 +108,8 @@ pause
             bool hidden = false;
             int i = 0;
             String argumentsString = String.Empty;
-            // Only "hidden" is consumed here. The rest are joined with no separator, so "silent x"
-            // reaches the script as "silentx". That matches neither of its checks, so the script
-            // stops after unregistering.
+            // Only "hidden" is consumed here. The rest are joined with spaces, so "silent x"
+            // reaches the script as separate arguments, and its checks look only at the first.
             for (i = 0; i < args.Length; i++)
             {
                 if (args[i] == "hidden")
@@ -119,7 +118,7 @@ pause
                 }
                 else
                 {
-                    argumentsString += args[i];
+                    argumentsString += (argumentsString.Length > 0 ? " " : String.Empty) + args[i];
                 }
             }
 
