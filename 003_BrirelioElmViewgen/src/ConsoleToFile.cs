@@ -10,15 +10,17 @@ namespace Brirelio.Elm.Viewgen
     {
         readonly StreamWriter fileOutput;
         readonly TextWriter oldOutput;
+        readonly TextWriter oldError;
 
         /// <summary>
         /// Output file location
         /// </summary>
         public ConsoleToFile(string outFileName)
         {
-            // Keeps the current writer so Dispose can restore it. Dispose restores only standard
-            // output; the error stream stays on the file writer.
+            // Keeps the current writers so Dispose can restore them. Dispose restores both standard
+            // output and the error stream.
             oldOutput = Console.Out;
+            oldError = Console.Error;
             
             var directory = Path.GetDirectoryName(outFileName);
             if(!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
@@ -38,6 +40,7 @@ namespace Brirelio.Elm.Viewgen
         public void Dispose()
         {
             Console.SetOut(oldOutput);
+            Console.SetError(oldError);
             fileOutput.Close();
         }
     }

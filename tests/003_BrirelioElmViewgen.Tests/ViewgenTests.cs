@@ -12,19 +12,10 @@ namespace Brirelio.Elm.Viewgen.Tests
     {
         private static readonly string Example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.xml");
 
-        // Runs Viewgen's Main as a user would and returns what it printed. ConsoleToFile leaves the
-        // error stream on its closed file, so it is put back here.
+        // Runs Viewgen's Main as a user would and returns what it printed.
         private static string Run(out string folder, params string[] args)
         {
-            TextWriter error = Console.Error;
-            try
-            {
-                return ProgramRun.InFreshFolder(Assembly.Load("Viewgen"), out folder, args);
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
+            return ProgramRun.InFreshFolder(Assembly.Load("Viewgen"), out folder, args);
         }
 
         // J003: "statisticsreport" runs the DocInfoReport plugin found beside Viewgen.exe on the
