@@ -717,7 +717,16 @@ namespace NorviVo
                 success = false;
                 nodata = true;
                 errorMsg = string.Format("Error: {0}", error.ToString());
-                this.SaveJobResult(SubJobRcError, errorMsg);
+                if (isPrimayJob)
+                {
+                    this.SaveJobResult(SubJobRcError, errorMsg);
+                }
+                else
+                {
+                    secondJobRc = SubJobRcError;
+                    secondJobErrMsg = errorMsg;
+                }
+
                 WriteLog(errorMsg);
                 return string.Empty;
             }
