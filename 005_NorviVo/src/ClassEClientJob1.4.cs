@@ -150,6 +150,12 @@ namespace NorviVo
                 case DataType.EbicsSpr:
                     orderType = "SPR";
                     break;
+                case DataType.EbicsHve:
+                    orderType = "HVE";
+                    break;
+                case DataType.EbicsHvs:
+                    orderType = "HVS";
+                    break;
                 default:
                     success = false;
                     nodata = true;
