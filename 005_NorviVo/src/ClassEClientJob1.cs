@@ -127,7 +127,7 @@ namespace NorviVo
                 {
                     this.isUbsEbicsKeyDirect = (this.bc == 230 && IsUbsEbicsKeyDirect()) ? 1 : 0;
                 }
-                else
+                else if (jobCode < 10)
                 {
                     this.isUbsEbicsKeyDirect = 0;
                 }
@@ -1001,33 +1001,35 @@ namespace NorviVo
         }
 
         /// <summary>
-        /// The ini text is split on both newline and '=', so keys sit at even indexes and values at
-        /// odd ones. Any extra '=' in a value shifts every later pair.
+        /// The ini text is split on newlines, and each line is split at its first '=' into key
+        /// and value. Any extra '=' stays part of the value.
         /// </summary>
         private void GetEbicsJob(int jobNr, string modemIniString, out string orderType, out bool isReveive)
         {
             // Normalises CRLF and lone CR to LF before splitting. The second CRLF replace repeats
             // the first.
             modemIniString = modemIniString.Replace("\r\n", "\n").Replace("\r\n", "\n").Replace("\r", "\n");
-            string[] allLines = modemIniString.Split(new[] {'\n', '='});
+            string[] allLines = modemIniString.Split(new[] {'\n'});
             string findEntry = string.Format("{0}.EBICS", jobNr);
-            for (int i = 0; i < allLines.Length; i += 2)
+            for (int i = 0; i < allLines.Length; i++)
             {
-                if (allLines[i] == findEntry)
+                int sep = allLines[i].IndexOf('=');
+                if (sep >= 0 && allLines[i].Substring(0, sep) == findEntry)
                 {
+                    string value = allLines[i].Substring(sep + 1);
                     // The value must have at least 8 characters, for example "RCV:XYZ;". Shorter
                     // values are rejected so that the substrings below stay in range.
-                    if (allLines[i + 1].Length < 8)
+                    if (value.Length < 8)
                     {
-                        throw new Exception(string.Format("Invalid Modem.Ini entry: {0}={1}", allLines[i], allLines[i + 1]));
+                        throw new Exception(string.Format("Invalid Modem.Ini entry: {0}={1}", findEntry, value));
                     }
 
                     // The first three characters give the direction; anything other than "RCV" is
                     // treated as an upload.
-                    isReveive = allLines[i + 1].Substring(0, 3) == "RCV";
+                    isReveive = value.Substring(0, 3) == "RCV";
                     // Skips the 4-character prefix and drops the final character: "RCV:ZDF;" gives
                     // "ZDF".
-                    orderType = allLines[i + 1].Substring(4, allLines[i + 1].Length - 5);
+                    orderType = value.Substring(4, value.Length - 5);
                     return;
                 }
             }
