@@ -407,8 +407,11 @@ namespace NorviVo
 
                 // Read the decrypted bytes from the decrypting stream
                 // into a byte array.
-                clearText = new byte[cipheredText.Length];
-                csDecrypt.Read(clearText, 0, (int)clearText.Length);
+                using (MemoryStream msPlain = new MemoryStream())
+                {
+                    csDecrypt.CopyTo(msPlain);
+                    clearText = msPlain.ToArray();
+                }
             }
             finally
             {
