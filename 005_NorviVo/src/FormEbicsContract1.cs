@@ -1170,10 +1170,10 @@ namespace NorviVo
             {
                 ValidateField(textBoxDns, "DNS");
                 ValidateField(textBoxPort, "Port");
-                // The bic here is the value held before CopyFromDialog runs. Only bank "4835" may
-                // have an empty path, matching the empty path SetCommParameters gives it. A
-                // whitespace-only path is cleared to empty rather than rejected.
-                if ("4835" == bic && string.IsNullOrWhiteSpace(textBoxPath.Text))
+                // The bic here is the value held before CopyFromDialog runs. Only banks "4835" and
+                // "5881" may have an empty path, matching the empty path SetCommParameters gives
+                // them. A whitespace-only path is cleared to empty rather than rejected.
+                if (("4835" == bic || "5881" == bic) && string.IsNullOrWhiteSpace(textBoxPath.Text))
                 {
 					textBoxPath.Text = string.Empty;
                 }
