@@ -821,9 +821,9 @@ namespace lorrodex
             // When there is no label data, nothing is written at all.
             if (BinaryLabel != null)
                 File.WriteAllBytes(fulPath, BinaryLabel);
-            // The result only reports whether the file exists at that path. If BinaryLabel is
-            // null, a file that was already there still returns true.
-            return File.Exists(fulPath);
+            // The result reports whether the label was written and the file exists at that path.
+            // If BinaryLabel is null, false is returned even when a file was already there.
+            return BinaryLabel != null && File.Exists(fulPath);
         }
 
         #endregion
