@@ -1135,6 +1135,8 @@ namespace selriro_valbera {
                     HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
                     StreamReader oSR = new StreamReader(webResponse.GetResponseStream());
                     cHtml = oSR.ReadToEnd();
+                    oSR.Close();
+                    webResponse.Close();
                     // cFileName is inserted into the pattern unescaped. The prefix built in
                     // _printFormById has only digits and '_', so it matches literally. The '.'
                     // before "ps" matches any character.
