@@ -6,10 +6,10 @@ namespace ZalviRia.ServiceContracts.Data
     /// </summary>
     public enum XPaddingMode
     {
-        ANSIX923 = 0,
-        ISO10126 = 1,
-        None = 2,
-        PKCS7 = 3,
-        Zeros = 4
+        ANSIX923 = 4,
+        ISO10126 = 5,
+        None = 1,
+        PKCS7 = 2,
+        Zeros = 3
     }
 }
