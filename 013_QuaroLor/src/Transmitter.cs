@@ -1605,8 +1605,8 @@ namespace QuaroLor
             if (!GetElmProxy())
                 return transmissionResult;
 
-            // Online is left as configured here; when offline no reply is returned and CheckResult
-            // is reached through the generic catch.
+            // Result calls always go online regardless of the Online setting.
+            _proxy.Online = true;
             _proxy.ProtectionLevel = ProtectionLevel.EncryptAndSign;
             try
             {

@@ -826,6 +826,9 @@ namespace QuaroLor
             TransmissionResult transResult = new TransmissionResult();
             if (GetElmProxy(true))
             {
+                // A result can only come from a live response, so this call goes online whatever
+                // the Online setting.
+                proxy.Online = true;
                 proxy.ProtectionLevel = ProtectionLevel.EncryptAndSign;
                 try
                 {
