@@ -209,6 +209,10 @@ namespace Ch.Brirelio.Transmitter
                         if (elements[index] is MessageSignature)
                         {
                             MessageSignature messageSignature = (MessageSignature)elements[index];
+                            X509SecurityToken signingToken = messageSignature.SigningToken as X509SecurityToken;
+                            if (signingToken == null || this.encToken == null || signingToken.Certificate == null || this.encToken.Certificate == null
+                                || !string.Equals(signingToken.Certificate.Thumbprint, this.encToken.Certificate.Thumbprint, StringComparison.OrdinalIgnoreCase))
+                                continue;
                             ArrayList references = messageSignature.SignedInfo.References;
                             for (int i = 0; i < references.Count; ++i)
                             {

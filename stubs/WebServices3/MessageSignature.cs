@@ -27,6 +27,11 @@ namespace Microsoft.Web.Services3.Security
 
         public SignatureOptions SignatureOptions { get; set; }
 
+        public SecurityToken SigningToken
+        {
+            get { return token; }
+        }
+
         /// <summary>
         /// Its references are SignatureReferences, each with the element it covers.
         /// </summary>
