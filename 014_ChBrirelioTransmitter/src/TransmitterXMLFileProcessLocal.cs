@@ -65,9 +65,9 @@ namespace Ch.Brirelio.Transmitter {
                     myPolicy.Assertions.Add(CustomPolicy);
                 }
                 catch (Exception e) {
-                    // A security failure is only traced, and the file is still processed and saved
-                    // unsigned.
+                    // A security failure is traced and rethrown, so no unsigned file is saved.
                     Trace.WriteTrace1("Failure", "Brirelio SOAP Security applying", e.Message.ToString().Trim());
+                    throw;
                 }
             }
 
@@ -87,6 +87,7 @@ namespace Ch.Brirelio.Transmitter {
             }
             catch (Exception e) {
                 Trace.WriteTrace1("Failure", "Brirelio soaped file saving process", "Unable to save the soaped file : " + e.Message.ToString().Trim());
+                throw;
             }
             return lcXMLFileOut;
         }
