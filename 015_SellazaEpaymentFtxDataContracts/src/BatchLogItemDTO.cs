@@ -305,12 +305,15 @@ namespace Sellaza.Epayment.Ftx.DataContracts
         #region DTO Deserializer infrastructure
 
         /// <summary>
-        /// The copy is a fresh instance filled through CopyTo.
+        /// The copy is a fresh instance filled through CopyTo, with the start and finish times
+        /// also copied.
         /// </summary>
         public virtual BatchLogItemDTO Clone()
         {
             BatchLogItemDTO tgt = new BatchLogItemDTO();
             CopyTo( tgt );
+            tgt.StartedAt = this.StartedAt;
+            tgt.FinishedAt = this.FinishedAt;
             return tgt;
         }
 
