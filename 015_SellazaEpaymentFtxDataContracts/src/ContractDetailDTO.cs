@@ -153,6 +153,7 @@ namespace Sellaza.Epayment.Ftx.DataContracts
             base.CopyTo( tgt );
             // The proxy is cloned, not shared, so later edits to the copy leave the source alone.
             tgt.Proxy = null != this.Proxy ? this.Proxy.Clone() : null;
+            tgt.WithProxySetup = this.WithProxySetup;
             tgt.Host = this.Host;
             tgt.Port = this.Port;
             tgt.CanRetryInit = this.CanRetryInit;
