@@ -163,6 +163,7 @@ namespace Sellaza.Epayment.Ftx.DataContracts
             tgt.OriginalPath = this.OriginalPath;
             tgt.OriginalShortName = this.OriginalShortName;
             tgt.OriginalShortPath = this.OriginalShortPath;
+            tgt.IsLocked = this.IsLocked;
         }
 
     }
