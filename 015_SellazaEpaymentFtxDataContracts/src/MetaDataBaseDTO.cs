@@ -105,6 +105,7 @@ namespace Sellaza.Epayment.Ftx.DataContracts
             tgt.Label = Label;
             tgt.PropertyName = PropertyName;
             tgt.ValidationError = ValidationError;
+            tgt.InfoText = InfoText;
         }
 
         /// <summary>
