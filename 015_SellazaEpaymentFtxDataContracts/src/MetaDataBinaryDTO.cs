@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Text;
 using Sellaza.Epayment.Ftx.DataContracts.MetaData;
@@ -61,8 +62,8 @@ namespace Sellaza.Epayment.Ftx.DataContracts
                 return true;
             }
 
-            // Only spaces, tabs, CR and LF are dropped; any other separator reaches Convert.ToByte
-            // and throws a FormatException rather than returning false.
+            // Only spaces, tabs, CR and LF are dropped; any other separator is not a hex digit
+            // and makes the parse return false.
             var trimmed = s.Replace(" ", "");
             trimmed = trimmed.Replace("\t", "");
             trimmed = trimmed.Replace("\r", "");
@@ -80,7 +81,13 @@ namespace Sellaza.Epayment.Ftx.DataContracts
             var i = 0;
             for (int idx = 0, end = trimmed.Length; idx < end; idx += 2)
             {
-                tgt[i] = Convert.ToByte(trimmed.Substring(idx, 2), 16);
+                byte b;
+                if (!byte.TryParse(trimmed.Substring(idx, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b))
+                {
+                    data = null;
+                    return false;
+                }
+                tgt[i] = b;
                 i++;
             }
 
