@@ -94,6 +94,7 @@ namespace Sellaza.Epayment.Ftx.DataContracts
                 tgt.Extensions = new Dictionary<string, string>(this.Extensions);
 
             tgt.FileStoreId = this.FileStoreId;
+            tgt.IsLocked = this.IsLocked;
         }
         #endregion
     }
