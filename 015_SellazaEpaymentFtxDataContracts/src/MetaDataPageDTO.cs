@@ -264,8 +264,8 @@ namespace Sellaza.Epayment.Ftx.DataContracts
                 tgt.Items.Add(item.Clone());
             }
             tgt.HasValidationErrors = HasValidationErrors;
-            // TimeoutInSeconds is not copied here, so a clone keeps the default of zero for that
-            // field.
+            // TimeoutInSeconds is copied as well, so a clone keeps the element timeout.
+            tgt.TimeoutInSeconds = TimeoutInSeconds;
             tgt.AutoReloadTime = AutoReloadTime;
         }
 
