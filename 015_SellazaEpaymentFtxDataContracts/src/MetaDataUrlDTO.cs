@@ -244,10 +244,10 @@ namespace Sellaza.Epayment.Ftx.DataContracts
 		{
 			base.CopyTo (tgt);
 
-			// Throws if either list is null; copying the lists keeps the two objects from sharing
+			// A null list stays null; copying the lists keeps the two objects from sharing
 			// them.
-			tgt.EditFieldList = EditFieldList.ToList ();
-            tgt.SchemeList = SchemeList.ToList();
+			tgt.EditFieldList = EditFieldList == null ? null : EditFieldList.ToList ();
+            tgt.SchemeList = SchemeList == null ? null : SchemeList.ToList();
 			// Only Url is copied, and its setter fills in all the parts of the copy.
 			tgt.Url = Url;
 		}
