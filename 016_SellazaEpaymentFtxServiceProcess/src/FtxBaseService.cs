@@ -68,11 +68,14 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
                 // when no token is given, so with a token this.dbConnect is never set here.
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    ServiceContext.UserToken.Token = token;
-                    // The raw token string is stored first and then replaced by the authenticated
-                    // token. If LoadToken throws, the context is left holding only the raw string
-                    // on the old token object.
-                    ServiceContext.UserToken = LoadToken(ServiceContext, ServiceContext.UserToken.Token, culture);
+                    if (ServiceContext.UserToken != null)
+                    {
+                        ServiceContext.UserToken.Token = token;
+                    }
+                    // The raw token string is stored first on any existing token object and then
+                    // replaced by the authenticated token. If LoadToken throws, the context is left
+                    // holding only the raw string on the old token object.
+                    ServiceContext.UserToken = LoadToken(ServiceContext, token, culture);
                 }
                 else if (!string.IsNullOrWhiteSpace(dbConnect))
                 {
