@@ -136,30 +136,30 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
         #region ILogger Members
         public void Debug(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Debug", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Debug", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Debug(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Debug", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Debug", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         public void DebugInfo(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "DebugInfo", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "DebugInfo", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void DebugInfo(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "DebugInfo", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "DebugInfo", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         public void Error(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Error", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Error", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Error(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Error", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Error", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         /// <summary>
         /// Events carry no caller information and are logged with no source location.
@@ -181,21 +181,21 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
         }
         public void Fatal(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Fatal", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Fatal", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Fatal(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Fatal", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Fatal", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         public void Info(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Info", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Info", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Info(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Info", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Info", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Info(string message, string objectDescription, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
@@ -212,21 +212,21 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
         }
         public void Trace(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Trace", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Trace", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Trace(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Trace", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Trace", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         public void Warn(string message, Exception exception, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, this.GetDetail(exception), "Warn", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, this.GetDetail(exception), "Warn", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
 
         public void Warn(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args)
         {
-            this.WriteMessage(message, string.Empty, "Warn", "FTX", sourceFilePath, sourceLineNumber, memberName);
+            this.WriteMessage(message, string.Empty, "Warn", "FTX", sourceFilePath, sourceLineNumber, memberName, args);
         }
         /// <summary>
         /// Formats the duration as whole milliseconds, truncated, and lists the non-null inputs one
@@ -301,7 +301,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
                 }
 
                 // Format the arguments into the message
-                if (args != null)
+                if (args != null && args.Length > 0)
                 {
                     message = string.Format(message, args);
                 }
