@@ -87,7 +87,7 @@ namespace ZalviRia.Avaloq.Commands
                             {
                                 // Quotes become spaces, and GetFileName drops any directory part,
                                 // so the file stays inside the Download folder.
-                                var fileName_ = Path.GetFileName(header_.ContentDisposition.FileName.Replace('"', ' '));
+                                var fileName_ = Path.GetFileName((header_.ContentDisposition.FileName ?? string.Empty).Replace('"', ' '));
                                 if (fileName_.Trim('.', ' ').Length > 0)
                                 {
                                     filePath = Path.Combine(folder_, fileName_);
