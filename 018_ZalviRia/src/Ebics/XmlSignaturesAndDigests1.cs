@@ -128,9 +128,13 @@ namespace ZalviRia.Ebics {
             if (sourceDoc == null)
                 throw new ArgumentException("sourceDoc");
 
-            // The first SignedInfo in the document is used, regardless of where it sits.
-            var xnl = sourceDoc.GetElementsByTagName("SignedInfo", SigNs);
-            if (xnl.Count == 0) {
+            // The SignedInfo inside the single AuthSignature element is used.
+            XmlNodeList authSignatureNodes = sourceDoc.GetElementsByTagName(@"AuthSignature", defNs);
+            if (authSignatureNodes == null || authSignatureNodes.Count != 1) {
+                throw new Exception(@"Invalid Request (AuthSignature)");
+            }
+            var xnl = ((XmlElement)authSignatureNodes[0]).GetElementsByTagName("SignedInfo", SigNs);
+            if (xnl.Count != 1) {
                 throw new Exception("Node SignedInfo not found.");
             }
 
@@ -141,7 +145,10 @@ namespace ZalviRia.Ebics {
             xmlDocument1.AppendChild(node1);
 
             // Get all namespace definitions which matter from outer source document and put them in the transform...
-            IEnumerable<XAttribute> namespaceAttributes = XDocument.Parse(sourceDoc.OuterXml).Descendants().Attributes().Where(x => x.IsNamespaceDeclaration);
+            IEnumerable<XAttribute> namespaceAttributes = XDocument.Parse(sourceDoc.OuterXml)
+                .Descendants(XName.Get("AuthSignature", defNs)).First()
+                .Descendants(XName.Get("SignedInfo", SigNs)).First()
+                .AncestorsAndSelf().Reverse().Attributes().Where(x => x.IsNamespaceDeclaration);
 
             foreach (var nsAttribute in namespaceAttributes.ToArray()) {
                 var paramValue = nsAttribute.Value;
