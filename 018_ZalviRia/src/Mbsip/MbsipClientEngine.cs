@@ -550,7 +550,7 @@ namespace ZalviRia.Mbsip
 				}
 
 
-				isSuccess = true;
+				isSuccess = shouldWeContinue;
 			}
 			catch (Exception ex)
 			{
@@ -618,12 +618,16 @@ namespace ZalviRia.Mbsip
 
                             shouldWeContinue = shouldWeContinue && l1subSuccess;
                         }
+                        else
+                        {
+                            shouldWeContinue = false;
+                        }
                     }
 
                 }
 
 
-                isSuccess = true;
+                isSuccess = shouldWeContinue;
             }
             catch (Exception ex)
             {
@@ -683,6 +687,7 @@ namespace ZalviRia.Mbsip
 
 				}
 
+				isSuccess = subLevelIsSuccess;
 			}
 			catch (Exception ex)
 			{
@@ -1236,7 +1241,17 @@ namespace ZalviRia.Mbsip
 					else if ((rxByteA == 92) && (rxByteB == 234))
 					{
 						//hex 5c ea is an escaped ea, the 5c is dropped
-						shouldwecontinue = true;
+						fileBuff.WriteByte((byte)234);
+						try
+						{
+							rxByteB = _sslStream.ReadByte();
+						}
+						catch (IOException)
+						{
+							rxByteB = -1;
+							LoggerCS.Logs_Info("Timeout during read operation (12)");
+						}
+						shouldwecontinue = (rxByteB != -1);
 					}
 					else if ((rxByteA == 234) && (rxByteB == 234))
 					{
