@@ -244,11 +244,15 @@ namespace ZalviRia.Mbsip
         {
             try
             {
-                // Decompresses on demand; if that cannot happen, a null array is handed to the
-                // save call.
+                // Decompresses on demand; if that cannot happen, nothing is saved and the caller
+                // gets an exception.
                 if (this._FileBytesDeCompressed == null)
                 {
                     this.DeCompressFile();
+                }
+                if (this._FileBytesDeCompressed == null)
+                {
+                    throw new Exception("No decompressed bytes to save to " + FilePathAndNameWhereToSave);
                 }
 
                 MbsipUtil.SaveBytesIntoFileWithUniqueName(
@@ -257,6 +261,7 @@ namespace ZalviRia.Mbsip
             catch (Exception ex)
             {
                 LoggerCS.Logs_Exception(ex.ToString());
+                throw;
             }
         }
     }

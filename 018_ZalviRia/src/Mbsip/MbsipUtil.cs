@@ -11,7 +11,8 @@ namespace ZalviRia.Mbsip {
 
     /// <summary>
     /// Stateless file, compression and name helpers. Every method logs exceptions and returns null,
-    /// false or an unchanged default instead of throwing.
+    /// false or an unchanged default instead of throwing, except SaveBytesIntoFileWithUniqueName,
+    /// which rethrows.
     /// </summary>
     public static class MbsipUtil {
 
@@ -299,6 +300,7 @@ namespace ZalviRia.Mbsip {
             }
             catch(Exception ex) {
                 LoggerCS.Logs_Exception(ex.ToString());
+                throw;
             }
         }
 
@@ -404,8 +406,8 @@ namespace ZalviRia.Mbsip {
                         continue;
                     }
 
-                    // Write failures inside this call are only logged, so true does not prove that
-                    // every file was written.
+                    // A write failure inside this call is logged and rethrown; the catch below
+                    // then returns false without saving the remaining files.
                     MbsipUtil.SaveBytesIntoFileWithUniqueName(targetPath, fileBytes);
                 }
                 success = allSaved;
