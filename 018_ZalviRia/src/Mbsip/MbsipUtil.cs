@@ -128,9 +128,8 @@ namespace ZalviRia.Mbsip {
                 DeflateStream deCompressor = new DeflateStream(originMemStream, CompressionMode.Decompress, true);
                 MemoryStream deCompressedMemStream = new MemoryStream();
 
-                // ReadStreamIntoMemStream closes the decompressor itself and logs, without
-                // rethrowing, any failure. Corrupt input can therefore yield partial or empty
-                // output instead of null.
+                // ReadStreamIntoMemStream closes the decompressor itself and logs, then
+                // rethrows, any failure. Corrupt input therefore yields null.
                 ReadStreamIntoMemStream(deCompressor, deCompressedMemStream);
 
                 // Closing again after ReadStreamIntoMemStream has closed it is harmless, because
@@ -193,14 +192,15 @@ namespace ZalviRia.Mbsip {
                 }
                 catch (IOException ex) {
                     inStream.Close();
-                    // The rethrow is caught by the outer handler below, so callers never see the
-                    // error.
+                    // The rethrow is logged by the outer handler below and passed on to the
+                    // caller.
                     throw new Exception(ex.ToString());
                 }
                 inStream.Close();
             }
             catch (Exception ex) {
                 LoggerCS.Logs_Exception(ex.ToString());
+                throw;
             }
         }
 
