@@ -85,6 +85,7 @@ namespace ZalviRia
                     ms.Write(data, 0, size);
                 }
                 while (size > 0);
+                ms.Position = 0;
 
                 // Saves generated image to storage
                 Image.FromStream(ms).Save(filePath);
