@@ -40,10 +40,11 @@ namespace ZalviRia
 			bool isBackupCompressed = true;
 			try
 			{
-				// Extracts into a "decompress" folder beside the source. dstFilePath is not used.
+				// Extracts into the directory given by dstFilePath, or, when it is empty, into a
+				// "decompress" folder beside the source.
 				// Extraction throws if a file with the same name already exists there, and that is
 				// reported as false.
-				string sDir = Path.Combine(Path.GetDirectoryName(sourceFilePath), "decompress");
+				string sDir = string.IsNullOrEmpty(dstFilePath) ? Path.Combine(Path.GetDirectoryName(sourceFilePath), "decompress") : dstFilePath;
 				ZipFile.ExtractToDirectory(sourceFilePath, sDir);
 			}
 			catch (Exception)
