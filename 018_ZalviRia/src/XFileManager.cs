@@ -194,9 +194,9 @@ namespace ZalviRia
             {
 				await Task.Run(() =>
 				{
-					// Opened for ReadWrite with shared access even though only read, so a file
-					// another handle has open can still be read.
-					using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+					// Opened for Read with shared ReadWrite access, so a file another handle has
+					// open can still be read.
+					using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 					{
 						using (StreamReader sr = new StreamReader(fs, System.Text.Encoding.GetEncoding(_LATIN1)))
 						{
@@ -307,14 +307,15 @@ namespace ZalviRia
         /// <param name="newFileName">File name to create or open.</param>
         public async Task<bool> CopyStreamToLocalStorage(Stream sourceStream, string newFileName)
         {
-            // CreateFile opens with OpenOrCreate, so writing into an existing longer file leaves
-            // its old tail bytes after the copied data.
+            // CreateFile opens with OpenOrCreate, so the file is cut to the copied length to drop
+            // any old tail bytes of an existing longer file.
             try
             {
                 // Create or open the file, get stream to it.
                 using (var targetStream = await CreateFile(newFileName, true))
                 {
                     sourceStream.CopyTo(targetStream);
+                    targetStream.SetLength(targetStream.Position);
                     // Closes the caller's source stream as well, so it cannot be reused after this
                     // call.
                     sourceStream.Close();
@@ -453,9 +454,9 @@ namespace ZalviRia
         }
 
         /// <summary>
-        /// Returns length / segmentSize + 1 in whole segments. A 2500-byte file with size 1000
-        /// gives 3; an exact multiple such as 2000 also gives 3, the last being one that ReadFile
-        /// rejects as past EOF. A segmentSize of 0 throws DivideByZeroException.
+        /// Returns the number of whole or partial segments. A 2500-byte file with size 1000
+        /// gives 3; an exact multiple such as 2000 gives 2. A segmentSize of 0 throws
+        /// DivideByZeroException.
         /// </summary>
         public async Task<int> GetNumSegments(string sourceFile, int segmentSize)
         {
@@ -471,8 +472,8 @@ namespace ZalviRia
 
                 var fInfo = new FileInfo(sourceFile);
 
-                // Integer division; the +1 below covers the remainder.
-                numSegments = fInfo.Length / segmentSize;
+                // Integer division of the last byte's offset; the +1 below counts its segment.
+                numSegments = (fInfo.Length - 1) / segmentSize;
 
                 return;
             });
