@@ -305,7 +305,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes
         private string GetContent(byte[] contentBytes)
         {
             // Get a list of all lines
-            var lines = new StreamReader(new MemoryStream(contentBytes)).ReadToEnd().Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+            var lines = new StreamReader(new MemoryStream(contentBytes), Encoding.GetEncoding("windows-1252")).ReadToEnd().Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
             
             // Build the content from the cleaned lines
             var sb = new StringBuilder();
