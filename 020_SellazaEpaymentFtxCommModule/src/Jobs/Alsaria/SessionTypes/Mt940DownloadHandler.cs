@@ -640,9 +640,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.SessionTypes
             public string GetTotal(char decimalSign)
             {
                 // Divides the hundredths back into a decimal for display, e.g. 123450 becomes
-                // "1234.50", then applies the requested decimal sign. A negative total keeps its
-                // minus sign.
-                string temp = string.Format("{0:F" + _decimalPlaces + "}", ((Decimal)_total) / _divider);
+                // "1234.50", then applies the requested decimal sign. The amount is unsigned; the
+                // sign is given by VorzeichenCoD.
+                string temp = string.Format("{0:F" + _decimalPlaces + "}", ((Decimal)Math.Abs(_total)) / _divider);
                 temp = temp.Replace('.', decimalSign);
                 return temp;
             }
