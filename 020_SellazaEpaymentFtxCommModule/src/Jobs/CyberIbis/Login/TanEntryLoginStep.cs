@@ -75,9 +75,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
             // lastLoginResult must be a CyberIbisLoginResult from the previous step; it supplies
             // the list id and position shown to the user and is passed on to the request.
             var code = await GetTan(logGuid, contractDetailDto, batchLogDto, batchLogItem, (CyberIbisLoginResult)lastLoginResult);
-            // A null code response is not handled here, so code.IsCanceled is reached even when no
-            // response came back.
-            if (code.IsCanceled)
+            // A null code response ends the step like a cancellation, so code.IsCanceled is only
+            // reached when a response came back.
+            if (code == null || code.IsCanceled)
             {
                 await
                     _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Message = \"Session cancelled by the user.\"",
