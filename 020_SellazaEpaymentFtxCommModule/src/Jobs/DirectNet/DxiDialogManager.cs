@@ -50,10 +50,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet {
         public async Task<ChallengeUserInput> GetSecureSignResponseCode(string challenge, BatchLogItemDTO batchLogItem, List<string> stringsToShow = null) {
             ChallengeUserInput userInput = null;
 
-            // deletePreviousFiles is async void and not awaited, so emptying the temp folder can
-            // still be running while the new SecureSign file is created, and any exception it
-            // throws is not seen by this caller.
-            this.deletePreviousFiles();
+            // The temp folder is emptied and awaited before the new SecureSign file is created,
+            // so any exception it throws reaches this caller.
+            await this._fileManager.EmptyTempFolder("SecureSign*");
             Guid imageFileId = await this.CreateSecureSignFileTask(challenge, this._contract, batchLogItem);
 
             // An empty id means no image file was registered; the dialog is then skipped and null
@@ -63,10 +62,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet {
             }
 
             return userInput;
-        }
-
-        private async void deletePreviousFiles() {
-            await this._fileManager.EmptyTempFolder("SecureSign*");
         }
 
         private async Task<ChallengeUserInput> GetResponseCode(BatchLogDTO batchLogDto, Guid imageFileId, string contractNumber, List<string> stringsToShow = null) {
@@ -116,8 +111,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet {
         protected async Task<Guid> CreateSecureSignFileTask(string challenge, ContractDetailDTO contract, BatchLogItemDTO batchLogItem) {
             Guid imageFileId = Guid.Empty;
 
-            // The name matches the "SecureSign*" pattern that deletePreviousFiles clears, so each
-            // call removes the image left by the previous one.
+            // The name matches the "SecureSign*" pattern that GetSecureSignResponseCode clears, so
+            // each call removes the image left by the previous one.
             string imageFileName = "SecureSign.000.png";
 
             await this._ftxLogger.DebugTask(this._logType, "Call FtxIntraService.CreateEmptyFile: Contract.Id = \"{0}\" batchLogItem.Id = \"{1}\" FileName = \"{2}\"", contract.Id, batchLogItem.Id, imageFileName);
