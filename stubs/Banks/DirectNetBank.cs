@@ -1,7 +1,8 @@
 // Stand-in for the DirectNet offline client interface (DXI) as 020's DirectNet job talks to it: one
-// form field requestXML=<DxiRequest> a POST (to dn/c/cls/dxi21/xmlauth, dn/c/d/dxi20/serviceinterface.do
-// or, with the existing setting [DirectNetTest] OverrideUrl of isclnt.config.txt, all to one URL), each
-// answered with a <DxiResponse> (TransactionResult, ResponseContent); an empty POST logs off.
+// url-encoded form field requestXML=<DxiRequest> a POST (to dn/c/cls/dxi21/xmlauth,
+// dn/c/d/dxi20/serviceinterface.do or, with the existing setting [DirectNetTest] OverrideUrl of
+// isclnt.config.txt, all to one URL), each answered with a <DxiResponse> (TransactionResult,
+// ResponseContent); an empty POST logs off.
 // - Login: DxiLoginRequest (identification and Base64 password; answers the user's tokens, code 1),
 //   DxiLoginTokenSelectionRequest (sends the code by SMS, code 2 with the challenge),
 //   DxiLoginChallengeRequest (the code; code 0, or 3 with the contract collections to choose from),
@@ -89,7 +90,7 @@ namespace Banks.StandIn {
                 }
                 XElement oXml;
                 try {
-                    oXml = XDocument.Parse(cBody.StartsWith("requestXML=", StringComparison.Ordinal) ? cBody.Substring("requestXML=".Length) : cBody).Root;
+                    oXml = XDocument.Parse(cBody.StartsWith("requestXML=", StringComparison.Ordinal) ? FormData.Fields(cBody)["requestXML"] : cBody).Root;
                 } catch (XmlException e) {
                     return Dxi(null, 999, "Ungültige Anfrage: " + e.Message);
                 }

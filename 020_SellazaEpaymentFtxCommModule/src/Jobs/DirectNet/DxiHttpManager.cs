@@ -423,7 +423,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
                 // Every request except Logoff goes out as the single form field "requestXML" in an
                 // x-www-form-urlencoded body. Logoff posts an empty body to the logout path, so it
                 // gets no prefix.
-                requestXmlMessage = "requestXML=" + requestXmlMessage;
+                requestXmlMessage = "requestXML=" + WebUtility.UrlEncode(requestXmlMessage);
             }
 
             var xHttpWebRequestPar = new XHttpWebRequestPar

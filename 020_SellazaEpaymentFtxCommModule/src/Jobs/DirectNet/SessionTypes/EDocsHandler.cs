@@ -464,9 +464,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet.SessionTypes {
 
             await _logger.InfoTask(_logType, "LogGuid = \"{0}\" Url = \"{1}\" HttpProxy = \"{2}\" ", logGuid, url, _dxiParams.HttpProxy);
 
-            // The XML is sent as a form field named requestXML to match the form-urlencoded
-            // content type. It is not URL-encoded here.
-            xmlMessage = "requestXML=" + xmlMessage;
+            // The XML is sent URL-encoded as a form field named requestXML to match the
+            // form-urlencoded content type.
+            xmlMessage = "requestXML=" + System.Net.WebUtility.UrlEncode(xmlMessage);
 
             #region Prepare HttpWebRequest_ConnectionResource
             System.Net.NetworkCredential networkCredential = null;
