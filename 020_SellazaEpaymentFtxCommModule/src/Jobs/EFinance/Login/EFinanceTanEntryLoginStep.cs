@@ -62,9 +62,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             BaseLoginResult lastLoginResult)
         {
             BaseLoginResult loginResult = new BaseLoginResult();
-            // GetTan can return null when no code was received; the IsCanceled check below would
-            // then throw, because it runs before the try block in LoginWithTanTask.
+            // GetTan can return null when no code was received; that case is reported as an error
+            // before the IsCanceled check, because it runs outside the try block in LoginWithTanTask.
             CodeResponse tanEntered = await GetTan(logGuid, contractDetailDto, batchLogDto, batchLogItem, lastLoginResult);
+
+            if (tanEntered == null)
+            {
+                loginResult.Result = new Result { ResultCode = -1, ResultDescription = string.Format("LogGuid = \"{0}\" TAN / CODE not received!", logGuid) };
+                loginResult.Status = ExeStatus.IspError;
+                return loginResult;
+            }
 
             if (tanEntered.IsCanceled)
             {
