@@ -33,7 +33,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
         /// and message in ResultDescription, and is then logged as fatal. ResultCode 0 means only
         /// that a reply body was received.
         /// </summary>
-        protected async Task<CommResponse> PostTask(string logGuid, string url, string httpBody, string contentType)
+        protected async Task<CommResponse> PostTask(string logGuid, string url, string httpBody, string contentType, System.Text.Encoding requestEncoding = null)
         {
             ExceptionDispatchInfo capturedException = null;
             CommResponse commResp = new CommResponse();
@@ -41,8 +41,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
             commResp.Result = new Result();
             try
             {
-                // A null Timeout leaves the timeout to HttpTask's own default. Request and reply
-                // are both encoded as UTF-8.
+                // A null Timeout leaves the timeout to HttpTask's own default. The request is
+                // encoded as UTF-8 unless the caller names another encoding, the reply as UTF-8.
                 var xReqPar = new XHttpWebRequestPar
                 {
                     Method = HttpMethod.POST,
@@ -51,7 +51,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco
                     Timeout = null,
                     ContentType = contentType,
                     Message = httpBody,
-                    RequestEncoding = System.Text.Encoding.UTF8,
+                    RequestEncoding = requestEncoding ?? System.Text.Encoding.UTF8,
                     ResponseEncoding = System.Text.Encoding.UTF8,
                     UserAgent = "FTXClient",
                     Accept = "*/*",

@@ -310,7 +310,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
             // text, and the second, added below, carries the file content.
             var multipartContent = new MultipartFormDataContent(Boundary)
             {
-                { new StringContent(fullFileName), "\"file\"" },
+                { new StringContent(fullFileName, Encoding.GetEncoding("ISO-8859-1")), "\"file\"" },
                 { new StringContent(_lastLoginResult.SecurityToken), "\"currentToken\"" }
             };
 
@@ -331,9 +331,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.SessionTypes
 
             multipartContent.Add(streamContent, "\"file\"", fullFileName);
             // The whole multipart body is turned into a string so it can be logged, kept as
-            // UploadResponse.Request and posted as text with ISO-8859-1 encoding. The boundary
+            // UploadResponse.Request and posted as text with ISO-8859-1 encoding; its bytes are
+            // read as ISO-8859-1 so that the file's bytes are posted unchanged. The boundary
             // here must match the one in the Content-Type header built in HttpPostTask.
-            string result = await multipartContent.ReadAsStringAsync();
+            string result = Encoding.GetEncoding("ISO-8859-1").GetString(await multipartContent.ReadAsByteArrayAsync());
 
             return result;
         }

@@ -96,7 +96,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
             string content = await GetMultipartMessageTask(fileInfoExt);
             string url = string.Format("https://{0}/controlCC/transferDta", SobacoParams.Url);
             string contentType = "Content-Type: multipart/form-data; boundary=" + _BOUNDARY;
-            commResponse = await PostTask(logGuid, url, content, contentType);
+            commResponse = await PostTask(logGuid, url, content, contentType, System.Text.Encoding.GetEncoding("ISO-8859-1"));
             // Records the time of the call even when it failed.
             SharedData.LastCall = DateTime.Now;
 
@@ -134,7 +134,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
             // type is forced to text/plain in place of the default set by StreamContent.
             multipartContent.Add(fileContent, "dtaFile", filename);
 
-            return await multipartContent.ReadAsStringAsync();
+            // The body's bytes are kept one for one as ISO-8859-1 characters, and posted in that
+            // encoding, so the file's bytes reach the bank unchanged.
+            return System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(await multipartContent.ReadAsByteArrayAsync());
         }
 
         #endregion Methods
