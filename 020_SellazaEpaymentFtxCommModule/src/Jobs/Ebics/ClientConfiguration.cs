@@ -128,11 +128,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
 				//Sollten die Bankschlüssel des Instituts akzeptiert werden, z.B. wenn man im INI-Brief TIP bestätigt hat
 				if (bankKeysAccepted)
-					AcceptKey();
+					await AcceptKeyTask();
 			}
 			else
 			{
 				//Neuer Kunde, evtl. Reset im Kernel
+				_dataSetClientConfig = new DataSetClientConfig();
 				CreateMyRsaKeys();
 				// Saved immediately so the new key pairs survive a restart before the key letter
 				// is checked.
@@ -224,6 +225,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 		{
 			// Replaces the whole institute list, so only this one bank is kept and older entries
 			// are lost.
+			DataTableInstitute previous = (_dataSetClientConfig.DataTableInstitute != null && _dataSetClientConfig.DataTableInstitute.Count > 0) ? _dataSetClientConfig.DataTableInstitute[0] : null;
 			_dataSetClientConfig.DataTableInstitute = new List<DataTableInstitute>();
 
 			DataTableInstitute institute = new DataTableInstitute();
@@ -241,11 +243,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			institute.InitState = initState;
 			institute.EbicsVersion = ebicsVersion;
 			institute.UseCertsAsKeys = useCertsAsKeys;
-			// Certificate ids start empty; SaveInitstate fills them in when certificates are
-			// installed.
-			institute.MyAuthCertId = null;
-			institute.MyCryptCertId = null;
-			institute.MySignCertId = null;
+			// Certificate ids are taken over from the previous entry; SaveInitstate fills them in
+			// when certificates are installed.
+			institute.MyAuthCertId = previous != null ? previous.MyAuthCertId : null;
+			institute.MyCryptCertId = previous != null ? previous.MyCryptCertId : null;
+			institute.MySignCertId = previous != null ? previous.MySignCertId : null;
 
 			_dataSetClientConfig.DataTableInstitute.Add(institute);
 		}
@@ -299,7 +301,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 		public async Task<string> GetNextOrderID(string hostid, string partnerid, string orderType)
 		{
 			int value = 0;
-			string poolStr = @"ABCDEFGHIJKLMNOPQRSTUVXXYZ0123456789";
+			string poolStr = @"ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
 			string result = String.Empty;
 
 			DataTableOrderId[] orders = _dataSetClientConfig.DataTableOrderId.Where(oid => oid.HostID == hostid && oid.PartnerID == partnerid && oid.OrderType == orderType).ToArray();
@@ -699,6 +701,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 		/// Setzt den Flag accepted
 		/// </summary>
 		internal async void AcceptKey()
+		{
+			await AcceptKeyTask();
+		}
+
+		private async Task AcceptKeyTask()
 		{
 			DataTableInstitute[] banks = _dataSetClientConfig.DataTableInstitute.Select(i => i).ToArray();
 			if (banks.Length == 0)
