@@ -48,7 +48,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				}
 			}
 			// A new session starts inactive and not allowed. A sent number of 99999 gives an
-			// expected 1, otherwise the expected number equals the sent one, not sent + 1.
+			// expected 1, otherwise the expected number is sent + 1.
 			SessionDTO session_1 = new SessionDTO()
 			{
 				Type = this.BatchLogItemDto.Type,
@@ -57,7 +57,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				IsActive = false,
 				SequenceNumber = 0,
 				SequenceErrorAt = null,
-				ExpectedSequenceNumber = lastSeqNumber == 99999 ? 1 : lastSeqNumber,
+				ExpectedSequenceNumber = lastSeqNumber == 99999 ? 1 : lastSeqNumber + 1,
 				SentSequenceNumber = lastSeqNumber
 			};
 			this._contract.Contract.Sessions.Add(session_1);
