@@ -337,9 +337,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 response.ErrMsg = string.Format("Error: {0}", exc.ToString());
             }
 
-            // Reached only from the catch; it always saves rc 9 as a primary job, even when
-            // isPrimayJob is false, and leaves SecondJobRc at -1.
-            await SaveJobResult(9, response.ErrMsg, LogType.LogByBatchLogId);
+            // Reached only from the catch; a primary job saves rc 9, a secondary job returns it.
+            if (isPrimayJob)
+            {
+                await SaveJobResult(9, response.ErrMsg, LogType.LogByBatchLogId);
+            }
+            else
+            {
+                response.SecondJobRc = 9;
+                response.SecondJobErrMsg = response.ErrMsg;
+            }
             await FtxLogger.InfoTask(this.LogType, response.ErrMsg);
             return response;
         }
