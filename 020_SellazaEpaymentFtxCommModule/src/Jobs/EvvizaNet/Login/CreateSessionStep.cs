@@ -117,6 +117,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
                 // followed directly by rel, so '<link href="/next" rel="x"/>' gives "/next".
                 result.AuthenticationType = StringUtil.ExtractSubString(response, "<tokenType>", "</tokenType>");
                 result.NextStepLink = StringUtil.ExtractSubString(response, "<link href=\"", "\" rel=");
+                // When the response has no challenge, loginId is used as the challenge id.
+                string challenge = StringUtil.ExtractSubString(response, "<challenge>", "</challenge>");
+                result.ChallengeId = string.IsNullOrEmpty(challenge) ? StringUtil.ExtractSubString(response, "<loginId>", "</loginId>") : challenge;
+                result.ChallengeTimeout = StringUtil.ExtractSubString(response, "<loginTimeoutInSec>", "</loginTimeoutInSec>");
 
                 // This emptiness check runs only in XML mode.
                 if (string.IsNullOrEmpty(result.AuthenticationType) || string.IsNullOrEmpty(result.NextStepLink))
