@@ -199,7 +199,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
                         // Pauses one second between requests. With LoginTimeout "120" there are at
                         // most 120 repeat requests, so the wait takes at least 120 s plus request
                         // time.
-                        Task.Delay(1000).Wait();
+                        await Task.Delay(1000);
                         entries.Add(String.Format(" SignPayment Method = \"GET\" Url = \"{0}\"", poolLink));
 
                         response = await this._specificPlatform.HttpWebRequest.Get(httpPar);
@@ -243,6 +243,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
                         else
                         {       
                             evvizaResponse = JsonConvert.DeserializeObject<EvvizaResponse>(response.XmlData);
+                            if (evvizaResponse == null)
+                            {
+                                loginResult.ExeResult.Result.ResultDescription = "Not possible to create a session";
+                                return entries;
+                            }
                             // A new id other than 10024 ends the loop on the next check. The step
                             // then finishes with IspTerminate and this bank response.
                             returnCode = int.Parse(evvizaResponse.id);
