@@ -157,9 +157,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             context.ResultDescription = context.ResultDescription + "; " + response.Result.ResultDescription;
 
             if (response.Result.ResultCode == 0)
+            {
                 context.IsNewPasswordSet = true;
-
-            context.Password = context.NewPassword;
+                context.Password = context.NewPassword;
+            }
             context.NewPassword = null;
         }
 
