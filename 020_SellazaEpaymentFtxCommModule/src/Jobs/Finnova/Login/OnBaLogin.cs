@@ -59,10 +59,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 
                 //Step - 2
                 await GetCodeTask(logGuid, context);
+                LoginStep2Response step2Response = await this.LoginStep2Task(logGuid, context.BatchLogItem.Value);
+                if (step2Response.Result.ResultCode != 0)
+                {
+                    throw new FtxErrorException(step2Response.Result.ResultDescription);
+                }
 
                 LoginResult result = new LoginResult()
                 {
-                    ClientNumber = context.Password,
+                    ClientNumber = context.ContractNumber,
                     Result = new Result() { ResultCode = 0, ResultDescription = "" }
                 };
 
@@ -600,9 +605,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 
             // login step 1 with user inputs
             response = await this.LoginStep1Task(logGuid, context.ContractNumber, context.Password);
+            context.Status = response.Status;
             if (string.IsNullOrEmpty(context.Status) || (string.IsNullOrEmpty(response.Status)))
             {
                 throw new FtxErrorException("Service error");
+            }
+            if (response.Result.ResultCode != 0)
+            {
+                throw new FtxErrorException(response.Result.ResultDescription);
             }
 
             // The last login date is stored application-wide under "DateShown", so any other
@@ -614,6 +624,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             context.ChallengeId = response.ChallengeId;
             context.TokenType = response.TokenType;
             context.PwdMaxAge = response.PwdMaxAge;
+            context.Challenge = response.Challenge;
+            context.StrlDate = response.StrlDate;
         }
 
         private async Task<LoginStep1Response> LoginStep1Task(string logGuid, string contractNumber, string password)
