@@ -43,7 +43,7 @@ namespace Banks.StandIn {
 
         /// <summary>The downloads and the functions that confirm them.</summary>
         static readonly Dictionary<string, string> Downloads = new Dictionary<string, string> {
-            { "MT940GET", "MT940CONFIRM" }, { "ESRGET", "ESRCONFIRM" }, { "CAMT053GET", "CAMTO53CONFIRM" }, { "CAMT054FILE", null }, { "EDOCGET", "EDOCCONFIRM" },
+            { "MT940GET", "MT940CONFIRM" }, { "ESRGET", "ESRCONFIRM" }, { "CAMT053GET", "CAMT053CONFIRM" }, { "CAMT054FILE", null }, { "EDOCGET", "EDOCCONFIRM" },
         };
 
         readonly Dictionary<string, Contract> oContracts = new Dictionary<string, Contract>(StringComparer.OrdinalIgnoreCase);

@@ -36,7 +36,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
         {
             // Only the "CAMT053GET" command has a confirm function; GetDownloadResponse confirms
             // for no other command.
-            return "FUNCTION=" + (_command == "CAMT053GET" ? "CAMTO53CONFIRM" : string.Empty);
+            return "FUNCTION=" + (_command == "CAMT053GET" ? "CAMT053CONFIRM" : string.Empty);
         }
 
         protected override DownloadParameters GetDownloadParameters(BatchLogItemDTO batchLogItem, ContractDetailDTO contractDetail)
