@@ -378,7 +378,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 			content.Add(fileContent, "\"FILE\"", filePath);
 
 			// the content is being read
-			httpMessage = await content.ReadAsStringAsync();
+			httpMessage = Encoding.GetEncoding("ISO-8859-15").GetString(await content.ReadAsByteArrayAsync());
 
 			return httpMessage;
 		}
@@ -451,12 +451,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 		}
 
 		/// <summary>
-		/// adviceCode must be non-empty, because its first character is read unconditionally. The
+		/// An empty adviceCode gives "unknown type". The
 		/// digit codes are recognised only here, for the log text, and not in AVISCD.
 		/// </summary>
 		private string GetAdviceText(string adviceCode)
 		{
-			switch (adviceCode[0])
+			switch (string.IsNullOrEmpty(adviceCode) ? '\0' : adviceCode[0])
 			{
 				case 'N':
 					return "no display";

@@ -26,8 +26,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
         }
 
         /// <summary>
-        /// Returns the whole multipart body as a string, so the file bytes pass through a string
-        /// decoding.
+        /// Returns the whole multipart body as a string, its bytes read as ISO-8859-15, the encoding
+        /// it is posted in.
         /// </summary>
         protected async override Task<string> GetHttpMessageTask(FileInfoExt fileInfoExt, bool isDtaOhne, string adviceCode)
         {
@@ -58,7 +58,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
 
             multipartContent.Add(streamContent, "\"FILE\"", filePath);
 
-            return await multipartContent.ReadAsStringAsync();
+            return System.Text.Encoding.GetEncoding("ISO-8859-15").GetString(await multipartContent.ReadAsByteArrayAsync());
         }
        
     }

@@ -68,7 +68,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             multipartContent.Add(streamContent, "\"FILE\"", filePath);
 
             // The body is read back as a string for the caller to send; it is not sent from here.
-            return await multipartContent.ReadAsStringAsync();
+            return System.Text.Encoding.GetEncoding("ISO-8859-15").GetString(await multipartContent.ReadAsByteArrayAsync());
         }        
     }
 }
