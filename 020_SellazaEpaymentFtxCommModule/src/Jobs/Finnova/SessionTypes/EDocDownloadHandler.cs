@@ -95,6 +95,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                 }
 
                 var fileSection = StringUtil.ExtractSubString(xmlRes, "\u003CFILE>", "\u003C/FILE>");
+                var fileDelivered = string.IsNullOrWhiteSpace(fileSection);
                 if (!string.IsNullOrWhiteSpace(fileSection)) // Add FILENAME to DATA
                 {
                     // FILENAME is read from the whole reply, not from inside the FILE section, and
@@ -108,15 +109,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                         bankResponseBuilder.Append("</FILENAME>\u003CFILE>");
                         bankResponseBuilder.Append(fileSection); // NAME and CONTENT
                         bankResponseBuilder.Append("\u003C/FILE>");
-                        // Data stays null when either the FILE section or the file name is blank,
-                        // yet receipt is still confirmed below.
+                        // Data stays null when either the FILE section or the file name is blank;
+                        // a FILE section without a file name is not confirmed below.
                         commResponse.Data = bankResponseBuilder.ToString();
+                        fileDelivered = true;
                     }
                 }
 
                 // Confirmation happens after Data is built and its result is not looked at, so a
                 // failed confirm leaves the success code in place.
-                await Confirm(logGuid);
+                if (fileDelivered)
+                {
+                    await Confirm(logGuid);
+                }
             }
             else
             {
