@@ -440,8 +440,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 			return false;
 		}
 
-		public async void AddFile2BatchLogItem(string fileContent, string fileName, string extension)
+		public void AddFile2BatchLogItem(string fileContent, string fileName, string extension)
 		{
+			Task.Run(async () => {
 			// Create the file record first, write the content to its path, then list the id and
 			// save, so the saved item refers to a written file.
 			var fileId = await FtxIntraService.CreateEmptyFile(ContractDetailDto.Id, BatchLogItemDto.Id, fileName, "recData", fileName, "recData", extension);
@@ -453,10 +454,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 
 			await FtxIntraService.UpdateFile(fileId);
 			await FtxIntraService.SaveBatchLogItem(BatchLogItemDto);
+			}).GetAwaiter().GetResult();
 		}
 
-		public async void CheckBatchLogItemFileIds()
+		public void CheckBatchLogItemFileIds()
 		{
+			Task.Run(async () => {
 			// Ids are collected first so FileIds is not changed while it is being enumerated.
 			var deletable = new Stack<Guid>();
 			var notDeletable = new Stack<Guid>();
@@ -506,6 +509,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 				BatchLogItemDto.FileIds.Remove(fileId);
 				await FtxIntraService.DeleteFile(fileId);
 			}
+			}).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
