@@ -95,8 +95,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             await _ftxLogger.InfoTask(LogType.LogByBatchLogId, infoEnter);
             await _ftxLogger.InfoTask(LogType.Application, infoEnter);
 
-            // The loop body runs once: every path ends in a break, including the catch, so
-            // exceptions are logged and never rethrown to the caller.
+            // The loop body runs once: every path ends in a break, except the catch, which
+            // logs the exception and rethrows it to the caller.
             while (true)
             {
                 try
@@ -141,11 +141,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions are written at Info level to both the batch log and the
+                    // Exceptions are written at Fatal level to both the batch log and the
                     // application log.
-                    await FtxLogger.InfoTask(LogType.LogByBatchLogId, ex.ToString());
-                    await FtxLogger.InfoTask(LogType.Application, ex.ToString());
-                    break;
+                    await FtxLogger.FatalTask(LogType.LogByBatchLogId, ex.ToString());
+                    await FtxLogger.FatalTask(LogType.Application, ex.ToString());
+                    throw;
                 }
             }
 
