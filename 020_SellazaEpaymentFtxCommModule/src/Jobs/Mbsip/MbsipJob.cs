@@ -73,8 +73,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             await _ftxLogger.InfoTask(LogType.LogByBatchLogId, infoExit);
             await _ftxLogger.InfoTask(LogType.Application, infoExit);
 
-            // Whatever status LoginTask returned is replaced with IspContinue.
-            res.Status = ExeStatus.IspContinue;
             return res;
         }
 

@@ -57,6 +57,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             // application log.
             await FtxLogger.InfoTask(LogType.LogByBatchLogId, _funcName);
             await FtxLogger.InfoTask(LogType.Application, _funcName);
+            // A failed login reports IspFatalError, so the caller fails the batch instead of
+            // continuing without a session.
+            var failed = new ExeResult() { Status = ExeStatus.IspFatalError };
+            failed.Result.ResultCode = 1;
+            failed.Result.ResultDescription = "MBSIP login failed.";
             try
             {
                 bool bInit = await _mbsipManager.Initialize(false, true, _injectLogger);
@@ -69,16 +74,23 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                 bool bSsl = await _mbsipManager.ConnectTcpSsl(string.IsNullOrEmpty(contract.Host) ? "mbsip.example" : contract.Host, contract.Port == 0 ? 5048 : (int)contract.Port);
 
                 bool bAggConnect = await _mbsipManager.AggregateConnectMbsip(_mbsipUserId, _mbsipUserCode, _mbsipUserPass);
+                if (!(bInit && bSsl && bAggConnect))
+                {
+                    // The caller logs out only after a successful login, so the connection is
+                    // closed here.
+                    await Logout();
+                    return failed;
+                }
             }
             catch (Exception ex)
             {
                 await FtxLogger.InfoTask(LogType.LogByBatchLogId, ex.ToString());
                 await FtxLogger.InfoTask(LogType.Application, ex.ToString());
+                return failed;
             }
 
-            // IspContinue is returned even when initialisation, the SSL connect or the gateway
-            // sign-in failed or threw. The bool results above are not inspected. Failures show
-            // only in the two logs.
+            // IspContinue is returned only when initialisation, the SSL connect and the gateway
+            // sign-in all succeeded.
             return new ExeResult() { Status = ExeStatus.IspContinue };
         }
 
@@ -204,12 +216,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             }
             catch (Exception ex)
             {
+                // The exception is rethrown, so the job fails the item's batch.
                 await FtxLogger.InfoTask(LogType.LogByBatchLogId, ex.ToString());
                 await FtxLogger.InfoTask(LogType.Application, ex.ToString());
+                throw;
             }
 
-            // Reached on every path: upload failure, download failure, an exception and success
-            // all report IspContinue. Callers cannot tell from Status whether the exchange worked.
+            // Reached on upload failure, download failure and success: all report IspContinue.
+            // Callers cannot tell from Status whether the exchange worked.
             bankResult.Status = ExeStatus.IspContinue;
             return bankResult;
         }
