@@ -110,10 +110,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                 var result = await _fileManager.ConfirmReceivedFile(logGuid, commModuleFileInfo);
                 exeResult.Result.ResultCode = result.ResultCode;
                 exeResult.Result.ResultDescription = result.ResultDescription;
+                if (result.ResultCode != (int)CommResponseCode.Success)
+                    return exeResult;
 
                 // The confirmation result replaces the local ConfirmReceivedFile result in
                 // exeResult.
                 var resultCommResponse = await ConfirmResponse(logGuid, batchLogItem, shipmentId);
+                if (resultCommResponse.IsCanceled)
+                {
+                    exeResult.Status = ExeStatus.IspTerminate;
+                    return exeResult;
+                }
                 exeResult.Result.ResultCode = resultCommResponse.Result.ResultCode;
                 exeResult.Result.ResultDescription = resultCommResponse.Result.ResultDescription;
             }
