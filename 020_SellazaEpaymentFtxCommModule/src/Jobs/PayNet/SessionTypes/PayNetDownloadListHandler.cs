@@ -55,10 +55,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
             {
                 exeResult.Status = ExeStatus.IspTerminate;
             }
+            else if (getList.Result.ResultCode != 0)
+            {
+                // A failed fetch saves no list and, as in the bill upload, marks the task as Error.
+                exeResult.Status = ExeStatus.IspError;
+            }
             else
             {
-                // The collected shipment list is saved as XML on the batch log item, even when a
-                // fault ended the fetch and the list is empty.
+                // The collected shipment list is saved as XML on the batch log item.
                 string data = XmlUtil.Serialize(getList.Data);
                 await _fileManager.AddFile2BatchLogItem(batchLogItem, contractDetail, "SwoxShipList.PayNet.dat", data, "xml");
             }
