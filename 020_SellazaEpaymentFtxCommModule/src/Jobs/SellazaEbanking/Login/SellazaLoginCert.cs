@@ -333,7 +333,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                 Method = HttpMethod.Post,
                 Url = targetUrl,
                 ProxyUrl = EbankingParams.HttpProxy,
-                ProxyCredentials = null,
+                ProxyCredentials = String.IsNullOrEmpty(EbankingParams.HttpProxyUser) ? null : new NetworkCredential(EbankingParams.HttpProxyUser, EbankingParams.HttpProxyPassword),
                 Timeout = timeout,
                 UserAgent = userAgent,
                 ContentType = contentType,
