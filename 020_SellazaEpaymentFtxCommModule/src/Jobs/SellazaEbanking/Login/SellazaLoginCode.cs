@@ -735,6 +735,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                     break;
             }
 
+            NetworkCredential cred = null;
+            if (!String.IsNullOrEmpty(this.EbankingParams.HttpProxyUser))
+            {
+                cred = new NetworkCredential(this.EbankingParams.HttpProxyUser, this.EbankingParams.HttpProxyPassword);
+            }
+
             Encoding enc = Encoding.GetEncoding("ISO-8859-1");
             int? timeout = null; // in milliseconds
             string contentType = String.Empty;
@@ -742,12 +748,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
             await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" UserAgent = \"{3}\" RequestMessage = \"{4}\"",
                             logGuid, this.EbankingParams.HttpProxy, this.EbankingParams.HttpProxyUser, this.EbankingParams.UserAgent ?? String.Empty, message);
 
-            // Unlike step 1, this post sets neither proxy credentials nor a user agent.
+            // Unlike step 1, this post sets no user agent.
             XHttpWebResponse httpResponse = await SpecificPlatform.HttpWebRequest.Post(new XHttpWebRequestPar
             {
                 Method = HttpMethod.POST,
                 Url = url,
                 ProxyUrl = this.EbankingParams.HttpProxy,
+                ProxyCredentials = cred,
                 Timeout = timeout,
                 ContentType = contentType,
                 Message = requestMessage,
