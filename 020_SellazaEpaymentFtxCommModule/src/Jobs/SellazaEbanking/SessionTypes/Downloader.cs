@@ -281,7 +281,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
             Encoding encoding = Encoding.GetEncoding("ISO-8859-1");
 
             int? requestTimeout = null;
-            string userAgent = String.Empty;
+            string userAgent = _ebankingParams.UserAgent ?? String.Empty;
             string contentType = String.Empty;
 
             await _ftxLogger.InfoTask(_logType, "LogGuid = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" UserAgent = \"{3}\" RequestMessage = \"{4}\"", logGuid, _ebankingParams.HttpProxy, _ebankingParams.HttpProxyUser, _ebankingParams.UserAgent ?? string.Empty, url);
