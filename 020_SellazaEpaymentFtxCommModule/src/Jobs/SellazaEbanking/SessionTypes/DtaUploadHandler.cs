@@ -573,7 +573,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
 
             // The form is turned into a string so that it can be logged, stored in
             // UploadContext.Request and later corrected and resent as text.
-            var m = await uploadContent.ReadAsStringAsync();
+            var m = System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(await uploadContent.ReadAsByteArrayAsync());
             return m;
         }
         #endregion
