@@ -139,8 +139,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
         private async Task<string> Post2BankContractAndPwd(string logGuid, string number, string password, BatchLogItemDTO batchLogItem, string userId)
         {
             #region Erzeuge Request
-            // The password is percent-encoded before being placed in the query string. It can hold
-            // characters such as & or = that would otherwise split the parameters.
+            // The password and the user id are percent-encoded before being placed in the query
+            // string. They can hold characters such as & or = that would otherwise split the
+            // parameters.
             var passwordEscaped = Uri.EscapeDataString(password);
             var url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_a", _sellazaParams.Host);
             // The batch item parameter is read first, and the constructor value is passed as the
@@ -149,7 +150,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             var ursprungVers = XmlUtil.GetAttributeValue(batchLogItem.Parameter, "efinanceswversion", "value", _version);
             // The interface version 7.4 is fixed in the request and does not depend on any
             // setting.
-            var request = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, userId, passwordEscaped, _languageCode, ursprung, ursprungVers, "7", "4");
+            var request = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, Uri.EscapeDataString(userId ?? string.Empty), passwordEscaped, _languageCode, ursprung, ursprungVers, "7", "4");
             // This copy is only for the log. The password is replaced by "xxx", so the plain
             // password never reaches the log.
             var requestLog = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, userId, "xxx", _languageCode, _applicatiom, _version, "7", "4");

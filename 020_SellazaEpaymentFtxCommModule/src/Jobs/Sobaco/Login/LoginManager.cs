@@ -191,10 +191,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.Login
             string tokenType = authMode == AuthModeDTO.MTan ? "mobile" : "hard";
             string secureID = string.Empty;
 
-            // The values are inserted into the form body without URL encoding, so a '&' or '=' in
-            // the user id or password would change the fields that get sent. secureID is always
-            // sent empty.
-            string encodedUrl = string.Format("username={0}&password={1}&tokenType={2}&secureID={3}&mainLanguage={4}&portalFilter=true", userId, password, tokenType, secureID, SobacoParams.LanguageCode);
+            // The user id and password are URL encoded before they are inserted into the form body.
+            // secureID is always sent empty.
+            string encodedUrl = string.Format("username={0}&password={1}&tokenType={2}&secureID={3}&mainLanguage={4}&portalFilter=true", Uri.EscapeDataString(userId ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty), tokenType, secureID, SobacoParams.LanguageCode);
             string pageUrl = string.Format("https://{0}/controlCC/login", SobacoParams.Url);
 
             CommResponse commResponse = await PostTask(logGuid, pageUrl, encodedUrl);
