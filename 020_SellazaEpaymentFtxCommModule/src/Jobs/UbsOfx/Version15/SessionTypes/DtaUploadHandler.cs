@@ -135,9 +135,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
             // Escaping is skipped for empty content, and an empty string is sent as is.
             if (!string.IsNullOrEmpty(request.DtaFileContent))
             {
+                request.DtaFileContent = request.DtaFileContent.Replace("&", "&amp;");
                 request.DtaFileContent = request.DtaFileContent.Replace("<", "&lt;");
                 request.DtaFileContent = request.DtaFileContent.Replace(">", "&gt;");
-                request.DtaFileContent = request.DtaFileContent.Replace("\\", "&apos;");
+                request.DtaFileContent = request.DtaFileContent.Replace("'", "&apos;");
             }
 
             // Only 0, 1 and 4 have their own modes. Every other code, including 2 and 3, gets
