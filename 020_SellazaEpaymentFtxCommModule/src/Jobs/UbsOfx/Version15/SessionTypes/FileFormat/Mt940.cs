@@ -30,7 +30,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             {
                 // A date change closes the previous block. The loop does not sort, so transactions
                 // must arrive grouped by DTUSER or the same date opens more than one block.
-                if (currentBchDate != bankTran.DTUSER && currentBchDate != "*")
+                if (currentBchDate != GetValueDate(bankTran) && currentBchDate != "*")
                 {
                     var total = calculator.GetFormattedTotal(',');
                     // Substring(2) turns yyyyMMdd into yyMMdd, for example 20150424 into 150424. A
@@ -46,7 +46,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
                 stringBuilder.Append(currentContent);
 
-                currentBchDate = bankTran.DTUSER;
+                currentBchDate = GetValueDate(bankTran);
             }
 
             // The last block is always closed here, since the loop closes a block only when the
@@ -66,7 +66,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
             // A new date opens the block with lines 20, 25, 28 and 60 before the first
             // transaction.
-            if (currentBchDate != bankTran.DTUSER)
+            if (currentBchDate != GetValueDate(bankTran))
             {
                 stringBuilder.AppendLine();
                 stringBuilder.AppendLine();
@@ -78,6 +78,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
                 var mt940_auftragsnr = GetAuftragsNummer(string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER);
                 stringBuilder.Append(Get28Line(mt940_auftragsnr));
+                stringBuilder.AppendLine();
 
                 // The opening balance is derived from the first transaction: BALAMT minus TRNAMT,
                 // for example 1000.00 - 200.00 = 800.00. The running total then continues from it.
@@ -85,7 +86,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
                 calculator.Add(bankTran.BALAMT);
                 calculator.Sub(bankTran.TRNAMT);
 
-                var total60 = Get60Line(Mt940Constants.BALANCE_TYPE, calculator.GetTotal() > 0 ? "C" : "D", bankTran.DTUSER.Substring(2), accountCurrency, calculator.GetFormattedTotal(','));
+                var total60 = Get60Line(Mt940Constants.BALANCE_TYPE, calculator.GetTotal() > 0 ? "C" : "D", GetValueDate(bankTran).Substring(2), accountCurrency, calculator.GetFormattedTotal(','));
 
                 stringBuilder.Append(total60);
                 stringBuilder.AppendLine();
@@ -109,7 +110,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
             //========================================================
             var line61 = Get61Line(bankTran.DTPOSTED.Substring(2, 6),//150424 1: 5 YYMMDD 
-                                                bankTran.DTUSER.Substring(4, 4),//0424 
+                                                GetValueDate(bankTran).Substring(4, 4),//0424 
                                                 kreditSoll,//D 
                                                 accountCurrency.Substring(2, 1),
                                                 trnamt,//573,38
@@ -147,6 +148,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             }
 
             return stringBuilder.ToString();
+        }
+
+        private static string GetValueDate(STMTTRN bankTran)
+        {
+            return string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER;
         }
     }
 }
