@@ -55,16 +55,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             // Compared at day precision, so a transaction dated today passes and one dated
             // yesterday does not.
             var currentDateTimeString = DateTime.Now.ToString("yyyyMMdd");//format: yyyyMMdd
-            var isValidDate = true;
+            // ParseExact throws if the date is not exactly 8 digits in yyyyMMdd form.
+            var bankTranDate = DateTime.ParseExact(string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+            var nowDate = DateTime.ParseExact(currentDateTimeString, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+            // Every transaction is checked; the header is written only for the first of each date.
+            var isValidDate = (bankTranDate >= nowDate);
             if (currentBchDate != bankTran.DTUSER)
             {
-                // ParseExact throws if the date is not exactly 8 digits in yyyyMMdd form.
-                var bankTranDate = DateTime.ParseExact(string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
-                var nowDate = DateTime.ParseExact(currentDateTimeString, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
-                // Only the first transaction of each date is checked. Later ones with the same
-                // DTUSER keep isValidDate true and are written even under an old date, without a
-                // header.
-                isValidDate = (bankTranDate >= nowDate);
                 //current date allows only current and future date(s).
                 if (isValidDate)
                 {
