@@ -105,11 +105,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
         {
             int decimals;
             var separatorIndex = accountStatement.CURDEF.IndexOf(":", StringComparison.Ordinal);
-            int.TryParse(accountStatement.CURDEF.Substring(separatorIndex+1), out decimals);
+            bool parsed = int.TryParse(accountStatement.CURDEF.Substring(separatorIndex+1), out decimals);
 
-            // A failed parse and an explicit zero both end up as 2, so a zero-decimal currency
-            // cannot be expressed here.
-            if (decimals == 0)
+            // A failed parse ends up as 2; an explicit zero is kept for zero-decimal currencies.
+            if (!parsed)
             {
                 decimals = 2;
             }
