@@ -369,14 +369,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
             }
 
             /// <summary>
-            /// The full request, including credentials inside the OFX body, is written to the info
-            /// log. Only the proxy password is kept out.
+            /// The request body, which holds credentials inside the OFX message, is not written to
+            /// the info log. The proxy password is kept out as well.
             /// </summary>
             private async Task<string> Post2Bank(string logGuid, OfxAccountInfoRequest request)
             {
                 string messageToBank = XmlUtil.Serialize(request, Encoding.UTF8);
 
-                await FtxLogger.InfoTask(LogType, "POST Url = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" UserAgent = \"{3}\" RequestMessage = \"{4}\"", _ubsOfxParams.Url, _ubsOfxParams.HttpProxy ?? String.Empty, _ubsOfxParams.HttpProxyUser ?? string.Empty, _ubsOfxParams.UserAgent ?? string.Empty, messageToBank);
+                await FtxLogger.InfoTask(LogType, "POST Url = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" UserAgent = \"{3}\"", _ubsOfxParams.Url, _ubsOfxParams.HttpProxy ?? String.Empty, _ubsOfxParams.HttpProxyUser ?? string.Empty, _ubsOfxParams.UserAgent ?? string.Empty);
 
 
 
@@ -572,13 +572,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
 
             /// <summary>
             /// Unlike the account-list post, this one uses the fixed user agent constant instead of
-            /// the configured one. The proxy URL is set, but no proxy credentials are passed.
+            /// the configured one. The proxy URL is set, with proxy credentials when a proxy user
+            /// is configured. As for the account list, the request body is not logged.
             /// </summary>
             private async Task<string> Post2Bank(string logGuid, OfxAccountStatementRequest request)
             {
                 string messageToBank = XmlUtil.Serialize(request, Encoding.UTF8);
 
-                await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" Url = \"{1}\" HttpProxy = \"{2}\" HttpProxyUser = \"{3}\" RequestMessage = \"{4}\"", logGuid, _ubsOfxParams.Url, _ubsOfxParams.HttpProxy, _ubsOfxParams.HttpProxyUser, messageToBank);
+                await FtxLogger.InfoTask(LogType, "LogGuid = \"{0}\" Url = \"{1}\" HttpProxy = \"{2}\" HttpProxyUser = \"{3}\"", logGuid, _ubsOfxParams.Url, _ubsOfxParams.HttpProxy, _ubsOfxParams.HttpProxyUser);
+
+                ICredentials proxyCred = null;
+
+                if (!String.IsNullOrEmpty(_ubsOfxParams.HttpProxyUser))
+                {
+                    proxyCred = new System.Net.NetworkCredential(_ubsOfxParams.HttpProxyUser, _ubsOfxParams.HttpProxyPassword);
+                }
 
                 XHttpWebRequestPar httpParm = new XHttpWebRequestPar
                 {
@@ -586,6 +594,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211
                     AllowAutoRedirect = false,
                     Url = _ubsOfxParams.Url,
                     ProxyUrl = _ubsOfxParams.HttpProxy,
+                    ProxyCredentials = proxyCred,
                     Timeout = null,
                     ContentType = "application/x-ofx",
                     Message = messageToBank,
