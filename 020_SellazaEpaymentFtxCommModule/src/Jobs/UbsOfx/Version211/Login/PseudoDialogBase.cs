@@ -48,10 +48,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login
             {
                 return string.Empty;
             }
-            // No guard here: with no name=" the -1 from IndexOf plus 6 gives 5, so the search
-            // restarts at index 5 and may return unrelated text or throw.
-            int startIndex = GuiXml.IndexOf("name=\"", StringComparison.Ordinal) + 6;
+            int startIndex = GuiXml.IndexOf("name=\"", StringComparison.Ordinal);
+            if (startIndex == -1)
+            {
+                return string.Empty;
+            }
+            // Skips past the 6 characters of name=" so the value starts right after the opening
+            // quote.
+            startIndex += 6;
             int endIndex = GuiXml.IndexOf("\"", startIndex, StringComparison.Ordinal);
+            if (endIndex == -1)
+            {
+                return string.Empty;
+            }
             int length = endIndex - startIndex;
             return GuiXml.Substring(startIndex, length);
         }
