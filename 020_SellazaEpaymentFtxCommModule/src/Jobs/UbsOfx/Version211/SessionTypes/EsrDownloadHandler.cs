@@ -112,6 +112,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes {
             List<UbsBesrListResponse> listUbsBesrListRsList = new List<UbsBesrListResponse>();
             foreach (var account in this._accounts) {
                 if (account.BankAcctInfo == null || account.BankAcctInfo.BankAcctFrom == null) {
+                    result.Status = ExeStatus.IspError;
+                    result.Result.ResultCode = 1;
                     result.Result.ResultDescription += " BANKACCTFROM is NULL.";
                     return result;
                 }
