@@ -20,7 +20,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Fi
 			var calculator = new TransactionCalculator();
 			foreach (var transaction in transactions)
 			{
-				calculator.Sub(transaction.TrnAmt);
+				calculator.Sub(string.IsNullOrEmpty(transaction.TrnAmt) ? "0.00" : transaction.TrnAmt);
 			}
 		    calculator.Add(ledgerBalance.BalAmt);
 			return calculator.GetTotal();
@@ -44,7 +44,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Fi
             {
                 transaction.BalanceAmount = transactionStartBalance;
                 var value = 0.0M;
-                if (!decimal.TryParse(transaction.TrnAmt, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+                if (!string.IsNullOrEmpty(transaction.TrnAmt) && !decimal.TryParse(transaction.TrnAmt, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
                 {
                     throw new FormatException(string.Format("Not possible to parse {0} into decimal number", transaction.TrnAmt));
                 }
