@@ -76,13 +76,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
             // From here on, the result carries the bank's own status code.
             result.ResultCode = responseCode;
 
-            if(ofxResponse.PainMsgResponse.UbsPainReturnResponse.TransactionStatus != null)
+            if(ofxResponse.PainMsgResponse != null &&
+                ofxResponse.PainMsgResponse.UbsPainReturnResponse != null &&
+                ofxResponse.PainMsgResponse.UbsPainReturnResponse.TransactionStatus != null)
             {
                 //<SEVERITY>, <MSG>
 
                 result.ResultDescription = ofxResponse.PainMsgResponse.UbsPainReturnResponse.TransactionStatus.Severity +
                                     (string.IsNullOrEmpty(ofxResponse.PainMsgResponse.UbsPainReturnResponse.TransactionStatus.Severity) ? string.Empty : ": ") +
                                     ofxResponse.PainMsgResponse.UbsPainReturnResponse.TransactionStatus.Message;
+            }
+            else
+            {
+                // A reply without the payment section, such as a rejected sign-on, carries the
+                // sign-on status text.
+                result.ResultDescription = (String.IsNullOrEmpty(ofxResponse.SignOnMsgsRsV1.SignOnResponse.Status.Severity) ? string.Empty : ofxResponse.SignOnMsgsRsV1.SignOnResponse.Status.Severity + ": ") + ofxResponse.SignOnMsgsRsV1.SignOnResponse.Status.Message;
             }
 
             // A nonzero bank code ends here with only the severity and message, and no payment
