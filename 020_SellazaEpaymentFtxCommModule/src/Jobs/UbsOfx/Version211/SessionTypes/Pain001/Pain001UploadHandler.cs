@@ -65,6 +65,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
             // request
             var adviceCode = BatchLogUtil.GetAdviceTypeCodeStr(batchLogItem);
             var request = await GetPain001UploadRequest(adviceCode, contractDetail.Number, fileInfoExt);
+            if (request == null)
+            {
+                result.Status = ExeStatus.IspFatalError;
+                result.Result.ResultCode = 1;
+                result.Result.ResultDescription = "Cannot compress PAIN001 file";
+                return result;
+            }
 
             // upload 
             var response = await UploadTask(logGuid, request);
@@ -162,8 +169,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
                 // Open the stream and read it back.
                 responseFileBytes = await SpecificPlatform.FileManager.ReadAllBytes(destinationPath);
             }
-            // If compression fails, responseFileBytes stays null and Convert.ToBase64String throws
-            // ArgumentNullException instead of returning a result code.
+            // If compression fails, responseFileBytes stays null and no request is built.
+            if (responseFileBytes == null)
+                return null;
             request.UbsPain001MsgsRqV1.UbsPainUploadRequest.PainUploadRequest.UbsPain001 = Convert.ToBase64String(responseFileBytes); 
             request.UbsPain001MsgsRqV1.UbsPainUploadRequest.PainUploadRequest.UbsPainFileName = fileInfoExt.FtxFileInfo.FtxFilename;
 
