@@ -119,6 +119,26 @@ namespace NorviVo.Tests
         }
 
         [Fact]
+        public void TheDefaultsOfBank5881WithTheirEmptyPathCanBeSaved()
+        {
+            string folder = NewFolder(out string ftx, out string log);
+            File.WriteAllText(Path.Combine(ftx, "KommPartner.ini"), "[ebics]\r\ncount=1\r\n\r\n[ebics0]\r\nName=NAB\r\nOrt=Aarau\r\nbc=5881\r\n\r\n[ebics_5881]\r\nSection=ebics0\r\n");
+            string db = Directory.CreateDirectory(Path.Combine(folder, "5881")).FullName;
+
+            new DialogScript()
+                .On<FormEbicsContract1>(form =>
+                {
+                    Assert.Equal(string.Empty, DialogScript.Field<TextBox>(form, "textBoxPath").Text);
+                    DialogScript.Field<TextBox>(form, "textBoxPartnerID").Text = "PARTNER1";
+                    DialogScript.Field<TextBox>(form, "textBoxUserId").Text = "USER1";
+                    DialogScript.Click(form, "buttonAccept");
+                })
+                .OnMessage(text => Assert.Equal(Properties.Resources.DieParameterWurdenGespeichert, text))
+                .On<FormEbicsContract1>(form => form.Close())
+                .Run(() => StartNorviVo(folder, "2", db, ftx, log), TimeLimit);
+        }
+
+        [Fact]
         public void TheContractStateOnlyMovesForwardAndOrderIdsCountOnAcrossLoads()
         {
             string db = Directory.CreateDirectory(Path.Combine(NewFolder(out _, out _), "db")).FullName;
@@ -161,7 +181,7 @@ namespace NorviVo.Tests
         /// NorviVo.exe jobNr jobCode jobDetail contractXml filename modemIniString bc logPath dbPath
         /// logFileFullPath ftxInstallPath, started in folder; filename is the job's file.
         /// </summary>
-        internal static void StartNorviVo(string folder, string jobCode, string db, string ftx, string log, string filename = "data.txt")
+        internal static void StartNorviVo(string folder, string jobCode, string db, string ftx, string log, string filename = "data.txt", string modemIni = "")
         {
             string before = Environment.CurrentDirectory;
             try
@@ -169,7 +189,7 @@ namespace NorviVo.Tests
                 Environment.CurrentDirectory = folder;
                 typeof(ClassEClientJob1).Assembly.EntryPoint.Invoke(null, new object[]
                 {
-                    new[] { "7", jobCode, string.Empty, Path.Combine(db, "SELLAZA.Ebics.001.xml"), Path.Combine(folder, filename), string.Empty, "98", log, db, Path.Combine(log, "norvivo.log"), ftx },
+                    new[] { "7", jobCode, string.Empty, Path.Combine(db, "SELLAZA.Ebics.001.xml"), Path.Combine(folder, filename), modemIni, "98", log, db, Path.Combine(log, "norvivo.log"), ftx },
                 });
             }
             finally

@@ -69,6 +69,11 @@ namespace NorviVo.Tests
                 Assert.Equal(File.ReadAllText(Path.Combine(bank.Folder, "bank", "delivered", "STA", "statement.sta")), File.ReadAllText(statement));
                 Assert.Empty(Directory.GetFiles(mailbox));
                 Assert.Equal(2, File.ReadAllLines(Path.Combine(bank.Folder, "Renvonor.txt")).Count(l => l.StartsWith("JobResult\t7\t1\t")));
+
+                // Job 259 takes the order type from the job's entry in the modem ini text, here below a section header.
+                File.WriteAllText(Path.Combine(mailbox, "statement2.sta"), ":20:STMT2\r\n");
+                ContractDialogTests.StartNorviVo(bank.Folder, "259", bank.Db, bank.Ftx, bank.Log, "generic.sta", "[Modem]\r\n7.EBICS=RCV:STA;");
+                Assert.Equal(":20:STMT2\r\n", File.ReadAllText(Path.Combine(bank.Folder, "generic.sta")));
             }
         }
 
