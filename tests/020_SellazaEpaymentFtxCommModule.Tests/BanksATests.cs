@@ -213,8 +213,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         // A wrong password (or card reader response) is refused with the protocol's own error: UBS's
         // errorcode and Avaloq's PASSWORD_WRONG fail the login and the batch (Avaloq's item fails
         // with the bank's text), PayNet's fault 2150 (after its retries) reaches the bill's and the
-        // shipment list's items, and MBSIP's -ERR only reaches the log: its job sends nothing and
-        // still ends the batch done.
+        // shipment list's items (no list is saved), and MBSIP's -ERR fails the login and the batch:
+        // its job sends nothing.
         [Fact]
         public async Task WrongPasswordsAreRefusedWithTheProtocolsError()
         {
@@ -241,8 +241,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.OutBill, FileIds = new List<Guid> { bill } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InShipList });
                 var items = await BankBatch.Items(batch);
-                Assert.Equal(ItemExecStateDTO.DoneWithWarning, items[0].State);
+                Assert.All(items, i => Assert.Equal(ItemExecStateDTO.DoneWithWarning, i.State));
                 Assert.All(items, i => Assert.Contains("Authentication failed: wrong password for 4711_PM.", i.DetailInfo));
+                Assert.Empty(BankBatch.Files(items[1]));
                 Assert.Empty(bank.Bank.Received());
             }
             using (var bank = Mbsip())
@@ -250,9 +251,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var contract = await MbsipContract(bank, "wrong");
                 var pain = await BankBatch.StoreFile(contract, "pain001.xml", Pain001);
                 var batch = await BankBatch.Run(contract, q => q, new BatchLogItemDTO { Type = SessionTypeDTO.OutP001, FileIds = new List<Guid> { pain } });
-                Assert.Equal(ExecStateDTO.Done, batch.State);
+                Assert.Equal(ExecStateDTO.Failed, batch.State);
+                Assert.Equal(ItemExecStateDTO.Failed, (await OnlyItem(batch)).State);
                 await Logged(batch, "-ERR 0301 Wrong password for KB1234");
-                await Logged(batch, "File upload failed.");
                 Assert.Empty(bank.Bank.Received());
             }
         }
