@@ -100,7 +100,9 @@ namespace ZalviRia.Tests
             string cipher = EncryptOrderData(Encoding.GetEncoding("ISO-8859-1").GetBytes(statement));
             int half = cipher.Length / 2;
             string first = Segment(1, false, "Initialisation", EncryptionInfo() + "<OrderData>" + cipher.Substring(0, half) + "</OrderData>");
-            string second = Segment(2, true, "Transfer", "<OrderData>" + cipher.Substring(half) + "</OrderData>");
+            // A namespace declared outside the signature's ancestors is not part of its SignedInfo.
+            string second = Segment(2, true, "Transfer", "<OrderData>" + cipher.Substring(half) + "</OrderData>")
+                .Replace("<DataTransfer>", "<DataTransfer xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">");
             var ebics = new XEbicsManager();
             string signProof = null;
 
