@@ -53,6 +53,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return await new FtxCommService().StartUploadFile(contract.Id, Guid.Empty, Path.GetFileName(path), path, null, null, format, false, content, content.Length);
         }
 
+        /// <summary>A copy of an example file in the stand-in's folder with one text replaced, in a single-byte code page (ISO-8859-1).</summary>
+        private static string Accented(BankBatch bank, string file, string from, string to)
+        {
+            var path = Path.Combine(bank.Seed, file);
+            File.WriteAllText(path, File.ReadAllText(Example(file)).Replace(from, to).Replace("UTF-8", "ISO-8859-1"), BankServer.Latin1);
+            return path;
+        }
+
         private static BatchLogItemDTO Item(SessionTypeDTO type, params Guid[] files)
         {
             return new BatchLogItemDTO { Id = Guid.NewGuid(), Type = type, FileIds = files.ToList() };
@@ -94,30 +102,34 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // B6: contract and password, then the code of the printed list at the position the bank
-        // names; the DTA file reaches the bank, whose answer comes back to the upload item, and the
-        // statements of the bookings to the download item.
+        // names; the DTA file, with a letter of the DOS code page, reaches the bank byte for byte,
+        // the bank's answer comes back to the upload item, and the statements of the bookings to
+        // the download item.
         [Fact]
         public async Task B6_CyberIbisBatchUploadsAndDownloads()
         {
             using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
                 var contract = await Contract("6964", ContractTypeDTO.CyberIbis, AuthModeDTO.Matrix, "700100");
+                var dta = Accented(bank, "payments.dta", "Zuerich", "Z\u0081rich ");
                 var asked = new List<string>();
                 var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Zuzwil-17" : ListCode(bank, text)),
-                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940));
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")), Item(SessionTypeDTO.InMt940));
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
                 Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
                 Assert.Equal(2, asked.Count);
-                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Equal(File.ReadAllBytes(dta), File.ReadAllBytes(bank.Bank.Received().Single()));
                 Assert.Contains(": 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
                 Assert.Contains(":86:Kartenbezug Migros", await Attached(items[1], "940"));
             }
         }
 
-        // B8: with no credentials stored, the password is asked (the contract number is the user
-        // name), the user's second contract chosen and the mTAN asked; the batch runs on to its end.
+        // B8: with no credentials stored, the password (with form separators) is asked (the contract
+        // number is the user name), the user's second contract chosen and the mTAN asked; the batch
+        // runs on to its end. The DTA file, with a letter of the DOS code page, reaches the bank
+        // byte for byte.
         // The statements and ESR files go into the account list file that the caller attached to the
         // item; an account without ESR files is passed over.
         [Fact]
@@ -125,9 +137,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         {
             // The statements start after the last day fetched (Sobaco.Ini); each test starts afresh.
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sobaco.Ini"));
-            using (var bank = Start("Sobaco", seed => new SobacoBank(seed), "8252"))
+            using (var bank = Start("Sobaco", seed =>
+                {
+                    File.AppendAllText(Path.Combine(seed, "users.txt"), "8001002;Gen&ve=1+;8001001,8001002\n");
+                    return new SobacoBank(seed);
+                }, "8252"))
             {
                 var contract = await Contract("8252", ContractTypeDTO.Sobaco, AuthModeDTO.MTan, "8001002");
+                var dta = Accented(bank, "payments.dta", "Zuerich", "Z\u0081rich ");
                 var download = Item(SessionTypeDTO.InMt940);
                 var esr = Item(SessionTypeDTO.InEsr);
                 foreach (var item in new[] { download, esr })
@@ -138,14 +155,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     await new FtxCommService().AttachFile(item.Id, accounts, "SBO.ACC.LIST");
                 }
                 var asked = new List<string>();
-                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Geneve-1" : bank.Bank.LastCode),
-                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), download, esr);
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwdP2" ? "Gen&ve=1+" : bank.Bank.LastCode),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, dta, "DTA")), download, esr);
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
                 Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
                 Assert.Equal(2, asked.Count);
-                Assert.Equal(File.ReadAllBytes(Example("payments.dta")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Equal(File.ReadAllBytes(dta), File.ReadAllBytes(bank.Bank.Received().Single()));
                 Assert.Contains("(Vertrag 8001002): 1 Auftr", await Attached(items[0], "AUTO.PTK.SBO"));
                 Assert.Contains(":86:Zahlung Kunde 1044", await Attached(items[1], "SBO.ACC.LIST"));
                 Assert.Contains("999010012345999999999999999999999999999000000017290", await Attached(items[2], "SBO.ACC.LIST"));
@@ -153,7 +170,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // B11: password and user id, then the card reader's answer to the bank's challenge; the
-        // pain.001 file reaches the bank and the statement of each account the download item.
+        // pain.001 file in ISO-8859-1, with an umlaut, reaches the bank byte for byte and the
+        // statement of each account the download item.
         [Fact]
         public async Task B11_EFinanceBatchUploadsAndDownloads()
         {
@@ -161,33 +179,40 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 bank.SeedFile("bookings/CH9300762011623852957.csv", "-2;75.00;Einzahlung Kunde 13;\n");
                 var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var pain = Accented(bank, "pain001.xml", "Stromwerk AG", "Stromwerk Zürich AG");
                 var asked = new List<string>();
                 var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => field == "pwd" ? "Bern-2026" : field == "txtB2" ? "demo-ef" : ((EFinanceBank)bank.Bank).LastReaderAnswer),
-                    Item(SessionTypeDTO.OutP001, await Upload(contract, Example("pain001.xml"), "P001")), Item(SessionTypeDTO.InMt940));
+                    Item(SessionTypeDTO.OutP001, await Upload(contract, pain, "P001")), Item(SessionTypeDTO.InMt940));
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
                 Assert.All(items, i => Assert.Equal(ItemExecStateDTO.Done, i.State));
                 Assert.Contains("Eingabe für Lesegerät", asked[1]);
-                Assert.Equal(File.ReadAllBytes(Example("pain001.xml")), File.ReadAllBytes(bank.Bank.Received().Single()));
+                Assert.Equal(File.ReadAllBytes(pain), File.ReadAllBytes(bank.Bank.Received().Single()));
                 var statements = await Task.WhenAll((await new FtxCommService().GetAttachedFiles(items[1].Id)).List.Where(f => f.Format == "940").Select(f => BankBatch.Content(f.Id)));
                 Assert.Single(statements, s => s.Contains(":86:Einzahlung Kunde 12"));
                 Assert.Single(statements, s => s.Contains(":86:Einzahlung Kunde 13"));
             }
         }
 
-        // B12: the password is stored, the next code of the strike-off list asked; the DTA file
-        // reaches the bank, the job turns the bank's account report into MT940 and fetches the ESR
-        // records under a new alias.
+        // B12: the password (with form separators) is stored, the next code of the strike-off list
+        // asked; the DTA file reaches the bank, a letter of the DOS code page turned into its plain
+        // letter, the job turns the bank's account report of an overdrawn account into MT940 (a
+        // debit balance without a minus) and fetches the ESR records under a new alias.
         [Fact]
         public async Task B12_AlsariaBatchUploadsAndDownloads()
         {
-            using (var bank = Start("Alsaria", seed => new AlsariaBank(seed), "8307"))
+            using (var bank = Start("Alsaria", seed =>
+                {
+                    File.AppendAllText(Path.Combine(seed, "contracts.txt"), "55503;Lu&ga=no+5;731904 118462\n");
+                    File.AppendAllText(Path.Combine(seed, "bookings", "CH2208307000012345001.csv"), "-2;-30000.00;Leasing;\n");
+                    return new AlsariaBank(seed);
+                }, "8307"))
             {
-                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55501", "Lugano-5");
+                var contract = await Contract("8307", ContractTypeDTO.Alsaria, AuthModeDTO.Matrix, "55503", "Lu&ga=no+5");
                 var asked = new List<string>();
-                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55501")),
-                    Item(SessionTypeDTO.OutDta, await Upload(contract, Example("payments.dta"), "DTA")), Item(SessionTypeDTO.InMt940), Item(SessionTypeDTO.InEsr));
+                var batch = await BankBatch.Run(contract, Answer(asked, (field, text) => ((AlsariaBank)bank.Bank).NextListCode("55503")),
+                    Item(SessionTypeDTO.OutDta, await Upload(contract, Accented(bank, "payments.dta", "Zuerich", "Z\u0081rich "), "DTA")), Item(SessionTypeDTO.InMt940), Item(SessionTypeDTO.InEsr));
                 var items = await BankBatch.Items(batch);
 
                 Assert.Equal(ExecStateDTO.Done, batch.State);
@@ -195,9 +220,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.Single(asked);
                 Assert.StartsWith("0020100123450210", await BankBatch.Content(BankBatch.Files(items[2]).Single()));
                 // The job sends the file's records of 128 characters back to back.
-                Assert.Equal(string.Concat(File.ReadAllLines(Example("payments.dta"))), File.ReadAllText(bank.Bank.Received().Single()));
+                Assert.Equal(string.Concat(File.ReadAllLines(Example("payments.dta"))).Replace("Zuerich", "Zurich "), File.ReadAllText(bank.Bank.Received().Single()));
                 Assert.Contains("angenommen: 1 Auftr", await Attached(items[0], "AUTO.PTK.SELLAZA"));
                 Assert.Contains(":86:Kartenbezug Tankstelle", await Attached(items[1], "940"));
+                Assert.Matches(":62F:D\\d{6}CHF\\d", await Attached(items[1], "940"));
             }
         }
 
