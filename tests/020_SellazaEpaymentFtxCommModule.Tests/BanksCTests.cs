@@ -129,25 +129,29 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        // B7 (standard contract): the password and the SMS code, a DTA upload and the MT940 download of
-        // the contract's accounts (the account overview first, then each account, each confirmed), and
-        // the camt.054 credit notifications (which have no confirmation).
+        // B7 (standard contract): the password and the SMS code, a DTA upload (a place name with an
+        // umlaut) and the MT940 download of the contract's accounts (the account overview first, then
+        // each account, each confirmed), the camt.054 credit notifications (which have no
+        // confirmation) and the camt.053 statement (confirmed).
         [Fact]
         public async Task B7_FinnovaBatchUploadsDtaAndDownloadsMt940()
         {
             using (var bank = Finnova())
             {
                 var contract = await FinnovaContract("4711", "geheim1");
-                var dta = await Store(contract, "pay.dta", Dta);
+                var umlaut = Dta.Replace("Zuerich", "Zürich ");
+                var dta = await Store(contract, "pay.dta", umlaut);
 
                 var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 },
-                    new BatchLogItemDTO { Type = SessionTypeDTO.InC054 });
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InC054 },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.InC053 });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
-                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
-                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
+                Assert.Equal(umlaut.Replace("\r", string.Empty), BankServer.Latin1.GetString(File.ReadAllBytes(bank.Bank.Received().Single())).Replace("\r", string.Empty));
+                Assert.Contains("camt.053", await BankBatch.Content(BankBatch.Files(items[3]).Single()));
                 Assert.Contains("übernommen (1 Aufträge)", items[0].DetailInfo);
                 Assert.Contains("<Amt Ccy=\"CHF\">120.50</Amt>", await BankBatch.Content(BankBatch.Files(items[2]).First()));
                 var statements = await BankBatch.Content(BankBatch.Files(items[1]).Single());
@@ -177,17 +181,18 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B9: user id, password, the SMS code and the contract collection, a DTA upload, the MT940
-        // file (confirmed by its status update) and an e-document (with its modify ticket). A user
-        // holding an initial password is asked for a new one, which the bank takes and the next
-        // login uses.
+        // B9: user id, password, the SMS code and the contract collection, a DTA upload (a name with a
+        // plus sign), the MT940 file (confirmed by its status update) and an e-document (with its
+        // modify ticket). A user holding an initial password is asked for a new one, which the bank
+        // takes and the next login uses.
         [Fact]
         public async Task B9_DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
         {
             using (var bank = DirectNet())
             {
                 var contract = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN123456", part => ((DirectNetContractDTO)part).Password = "geheim123");
-                var dta = await Store(contract, "pay.dta", Dta);
+                var plus = Dta.Replace("Muster AG  ", "Muster + Co");
+                var dta = await Store(contract, "pay.dta", plus);
 
                 var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
@@ -196,7 +201,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Done);
-                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                Assert.Equal(plus.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
                 Assert.Contains(":25:0815-2", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
                 var documents = BankBatch.Files(items[2]);
                 Assert.Contains("<Filename>Kontoauszug.pdf</Filename>", await BankBatch.Content(documents[0]));
@@ -273,16 +278,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once) and
-        // the new MT940 statements; e-documents have no query of their own ("Unknown Downloadtype");
-        // no MT571 is waiting.
+        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once, a
+        // place name with an umlaut) and the new MT940 statements; e-documents have no query of their
+        // own ("Unknown Downloadtype"); no MT571 is waiting.
         [Fact]
         public async Task B13_SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
         {
             using (var bank = Sellaza())
             {
                 var contract = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4711", part => ((SellazaEBankingStandardContractDTO)part).Password = "geheim12");
-                var dta = await Store(contract, "pay.dta", Dta);
+                var umlaut = Dta.Replace("Zuerich", "Zürich ");
+                var dta = await Store(contract, "pay.dta", umlaut);
 
                 var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
@@ -294,7 +300,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 var items = await Items(batch, ItemExecStateDTO.Done, ItemExecStateDTO.Done, ItemExecStateDTO.Failed, ItemExecStateDTO.DoneNoData);
                 Assert.Contains("DtaPaymentsCount", items[0].DetailInfo);
                 Assert.Contains("FileStatus = \"1\"", items[0].DetailInfo);
-                Assert.Equal(Dta.Replace("\r", string.Empty), File.ReadAllText(bank.Bank.Received().Single()).Replace("\r", string.Empty));
+                Assert.Equal(umlaut.Replace("\r", string.Empty), BankServer.Latin1.GetString(File.ReadAllBytes(bank.Bank.Received().Single())).Replace("\r", string.Empty));
                 Assert.Contains(":86:Abonnement", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
                 Assert.Contains("Unknown Downloadtype", items[2].DetailInfo);
             }
