@@ -91,7 +91,8 @@ namespace selriro_valbera.Tests {
             Assert.Equal(string.Empty, oVALBERA.GetFormInfo("1003"));
         }
 
-        // J008c: print to PDF and download it; print a prefilled form and download the printed file.
+        // J008c: print to PDF and download it; print a prefilled form and download the printed file;
+        // a printed file that does not appear is polled for until the time is up.
         [Fact]
         public void PrintedPdfAndFormAreDownloaded() {
             Assert.True(oVALBERA.logUser());
@@ -110,6 +111,7 @@ namespace selriro_valbera.Tests {
             Assert.Contains("(customer: Keller)", cPs);
             Assert.Contains("(quantity)", cPs);
             Assert.Equal(string.Empty, oVALBERA.XMLDownloadFile(oVALBERA.printFormById(oVALBERA.DPCURL, "anna", "guess", 7, 1, cData), 10));
+            Assert.Equal(string.Empty, oVALBERA.XMLDownloadFile("<result prefix=\"0_\"/>", 3));
         }
 
         [Fact]
