@@ -44,6 +44,7 @@ namespace lorrodex.Tests
             Assert.Matches("^[0-9]{18}$", wrapper.IdentCode);
         }
 
+        // An invalid request saves nothing, even where an earlier label of that name lies.
         [Fact]
         public void MissingRecipientZipGivesAnErrorAndNoLabel()
         {
@@ -56,7 +57,10 @@ namespace lorrodex.Tests
             Assert.False(wrapper.IsValid);
             Assert.Contains("Zip", wrapper.GetErrors());
             Assert.Null(wrapper.IdentCode);
-            Assert.False(wrapper.SaveBinaryLabelAsFile(Folder(), "label", "pdf"));
+            string folder = Folder();
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "label.pdf"), "an earlier label");
+            Assert.False(wrapper.SaveBinaryLabelAsFile(folder, "label", "pdf"));
         }
 
         // The language given to the constructor is the one the service answers in (1: French).
