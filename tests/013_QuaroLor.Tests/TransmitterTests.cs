@@ -90,6 +90,8 @@ namespace QuaroLor.Tests
             Assert.Equal(fault.SdFault, fault.Error);
         }
 
+        // Without an endpoint the synchronisation fails; with one, its result is fetched online
+        // even while Online is false.
         [Fact]
         public void ContractSynchronisationWithoutAProxyFails()
         {
@@ -97,6 +99,12 @@ namespace QuaroLor.Tests
 
             Assert.False(sent.IsSuccessful);
             Assert.Equal("Communication", sent.ErrorMessage);
+
+            var transmitter = elm.Transmitter();
+            Assert.True(transmitter.SynchronizeContract().IsSuccessful);
+            transmitter.Online = false;
+            var result = transmitter.GetResultFromSynchronizeContract("C-1", "Insurer", "2024-01-01", "C-4711", "BVG1", "key", "password");
+            Assert.Equal(TransmissionResultState.Processing, result.ResultState);
         }
 
         [Fact]
