@@ -128,7 +128,8 @@ namespace welmelix.Tests
         }
 
         // A certificate that is in no store can't give a token: the declaration isn't sent and
-        // lcError tells why, with llMonitoringID set.
+        // lcError tells why, with llMonitoringID set; XMLFileProcessLocal fails and leaves the
+        // file unsigned as it was.
         [Fact]
         public void CertificateNotInTheStoresStopsTheDeclaration()
         {
@@ -138,6 +139,11 @@ namespace welmelix.Tests
             Assert.True(result.llMonitoringID);
             Assert.StartsWith("No X.509 certificate found in CurrentUser\\My", result.lcError);
             Assert.Empty(distributor.Jobs);
+
+            string local = Path.Combine(output, "local.xml");
+            File.Copy(declaration, local);
+            Assert.ThrowsAny<Exception>(() => transmitter.XMLFileProcessLocal(local, true, distributor.Url, unknown.Client, "secret", unknown.Server));
+            Assert.Equal(File.ReadAllText(declaration), File.ReadAllText(local));
         }
 
         // The validation filter checks the request against the schemas before it is secured.
