@@ -1,6 +1,6 @@
 // Not compiled (the csproj leaves this file out): members of the older generation of EbicsStandardob,
-// moved here from EbicsStandardob.cs and EbicsStandardob.2.cs. They are written against an API that stands
-// nowhere in the project (HelperStatic, Globals, ProtocolFmt, the text-file methods of FileManager,
+// moved here from EbicsStandardob.cs and EbicsStandardob.LoginAndHelpers.cs. They are written against an API that
+// stands nowhere in the project (HelperStatic, Globals, ProtocolFmt, the text-file methods of FileManager,
 // BatchLogItemDTO.BatchLogItemGuid, ...), and each has a fuller twin that is built and called instead:
 // ExecLogin, ExecuteBatchLogItem, SaveMyInitLetter, SendIniAndHia and SaveJobResult in the other pieces;
 // GetUbsAck -> DownloadAndAcceptNotReceiptedStatesAndReports, SearchUnecpectedAck -> GetUbsReporting,
