@@ -39,7 +39,7 @@ INSERT OR IGNORE INTO contract (id, number, type, auth_mode, init_state, bank_id
     ('26000000-0000-0000-0000-000000000004', 'KB1234', 20, 7, 2, 'DEMOMBSIP', 'Demo Bank MBS-IP', 'Vienna', 'localhost', 8944,
      '<ContractBaseDTO i:type="MbsipContractDTO" xmlns="http://schemas.datacontract.org/2004/07/Sellaza.Epayment.Ftx.InternalContracts" xmlns:i="http://www.w3.org/2001/XMLSchema-instance"><Password>pw-26</Password><UserID>RZ01</UserID></ContractBaseDTO>');
 
--- CyberIbis (B6), Sobaco (B8), EFinance (B11) and Alsaria (B12) banks, each with a sample contract, served
+-- CyberIbis, Sobaco, EFinance and Alsaria banks, each with a sample contract, served
 -- by the stand-ins of stubs/Banks (data/<bank>); a partner's id is its bank id, whose section of
 -- isclnt.config.txt points the job at the stand-in.
 -- CyberIbis: a bank on the shared CyberIbis host and its contract 700100; the job asks for the password

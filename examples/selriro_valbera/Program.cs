@@ -24,7 +24,7 @@ namespace selriro_valbera.Example {
             oVALBERA.User = args[3];
             oVALBERA.Password = args[4];
 
-            // J008a: session and document queries
+            // Session and document queries
             bool bLogged = oVALBERA.logUser();
             Show("logUser", bLogged);
             if (!bLogged) {
@@ -62,7 +62,7 @@ namespace selriro_valbera.Example {
             }
             Show("GetDocumentsXmlByForm(" + cDocName + ")", oVALBERA.GetDocumentsXmlByForm(cDocName, 2));
 
-            // J008b: page data
+            // Page data
             int nDocId = Convert.ToInt32(cDocId);
             Show("ExtractDocumentAreas(" + nDocId + ")", oVALBERA.ExtractDocumentAreas(nDocId, "XML"));
             Show("ExtractDocumentAreasXMLFull(" + nDocId + ")", oVALBERA.ExtractDocumentAreasXMLFull(nDocId, "XML"));
@@ -88,7 +88,7 @@ namespace selriro_valbera.Example {
                 Show("DeletePageXMLFull(" + args[5] + ") again", oVALBERA.DeletePageXMLFull(args[5]));
             }
 
-            // J008c: print and download
+            // Print and download
             string cPdf = oVALBERA.PrintToPdf(cOSId, cBook, true);
             Show("PrintToPdf(" + cOSId + ", " + cBook + ")", cPdf);
             Show("PrintToPdfFull(" + nDocId + ", " + cBook + ", false)", oVALBERA.PrintToPdfFull(nDocId, cBook, false));
