@@ -15,7 +15,7 @@ namespace torrovel.Tests
         private const string QrIban = "CH44 3199 9123 0008 8901 2";
         private const string QrReference = "21 00000 00003 13947 14300 09017";
 
-        // J001: the ERP sets the codes and calls Generate; the base64 PNG and PDF each hold a QR
+        // The ERP sets the codes and calls Generate; the base64 PNG and PDF each hold a QR
         // code whose text is the bill's Swiss QR payload, read back here from the drawn symbol.
         [Fact]
         public void GenerateGivesPngAndPdfWhoseQrCodeHoldsTheBill()

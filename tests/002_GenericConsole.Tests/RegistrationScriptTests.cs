@@ -6,7 +6,7 @@ namespace GenericConsole.Tests
 {
     public class RegistrationScriptTests
     {
-        // J002: the program writes its script into the current folder, tries to start it, relays
+        // The program writes its script into the current folder, tries to start it, relays
         // what happens and deletes the script again. On Linux the start fails: the message is
         // printed and no .bat file is left.
         [Fact]

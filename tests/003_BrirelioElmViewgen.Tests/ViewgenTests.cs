@@ -18,7 +18,7 @@ namespace Brirelio.Elm.Viewgen.Tests
             return ProgramRun.InFreshFolder(Assembly.Load("Viewgen"), out folder, args);
         }
 
-        // J003: "statisticsreport" runs the DocInfoReport plugin found beside Viewgen.exe on the
+        // "statisticsreport" runs the DocInfoReport plugin found beside Viewgen.exe on the
         // example document and prints its facts.
         [Fact]
         public void StatisticsReportPrintsTheDocumentFacts()

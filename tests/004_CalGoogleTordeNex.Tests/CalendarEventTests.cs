@@ -48,7 +48,7 @@ namespace CalGoogleTordeNex.Tests
             return entry.ExtensionElements.OfType<ExtendedProperty>().Single(p => p.Name == "TordeNex ID").Value;
         }
 
-        // J004: events added to the default feed are found by nID in the user's feed, updated and deleted.
+        // Events added to the default feed are found by nID in the user's feed, updated and deleted.
         [Fact]
         public void AddUpdateAndDeleteFindEventsByTheirId()
         {

@@ -8,7 +8,7 @@ using Xunit;
 namespace NorviVo.Tests
 {
     /// <summary>
-    /// The FTX scheduler's start of NorviVo with job code 1 or 2 (J005a, J005c): the contract dialog
+    /// The FTX scheduler's start of NorviVo with job code 1 or 2: the contract dialog
     /// shows the stored contract in its state, the dialogs of its buttons and menus open, and on
     /// closing the contract goes to the native FTX host (stubs/Renvonor, which keeps it in
     /// Renvonor.txt in the current folder).

@@ -9,8 +9,8 @@ namespace NorviVo.Tests
 {
     /// <summary>
     /// NorviVo against the EBICS bank stand-in (stubs/EbicsBank), started as the FTX scheduler starts
-    /// it: the key exchange of the contract dialog (J005a: INI, HIA, HPB, accepting the bank's keys)
-    /// and scheduled transfers through ClassEClientJob1 (J005b).
+    /// it: the key exchange of the contract dialog (INI, HIA, HPB, accepting the bank's keys)
+    /// and scheduled transfers through ClassEClientJob1.
     /// </summary>
     public class EbicsBankTests
     {
@@ -29,7 +29,7 @@ namespace NorviVo.Tests
                 config.GetContractParameters(null, out _, out _, out _, out _, out _, out _, out _, out _, out int state, out _, out _);
                 Assert.Equal(5, state);
 
-                // J005c: the VEU dialog's HVZ fetches the bank's signature folder and lists its orders.
+                // The VEU dialog's HVZ fetches the bank's signature folder and lists its orders.
                 File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(bank.Folder, "bank", "download", "HVZ")).FullName, "hvz.xml"), ContractDialogTests.Hvz);
                 new DialogScript()
                     .On<FormEbicsContract1>(form => DialogScript.Field<ToolStripMenuItem>(form, "vEUUnterschriftenmappeToolStripMenuItem").PerformClick())

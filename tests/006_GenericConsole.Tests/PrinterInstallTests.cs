@@ -6,7 +6,7 @@ namespace GenericConsole.Tests
 {
     public class PrinterInstallTests
     {
-        // J006: the printer script is written, its start is tried and reported, and the script
+        // The printer script is written, its start is tried and reported, and the script
         // file is deleted again.
         [Fact]
         public void RunReportsTheFailedStartAndLeavesNoScript()

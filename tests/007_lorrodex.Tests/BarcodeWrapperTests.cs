@@ -30,7 +30,7 @@ namespace lorrodex.Tests
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         }
 
-        // J007: a complete request gives a PDF label file and an ident code.
+        // A complete request gives a PDF label file and an ident code.
         [Fact]
         public void CompleteRequestGivesLabelFileAndIdentCode()
         {

@@ -38,7 +38,7 @@ namespace selriro_valbera.Tests {
             return oXml;
         }
 
-        // J008a: session and document queries.
+        // Session and document queries.
         [Fact]
         public void LoggedInUserFindsDocumentsAndPages() {
             Assert.True(oVALBERA.logUser());
@@ -65,7 +65,7 @@ namespace selriro_valbera.Tests {
             Assert.Equal(string.Empty, oVALBERA.ListDocuments("XML"));
         }
 
-        // J008b: page data, validation, extracted and deleted pages.
+        // Page data, validation, extracted and deleted pages.
         [Fact]
         public void PageDataIsFlattenedValidatedMarkedAndDeleted() {
             Assert.True(oVALBERA.logUser());
@@ -91,7 +91,7 @@ namespace selriro_valbera.Tests {
             Assert.Equal(string.Empty, oVALBERA.GetFormInfo("1003"));
         }
 
-        // J008c: print to PDF and download it; print a prefilled form and download the printed file;
+        // Print to PDF and download it; print a prefilled form and download the printed file;
         // a printed file that does not appear is polled for until the time is up.
         [Fact]
         public void PrintedPdfAndFormAreDownloaded() {

@@ -35,7 +35,7 @@ namespace talnonix.Tests {
             return oOption;
         }
 
-        // J012: each option kind through its class, in the language asked.
+        // Each option kind through its class, in the language asked.
         [Theory]
         [InlineData("Media", "1 Étiquette")]
         [InlineData("Zone", "1 Suisse|2 Europe")]

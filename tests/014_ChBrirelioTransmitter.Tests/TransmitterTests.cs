@@ -67,7 +67,7 @@ namespace welmelix.Tests
             return document;
         }
 
-        // J014: accessibility, interoperability, a signed and encrypted declaration online and
+        // Accessibility, interoperability, a signed and encrypted declaration online and
         // its status, as the ERP calls them one after the other.
         [Fact]
         public void DeclarationIsSentOnlineAndItsStatusChecked()

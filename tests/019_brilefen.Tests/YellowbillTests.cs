@@ -48,7 +48,7 @@ namespace brilefen.Tests
             return Encoding.UTF8.GetBytes(text);
         }
 
-        // J019a: the biller's invoices, process protocols and registrations are listed and then
+        // The biller's invoices, process protocols and registrations are listed and then
         // fetched by the dates the lists give.
         [Fact]
         public void BillerDownloadsListAndFetchTheBillersFiles()
@@ -83,7 +83,7 @@ namespace brilefen.Tests
             public string TransactionID { get; set; }
         }
 
-        // J019b: the ERP hands an object whose Data names the file to send.
+        // The ERP hands an object whose Data names the file to send.
         [Fact]
         public void UploadFilesReportSendsTheFileTheErpObjectNames()
         {
@@ -113,7 +113,7 @@ namespace brilefen.Tests
             Assert.Empty(server.Files);
         }
 
-        // J019c: the account's open and archived invoices are listed and fetched with their PDFs.
+        // The account's open and archived invoices are listed and fetched with their PDFs.
         [Fact]
         public void AccountListsAndFetchesOpenAndArchivedInvoicesWithTheirPdfs()
         {
