@@ -59,9 +59,9 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             return batchId;
         }
 
-        // F1: partners, proxies and contracts are found by their keys.
+        // Partners, proxies and contracts are found by their keys.
         [Fact]
-        public async Task F1_PartnersProxiesAndContractsAreLookedUp()
+        public async Task PartnersProxiesAndContractsAreLookedUp()
         {
             var service = new FtxCommService();
             var partner = await service.GetPartner("DEMOEBICS");
@@ -106,10 +106,10 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             await Assert.ThrowsAsync<KeyNotFoundException>(() => service.NeedsSecureClient("DEMOEBICS", ContractTypeDTO.Ebics, AuthModeDTO.Matrix));
         }
 
-        // F2: a file is uploaded in pieces, read back in ranges, attached under tags, written by
+        // A file is uploaded in pieces, read back in ranges, attached under tags, written by
         // the module through its path, and deleted.
         [Fact]
-        public async Task F2_FilesAreStoredAttachedAndDeleted()
+        public async Task FilesAreStoredAttachedAndDeleted()
         {
             var service = new FtxIntraService();
             var contract = await NewContract("F2-1");
@@ -154,9 +154,9 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             Assert.Null(await service.FindFileInfo(loose));
         }
 
-        // F3: the catalogue and a contract's sessions, chosen for a payment, for data and for receiving.
+        // The catalogue and a contract's sessions, chosen for a payment, for data and for receiving.
         [Fact]
-        public async Task F3_SessionsAreChosenByGroupAndKind()
+        public async Task SessionsAreChosenByGroupAndKind()
         {
             var service = new FtxIntraService();
             Assert.Equal(SessionGroupDTO.InAccountData, (await service.GetSessions()).List.Single(s => s.Type == SessionTypeDTO.InMt940).Group);
@@ -178,10 +178,10 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             Assert.Null(await service.FindSession(contract.Id, SessionTypeDTO.InMt942Vm));
         }
 
-        // F4: a contract is created for a partner, set up through its page, stored with the
+        // A contract is created for a partner, set up through its page, stored with the
         // values in its protocol part, and initialised through a batch.
         [Fact]
-        public async Task F4_ContractIsSetUpSavedAndInitialised()
+        public async Task ContractIsSetUpSavedAndInitialised()
         {
             var admin = new FtxAdminService();
             var contract = await admin.CreateContract("DEMOEBANK", ContractTypeDTO.SellazaEBanking, AuthModeDTO.Matrix);
@@ -226,11 +226,11 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             Assert.Equal(InitStateDTO.Ok, (await admin.GetContractById(ebics.Id)).InitState);
         }
 
-        // F5: ExecuteBatch starts the comm module's Worker for the batch; a contract whose protocol
+        // ExecuteBatch starts the comm module's Worker for the batch; a contract whose protocol
         // it does not support ends the batch failed, with the reason in the module's log, and the
         // batch log answers the times it was created and changed.
         [Fact]
-        public async Task F5_ExecuteBatchRunsTheWorkerToTheEnd()
+        public async Task ExecuteBatchRunsTheWorkerToTheEnd()
         {
             var comm = new FtxCommService();
             var batchId = await NewBatch("F5-1", AuthModeDTO.EbicsCert);
@@ -276,10 +276,10 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             await Assert.ThrowsAsync<FaultException<ServiceExceptionDTO>>(() => admin.DeleteProxy(proxy.Id));
         }
 
-        // F6: the module asks (NeedUserInput) and waits (intra GetUserInput); the user's client
+        // The module asks (NeedUserInput) and waits (intra GetUserInput); the user's client
         // reads the question and answers it (comm GetUserInput, SaveUserInput).
         [Fact]
-        public async Task F6_UserInputGoesFromTheBatchToTheUserAndBack()
+        public async Task UserInputGoesFromTheBatchToTheUserAndBack()
         {
             var batchId = await NewBatch("F6-1");
             var intra = new FtxIntraService();
@@ -302,10 +302,10 @@ namespace Sellaza.Epayment.Ftx.Service.Tests
             Assert.Null(await comm.GetUserInput(batchId));
         }
 
-        // F7: the batch's caller hears at its callback URL of the new batch, of how its Worker
+        // The batch's caller hears at its callback URL of the new batch, of how its Worker
         // ended, of its waiting for input and that it still runs; a challenge is signed with the key of a PFX file.
         [Fact]
-        public async Task F7_CallbacksReachTheCallersUrl()
+        public async Task CallbacksReachTheCallersUrl()
         {
             var url = "http://127.0.0.1:" + FreePort() + "/FtxCallback/";
             var callbacks = new Callbacks();
