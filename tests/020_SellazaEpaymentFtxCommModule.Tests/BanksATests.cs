@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
-    // B1 UBS OFX, B2 PayNet, B3 Avaloq, B4 MBSIP: each job runs a batch from ExecuteBatch against its
+    // UBS OFX, PayNet, Avaloq, MBSIP: each job runs a batch from ExecuteBatch against its
     // bank's stand-in (stubs/Banks), second factors answered as the batch's user input.
     public class BanksATests
     {
@@ -58,10 +58,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return Answer(question, "Code", ((UbsOfxBank)bank.Bank).ReaderResponse(contract, challenge));
         }
 
-        // B1: login with the card reader's response, a pain.001 upload (its payments unsigned, as the
+        // UBS OFX: login with the card reader's response, a pain.001 upload (its payments unsigned, as the
         // contract signs jointly) and an MT940 download; the item's software version is logged.
         [Fact]
-        public async Task B1_UbsOfxBatchUploadsPain001AndDownloadsMt940()
+        public async Task UbsOfxBatchUploadsPain001AndDownloadsMt940()
         {
             using (var bank = UbsOfx())
             {
@@ -99,10 +99,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        // B2: a bill delivered (takeShipment), a bill of the inbox downloaded and its receipt confirmed,
+        // PayNet: a bill delivered (takeShipment), a bill of the inbox downloaded and its receipt confirmed,
         // and the list of the shipments since yesterday.
         [Fact]
-        public async Task B2_PayNetBatchDeliversAndDownloadsBills()
+        public async Task PayNetBatchDeliversAndDownloadsBills()
         {
             using (var bank = PayNet())
             {
@@ -138,9 +138,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        // B3: login with the mTAN sent by SMS, a DTA upload and an MT940 download.
+        // Avaloq: login with the mTAN sent by SMS, a DTA upload and an MT940 download.
         [Fact]
-        public async Task B3_AvaloqBatchUploadsDtaAndDownloadsMt940()
+        public async Task AvaloqBatchUploadsDtaAndDownloadsMt940()
         {
             using (var bank = Avaloq())
             {
@@ -179,9 +179,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             });
         }
 
-        // B4: a pain.001 sent and the bank's pain.002 answer to it fetched.
+        // MBSIP: a pain.001 sent and the bank's pain.002 answer to it fetched.
         [Fact]
-        public async Task B4_MbsipBatchSendsPain001AndFetchesItsStatusReport()
+        public async Task MbsipBatchSendsPain001AndFetchesItsStatusReport()
         {
             using (var bank = Mbsip())
             {

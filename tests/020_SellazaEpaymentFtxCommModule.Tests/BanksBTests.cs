@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
-    // B6 CyberIbis, B8 Sobaco, B11 EFinance, B12 Alsaria: each job runs a batch from ExecuteBatch
+    // CyberIbis, Sobaco, EFinance, Alsaria: each job runs a batch from ExecuteBatch
     // against its bank's stand-in (stubs/Banks, seeded from stubs/Banks/data), the login's questions
     // answered as the batch's user input.
     public class BanksBTests
@@ -101,12 +101,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return ((CyberIbisBank)bank.Bank).ListCode("123", "700100", int.Parse(Regex.Match(text, "Position '(\\d+)'").Groups[1].Value));
         }
 
-        // B6: contract and password, then the code of the printed list at the position the bank
+        // CyberIbis: contract and password, then the code of the printed list at the position the bank
         // names; the DTA file, with a letter of the DOS code page, reaches the bank byte for byte,
         // the bank's answer comes back to the upload item, and the statements of the bookings to
         // the download item.
         [Fact]
-        public async Task B6_CyberIbisBatchUploadsAndDownloads()
+        public async Task CyberIbisBatchUploadsAndDownloads()
         {
             using (var bank = Start("CyberIbis", seed => new CyberIbisBank(seed), "6964", "/cyberibis/"))
             {
@@ -126,14 +126,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B8: with no credentials stored, the password (with form separators) is asked (the contract
+        // Sobaco: with no credentials stored, the password (with form separators) is asked (the contract
         // number is the user name), the user's second contract chosen and the mTAN asked; the batch
         // runs on to its end. The DTA file, with a letter of the DOS code page, reaches the bank
         // byte for byte.
         // The statements and ESR files go into the account list file that the caller attached to the
         // item; an account without ESR files is passed over.
         [Fact]
-        public async Task B8_SobacoBatchUploadsAndDownloads()
+        public async Task SobacoBatchUploadsAndDownloads()
         {
             // The statements start after the last day fetched (Sobaco.Ini); each test starts afresh.
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sobaco.Ini"));
@@ -169,11 +169,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B11: password and user id, then the card reader's answer to the bank's challenge; the
+        // EFinance: password and user id, then the card reader's answer to the bank's challenge; the
         // pain.001 file in ISO-8859-1, with an umlaut, reaches the bank byte for byte and the
         // statement of each account the download item.
         [Fact]
-        public async Task B11_EFinanceBatchUploadsAndDownloads()
+        public async Task EFinanceBatchUploadsAndDownloads()
         {
             using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
             {
@@ -195,12 +195,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B12: the password (with form separators) is stored, the next code of the strike-off list
+        // Alsaria: the password (with form separators) is stored, the next code of the strike-off list
         // asked; the DTA file reaches the bank, a letter of the DOS code page turned into its plain
         // letter, the job turns the bank's account report of an overdrawn account into MT940 (a
         // debit balance without a minus) and fetches the ESR records under a new alias.
         [Fact]
-        public async Task B12_AlsariaBatchUploadsAndDownloads()
+        public async Task AlsariaBatchUploadsAndDownloads()
         {
             using (var bank = Start("Alsaria", seed =>
                 {

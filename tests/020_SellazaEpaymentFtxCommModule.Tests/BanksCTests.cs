@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
-    // B7 Finnova, B9 DirectNet, B10 EvvizaNet, B13 SellazaEBanking: each job runs a batch from
+    // Finnova, DirectNet, EvvizaNet, SellazaEBanking: each job runs a batch from
     // ExecuteBatch against its bank's stand-in (stubs/Banks, seeded with stubs/Banks/data/<bank>), the
     // second factors answered as the batch's user input.
     public class BanksCTests : IDisposable
@@ -129,12 +129,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             return bank;
         }
 
-        // B7 (standard contract): the password and the SMS code, a DTA upload (a place name with an
+        // Finnova (standard contract): the password and the SMS code, a DTA upload (a place name with an
         // umlaut) and the MT940 download of the contract's accounts (the account overview first, then
         // each account, each confirmed), the camt.054 credit notifications (which have no
         // confirmation) and the camt.053 statement (confirmed).
         [Fact]
-        public async Task B7_FinnovaBatchUploadsDtaAndDownloadsMt940()
+        public async Task FinnovaBatchUploadsDtaAndDownloadsMt940()
         {
             using (var bank = Finnova())
             {
@@ -161,10 +161,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B7 (soft certificate contract): the bank's challenge signed with the contract's key, an ESR
+        // Finnova (soft certificate contract): the bank's challenge signed with the contract's key, an ESR
         // download of the credits up to yesterday.
         [Fact]
-        public async Task B7_FinnovaSoftCertificateSignsTheChallenge()
+        public async Task FinnovaSoftCertificateSignsTheChallenge()
         {
             using (var bank = Finnova())
             {
@@ -181,12 +181,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B9: user id, password, the SMS code and the contract collection, a DTA upload (a name with a
+        // DirectNet: user id, password, the SMS code and the contract collection, a DTA upload (a name with a
         // plus sign), the MT940 file (confirmed by its status update) and an e-document (with its
         // modify ticket). A user holding an initial password is asked for a new one, which the bank
         // takes and the next login uses.
         [Fact]
-        public async Task B9_DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
+        public async Task DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
         {
             using (var bank = DirectNet())
             {
@@ -223,11 +223,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B10: SMS login, a DTA upload signed with the SMS code, a pain.001 signed in the mobile app
+        // EvvizaNet: SMS login, a DTA upload signed with the SMS code, a pain.001 signed in the mobile app
         // (the login too), and the MT940 documents as a ZIP in pages, each acknowledged; a download
         // path the bank doesn't know (404) ends the item. With ForceHTTP all of it goes over HTTP.
         [Fact]
-        public async Task B10_EvvizaNetBatchesSignUploadsAndDownloadDocuments()
+        public async Task EvvizaNetBatchesSignUploadsAndDownloadDocuments()
         {
             using (var bank = EvvizaNet())
             {
@@ -278,11 +278,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B13 (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once, a
+        // SellazaEBanking (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once, a
         // place name with an umlaut) and the new MT940 statements; e-documents have no query of their
         // own ("Unknown Downloadtype"); no MT571 is waiting.
         [Fact]
-        public async Task B13_SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
+        public async Task SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
         {
             using (var bank = Sellaza())
             {
@@ -306,11 +306,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B13 (matrix card, soft certificate, hardware token): the code at the card's position asked;
+        // SellazaEBanking (matrix card, soft certificate, hardware token): the code at the card's position asked;
         // the client certificate's first login activates it and replaces its initial password; the
         // hardware token is a device: no token is present.
         [Fact]
-        public async Task B13_SellazaEBankingMatrixCardSoftCertificateAndHardwareToken()
+        public async Task SellazaEBankingMatrixCardSoftCertificateAndHardwareToken()
         {
             using (var bank = Sellaza())
             {

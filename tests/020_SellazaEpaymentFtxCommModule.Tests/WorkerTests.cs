@@ -27,10 +27,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // B5: the EBICS job stops at its licence check; the batch ends failed with the FS003
+        // The EBICS job stops at its licence check; the batch ends failed with the FS003
         // message in the batch log's file and in the item's detail info.
         [Fact]
-        public async Task B5_EbicsBatchStopsAtTheLicenceCheck()
+        public async Task EbicsBatchStopsAtTheLicenceCheck()
         {
             var admin = new FtxAdminService();
             var contract = await admin.CreateContract("DEMOEBICS", ContractTypeDTO.Ebics, AuthModeDTO.Ebics);
