@@ -9,7 +9,7 @@ namespace NorviVo
         /// Maps a DataType to an EBICS order type, then downloads either in one request or file by
         /// file, depending on jobDetail.
         /// </summary>
-        private string GenericDownload(DataType dataType, ref bool success, ref bool nodata, bool isPrimayJob, out int secondJobRc, out string secondJobErrMsg)
+        private string GenericDownload(DataType dataType, ref bool success, ref bool nodata, bool isPrimaryJob, out int secondJobRc, out string secondJobErrMsg)
         {
             // Several order types switch on this date: the first value applies before 10 April
             // 2017 and the second from that day on.
@@ -356,7 +356,7 @@ namespace NorviVo
                     errorMsg = string.Format("Unknown 'dataType': {0}", dataType.ToString());
                     // Primary jobs save the error as the job result; secondary calls report it
                     // only through the out parameters.
-                    if (isPrimayJob)
+                    if (isPrimaryJob)
                     {
                         this.SaveJobResult(SubJobRcError, errorMsg);
                     }
@@ -392,7 +392,7 @@ namespace NorviVo
             if (string.IsNullOrEmpty(this.jobDetail) || this.jobDetail[0] == '1')
             {
                 WriteLog("Downlaod Type: Receive all data over one request.");
-                return this.GenericDownload(ebicsDialect, orderType, fdlFileformat, countryCode, ref success, ref nodata, isPrimayJob, false, out secondJobRc, out secondJobErrMsg, specialBufferSize, false);
+                return this.GenericDownload(ebicsDialect, orderType, fdlFileformat, countryCode, ref success, ref nodata, isPrimaryJob, false, out secondJobRc, out secondJobErrMsg, specialBufferSize, false);
             }
             else
             {
@@ -446,7 +446,7 @@ namespace NorviVo
                     }
 
                     // Every request after the first passes append=true.
-                    gotdata += this.GenericDownload(ebicsDialect, orderType, fdlFileformat, countryCode, ref curCall_success, ref curCall_nodata, isPrimayJob, false, out secondJobRc, out secondJobErrMsg, specialBufferSize, index != 0);
+                    gotdata += this.GenericDownload(ebicsDialect, orderType, fdlFileformat, countryCode, ref curCall_success, ref curCall_nodata, isPrimaryJob, false, out secondJobRc, out secondJobErrMsg, specialBufferSize, index != 0);
                     success = curCall_success;
                     // nodata can only change from true to false, so the overall result reports
                     // data if any request got some.
@@ -493,10 +493,10 @@ namespace NorviVo
         /// <summary>
         /// Raw order-type overload: uses the German dialect and country "DE" with no file format.
         /// </summary>
-        private string GenericDownload(string orderType, ref bool success, ref bool nodata, bool isPrimayJob, bool useTransportSignatureOnly, out int secondJobRc, out string secondJobErrMsg, int reqMillisecsTimeout, bool append)
+        private string GenericDownload(string orderType, ref bool success, ref bool nodata, bool isPrimaryJob, bool useTransportSignatureOnly, out int secondJobRc, out string secondJobErrMsg, int reqMillisecsTimeout, bool append)
         {
 
-            return this.GenericDownload(EbicsDialect.german, orderType, string.Empty, "DE", ref success, ref nodata, isPrimayJob, useTransportSignatureOnly, out secondJobRc, out secondJobErrMsg, reqMillisecsTimeout, append);
+            return this.GenericDownload(EbicsDialect.german, orderType, string.Empty, "DE", ref success, ref nodata, isPrimaryJob, useTransportSignatureOnly, out secondJobRc, out secondJobErrMsg, reqMillisecsTimeout, append);
         }
 
         /// <summary>
@@ -504,7 +504,7 @@ namespace NorviVo
         /// then a receipt. The data itself is written to this.filename by the response parser and
         /// DesplayResponseDetail.
         /// </summary>
-        private string GenericDownload(EbicsDialect ebicsDialect, string orderType, string fdlFileformat, string countryCode, ref bool success, ref bool nodata, bool isPrimayJob, bool useTransportSignatureOnly, out int secondJobRc, out string secondJobErrMsg, int reqMillisecsTimeout, bool append)
+        private string GenericDownload(EbicsDialect ebicsDialect, string orderType, string fdlFileformat, string countryCode, ref bool success, ref bool nodata, bool isPrimaryJob, bool useTransportSignatureOnly, out int secondJobRc, out string secondJobErrMsg, int reqMillisecsTimeout, bool append)
         {
             string errorMsg = string.Empty;
             secondJobRc = -1;
@@ -546,7 +546,7 @@ namespace NorviVo
                         success = false;
                         nodata = true;
                         errorMsg = string.Format("Invalid 'initState': {0}", initState);
-                        if (isPrimayJob)
+                        if (isPrimaryJob)
                         {
                             this.SaveJobResult(SubJobRcError, errorMsg);
                         }
@@ -657,7 +657,7 @@ namespace NorviVo
                     success = returnCodeBody == "090005";
                     nodata = true;
                     errorMsg = GetEbicsErrorText(returnCodeBody);
-                    if (isPrimayJob)
+                    if (isPrimaryJob)
                     {
                         this.SaveJobResult(success ? SubJobRcDownloadOk : SubJobRcError, errorMsg);
                     }
@@ -698,7 +698,7 @@ namespace NorviVo
 
                 success = true;
                 nodata = false;
-                if (isPrimayJob)
+                if (isPrimaryJob)
                 {
                     this.SaveJobResult(SubJobRcDownloadOk, "000000 (EBICS_OK)");
                 }
@@ -717,7 +717,7 @@ namespace NorviVo
                 success = false;
                 nodata = true;
                 errorMsg = string.Format("Error: {0}", error.ToString());
-                if (isPrimayJob)
+                if (isPrimaryJob)
                 {
                     this.SaveJobResult(SubJobRcError, errorMsg);
                 }

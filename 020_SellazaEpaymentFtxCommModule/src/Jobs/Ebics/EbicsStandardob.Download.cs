@@ -26,9 +26,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         /// <param name="paramSuccess"></param>
         /// <param name="paramNodata"></param>
         /// <param name="dataType"></param>
-        /// <param name="isPrimayJob"></param>
+        /// <param name="isPrimaryJob"></param>
         /// <returns></returns>
-        public async Task<GenericDownloadRc> DownladStandardOrderAsync(bool paramSuccess, bool paramNodata, DataType dataType, bool isPrimayJob = true)
+        public async Task<GenericDownloadRc> DownladStandardOrderAsync(bool paramSuccess, bool paramNodata, DataType dataType, bool isPrimaryJob = true)
         {
             // Success and Nodata start from the caller's values; every exit path below overwrites
             // them, so they only survive if no branch runs, which the shown flow never allows.
@@ -89,7 +89,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     response.ErrMsg = string.Format("Unknown 'dataType': {0}", dataType.ToString());
                     // Result code convention used throughout: 1 = success, 9 = failure. A primary
                     // job persists it; a secondary job only returns it to its caller.
-                    if (isPrimayJob)
+                    if (isPrimaryJob)
                     {
                         await SaveJobResult(9, response.ErrMsg, LogType.LogByBatchLogId);
                     }
@@ -277,7 +277,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     response.Nodata = true;
                     response.ErrMsg = GetEbicsErrorText(returnString);
 
-                    if (isPrimayJob)
+                    if (isPrimaryJob)
                     {
                         await SaveJobResult(response.Success ? 1 : 9, response.ErrMsg, LogType.LogByBatchLogId);
                     }
@@ -317,7 +317,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 response.Success = true;
                 response.Nodata = false;
 
-                if (isPrimayJob)
+                if (isPrimaryJob)
                 {
                     await SaveJobResult(1, "000000 (EBICS_OK)", LogType.LogByBatchLogId);
                 }
@@ -338,7 +338,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             }
 
             // Reached only from the catch; a primary job saves rc 9, a secondary job returns it.
-            if (isPrimayJob)
+            if (isPrimaryJob)
             {
                 await SaveJobResult(9, response.ErrMsg, LogType.LogByBatchLogId);
             }

@@ -330,7 +330,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         }
 
 
-        private async Task<GenericDownloadRc> GenericDownload(DataType dataType, bool paramSuccess, bool paramNodata, bool isPrimayJob)
+        private async Task<GenericDownloadRc> GenericDownload(DataType dataType, bool paramSuccess, bool paramNodata, bool isPrimaryJob)
         {
             var rc = new GenericDownloadRc();
             return rc;
