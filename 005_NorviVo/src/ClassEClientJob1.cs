@@ -734,11 +734,11 @@ namespace NorviVo
                     case 138:
                     case 259:
                         string orderType;
-                        bool isReveive;
+                        bool isReceive;
                         // Reads "<jobNr>.EBICS=" from the modem ini text; a null modemIniString
                         // throws here.
-                        this.GetEbicsJob(this.jobNr, this.modemIniString, out orderType, out isReveive);
-                        if (isReveive)
+                        this.GetEbicsJob(this.jobNr, this.modemIniString, out orderType, out isReceive);
+                        if (isReceive)
                         {
                             usedDataType = DataType.GenericEbicsDownload;
                             if (this.isUbsEbicsKeyDirect == 1)
@@ -1004,7 +1004,7 @@ namespace NorviVo
         /// The ini text is split on newlines, and each line is split at its first '=' into key
         /// and value. Any extra '=' stays part of the value.
         /// </summary>
-        private void GetEbicsJob(int jobNr, string modemIniString, out string orderType, out bool isReveive)
+        private void GetEbicsJob(int jobNr, string modemIniString, out string orderType, out bool isReceive)
         {
             // Normalises CRLF and lone CR to LF before splitting. The second CRLF replace repeats
             // the first.
@@ -1026,7 +1026,7 @@ namespace NorviVo
 
                     // The first three characters give the direction; anything other than "RCV" is
                     // treated as an upload.
-                    isReveive = value.Substring(0, 3) == "RCV";
+                    isReceive = value.Substring(0, 3) == "RCV";
                     // Skips the 4-character prefix and drops the final character: "RCV:ZDF;" gives
                     // "ZDF".
                     orderType = value.Substring(4, value.Length - 5);
