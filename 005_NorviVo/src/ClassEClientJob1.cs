@@ -154,7 +154,7 @@ namespace NorviVo
                             // For the direct UBS key, pending ACK files are collected before
                             // sending. If any are found the upload is skipped and the job ends
                             // with the warning result below.
-                            repeateErroneousCommand = SearchUnecpectedAck(usedDataType);
+                            repeateErroneousCommand = SearchUnexpectedAck(usedDataType);
                             if (repeateErroneousCommand)
                             {
                                 break;
@@ -180,7 +180,7 @@ namespace NorviVo
                         usedDataType = DataType.MT101;
                         if (this.isUbsEbicsKeyDirect == 1)
                         {
-                            repeateErroneousCommand = SearchUnecpectedAck(usedDataType);
+                            repeateErroneousCommand = SearchUnexpectedAck(usedDataType);
                             if (repeateErroneousCommand)
                             {
                                 break;
@@ -198,7 +198,7 @@ namespace NorviVo
                         usedDataType = DataType.DtaOhneUnterschrift;
                         if (this.isUbsEbicsKeyDirect == 1)
                         {
-                            repeateErroneousCommand = SearchUnecpectedAck(usedDataType);
+                            repeateErroneousCommand = SearchUnexpectedAck(usedDataType);
                             if (repeateErroneousCommand)
                             {
                                 break;
@@ -1096,7 +1096,7 @@ namespace NorviVo
             }
         }
 
-        private bool SearchUnecpectedAck(DataType usedDataType)
+        private bool SearchUnexpectedAck(DataType usedDataType)
         {
             bool repeateErroneousCommand = false;
             if (this.isUbsEbicsKeyDirect != 1)

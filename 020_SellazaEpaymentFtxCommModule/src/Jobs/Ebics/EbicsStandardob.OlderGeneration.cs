@@ -3,7 +3,7 @@
 // stands nowhere in the project (HelperStatic, Globals, ProtocolFmt, the text-file methods of FileManager,
 // BatchLogItemDTO.BatchLogItemGuid, ...), and each has a fuller twin that is built and called instead:
 // ExecLogin, ExecuteBatchLogItem, SaveMyInitLetter, SendIniAndHia and SaveJobResult in the other pieces;
-// GetUbsAck -> DownloadAndAcceptNotReceiptedStatesAndReports, SearchUnecpectedAck -> GetUbsReporting,
+// GetUbsAck -> DownloadAndAcceptNotReceiptedStatesAndReports, SearchUnexpectedAck -> GetUbsReporting,
 // SendHpbReq -> BankHpbMeldung, SaveBanksPublicKeyHash -> SaveBankKeyHashes, SavePossibleSessions -> GetHpvSession,
 // GenericUpload -> UploadExecute, DisplayResponseDetail (download) -> DisplayResponseDetRc,
 // CheckSeqNumber -> CheckSequenceNumber.
@@ -164,7 +164,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
             return true;
         }
 
-        private async Task<string> SearchUnecpectedAck(DataType usedDataType)
+        private async Task<string> SearchUnexpectedAck(DataType usedDataType)
         {
             string xpath = @"//*[local-name()='DataTransferGroup']/*[local-name()='DataTransferDetails']";
             XElement element = (await _ftxIntraService.CreateDownloadFileList(BatchLogItemDto.BatchLogItemGuid.ToString()) as DownloadFileListESDTO).Element;
