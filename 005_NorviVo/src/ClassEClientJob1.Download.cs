@@ -502,7 +502,7 @@ namespace NorviVo
         /// <summary>
         /// One EBICS download transaction: initialisation, transfer segments until the last one,
         /// then a receipt. The data itself is written to this.filename by the response parser and
-        /// DesplayResponseDetail.
+        /// DisplayResponseDetail.
         /// </summary>
         private string GenericDownload(EbicsDialect ebicsDialect, string orderType, string fdlFileformat, string countryCode, ref bool success, ref bool nodata, bool isPrimaryJob, bool useTransportSignatureOnly, out int secondJobRc, out string secondJobErrMsg, int reqMillisecsTimeout, bool append)
         {
@@ -636,7 +636,7 @@ namespace NorviVo
                         WriteLog(string.Format("Signed Fragment: '{0}'", responseParser.SignProofString));
                     }
 
-                    returnCodeBody = this.DesplayResponseDetail(orderType, out transactionId, out datasize, out segmentNumber, out numSegments, out isLastSegment, responseParser, append);
+                    returnCodeBody = this.DisplayResponseDetail(orderType, out transactionId, out datasize, out segmentNumber, out numSegments, out isLastSegment, responseParser, append);
                     // Stops on the last segment, on a non-zero body code, or when no transaction
                     // id came back. A non-numeric body code throws FormatException into the catch.
                     if (isLastSegment || (Convert.ToInt32(returnCodeBody) != 0) || string.IsNullOrEmpty(transactionId))

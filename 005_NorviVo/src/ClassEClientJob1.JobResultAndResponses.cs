@@ -51,7 +51,7 @@ namespace NorviVo
         /// this.filename (or to a .zip beside it). It returns the body code, and a non-zero header
         /// code throws.
         /// </summary>
-        private string DesplayResponseDetail(string orderType, out string transactionId, out int datasize, out int segmentNumber, out int numSegments, out bool isLastSegment, ClassResponseTypeDwnldInitialisationData responseParser, bool append)
+        private string DisplayResponseDetail(string orderType, out string transactionId, out int datasize, out int segmentNumber, out int numSegments, out bool isLastSegment, ClassResponseTypeDwnldInitialisationData responseParser, bool append)
         {
             transactionId = string.Empty;
             datasize = 0;
@@ -195,7 +195,7 @@ namespace NorviVo
         /// Upload response check: throws on a non-zero header code and returns the body code. The
         /// Convert call only throws for non-numeric body codes.
         /// </summary>
-        private string DesplayResponseDetail(string orderType, out string transactionId, out int datasize, // ReSharper disable once UnusedParameter.Local
+        private string DisplayResponseDetail(string orderType, out string transactionId, out int datasize, // ReSharper disable once UnusedParameter.Local
             ClassResponseTypeUpldInitialisationData responseParser, string ebicsVersion)
         {
             string returnCodeHeader, returnCodeHeaderText, returnCodeBody, transactionPhase;

@@ -338,7 +338,7 @@ namespace NorviVo
                 }
 
                 string transactionId; int datasize;
-                string bodyReturnCode = this.DesplayResponseDetail(orderType, out transactionId, out datasize, responseParser, ebicsVersion);
+                string bodyReturnCode = this.DisplayResponseDetail(orderType, out transactionId, out datasize, responseParser, ebicsVersion);
                 // Without a transaction id the bank refused the upload, so the prepared upload
                 // file is deleted and the error is saved.
                 if (string.IsNullOrEmpty(transactionId))
@@ -391,7 +391,7 @@ namespace NorviVo
                         WriteLog(string.Format("Signed Fragment: '{0}'", responseParser2.SignProofString));
                     }
 
-                    bodyReturnCode = this.DesplayResponseDetail(orderType, out transactionId, out datasize, responseParser2, ebicsVersion);
+                    bodyReturnCode = this.DisplayResponseDetail(orderType, out transactionId, out datasize, responseParser2, ebicsVersion);
                     if (string.IsNullOrEmpty(transactionId))
                     {
                         // HVE, HVS and SPR can finish without a transaction id; with both codes at
