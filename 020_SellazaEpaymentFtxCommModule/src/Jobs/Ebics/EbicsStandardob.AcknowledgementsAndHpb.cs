@@ -31,7 +31,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			    usedDataType == DataType.LsvPlus) {
 				await FtxLogger.InfoTask(LogType, "Start download ACK file.");
 
-				GenericDownloadRc result = await DownladStandardOrderAsync(true, true, usedDataType, force);
+				GenericDownloadRc result = await DownloadStandardOrderAsync(true, true, usedDataType, force);
 					
 				await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}; datalen: {2}; message: {3}", result.Success ? "true" : "false", result.Nodata ? "true" : "false", result.DataLen, result.ErrMsg.Length == 0 ? "empty" : rc.ErrMsg);
 				// The message starts from the upload's error text, not the download's, so an empty
@@ -116,7 +116,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				    usedDataType == DataType.LsvPlus ||
 				    usedDataType == DataType.MT101) {
 					await FtxLogger.InfoTask(LogType, "Start download unexpected ACK file.");
-					rc = await DownladStandardOrderAsync(true, true, usedDataType, false);
+					rc = await DownloadStandardOrderAsync(true, true, usedDataType, false);
 					await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}", (rc.Success ? "true" : "false"), (rc.Nodata ? "true" : "false"));
 				}
 

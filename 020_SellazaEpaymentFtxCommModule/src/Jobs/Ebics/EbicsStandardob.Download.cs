@@ -28,7 +28,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         /// <param name="dataType"></param>
         /// <param name="isPrimaryJob"></param>
         /// <returns></returns>
-        public async Task<GenericDownloadRc> DownladStandardOrderAsync(bool paramSuccess, bool paramNodata, DataType dataType, bool isPrimaryJob = true)
+        public async Task<GenericDownloadRc> DownloadStandardOrderAsync(bool paramSuccess, bool paramNodata, DataType dataType, bool isPrimaryJob = true)
         {
             // Success and Nodata start from the caller's values; every exit path below overwrites
             // them, so they only survive if no branch runs, which the shown flow never allows.

@@ -132,7 +132,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                             ebicsdatatype = DataType.MT940;
                             await FtxLogger.InfoTask(LogType, "Start download MT940.");
                         }
-                        var rcdown = await DownladStandardOrderAsync(true, true, ebicsdatatype, true);
+                        var rcdown = await DownloadStandardOrderAsync(true, true, ebicsdatatype, true);
                         await FtxLogger.InfoTask(LogType, "End of dnld. (success: {0}; nodata: {1}; datalen: {2}; message: {3}", rcdown.Success?"true":"false", rcdown.Nodata?"true":"false", rcdown.DataLen, rcdown.ErrMsg.Length == 0 ? "empty" : rcdown.ErrMsg);
 
                         // Nodata is checked before Success, so an empty download is recorded as
