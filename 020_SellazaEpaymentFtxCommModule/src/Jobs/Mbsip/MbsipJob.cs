@@ -109,7 +109,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                     switch (item.Type)
                     {
                         case SessionTypeDTO.OutP001: //MBSIP
-                            var exeResult = await _MbsipTasks.UploadDownlaodP0001(_contract.Contract, item);
+                            var exeResult = await _MbsipTasks.UploadDownloadP0001(_contract.Contract, item);
                             // Success is set only after the P0001 session returns without
                             // throwing; if it throws, the item stays in Processing.
                             item.State = ItemExecStateDTO.Done;

@@ -162,7 +162,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             return new ExeResult()  ;
         }
 
-        public async Task<ExeResult> UploadDownlaodP0001(ContractDetailDTO contractDto, BatchLogItemDTO item)
+        public async Task<ExeResult> UploadDownloadP0001(ContractDetailDTO contractDto, BatchLogItemDTO item)
         {
             ExeResult bankResult = new ExeResult();
             try
