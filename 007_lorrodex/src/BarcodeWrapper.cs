@@ -814,16 +814,16 @@ namespace lorrodex
 
             // The extension is given without a leading dot. Passing ".pdf" would produce
             // "name..pdf".
-            var fulPath = path + filename + "." + extension;
+            var fullPath = path + filename + "." + extension;
 
-            Log(" ==> FullPath : " + fulPath);
+            Log(" ==> FullPath : " + fullPath);
             Log(" ==> BinaryLabel : " + (BinaryLabel?.Length.ToString() ?? "NULL"));
             // When there is no label data, nothing is written at all.
             if (BinaryLabel != null)
-                File.WriteAllBytes(fulPath, BinaryLabel);
+                File.WriteAllBytes(fullPath, BinaryLabel);
             // The result reports whether the label was written and the file exists at that path.
             // If BinaryLabel is null, false is returned even when a file was already there.
-            return BinaryLabel != null && File.Exists(fulPath);
+            return BinaryLabel != null && File.Exists(fullPath);
         }
 
         #endregion
