@@ -30,7 +30,7 @@ namespace ZalviRia
 
             if (Directory.Exists(Path.Combine(_applicationFolder, folderName))) exist = true;
 
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             return exist;
         }
@@ -55,7 +55,7 @@ namespace ZalviRia
                 // ignored
             }
 
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             return result;
         }
@@ -64,7 +64,7 @@ namespace ZalviRia
         {
             var fullFolderPath = Path.Combine(_applicationFolder, folderPath);
 
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             return Directory.GetFiles(fullFolderPath);
         }
@@ -85,21 +85,21 @@ namespace ZalviRia
 
         public async Task<string> GetTempPath()
         {
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             return Path.GetTempPath();
         }
 
         public async Task<bool> AnyFolderExists(string folderPath)
         {
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             return Directory.Exists(folderPath);
         }
 
         public async Task CreateFreeFolder(string folderPath)
         {
-            await ZalviRiaController.FinaliseAsnyc();
+            await ZalviRiaController.FinaliseAsync();
 
             Directory.CreateDirectory(folderPath);
         }

@@ -19,7 +19,7 @@ namespace ZalviRia
             throw new Exception("Call the ZalviRiaController.Setup method before using this class");
         }
 
-        internal static Task FinaliseAsnyc()
+        internal static Task FinaliseAsync()
         {
             return Task.FromResult(0);
         }
