@@ -63,7 +63,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
         }
 
 
-        protected async Task<UserCredentialResponse> GetCredentials(string logGuid, int loginAtempt, string lastErrorMessage)
+        protected async Task<UserCredentialResponse> GetCredentials(string logGuid, int loginAttempt, string lastErrorMessage)
         {
             // Stored credentials win only when both the contract number and the password are
             // non-blank; otherwise the user is prompted, even if one of them is stored.
@@ -76,7 +76,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
                 };
             }
 
-            return await GetUsernameAndPassword(logGuid, _payNetContractDto.Contract, _batchLogDto, loginAtempt, lastErrorMessage);
+            return await GetUsernameAndPassword(logGuid, _payNetContractDto.Contract, _batchLogDto, loginAttempt, lastErrorMessage);
         }
 
         private async Task<UserCredentialResponse> GetUsernameAndPassword(string logGuid, ContractDetailDTO contractDetailDto, BatchLogDTO batchLogDto, int loginAttemptNo, string lastLoginErrorMessage)
@@ -108,11 +108,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.PayNet.SessionTypes
         /// as an ended session. Credentials are fetched only while _authorization is null, so a
         /// retry with a higher attempt number asks again only after a caller clears that field.
         /// </summary>
-        protected async Task<Authorization> GetAuthorization(string logGuid, int loginAtempt, string lastErrorMessage)
+        protected async Task<Authorization> GetAuthorization(string logGuid, int loginAttempt, string lastErrorMessage)
         {
             if (_authorization == null)
             {
-                _userCredentials = await GetCredentials(logGuid, loginAtempt, lastErrorMessage);
+                _userCredentials = await GetCredentials(logGuid, loginAttempt, lastErrorMessage);
 
                 // A canceled dialog leaves _authorization null, so a later call asks again.
                 if (_userCredentials == null || _userCredentials.IsCanceled)
