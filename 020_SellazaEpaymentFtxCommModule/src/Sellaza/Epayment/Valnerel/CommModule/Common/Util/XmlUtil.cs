@@ -198,7 +198,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.Util
 
         //Ref: http://stackoverflow.com/questions/5448213/get-xml-node-value-with-linq
         // ReSharper disable PossibleNullReferenceException
-        public static string GetAttributeValue(string xml, string nodeName, string attribiteName, string defaultValue = null)
+        public static string GetAttributeValue(string xml, string nodeName, string attributeName, string defaultValue = null)
         {
             if (string.IsNullOrWhiteSpace(xml))
             {
@@ -213,7 +213,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.Util
             if (null == node)
                 return defaultValue;
 
-            var attribute = node.Attribute(attribiteName);
+            var attribute = node.Attribute(attributeName);
             // A missing attribute and an empty attribute both give defaultValue, so an empty value
             // is never returned unless defaultValue is empty.
             if (null == attribute || string.IsNullOrEmpty(attribute.Value))
