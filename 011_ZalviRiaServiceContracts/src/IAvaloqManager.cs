@@ -38,10 +38,10 @@ namespace ZalviRia.ServiceContracts
         /// </summary>
         Task<IAvaloqResult> DoPartialLogin(string username, string passwords, ILogger logger, IUserInputHandler userInputHandler, Guid batchLogId);
         /// <summary>
-        /// requiredChalengeType is the challenge type the previous result reported in
+        /// requiredChallengeType is the challenge type the previous result reported in
         /// RequiredChallengeType.
         /// </summary>
-        Task<IAvaloqResult> SubmitMTan(string mTan, ILogger logger, int requiredChalengeType);
+        Task<IAvaloqResult> SubmitMTan(string mTan, ILogger logger, int requiredChallengeType);
         Task<IAvaloqResult> UploadFile(string dtaFilePath, string adviceOption, ILogger logger, string language);
         /// <summary>
         /// Same upload as the path overload, but from bytes already in memory.

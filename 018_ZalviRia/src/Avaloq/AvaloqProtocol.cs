@@ -103,7 +103,7 @@ namespace ZalviRia.Avaloq
             }
         }
 
-        public async Task<IAvaloqResult> SubmitMTan(string mTan, ILogger logger, int requiredChalengeType)
+        public async Task<IAvaloqResult> SubmitMTan(string mTan, ILogger logger, int requiredChallengeType)
         {
             await logger.Debug("Entered AvaloqProtocol.SubmitMTan");
             try
@@ -112,7 +112,7 @@ namespace ZalviRia.Avaloq
                 {
                     throw new InvalidOperationException("No login in progress.");
                 }
-                var response = await Authenticate(new credential { type = (credentialType)requiredChalengeType, user = _user, token = mTan });
+                var response = await Authenticate(new credential { type = (credentialType)requiredChallengeType, user = _user, token = mTan });
                 return await ToResult(response, logger);
             }
             catch (Exception ex)
