@@ -249,11 +249,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.Pa
             }
         }
 
-        protected async Task<byte[]> compressPainFile(string painFileName, string painFileContnent)
+        protected async Task<byte[]> compressPainFile(string painFileName, string painFileContent)
         {
             byte[] compressedBytes = null;
 
-            var bytesToCompress = System.Text.Encoding.UTF8.GetBytes(painFileContnent);
+            var bytesToCompress = System.Text.Encoding.UTF8.GetBytes(painFileContent);
             var directoryName = Path.GetDirectoryName(painFileName);
 
             var destinationPath = Path.Combine(directoryName, "pain001.zip");
