@@ -21,7 +21,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
     /// </summary>
     public class PainUploadHandler : DtaUploadHandler
     {
-        private ContractDetailDTO _curentContract;
+        private ContractDetailDTO _currentContract;
         private BatchLogItemDTO _currentBatchLogItem;
         public PainUploadHandler(IFtxIntraService ftxIntraService, IHelperManager specificPlatform, IFtxLogManager ftxLogger, LogType logType, FinnovaParams finnovaParams) 
             : base(ftxIntraService, specificPlatform, ftxLogger, logType, finnovaParams)
@@ -34,7 +34,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
         /// </summary>
         public async override Task<ExeResult> ExecuteTask(string logGuid, ContractDetailDTO contractDetail, BatchLogItemDTO batchLogItem)
         {
-            _curentContract = contractDetail;
+            _currentContract = contractDetail;
             _currentBatchLogItem = batchLogItem;
             return await base.ExecuteTask(logGuid, contractDetail, batchLogItem);
         }
@@ -52,7 +52,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             multipartContent.Add(new StringContent("german"), "\"LANGUAGE\"");
             // Depends on ExecuteTask having run first; otherwise the stored contract is null and
             // this throws.
-            multipartContent.Add(new StringContent(_curentContract.Number), "\"CONTRACT\"");
+            multipartContent.Add(new StringContent(_currentContract.Number), "\"CONTRACT\"");
 
             // The file part is set up the same way as the direct-debit upload: fixed content type
             // and quoted original path.
