@@ -3,8 +3,8 @@ namespace ZalviRia.ServiceContracts
     public interface IRandomNumberGenerator
     {
         /// <summary>
-        /// Returns arrLenght random bytes.
+        /// Returns arrLength random bytes.
         /// </summary>
-        byte[] GetBytes(int arrLenght);
+        byte[] GetBytes(int arrLength);
     }
 }

@@ -8,9 +8,9 @@ namespace ZalviRia.Crypto
     /// </summary>
     public class XRandomNumberGenerator : IRandomNumberGenerator
     {
-        public byte[] GetBytes(int arrLenght)
+        public byte[] GetBytes(int arrLength)
         {
-            var bytes = new byte[arrLenght];
+            var bytes = new byte[arrLength];
             using (var rng = RandomNumberGenerator.Create())
             {
                 rng.GetBytes(bytes);
