@@ -1297,19 +1297,19 @@ namespace ZalviRia.Mbsip
 			{
 				if (TurnOnAdvancedLogging)
 				{
-					int lenth = 0;
+					int length = 0;
 					if (data != null)
 					{
-						lenth = data.Length;
+						length = data.Length;
 					}
 
 					string hexedv = "";
-					if (lenth > 0)
+					if (length > 0)
 					{
 						hexedv = ConvertBytesToHexString(data, data.Length);
 					}
 
-					LoggerCS.Logs_Tx("Sending binary data, bytes number: " + lenth);
+					LoggerCS.Logs_Tx("Sending binary data, bytes number: " + length);
 					LoggerCS.Logs_Tx(hexedv);
 				}
 
@@ -1355,19 +1355,19 @@ namespace ZalviRia.Mbsip
 
 			try
 			{
-				int lenth = 0;
+				int length = 0;
 				if (data != null)
 				{
-					lenth = data.Length;
+					length = data.Length;
 				}
 
 				string hexedv = "";
-				if (lenth > 0)
+				if (length > 0)
 				{
 					hexedv = ConvertBytesToHexString(data, data.Length);
 				}
 
-				LoggerCS.Logs_Tx("~~~ Sending binary data, bytes number: " + lenth + " ~~~");
+				LoggerCS.Logs_Tx("~~~ Sending binary data, bytes number: " + length + " ~~~");
 				if (TurnOnAdvancedLogging)
 				{
 					LoggerCS.Logs_Tx(hexedv);
