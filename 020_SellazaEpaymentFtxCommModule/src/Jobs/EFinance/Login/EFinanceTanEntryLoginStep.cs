@@ -233,16 +233,16 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             return res;
         }
 
-        private static void GetAccountIds(string xmlRes, EFinanaceLoginResult res, int numerOfAccounts)
+        private static void GetAccountIds(string xmlRes, EFinanaceLoginResult res, int numberOfAccounts)
         {
-            res.NumberOfEbillAccounts = numerOfAccounts;
+            res.NumberOfEbillAccounts = numberOfAccounts;
             res.EBillAccounts = new List<EFinanceEBillAccountData>();
 
             int nextStartIndex = 0;
             // Reads at most the count reported by the bank. The loop stops early, with fewer
             // entries than NumberOfEbillAccounts, when a block is missing or its id or name is
             // blank, so callers should use the list's Count rather than the reported number.
-            for (int i = 0; i < numerOfAccounts; i++)
+            for (int i = 0; i < numberOfAccounts; i++)
             { 
                 nextStartIndex = xmlRes.IndexOf("BEGIN_EBILL_ACCOUNT_ID", nextStartIndex, StringComparison.Ordinal);
                 if(nextStartIndex < 0)
