@@ -46,7 +46,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
         /// step type not listed. previousStep must not be null, because it is dereferenced straight
         /// away.
         /// </summary>
-        public virtual IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep)
+        public virtual IStep GetNextStep(EvvizaLoginResult previousStepResult, IStep previousStep)
         {
             IStep nextStep = null;
 

@@ -7,6 +7,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
     /// </summary>
     public interface IAuthenticationAlgorithm
     {
-        IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep);
+        IStep GetNextStep(EvvizaLoginResult previousStepResult, IStep previousStep);
     }
 }

@@ -20,7 +20,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
       /// Switches to the calculator challenge step only right after the send-code step; any other
       /// transition follows the base algorithm's order.
       /// </summary>
-      public override IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep)
+      public override IStep GetNextStep(EvvizaLoginResult previousStepResult, IStep previousStep)
       {
          if (previousStep.GetStepType() == LoginStepType.eSendPassword)
          {
@@ -32,7 +32,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
                                                              _sellazaParams, _specificPlatform);
          }
 
-         return base.GetNextStep(prevoiousStepResult, previousStep);
+         return base.GetNextStep(previousStepResult, previousStep);
       }
    }
 }

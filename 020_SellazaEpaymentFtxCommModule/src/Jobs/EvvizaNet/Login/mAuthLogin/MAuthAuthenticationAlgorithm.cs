@@ -22,7 +22,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
     /// Only the session step leads on, to the mobile-app step, which takes the session's challenge
     /// and timeout; after any other step null ends the sequence.
     /// </summary>
-    public override IStep GetNextStep(EvvizaLoginResult prevoiousStepResult, IStep previousStep)
+    public override IStep GetNextStep(EvvizaLoginResult previousStepResult, IStep previousStep)
     {
       if (previousStep.GetStepType() == LoginStepType.eCreateSession)
       {
@@ -30,8 +30,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
                                                _applicatiom, _version, _sellazaParams, _specificPlatform);
         // Passes the challenge id and timeout from the previous result so the mobile step can wait
         // on that challenge.
-        rstep.ChallengeId = prevoiousStepResult.ChallengeId;
-        rstep.LoginTimeout = prevoiousStepResult.ChallengeTimeout;
+        rstep.ChallengeId = previousStepResult.ChallengeId;
+        rstep.LoginTimeout = previousStepResult.ChallengeTimeout;
 
         // Changes the shared contract object's auth method in place, so later code reading the
         // contract sees PhotoTan.
