@@ -98,8 +98,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
 
             try
             {
-                string xmlResponce = await Post2BankTan(logGuid, contractDetailDto.Number, code, lastLoginMessage);
-                loginResult = GetResponse(xmlResponce);
+                string xmlResponse = await Post2BankTan(logGuid, contractDetailDto.Number, code, lastLoginMessage);
+                loginResult = GetResponse(xmlResponse);
 
                 // This overwrites any status GetResponse set; only result code 0 lets the login
                 // continue, and every other code, including the 99 parse failures, is treated as
