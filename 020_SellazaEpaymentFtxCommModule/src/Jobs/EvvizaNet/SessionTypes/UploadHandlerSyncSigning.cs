@@ -94,7 +94,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
         // Cancellation uses link[1] of the first response, while signing uses link[0]. The order
         // of links in the bank's JSON decides which one is the cancel URL. The status returned
         // here replaces whatever the dialog reported.
-        var cancelResult = await CancelTransactioTask(logGuid, paymentFileSigning.link[1].href);
+        var cancelResult = await CancelTransactionTask(logGuid, paymentFileSigning.link[1].href);
         result.ExeResult = cancelResult;
 
         return result;
@@ -170,7 +170,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.SessionTypes
     /// Sends a DELETE to the bank's cancel link and turns the reply into the ExeResult that the
     /// caller returns as-is.
     /// </summary>
-    private async Task<ExeResult> CancelTransactioTask(string logGuid, string cancelUrl)
+    private async Task<ExeResult> CancelTransactionTask(string logGuid, string cancelUrl)
     {
       ExeResult result = null;
 
