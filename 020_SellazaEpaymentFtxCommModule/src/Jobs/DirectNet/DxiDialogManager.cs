@@ -228,7 +228,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet {
             return group;
         }
 
-        public async Task GetErrorMessage(string errorTitle, string erroMessage, BatchLogItemDTO batchLog) {
+        public async Task GetErrorMessage(string errorTitle, string errorMessage, BatchLogItemDTO batchLog) {
             
             MetaXchangeDTO metaXchange = new MetaXchangeDTO();
 
@@ -264,7 +264,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet {
             metaInfoList.Add(metaInfo);
             // metaInfo is the same object already added to the list, so setting InfoText after Add
             // still shows the message.
-            metaInfo.InfoText = erroMessage;
+            metaInfo.InfoText = errorMessage;
             
             metaXchange.MetaPage.Items = metaInfoList;
 
