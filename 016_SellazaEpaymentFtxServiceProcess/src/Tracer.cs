@@ -238,7 +238,7 @@ namespace Sellaza.Epayment.Ftx.Service.ProcessLogic
             string operationName,
             object[] inputs,
             object[] outputs,
-            object returnVale,
+            object returnValue,
             double duration,
             Guid correlationId = default(Guid),
             string moduleName = null)

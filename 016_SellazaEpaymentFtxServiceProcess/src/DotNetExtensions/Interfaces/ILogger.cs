@@ -47,6 +47,6 @@ namespace Sellaza.Epayment.DotNetExtensions.Interfaces
 
         void Warn(string message, Type typeOfCaller = null, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0, params object[] args);
 
-        void WcfTrace(string message, string operationName, object[] inputs, object[] outputs, object returnVale, double duration, Guid correlationId = default(Guid), string moduleName = null);
+        void WcfTrace(string message, string operationName, object[] inputs, object[] outputs, object returnValue, double duration, Guid correlationId = default(Guid), string moduleName = null);
     }
 }
