@@ -174,12 +174,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineRe
 
             // The challenge is shown once with spaces between its parts for reading, and once
             // joined for typing into the reader.
-            String challengeWithSpce = challenge.Challenge1 + " " + challenge.Challenge2 + " " + challenge.Challenge3;
+            String challengeWithSpace = challenge.Challenge1 + " " + challenge.Challenge2 + " " + challenge.Challenge3;
             String challengeWithoutSpace = challenge.Challenge1 + challenge.Challenge2 + challenge.Challenge3;
 
             // The message template receives the spaced challenge as {0} and the joined challenge
             // as {1}.
-            String message = String.Format(StringResource.CardPinDialogText, challengeWithSpce, challengeWithoutSpace);
+            String message = String.Format(StringResource.CardPinDialogText, challengeWithSpace, challengeWithoutSpace);
 
             var metaXchange = new MetaXchangeDTO();
             metaXchange.MetaPage = new MetaDataPageDTO()
