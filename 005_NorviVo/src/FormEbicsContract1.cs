@@ -248,11 +248,11 @@ namespace NorviVo
 			SetControlsInitStateDependent(initState);
 		}
 
-        void SetEbicsVersionComboState(string bic, string selectedEbicVersion, int initState)
+        void SetEbicsVersionComboState(string bic, string selectedEbicsVersion, int initState)
         {
             // Only the exact string "H004" selects index 1 and allows H3K. Anything else,
             // including empty, shows H003.
-            if (selectedEbicVersion == "H004")
+            if (selectedEbicsVersion == "H004")
             {
                 comboBoxEbicsVersion.SelectedIndex = 1;
                 buttonSendH3kMsg.Enabled = true;
