@@ -1590,9 +1590,9 @@ namespace NorviVo
         {
         }
 
-		internal string ExecuteEbisJob(string orderType, bool isDownload)
+		internal string ExecuteEbicsJob(string orderType, bool isDownload)
 		{
-			return ExecuteEbisJob(orderType, null, isDownload, null);
+			return ExecuteEbicsJob(orderType, null, isDownload, null);
 		}
         
         
@@ -1600,7 +1600,7 @@ namespace NorviVo
         /// This runs one order type as a single local job and reports the result in a message box.
         /// It returns the target file path.
         /// </summary>
-        internal string ExecuteEbisJob(string orderType, string ftxParameter, bool isDownload, string targetFile)
+        internal string ExecuteEbicsJob(string orderType, string ftxParameter, bool isDownload, string targetFile)
         {
             string outputXmlFile = targetFile;
             try
@@ -1703,7 +1703,7 @@ namespace NorviVo
                 return;
             }
 
-            ExecuteEbisJob(orderType, true);
+            ExecuteEbicsJob(orderType, true);
         }
 
         private void TestVEUUnterschriftenmappeToolStripMenuItemClick(object sender, EventArgs e)

@@ -28,7 +28,7 @@ namespace NorviVo
 		private void buttonHVZ_Click(object sender, EventArgs e)
 		{
 			string orderType = "HVZ";
-			string targetFile = this.formEbicsContract1.ExecuteEbisJob(orderType, true);
+			string targetFile = this.formEbicsContract1.ExecuteEbicsJob(orderType, true);
 
 			if (!System.IO.File.Exists(targetFile))
 			{
@@ -230,7 +230,7 @@ namespace NorviVo
 				partnerID, orderType, orderID);
 
 
-			this.formEbicsContract1.ExecuteEbisJob("HVD", userData, true, null);
+			this.formEbicsContract1.ExecuteEbicsJob("HVD", userData, true, null);
 		}
 
 		private void buttonHvt_Click(object sender, EventArgs e)
@@ -277,7 +277,7 @@ namespace NorviVo
 				string.Format(@"<?xml version=""1.0"" encoding=""ISO-8859-1"" standalone=""yes""?><doc><partnerid value=""{0}"" /><ordertype value=""{1}"" /><orderid value=""{2}"" /><completeorderdata value=""false"" /><fetchlimit value=""{3}"" /><fetchoffset value=""{4}"" /></doc>",
 					partnerID, orderType, orderID, fetchlimit, fetchoffset);
 
-			this.formEbicsContract1.ExecuteEbisJob("HVT", userData, true, null);
+			this.formEbicsContract1.ExecuteEbicsJob("HVT", userData, true, null);
 		}
 
 		private void buttonHvs_Click(object sender, EventArgs e)
@@ -325,7 +325,7 @@ namespace NorviVo
 
 			string sourceFileBinary = null; 
 
-			this.formEbicsContract1.ExecuteEbisJob(ebicsOrderType, userData, false, sourceFileBinary);
+			this.formEbicsContract1.ExecuteEbicsJob(ebicsOrderType, userData, false, sourceFileBinary);
 		}
 
 		private void buttonHvzAusDatei_Click(object sender, EventArgs e)
