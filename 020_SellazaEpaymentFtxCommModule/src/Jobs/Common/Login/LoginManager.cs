@@ -29,7 +29,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login
         private readonly string _languageCode;
 
         private DialogManager _dialogManager;
-        private ILoginStepFactory _loginStapsFactory;
+        private ILoginStepFactory _loginStepsFactory;
 
         public LoginManager(ContractBaseDTO contractDTO, IFtxIntraService ftxIntraService, IFtxLogManager ftxLogger, LogType logType, IHelperManager specificPlatform, string languageCode, string getSwCode, string getSwVersion, SellazaParams sellazaParams)
         {
@@ -47,13 +47,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login
             // The factory is chosen once, here, so a LoginManager serves only the contract it was
             // built with. For a EvvizaNet contract this yields null, and for unsupported types Accept
             // throws out of the constructor.
-            _loginStapsFactory = contractDTO.Accept(this);
+            _loginStepsFactory = contractDTO.Accept(this);
         }
 
         public async Task<BaseLoginResult> LoginTask(string logGuid, string password, ContractDetailDTO contractDetailDto, BatchLogDTO batchLogDto, BatchLogItemDTO batchLogItem, FileInfoDTO certInfo, string certPassword)
         {
             // Throws NullReferenceException when the factory is null, as for EvvizaNet contracts.
-            IStep stepToExecute = _loginStapsFactory.GetFirstStep();
+            IStep stepToExecute = _loginStepsFactory.GetFirstStep();
             // The first step receives null as the previous result; each later step gets the result
             // of the one before it.
             BaseLoginResult baseLoginResult = null;
@@ -65,7 +65,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Common.Login
                 baseLoginResult = await stepToExecute.Execute(logGuid, password, contractDetailDto, batchLogDto, batchLogItem, certInfo, certPassword, baseLoginResult);
                 // The next step is decided from the latest result alone, so the factory must
                 // return null once the sequence is complete or the loop never ends.
-                stepToExecute = _loginStapsFactory.GetStep(baseLoginResult);
+                stepToExecute = _loginStepsFactory.GetStep(baseLoginResult);
             } while ((baseLoginResult.Status == ExeStatus.IspContinue) && (stepToExecute != null));
 
             return baseLoginResult;
