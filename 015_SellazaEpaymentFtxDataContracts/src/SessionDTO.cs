@@ -16,7 +16,7 @@ namespace Sellaza.Epayment.Ftx.DataContracts
         private SessionGroupDTO group;
         private bool isAllowed;
         private bool isActive;
-        private int seqenceNumber;
+        private int sequenceNumber;
         private DateTime? sequenceErrorAt;
         private int expectedSequenceNumber;
         private int sentSequenceNumber;
@@ -111,13 +111,13 @@ namespace Sellaza.Epayment.Ftx.DataContracts
         {
             get
             {
-                return seqenceNumber;
+                return sequenceNumber;
             }
             set
             {
-                if (seqenceNumber != value)
+                if (sequenceNumber != value)
                 {
-                    seqenceNumber = value;
+                    sequenceNumber = value;
                     NotifyPropertyChanged("SequenceNumber");
                 }
             }
