@@ -116,8 +116,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Sobaco.SessionTypes
             // prefix and quotes included, e.g. FILE_NAME="a.txt" is kept as that full text and
             // sent back as besrFileName.
             Regex jn = new Regex("FILE_NAME=\"[\\S\\s]*?\\\"", RegexOptions.Multiline | RegexOptions.CultureInvariant);
-            var matchs = jn.Matches(result);
-            foreach (var s in matchs)
+            var matches = jn.Matches(result);
+            foreach (var s in matches)
             {
                 var capture = (Match)s;
                 if (capture.Success)
