@@ -182,7 +182,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
         /// Retrieve and save one e-bill document.
         /// The xml header and the Base64 encoded document are appended to the target file.
         /// </summary>
-        private async Task<Result> DownloadOneEBill(ReceiveFileItem receiveFileItem, EFinanceEBillAccountData ebillAcount, string fileName)
+        private async Task<Result> DownloadOneEBill(ReceiveFileItem receiveFileItem, EFinanceEBillAccountData ebillAccount, string fileName)
         {
             CommResponse res;
             var result = new Result();
@@ -199,9 +199,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
                 return result;
             }
 
-            await _ftxLogger.InfoTask(_logType, string.Format(">Dwld File({0}, {1}, {2})\r\n", ebillAcount.AccountId, receiveFileItem.BillerId, receiveFileItem.TransactionId));
+            await _ftxLogger.InfoTask(_logType, string.Format(">Dwld File({0}, {1}, {2})\r\n", ebillAccount.AccountId, receiveFileItem.BillerId, receiveFileItem.TransactionId));
 
-            res = await DownloadRg(ebillAcount.AccountId, receiveFileItem);
+            res = await DownloadRg(ebillAccount.AccountId, receiveFileItem);
 
             if (res.Result.ResultCode != (int)ResultCodes.Ok)
             {
@@ -230,8 +230,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             // ampersands.
             string docHeader = string.Format(
                 "<Document><ebillaccount_id>{0}</ebillaccount_id><ebillaccount_name>{1}</ebillaccount_name><biller_id>{2}</biller_id><transaction_id>{3}</transaction_id><deliverydate>{4}</deliverydate><filetype>{5}</filetype><vatreadycode>{6}</vatreadycode><infoonlycode>{7}</infoonlycode>",
-                ebillAcount.AccountId,
-                ebillAcount.AccountName,
+                ebillAccount.AccountId,
+                ebillAccount.AccountName,
                 receiveFileItem.BillerId,
                 receiveFileItem.TransactionId,
                 receiveFileItem.DeliveryDate,
