@@ -472,14 +472,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
 
             // File status 2 is requested when the AllFiles profile setting is on, 1 otherwise; the
             // date range parameters are always sent empty.
-            int availibilityIndicator = _allFiles ? 2 : 1;
+            int availabilityIndicator = _allFiles ? 2 : 1;
 
             var pars = string.Format("?p_sess_id={0}&p_ebill_account_id={1}&p_einliefer_datum_von={2}&p_einliefer_datum_bis={3}&p_file_status={4}&p_sess_exit=0"
                                      , _sessionId
                                      , account.AccountId
                                      , string.Empty
                                      , string.Empty
-                                     , availibilityIndicator);
+                                     , availabilityIndicator);
             pars = Prefix + pars;
             const ZalviRia.ServiceContracts.Data.HttpMethod method = ZalviRia.ServiceContracts.Data.HttpMethod.Get;
 
