@@ -343,7 +343,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			out string exponentAuthB64,
 			out string versionAuth,
 			out string modulusCryptB64,
-			out string exponenteCryptB64,
+			out string exponentCryptB64,
 			out string versionCrypt)
 		{
 			// Only accepted bank keys are returned; keys that were received but not yet accepted
@@ -358,7 +358,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			versionAuth = partner.VersionAuth;
 
 			modulusCryptB64 = partner.ModulusCryptB64;
-			exponenteCryptB64 = partner.ExponentCryptB64;
+			exponentCryptB64 = partner.ExponentCryptB64;
 			versionCrypt = partner.VersionCrypt;
 		}
 
