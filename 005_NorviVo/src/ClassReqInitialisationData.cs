@@ -297,11 +297,11 @@ namespace NorviVo
             encrAlgo = ebicsDigestMethod;
 
             string autExponentB64;
-            string autModolusB64;
+            string autModulusB64;
             string encrExponentB64;
-            string encrModolusB64;
+            string encrModulusB64;
 
-            this.config.GetBancsPublicKeys(this.hostId, out autExponentB64, out autModolusB64, out authVersion, out encrExponentB64, out encrModolusB64, out encrVersion);
+            this.config.GetBancsPublicKeys(this.hostId, out autExponentB64, out autModulusB64, out authVersion, out encrExponentB64, out encrModulusB64, out encrVersion);
 
             byte[] bytes = Convert.FromBase64String(autExponentB64);
             if (bytes[0] == 0)
@@ -313,7 +313,7 @@ namespace NorviVo
             }
 
             string exponentHexString = ToHexString(bytes, false);
-            string modHexString = ToHexString(Convert.FromBase64String(autModolusB64), false);
+            string modHexString = ToHexString(Convert.FromBase64String(autModulusB64), false);
             authenticationDigestB64 = this.CreateHash(modHexString, exponentHexString);
 
             bytes = Convert.FromBase64String(encrExponentB64);
@@ -326,7 +326,7 @@ namespace NorviVo
             }
 
             exponentHexString = ToHexString(bytes, false);
-            modHexString = ToHexString(Convert.FromBase64String(encrModolusB64), false);
+            modHexString = ToHexString(Convert.FromBase64String(encrModulusB64), false);
             encryptionDigestB64 = this.CreateHash(modHexString, exponentHexString);
         }
 
@@ -363,10 +363,10 @@ namespace NorviVo
 
             string exponentModulus = string.Format("{0} {1}", exponent, modulus);
 
-            byte[] exponentModolusBin = System.Text.Encoding.ASCII.GetBytes(exponentModulus);
+            byte[] exponentModulusBin = System.Text.Encoding.ASCII.GetBytes(exponentModulus);
 
             SHA256Managed shaManaged = new SHA256Managed();
-            return Convert.ToBase64String(shaManaged.ComputeHash(exponentModolusBin));
+            return Convert.ToBase64String(shaManaged.ComputeHash(exponentModulusBin));
         }
 
         //================================================================
