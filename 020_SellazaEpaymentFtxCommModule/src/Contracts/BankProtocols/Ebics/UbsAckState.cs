@@ -15,7 +15,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
         /// <summary>
         /// The pre phase expected count.
         /// </summary>
-        private int preExprected;
+        private int preExpected;
 
         /// <summary>
         /// The pre phase detection time.
@@ -30,7 +30,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
         /// <summary>
         /// The post phase expected count.
         /// </summary>
-        private int postExprected;
+        private int postExpected;
 
         /// <summary>
         /// The post phase detection time.
@@ -41,14 +41,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
         /// Sets the pre phase.
         /// </summary>
         /// <param name="preReceived">The received count.</param>
-        /// <param name="preExprected">The expected count.</param>
+        /// <param name="preExpected">The expected count.</param>
         /// <param name="preSince">The detection time.</param>
-        public UbsAckState(int preReceived, int preExprected, DateTime? preSince)
+        public UbsAckState(int preReceived, int preExpected, DateTime? preSince)
         {
             // Only the pre phase is set here; the post phase stays at zero counts with no
             // detection time until SetPastValues is called.
             this.preReceived = preReceived;
-            this.preExprected = preExprected;
+            this.preExpected = preExpected;
             // A null detection time leaves the field null, so the "detected" attribute is left out
             // of the XML.
             if (preSince != null)
@@ -61,12 +61,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
         /// Sets the post phase.
         /// </summary>
         /// <param name="postReceived">The received count.</param>
-        /// <param name="postExprected">The expected count.</param>
+        /// <param name="postExpected">The expected count.</param>
         /// <param name="postSince">The detection time.</param>
-        public void SetPastValues(int postReceived, int postExprected, DateTime? postSince)
+        public void SetPastValues(int postReceived, int postExpected, DateTime? postSince)
         {
             this.postReceived = postReceived;
-            this.postExprected = postExprected;
+            this.postExpected = postExpected;
             // A null argument does not clear a time set by an earlier call; the previous post
             // detection time stays.
             if (postSince != null)
@@ -85,7 +85,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
             // Counts are zero-padded to five digits, e.g. 42 becomes "00042"; values above 99999
             // are written with more digits.
             preSeqState.Add(new XAttribute("received", preReceived.ToString("00000")));
-            preSeqState.Add(new XAttribute("expected", preExprected.ToString("00000")));
+            preSeqState.Add(new XAttribute("expected", preExpected.ToString("00000")));
             if (preSince != null)
             {
                 // The round-trip "o" format keeps the DateTime kind, so UTC and local times
@@ -96,7 +96,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
 
             var postSeqState = new XElement("Sequence");
             postSeqState.Add(new XAttribute("received", postReceived.ToString("00000")));
-            postSeqState.Add(new XAttribute("expected", postExprected.ToString("00000")));
+            postSeqState.Add(new XAttribute("expected", postExpected.ToString("00000")));
             if (postSince != null)
             {
                 postSeqState.Add(new XAttribute("detected", postSince.Value.ToString("o")));
@@ -107,7 +107,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Contracts.BankProtocols.Ebics
             // one.
             var doc = new XElement("SequenceDoc",
                 new XElement("Expected",
-                    new XElement("Sequence", new XAttribute("value", preExprected.ToString("00000")))),
+                    new XElement("Sequence", new XAttribute("value", preExpected.ToString("00000")))),
                 new XElement("States", preState, postState));
 
             // XDocument.ToString does not emit the declaration, so the returned text starts at
