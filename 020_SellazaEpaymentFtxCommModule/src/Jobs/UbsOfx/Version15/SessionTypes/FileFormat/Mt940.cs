@@ -25,7 +25,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             // first transaction.
             var currentBchDate = "*";
             var accountCurrency = GetAccountCurrency(statementResponse);
-            var calculator = new Calculator(GetyDecimalPlacesOfAccountCurrency(statementResponse));
+            var calculator = new Calculator(GetDecimalPlacesOfAccountCurrency(statementResponse));
             foreach (var bankTran in statementResponse.BANKTRANLIST)
             {
                 // A date change closes the previous block. The loop does not sort, so transactions

@@ -25,7 +25,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             // date, and totals come only at the end.
             var currentBchDate = "*";
             var accountCurrency = GetAccountCurrency(statementResponse);
-            var calculator = new Calculator(GetyDecimalPlacesOfAccountCurrency(statementResponse));
+            var calculator = new Calculator(GetDecimalPlacesOfAccountCurrency(statementResponse));
             foreach (var bankTran in statementResponse.BANKTRANLIST)
             {
                 var currentContent = GetContentWithoutTotalLine(accountCurrency, statementResponse.BANKACCTFROM, currentBchDate, bankTran, calculator);

@@ -101,7 +101,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
         /// CURDEF is read as code, colon and decimal places, e.g. "JPY:0" or "USD:2". With no colon
         /// the IndexOf result is -1, so the whole string is parsed.
         /// </summary>
-        protected int GetyDecimalPlacesOfAccountCurrency(STMTRS accountStatement)
+        protected int GetDecimalPlacesOfAccountCurrency(STMTRS accountStatement)
         {
             int decimals;
             var separatorIndex = accountStatement.CURDEF.IndexOf(":", StringComparison.Ordinal);
