@@ -192,17 +192,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
             // anything else gives the e-code layout, which then also needs a parsable amount.
             if (String.IsNullOrEmpty(noPayments))
             {
-                dto.MetaPage.Items = GetPageItems4SmsChallangeDialog(contractNumber);
+                dto.MetaPage.Items = GetPageItems4SmsChallengeDialog(contractNumber);
             }
             else
             {
-                dto.MetaPage.Items = GetPageItems4ECodeChallangeDialog(contractNumber, noPayments, amount);
+                dto.MetaPage.Items = GetPageItems4ECodeChallengeDialog(contractNumber, noPayments, amount);
             }
 
             return dto;
         }
 
-        private static List<MetaDataBaseDTO> GetPageItems4SmsChallangeDialog(string contractNumber)
+        private static List<MetaDataBaseDTO> GetPageItems4SmsChallengeDialog(string contractNumber)
         {
             List<MetaDataBaseDTO> result = new List<MetaDataBaseDTO>()
             {
@@ -238,7 +238,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
             return item;
         }
 
-        private static List<MetaDataBaseDTO> GetPageItems4ECodeChallangeDialog(string contractNumber, string noPayment, string amount)
+        private static List<MetaDataBaseDTO> GetPageItems4ECodeChallengeDialog(string contractNumber, string noPayment, string amount)
         {
             List<MetaDataBaseDTO> result = new List<MetaDataBaseDTO>();
             result.Add(new MetaDataBaseDTO() { Label = StringResource.EVVIZA_SigningFileDialogECodeTitle2, InfoText = StringResource.EVVIZA_SigningFileDialogTitle3, IsReadOnly = true });
@@ -381,11 +381,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet
             dto.Buttons.Items.Add(item);
             dto.Buttons.Default = item;
 
-            dto.MetaPage.Items = await GetPageItems4ChallangeDialog(imageId, contractNumber, isSignature);
+            dto.MetaPage.Items = await GetPageItems4ChallengeDialog(imageId, contractNumber, isSignature);
             return dto;
         }
 
-        private async Task<List<MetaDataBaseDTO>> GetPageItems4ChallangeDialog(Guid imageFileId, string contractNumber, Boolean isSignature)
+        private async Task<List<MetaDataBaseDTO>> GetPageItems4ChallengeDialog(Guid imageFileId, string contractNumber, Boolean isSignature)
         {
             List <MetaDataBaseDTO> result = new List<MetaDataBaseDTO>();
 

@@ -163,11 +163,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
          mx.Buttons.Default      = okBtn;
 
 
-         mx.MetaPage.Items       = GetPageItems4ChallangeDialog(challenge, contractNumber);
+         mx.MetaPage.Items       = GetPageItems4ChallengeDialog(challenge, contractNumber);
          
          return mx;
       }
-      private static List<MetaDataBaseDTO> GetPageItems4ChallangeDialog(string challenge, string contractNumber)                             
+      private static List<MetaDataBaseDTO> GetPageItems4ChallengeDialog(string challenge, string contractNumber)                             
       {
          var items = new List<MetaDataBaseDTO>()
          {

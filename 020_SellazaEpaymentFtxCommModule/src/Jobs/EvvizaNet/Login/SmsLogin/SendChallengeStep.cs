@@ -199,13 +199,13 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin
             result.Buttons.Items.Add(item);
             result.Buttons.Default = item;
 
-            result.MetaPage.Items = GetPageItems4SmsChallangeDialog(contractNumber);
+            result.MetaPage.Items = GetPageItems4SmsChallengeDialog(contractNumber);
 
             return result;
         }
 
 
-        private static List<MetaDataBaseDTO> GetPageItems4SmsChallangeDialog(string contractNumber)
+        private static List<MetaDataBaseDTO> GetPageItems4SmsChallengeDialog(string contractNumber)
         {
             List<MetaDataBaseDTO> result = new List<MetaDataBaseDTO>()
             {
