@@ -310,19 +310,19 @@ namespace ZalviRia.Mbsip {
         /// </summary>
         /// <param name="sendName">Name of the sent file, whose 9th character is set to 'R' to enable download</param>
         /// <returns>Name of the file for download</returns>
-        public static string ConvertSendToRecieveFileName (string sendName) {
-            string recieveName = null;
+        public static string ConvertSendToReceiveFileName (string sendName) {
+            string receiveName = null;
             try {
                 StringBuilder sb = new StringBuilder(sendName);
                 // Index 8 is the ninth character. Names shorter than 9 characters raise an error
                 // that is logged, and the method returns null.
                 sb[8] = 'R';
-                recieveName = sb.ToString();
+                receiveName = sb.ToString();
             }
             catch(Exception ex) {
                 LoggerCS.Logs_Exception(ex.ToString());
             }
-            return recieveName;
+            return receiveName;
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                     // The receive name is derived from the name the gateway gives back after the
                     // send, not from the stored file's name. For a sample name "ABCDEFGHSXYZ",
                     // index 8 becomes 'R', giving "ABCDEFGHRXYZ".
-                    string receiveFileName = ConvertSendToRecieveFileName(result01.FileName);
+                    string receiveFileName = ConvertSendToReceiveFileName(result01.FileName);
 
                     IMbsipResults02 result02 = await _mbsipManager.AggregateReceiveFile(receiveFileName);
 
@@ -228,7 +228,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
             return bankResult;
         }
 
-        string ConvertSendToRecieveFileName(string sendName)
+        string ConvertSendToReceiveFileName(string sendName)
         {
             string receiveFileName = null;
             try
