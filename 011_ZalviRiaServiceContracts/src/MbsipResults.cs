@@ -34,8 +34,8 @@ namespace ZalviRia.ServiceContracts
     public class IMbsipResults04
     {
         public bool Success;
-        private List<string> ListOfRecivedFileNames;
-        private List<byte[]> ListOfRecivedFileBytes;
+        private List<string> ListOfReceivedFileNames;
+        private List<byte[]> ListOfReceivedFileBytes;
         private int NumberOfFilesDownloaded;
         private string LastErrorCode;
     }

@@ -113,7 +113,7 @@ namespace ZalviRia.Tests
             Assert.Equal("SEND0001.DTA ", result.FileName);
             Assert.Equal(file, _received);
             Assert.True(received.Success);
-            Assert.Equal(Download, received.ListOfRecivedFileBytes[0]);
+            Assert.Equal(Download, received.ListOfReceivedFileBytes[0]);
         }
     }
 }

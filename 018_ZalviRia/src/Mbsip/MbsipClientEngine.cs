@@ -639,13 +639,13 @@ namespace ZalviRia.Mbsip
 
 		public bool AggregateReceiveMultipleFiles(bool AutomaticSessionIdDetection, string ManualyAssignedSessionId,
 			int LowerRange, int UpperRange,
-			out List<string> ListOfRecivedFileNames, out List<byte[]> ListOfRecivedFileBytes, 
+			out List<string> ListOfReceivedFileNames, out List<byte[]> ListOfReceivedFileBytes, 
 			out int NumberOfFilesDownloaded, out string LastErrorCode)
 		{
 			bool isSuccess = false;
 			bool subLevelIsSuccess = true;
-			ListOfRecivedFileNames = new List<string>();
-			ListOfRecivedFileBytes = new List<byte[]>();
+			ListOfReceivedFileNames = new List<string>();
+			ListOfReceivedFileBytes = new List<byte[]>();
 			NumberOfFilesDownloaded = 0;
 			LastErrorCode = "";
 
@@ -676,8 +676,8 @@ namespace ZalviRia.Mbsip
 						if (result)
 						{
 							NumberOfFilesDownloaded++;
-							ListOfRecivedFileNames.Add(fileNameTmp);
-							ListOfRecivedFileBytes.Add(fileBytesTmp);
+							ListOfReceivedFileNames.Add(fileNameTmp);
+							ListOfReceivedFileBytes.Add(fileBytesTmp);
 						}
 						else
 						{

@@ -286,8 +286,8 @@ namespace ZalviRia.Mbsip {
             MbsipResults04 res = null;
             bool success = false;
 
-            List<string> ListOfRecivedFileNames = null;
-            List<byte[]> ListOfRecivedFileBytes = null;
+            List<string> ListOfReceivedFileNames = null;
+            List<byte[]> ListOfReceivedFileBytes = null;
             // Stays 0 when there is no engine, so a zero count alone does not tell "no files"
             // apart from "not initialized".
             int NumberOfFilesDownloaded = 0;
@@ -303,16 +303,16 @@ namespace ZalviRia.Mbsip {
                         ManualyAssignedSessionId, 
                         LowerRange, 
                         UpperRange, 
-                        out ListOfRecivedFileNames, 
-                        out ListOfRecivedFileBytes, 
+                        out ListOfReceivedFileNames, 
+                        out ListOfReceivedFileBytes, 
                         out NumberOfFilesDownloaded, 
                         out LastErrorCode
                     );
                 }
                 res = new MbsipResults04 { 
                     Success = success,
-                    ListOfRecivedFileNames = ListOfRecivedFileNames,
-                    ListOfRecivedFileBytes = ListOfRecivedFileBytes,
+                    ListOfReceivedFileNames = ListOfReceivedFileNames,
+                    ListOfReceivedFileBytes = ListOfReceivedFileBytes,
                     NumberOfFilesDownloaded = NumberOfFilesDownloaded,
                     LastErrorCode = LastErrorCode
                 };
@@ -350,8 +350,8 @@ namespace ZalviRia.Mbsip {
     public class MbsipResults03 : IMbsipResults03 {
     }
     public class MbsipResults04 : IMbsipResults04 {
-        public List<string> ListOfRecivedFileNames;
-        public List<byte[]> ListOfRecivedFileBytes;
+        public List<string> ListOfReceivedFileNames;
+        public List<byte[]> ListOfReceivedFileBytes;
         public int NumberOfFilesDownloaded;
         public string LastErrorCode;
     }
