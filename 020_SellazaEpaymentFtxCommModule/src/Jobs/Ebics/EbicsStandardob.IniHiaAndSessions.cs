@@ -105,9 +105,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
                 var nameSpaces = EbicsNameSpaces.GetEbicsXmlns(_ebicsVersion);
 
-                var ecbicsTestManager1 = _specificPlatform.GetXEbicsTestManager(postData);
-                ecbicsTestManager1.AnalyseMessage(nameSpaces);
-                ecbicsTestManager1.DisplayDebugResult("Validation Result: INI Message to send.");
+                var ebicsTestManager1 = _specificPlatform.GetXEbicsTestManager(postData);
+                ebicsTestManager1.AnalyseMessage(nameSpaces);
+                ebicsTestManager1.DisplayDebugResult("Validation Result: INI Message to send.");
 
                 const string xmlFragment = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                 // Despite its name this is not a file name. It is the XML declaration followed by
@@ -124,9 +124,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                 _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, out resultFromBank);
                 AddFile2BatchLogItem(resultFromBank, "RespIni.xml", "Ebi.002");
 
-                var ecbicsTestManager2 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
-                ecbicsTestManager2.AnalyseMessage(nameSpaces);
-                ecbicsTestManager2.DisplayDebugResult("Validation Result: Response on INI Message.");
+                var ebicsTestManager2 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
+                ebicsTestManager2.AnalyseMessage(nameSpaces);
+                ebicsTestManager2.DisplayDebugResult("Validation Result: Response on INI Message.");
 
                 InterpreteEbicsResponse(resultFromBank, out var technicalReturnCode, out var technicalReportText, out var technicalReportDetails, out var businessReturnCode);
                 // INI counts as accepted only when the technical return code is "000000", the
@@ -161,17 +161,17 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
                 postData = orderDataPhase2.Result;
 
-                var ecbicsTestManager3 = _specificPlatform.GetXEbicsTestManager(postData);
-                ecbicsTestManager3.AnalyseMessage(nameSpaces);
-                ecbicsTestManager3.DisplayDebugResult("Validation Result: HIA Message to send.");
+                var ebicsTestManager3 = _specificPlatform.GetXEbicsTestManager(postData);
+                ebicsTestManager3.AnalyseMessage(nameSpaces);
+                ebicsTestManager3.DisplayDebugResult("Validation Result: HIA Message to send.");
 
                 AddFile2BatchLogItem(postData.Replace(xmlFragment, fileName), "ReqHia.xml", "Ebi.001");
                 _specificPlatform.HttpWebRequest.Post(_protocol, _dns, _port, _path, postData, out resultFromBank);
                 AddFile2BatchLogItem(resultFromBank, "RespHia.xml", "Ebi.002");
 
-                var ecbicsTestManager4 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
-                ecbicsTestManager4.AnalyseMessage(nameSpaces);
-                ecbicsTestManager4.DisplayDebugResult("Validation Result: Response on HIA Message.");
+                var ebicsTestManager4 = _specificPlatform.GetXEbicsTestManager(resultFromBank);
+                ebicsTestManager4.AnalyseMessage(nameSpaces);
+                ebicsTestManager4.DisplayDebugResult("Validation Result: Response on HIA Message.");
 
                 InterpreteEbicsResponse(resultFromBank, out technicalReturnCode, out technicalReportText, out technicalReportDetails, out businessReturnCode);
                 success = technicalReturnCode == "000000" && technicalReportText == "[EBICS_OK]" && businessReturnCode == "000000";
