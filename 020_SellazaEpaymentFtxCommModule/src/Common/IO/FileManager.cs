@@ -179,7 +179,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
 
         /// <summary>
         /// Returns an empty string for any session type not listed below, and for some contract
-        /// types. Callers that pass the result to CreateFile4DownloadedContenTask get an
+        /// types. Callers that pass the result to CreateFile4DownloadedContentTask get an
         /// ArgumentNullException when it is empty. contractDetail is dereferenced for EDoc and for
         /// no other session type, so it must not be null for EDoc.
         /// </summary>
@@ -729,7 +729,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
             }
             // Only registers an empty file with the intra service and resolves its path. The
             // caller writes the content to FullFilePath and then calls ConfirmReceivedFile.
-            return await CreateFile4DownloadedContenTask(fileDef.FileName, fileDef.FileExtension, "recData", "recData", contractDetail.Id, batchLogItem.Id);
+            return await CreateFile4DownloadedContentTask(fileDef.FileName, fileDef.FileExtension, "recData", "recData", contractDetail.Id, batchLogItem.Id);
         }
 
         /// <summary>
@@ -742,7 +742,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
         /// <param name="contractId"></param>
         /// <param name="batchLogItemId"></param>
         /// <returns></returns>
-        public async Task<CommModuleFileInfo> CreateFile4DownloadedContenTask(string fileName, string extension, string origPath, 
+        public async Task<CommModuleFileInfo> CreateFile4DownloadedContentTask(string fileName, string extension, string origPath, 
             string origPathShort, Guid contractId, Guid batchLogItemId)
         {
             // The argument checks throw, while intra-service failures below are logged and turn

@@ -120,7 +120,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes {
                 return result;
             }
 
-            var ofxFileInfo = await _fileManager.CreateFile4DownloadedContenTask(
+            var ofxFileInfo = await _fileManager.CreateFile4DownloadedContentTask(
                                         ofxFileName,
                                         "OFX.STMTS",
                                         "c:\\recData\\",

@@ -209,7 +209,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.MT
             // Unlike the first file, this one gets its name from ofxFileName and fixed type and
             // directory values. It assumes contractDetail is a ContractDTO; any other runtime type
             // throws InvalidCastException here.
-            var commModuleDownFileOfxInfo = await _fileManager.CreateFile4DownloadedContenTask(
+            var commModuleDownFileOfxInfo = await _fileManager.CreateFile4DownloadedContentTask(
                                                      ofxFileName,
                                                      "OFX.STMTS",
                                                      "c:\\recData\\",
