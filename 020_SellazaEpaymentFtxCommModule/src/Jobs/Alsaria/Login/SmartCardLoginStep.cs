@@ -23,7 +23,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
         private readonly LogType _logType;
         private readonly AlsariaContractDTO _alsariaContractDto;
         private readonly string _languageCode;
-        private readonly string _applicatiom;
+        private readonly string _application;
         private readonly string _version;
         private readonly SellazaParams _sellazaParams;
         private readonly IHelperManager _specificPlatform;
@@ -32,14 +32,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
         /// Arguments are stored as passed, with no null checks, so any null reaches the step
         /// unchanged. Parameter and field names are kept as they stand.
         /// </summary>
-        public SmartCardLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, AlsariaContractDTO alsariaContractDto, string languageCode, string applicatiom, string version, SellazaParams sellazaParams, IHelperManager specificPlatform)
+        public SmartCardLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, AlsariaContractDTO alsariaContractDto, string languageCode, string application, string version, SellazaParams sellazaParams, IHelperManager specificPlatform)
         {
             _dialogManager = dialogManager;
             _ftxLogger = ftxLogger;
             _logType = logType;
             _alsariaContractDto = alsariaContractDto;
             _languageCode = languageCode;
-            _applicatiom = applicatiom;
+            _application = application;
             _version = version;
             _sellazaParams = sellazaParams;
             _specificPlatform = specificPlatform;

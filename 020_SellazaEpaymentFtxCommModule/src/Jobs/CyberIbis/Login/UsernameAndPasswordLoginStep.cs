@@ -30,21 +30,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.CyberIbis.Login
         private readonly LogType _logType;
         private readonly CyberIbisContractDTO _cyberIbisContractDto;
         private readonly string _languageCode;
-        private readonly string _applicatiom;
+        private readonly string _application;
         private readonly string _version;
         private readonly CyberIbisParams _sellazaParams;
         private readonly IHelperManager _specificPlatform;        
         private UserCredentialResponse _userCredential;
 
         public UsernameAndPasswordLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType,
-            CyberIbisContractDTO cyberIbisContractDto, string languageCode, string applicatiom, string version, CyberIbisParams sellazaParams, IHelperManager specificPlatform)
+            CyberIbisContractDTO cyberIbisContractDto, string languageCode, string application, string version, CyberIbisParams sellazaParams, IHelperManager specificPlatform)
         {
             _dialogManager = dialogManager;
             _ftxLogger = ftxLogger;
             _logType = logType;
             _cyberIbisContractDto = cyberIbisContractDto;
             _languageCode = languageCode;
-            _applicatiom = applicatiom;
+            _application = application;
             _version = version;
             _sellazaParams = sellazaParams;
             _specificPlatform = specificPlatform;

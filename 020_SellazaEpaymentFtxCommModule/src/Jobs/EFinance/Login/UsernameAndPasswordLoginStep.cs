@@ -24,19 +24,19 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
         #endregion
         private readonly EFinanceContractDTO _eFinanceContractDto;
         private readonly string _languageCode;
-        private readonly string _applicatiom;
+        private readonly string _application;
         private readonly string _version;
         private readonly SellazaParams _sellazaParams;
         private readonly IHelperManager _specificPlatform;
 
-        public UsernameAndPasswordLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EFinanceContractDTO eFinanceContractDto, string languageCode, string applicatiom, string version, SellazaParams sellazaParams, IHelperManager specificPlatform)
+        public UsernameAndPasswordLoginStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EFinanceContractDTO eFinanceContractDto, string languageCode, string application, string version, SellazaParams sellazaParams, IHelperManager specificPlatform)
         {
             _dialogManager = dialogManager;
             _ftxLogger = ftxLogger;
             _logType = logType;
             _eFinanceContractDto = eFinanceContractDto;
             _languageCode = languageCode;
-            _applicatiom = applicatiom;
+            _application = application;
             _version = version;
             _sellazaParams = sellazaParams;
             _specificPlatform = specificPlatform;
@@ -146,14 +146,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             var url = string.Format("https://{0}/ef/secure/fsw/onl_kdl_sess.sw_login_a", _sellazaParams.Host);
             // The batch item parameter is read first, and the constructor value is passed as the
             // fallback.
-            var ursprung = XmlUtil.GetAttributeValue(batchLogItem.Parameter, "efinanceswcode", "value", _applicatiom);
+            var ursprung = XmlUtil.GetAttributeValue(batchLogItem.Parameter, "efinanceswcode", "value", _application);
             var ursprungVers = XmlUtil.GetAttributeValue(batchLogItem.Parameter, "efinanceswversion", "value", _version);
             // The interface version 7.4 is fixed in the request and does not depend on any
             // setting.
             var request = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, Uri.EscapeDataString(userId ?? string.Empty), passwordEscaped, _languageCode, ursprung, ursprungVers, "7", "4");
             // This copy is only for the log. The password is replaced by "xxx", so the plain
             // password never reaches the log.
-            var requestLog = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, userId, "xxx", _languageCode, _applicatiom, _version, "7", "4");
+            var requestLog = string.Format("{0}?p_etn_nr={1}&p_userid={2}&p_passw={3}&p_spr_cd={4}&p_ursprung={5}&p_ursprung_vers={6}&p_ss_vers_major={7}&p_ss_vers_minor={8}", url, number, userId, "xxx", _languageCode, _application, _version, "7", "4");
 
             await _ftxLogger.InfoTask(_logType, "LogGuid = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" UserAgent = \"{3}\" RequestMessage = \"{4}\"", logGuid, _sellazaParams.HttpProxy, _sellazaParams.HttpProxyUser, _sellazaParams.UserAgent ?? String.Empty, requestLog);
             #endregion

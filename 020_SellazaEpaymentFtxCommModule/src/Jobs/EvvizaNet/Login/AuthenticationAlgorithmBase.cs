@@ -20,14 +20,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
         protected readonly LogType _logType;
         protected readonly EvvizaNetContractDTO _evvizaNetContractDto;
         protected readonly string _languageCode;
-        protected readonly string _applicatiom;
+        protected readonly string _application;
         protected readonly string _version;
         protected readonly EvvizaParams _sellazaParams;
         protected readonly IHelperManager _specificPlatform;
 
         public AuthenticationAlgorithmBase(DialogManager dialogManager, IFtxLogManager ftxLogger,
             LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode,
-            string applicatiom, string version, EvvizaParams sellazaParams,
+            string application, string version, EvvizaParams sellazaParams,
             IHelperManager specificPlatform)
         {
             _dialogManager = dialogManager;
@@ -35,7 +35,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
             _logType = logType;
             _evvizaNetContractDto = evvizaNetContractDto;
             _languageCode = languageCode;
-            _applicatiom = applicatiom;
+            _application = application;
             _version = version;
             _sellazaParams = sellazaParams;
             _specificPlatform = specificPlatform;
@@ -54,12 +54,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
             {
                 // Every step gets the same dependencies that this algorithm received.
                 nextStep = new SendCredentialsStep(_dialogManager, _ftxLogger, _logType, _evvizaNetContractDto,
-                    _languageCode, _applicatiom, _version, _sellazaParams, _specificPlatform);
+                    _languageCode, _application, _version, _sellazaParams, _specificPlatform);
             }
             else if (previousStep.GetStepType() == LoginStepType.eSendPassword)
             {
                 nextStep = new SendChallengeStep(_dialogManager, _ftxLogger, _logType, _evvizaNetContractDto,
-                    _languageCode, _applicatiom, _version, _sellazaParams, _specificPlatform);
+                    _languageCode, _application, _version, _sellazaParams, _specificPlatform);
             }
             else if (previousStep.GetStepType() == LoginStepType.eSendChallenge)
             {

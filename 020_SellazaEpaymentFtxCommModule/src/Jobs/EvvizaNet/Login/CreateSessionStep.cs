@@ -20,11 +20,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
     {
         public CreateSessionStep(DialogManager dialogManager, IFtxLogManager ftxLogger,
             LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode,
-            string applicatiom, string version, EvvizaParams sellazaParams,
+            string application, string version, EvvizaParams sellazaParams,
             IHelperManager specificPlatform)
             : base(dialogManager, ftxLogger,
             logType, evvizaNetContractDto, languageCode,
-            applicatiom, version, sellazaParams,
+            application, version, sellazaParams,
             specificPlatform)
         {
             _stepType = LoginStepType.eCreateSession;

@@ -28,7 +28,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
         protected readonly EvvizaNetContractDTO _evvizaNetContractDto;
         protected LoginStepType _stepType;
         protected readonly string _languageCode;
-        protected readonly string _applicatiom;
+        protected readonly string _application;
         protected readonly string _version;
         protected readonly EvvizaParams _sellazaParams;
 
@@ -39,14 +39,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login
         public abstract Task<EvvizaLoginResult> Execute(StateTransitionInfo info, EvvizaNetContractDTO evvizaContract, BatchLogDTO batchLogDto, BatchLogItemDTO batchLogItem, EvvizaLoginResult lastLoginResult);
         public abstract LoginStepType GetStepType();
 
-        public LoginStepBase(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string applicatiom, string version, EvvizaParams sellazaParams, IHelperManager specificPlatform)
+        public LoginStepBase(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string application, string version, EvvizaParams sellazaParams, IHelperManager specificPlatform)
         {
             _dialogManager = dialogManager;
             _ftxLogger = ftxLogger;
             _logType = logType;
             _evvizaNetContractDto = evvizaNetContractDto;
             _languageCode = languageCode;
-            _applicatiom = applicatiom;
+            _application = application;
             _version = version;
 
             _sellazaParams = sellazaParams;

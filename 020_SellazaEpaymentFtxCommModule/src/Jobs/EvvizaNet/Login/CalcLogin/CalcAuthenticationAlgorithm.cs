@@ -9,9 +9,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
    public class CalcAuthenticationAlgorithm : AuthenticationAlgorithmBase
    {
       public CalcAuthenticationAlgorithm(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType,                                       
-                                           EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string applicatiom, string version,
+                                           EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string application, string version,
                                            EvvizaParams sellazaParams, IHelperManager specificPlatform)
-                          : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams, specificPlatform)
+                          : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams, specificPlatform)
       {
       }
 
@@ -28,7 +28,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
             // manager, logging and contract settings.
             return new SendChallengeStepCalc(_dialogManager, _ftxLogger, _logType,
                                                              _evvizaNetContractDto,
-                                                             _languageCode, _applicatiom, _version,
+                                                             _languageCode, _application, _version,
                                                              _sellazaParams, _specificPlatform);
          }
 

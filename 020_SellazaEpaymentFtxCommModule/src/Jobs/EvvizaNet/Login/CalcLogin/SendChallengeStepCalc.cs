@@ -36,9 +36,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.CalcLogin
       public SendChallengeStepCalc(DialogManager dialogManager, 
                                      IFtxLogManager ftxLogger, LogType logType,
                                      EvvizaNetContractDTO evvizaNetContractDto, 
-                                     string languageCode, string applicatiom, string version,
+                                     string languageCode, string application, string version,
                                      EvvizaParams sellazaParams, IHelperManager specificPlatform)
-                         : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams, specificPlatform)
+                         : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams, specificPlatform)
       {
       }      
 

@@ -20,9 +20,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin
 
 
         public SendChallengeStep(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, 
-                                 EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string applicatiom, string version,
+                                 EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string application, string version,
                                  EvvizaParams sellazaParams, IHelperManager specificPlatform)
-            : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams, specificPlatform)
+            : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams, specificPlatform)
         {
             // The step type is fixed at construction and returned by GetStepType.
             _stepType = LoginStepType.eSendChallenge;

@@ -24,10 +24,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin
                                IFtxLogManager ftxLogger,
                                LogType logType,
                                EvvizaNetContractDTO evvizaNetContractDto,
-                               string languageCode, string applicatiom, string version,
+                               string languageCode, string application, string version,
                                EvvizaParams sellazaParams,
                                IHelperManager specificPlatform)
-      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams,
+      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams,
              specificPlatform)
     {
       // The authentication algorithm matches on this type to pick the step that follows.

@@ -17,10 +17,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.SmsLogin
                                       IFtxLogManager ftxLogger,
                                       LogType logType,
                                       EvvizaNetContractDTO evvizaNetContractDto,
-                                      string languageCode, string applicatiom, string version,
+                                      string languageCode, string application, string version,
                                       EvvizaParams sellazaParams,
                                       IHelperManager specificPlatform)
-      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams,
+      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams,
              specificPlatform)
     {
     }

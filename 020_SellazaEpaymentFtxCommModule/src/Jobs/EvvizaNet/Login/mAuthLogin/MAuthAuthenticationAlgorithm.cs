@@ -10,10 +10,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
   internal class MAuthAuthenticationAlgorithm : AuthenticationAlgorithmBase
   {
     public MAuthAuthenticationAlgorithm(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType,
-                                        EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string applicatiom,
+                                        EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string application,
                                         string version,
                                         EvvizaParams sellazaParams, IHelperManager specificPlatform)
-      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams,
+      : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams,
              specificPlatform)
     {
     }
@@ -27,7 +27,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
       if (previousStep.GetStepType() == LoginStepType.eCreateSession)
       {
         var rstep = new SendChallengeStepMAuth(_dialogManager, _ftxLogger, _logType, _evvizaNetContractDto, _languageCode,
-                                               _applicatiom, _version, _sellazaParams, _specificPlatform);
+                                               _application, _version, _sellazaParams, _specificPlatform);
         // Passes the challenge id and timeout from the previous result so the mobile step can wait
         // on that challenge.
         rstep.ChallengeId = previousStepResult.ChallengeId;

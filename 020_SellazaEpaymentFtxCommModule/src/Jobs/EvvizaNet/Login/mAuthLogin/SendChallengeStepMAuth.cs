@@ -39,8 +39,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EvvizaNet.Login.mAuthLogin
 
         #region Constructors
 
-        public SendChallengeStepMAuth(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string applicatiom, string version, EvvizaParams sellazaParams, IHelperManager specificPlatform)
-            : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, applicatiom, version, sellazaParams, specificPlatform)
+        public SendChallengeStepMAuth(DialogManager dialogManager, IFtxLogManager ftxLogger, LogType logType, EvvizaNetContractDTO evvizaNetContractDto, string languageCode, string application, string version, EvvizaParams sellazaParams, IHelperManager specificPlatform)
+            : base(dialogManager, ftxLogger, logType, evvizaNetContractDto, languageCode, application, version, sellazaParams, specificPlatform)
         {
             this._stepType = LoginStepType.eSendChallenge;
         }
