@@ -179,11 +179,11 @@ namespace Ch.Brirelio.Transmitter
             xmlNamespaceManager.AddNamespace("soapenc", "http://schemas.xmlsoap.org/soap/encoding/");
             xmlNamespaceManager.AddNamespace("e", "http://www.w3.org/2001/04/xmlenc#");
 
-            XmlNodeList keyInfoNodes = (XmlNodeList)envelope.SelectNodes("/soapenv:Envelope/soapenv:Header/wsse:Security/e:EncryptedKey/ds:KeyInfo", xmlNamespaceManager);
+            XmlNodeList keyInfoNodes = envelope.SelectNodes("/soapenv:Envelope/soapenv:Header/wsse:Security/e:EncryptedKey/ds:KeyInfo", xmlNamespaceManager);
             if (keyInfoNodes.Count != 0)
             {
                 XmlNodeList tokenReferenceNodes = keyInfoNodes[0].SelectNodes("wsse:SecurityTokenReference", xmlNamespaceManager);
-                XmlNodeList encryptedKeyNodes = (XmlNodeList)envelope.SelectNodes("/soapenv:Envelope/soapenv:Header/wsse:Security/e:EncryptedKey", xmlNamespaceManager);
+                XmlNodeList encryptedKeyNodes = envelope.SelectNodes("/soapenv:Envelope/soapenv:Header/wsse:Security/e:EncryptedKey", xmlNamespaceManager);
                 SecurityTokenReference securityTokenReference = new SecurityTokenReference((XmlElement)tokenReferenceNodes[0]);
                 KeyIdentifier keyIdentifier = new KeyIdentifier(this.sigToken.KeyIdentifier.Identifier);
                 securityTokenReference.KeyIdentifier = keyIdentifier;
@@ -313,12 +313,12 @@ namespace Ch.Brirelio.Transmitter
 
             try
             {
-                if (!System.IO.File.Exists((string)lcFile))
+                if (!System.IO.File.Exists(lcFile))
                 {
-                    throw new System.IO.FileNotFoundException(((string)lcFile) + " could not be found!");
+                    throw new System.IO.FileNotFoundException(lcFile + " could not be found!");
                 }
 
-                System.IO.FileStream oFileStream = System.IO.File.OpenRead((string)lcFile);
+                System.IO.FileStream oFileStream = System.IO.File.OpenRead(lcFile);
                 oFileStream.Close();
             }
             catch
