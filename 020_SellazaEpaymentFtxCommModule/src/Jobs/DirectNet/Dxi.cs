@@ -95,7 +95,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             _sharedData.TransactionIdCounter = _sharedData.TransactionIdCounter + 1;
             // A file-list call that returns 0, 102 or 121 shows a live session; any other code
             // means a login is needed.
-            var isLoginRequired = !((int)result.ResultCode == 0 || (int)result.ResultCode == 102 || (int)result.ResultCode == 121);
+            var isLoginRequired = !(result.ResultCode == 0 || result.ResultCode == 102 || result.ResultCode == 121);
 
             await _ftxLogger.DebugTask(_logType, "Exit IsLoginRequiredTask: IsLoginRequired = \"{0}\"", isLoginRequired);
 

@@ -565,7 +565,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 				return result;
 			}
 
-			DataTablePartnerKeys partner = (DataTablePartnerKeys)partners[0];
+			DataTablePartnerKeys partner = partners[0];
 
 			result += "Authentifikationssignatur: " + partner.VersionAuth + "\r\n";
 			result += "Verschlüsselung: " + partner.VersionCrypt + "\r\n";
@@ -716,7 +716,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			if (partnersKeys.Length == 0)
 				throw new Exception("Kann keine öffentlichen Schlüssel des Instituts finden.");
 
-			DataTablePartnerKeys partnerKeys = (DataTablePartnerKeys)partnersKeys[0];
+			DataTablePartnerKeys partnerKeys = partnersKeys[0];
 
 			if (!partnerKeys.Accepted)
 			{
