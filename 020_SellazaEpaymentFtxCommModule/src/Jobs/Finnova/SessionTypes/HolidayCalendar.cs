@@ -115,8 +115,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
                 }
                 else
                 {
-                    // The cast works because GetNextWorkingDay always returns a value.
-                    this._workingDays.Add((DateTime)this.GetNextWorkingDay(today));
+                    this._workingDays.Add(this.GetNextWorkingDay(today));
                 }
 
                 return 0;
@@ -124,7 +123,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.SessionTypes
             else if (this._publicHolidays[index] == today)
             {
                 // This is today. Get next working day
-                this._workingDays.Add((DateTime)this.GetNextWorkingDay(today));
+                this._workingDays.Add(this.GetNextWorkingDay(today));
                 return 0;
             }
 
