@@ -94,7 +94,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
 			// Reporting is fetched only for the contract whose BankId is "230"; for every other
 			// bank an empty string is returned without any download.
-			if (((ContractDTO)_contract.Contract).BankId != "230") {
+			if (_contract.Contract.BankId != "230") {
 				return ret;
 			}
 
@@ -138,9 +138,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 			
 			try
 	        {
-				string bic = ((ContractDTO)_contract.Contract).BankId;
-				string name = ((ContractDTO)_contract.Contract).BankName;
-				string ort = ((ContractDTO)_contract.Contract).BankOrt;
+				string bic = _contract.Contract.BankId;
+				string name = _contract.Contract.BankName;
+				string ort = _contract.Contract.BankOrt;
 
 				Uri uri = new Uri(_contract.Url);
 				string protocol = uri.Scheme;

@@ -57,7 +57,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         UbsAckState ubsack = null; // needed for 230
                         // check for unexpected state and reset, when state is unexpected
                         // needed for 230, because of only one order per day
-                        if (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId == "230")
+                        if (_contract.Contract.BankId == "230")
                         {
                             string tmpackseqnr; 
                             tmpackseqnr = await GetUbsReporting(ebicsdatatype);
@@ -69,7 +69,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                         }
                         var rctup = await UploadExecute(srcfilename, ebicsdatatype);
                         await FtxLogger.InfoTask(LogType, "End of upld. (success: {0}; errmsg: {1}", rctup.Success?"true":"false", string.IsNullOrWhiteSpace(rctup.ErrMsg) ? "empty" : rctup.ErrMsg);
-                        if ((rctup.Success) && (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId == "230"))
+                        if ((rctup.Success) && (_contract.Contract.BankId == "230"))
                         {
                             var maxgetackretry = 15;
                             int secondsdelay;
@@ -157,7 +157,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
                     case SessionTypeDTO.InDtaPtk:
                         // FT63 downloads are allowed only for bank 230; any other bank ends as an
                         // error through the catch block.
-                        if (((ContractDTO)((ContractBaseDTO)_contract).Contract).BankId != "230") throw new Exception("DTA Protokoll??");
+                        if (_contract.Contract.BankId != "230") throw new Exception("DTA Protokoll??");
                         ebicsdatatype = DataType.FT63;
                         await FtxLogger.InfoTask(LogType, "Start download FT63.");
                         goto case SessionTypeDTO.InMt940;

@@ -14,7 +14,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
         public async Task SaveInitLetterIfMissing(ClientConfiguration config)
         {
             // An empty key letter file id means no init letter has been saved yet.
-            if (((EbicsBaseContractDTO)_contract).KeyLetterFileId == Guid.Empty)
+            if (_contract.KeyLetterFileId == Guid.Empty)
             {
                 await SaveMyInitLetter(config);
             }
