@@ -77,7 +77,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.Login
             var baseLogin = new BaseLoginResult();
             try
             {
-                var xmlRes = await Post2BankContractAndPwd(logGuid, ((ContractDTO)contractDetailDto).Number, userCredential.Password, batchLogItem, userCredential.UserId);
+                var xmlRes = await Post2BankContractAndPwd(logGuid, contractDetailDto.Number, userCredential.Password, batchLogItem, userCredential.UserId);
                 baseLogin = GetContractAndPasswordResponse(xmlRes);
                 // The status is set here as well as in GetContractAndPasswordResponse. This way
                 // both the success and error paths carry a status.

@@ -560,7 +560,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
 
                 // Bank id "769" together with a ChallengeNoNew challenge is called
                 // "Zusatzcode-Karte". Everything else is called "Streichliste".
-                if (((ContractDTO)context.ContractDetail).BankId == "769" && login1Response.ChallengeTypeNew)
+                if (context.ContractDetail.BankId == "769" && login1Response.ChallengeTypeNew)
                 {
                     codeCardText = "Zusatzcode-Karte";
                 }

@@ -306,7 +306,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.Login.OfflineRe
                 userInput = await _dialogManager.GetUserInputByFtxIntraTask(metaXchange, batchLog);
 
                 // A missing choice is handled the same as pressing cancel.
-                if (userInput.Buttons.Data != null && ((MetaDataChoiceDTO)userInput.Buttons).Data.Key != MetaXchangeConverter.BUTTON_CANCEL_KEY)
+                if (userInput.Buttons.Data != null && userInput.Buttons.Data.Key != MetaXchangeConverter.BUTTON_CANCEL_KEY)
                 {
                     result = new CodeResponse();
 

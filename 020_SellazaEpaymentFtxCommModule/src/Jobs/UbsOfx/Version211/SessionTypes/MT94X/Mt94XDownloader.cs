@@ -214,7 +214,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.MT
                                                      "OFX.STMTS",
                                                      "c:\\recData\\",
                                                      "c:\\recData\\",
-                                                     ((ContractDTO)contractDetail).Id,
+                                                     contractDetail.Id,
                                                      batchLogItem.Id);
 
             if (commModuleDownFileOfxInfo == null)
