@@ -27,7 +27,7 @@ namespace ZalviRia.Ebics {
 
         public XmlSignaturesAndDigests1(XmlDocument sourceDoc) {
             this.sourceDoc = sourceDoc;
-            var xe = sourceDoc.DocumentElement as XmlElement;
+            var xe = sourceDoc.DocumentElement;
             // Throws for documents without Version, and only H003 and H004 are accepted. A
             // document with no root element fails here with a NullReferenceException.
             if (!xe.HasAttributes || !xe.HasAttribute("Version")) {
