@@ -987,8 +987,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
                 await _ftxLogger.DebugTask(_logType, "LogGuid = \"{0}\" Call FtxIntraService.AttachFile: ContractDetailDTO.Id = \"{1}\" FileId = \"{2}\" Tag = \"{3}\"", logGuid, contractDetail.Id, fileId, iniTag);
                 await _ftxIntra.AttachFile(contractDetail.Id, fileId, iniTag);
             }
-            var varFileUrl = await _ftxIntra.GetFilePath(fileId);
-            return varFileUrl;
+            return await _ftxIntra.GetFilePath(fileId);
         }
 
         /// <summary>

@@ -760,8 +760,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             // longer than the padding width, PadRight leaves it unchanged and the id exceeds 34
             // characters.
             int zeroLength = 34 - transactionIdCounter.ToString().Length;
-            string transactionId = string.Concat(transactionIdSeed.PadRight(zeroLength, '0'), transactionIdCounter);
-            return transactionId;
+            return string.Concat(transactionIdSeed.PadRight(zeroLength, '0'), transactionIdCounter);
         }
 
         #endregion

@@ -42,8 +42,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova
 
         public override async Task<bool> IsLoginRequiredTask()
         {
-            var response = await _loginMng.IsLoginRequiredTask();
-            return response;
+            return await _loginMng.IsLoginRequiredTask();
         }
 
         public override ExecStateDTO UserInteractionRequired

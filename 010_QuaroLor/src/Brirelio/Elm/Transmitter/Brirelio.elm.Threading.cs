@@ -528,8 +528,7 @@ namespace Brirelio.Elm.Transmitter
             {
                 end = sn.Length;
             }
-            string cn = sn.Substring(start, end - start);
-            return cn;
+            return sn.Substring(start, end - start);
         }
 
 

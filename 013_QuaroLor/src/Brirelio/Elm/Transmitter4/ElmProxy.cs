@@ -465,8 +465,7 @@ namespace QuaroLor.Brirelio.Elm.Transmitter4
             int cnStartPos = subjectName.IndexOf("CN=") + 3;
             int cnEndPos = subjectName.IndexOf(",", cnStartPos);
             if (cnEndPos == -1) cnEndPos = subjectName.Length;
-            string res = subjectName.Substring(cnStartPos, cnEndPos - cnStartPos);
-            return res;
+            return subjectName.Substring(cnStartPos, cnEndPos - cnStartPos);
         }
     }
 }

@@ -319,8 +319,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             // The whole multipart body is turned into one string here, and that string is both
             // posted and kept as the logged request.
             byte[] contentBytes = await formData.ReadAsByteArrayAsync();
-            string content = Encoding.GetEncoding("ISO-8859-1").GetString(contentBytes);
-            return content;
+            return Encoding.GetEncoding("ISO-8859-1").GetString(contentBytes);
         }
 
         /// <summary>
