@@ -112,15 +112,15 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
 		{
 			// The sign is dropped: -12345 with two places formats as "123.45", the same as +12345.
 			long absTotal = Math.Abs(totalValue);
-			long valueBeforeDecimalSeperator = absTotal / _divisor;
-			long valueAfterDecimalSeperator = absTotal % _divisor;
+			long valueBeforeDecimalSeparator = absTotal / _divisor;
+			long valueAfterDecimalSeparator = absTotal % _divisor;
 
 			// The fractional part is zero-padded to the decimal places, so 5 with two places gives
 			// "05" and 105 formats as "1.05".
 			string format = string.Format("D{0}", _decimalPlaces);
-			string valueAfterPointStr = valueAfterDecimalSeperator.ToString(format);
+			string valueAfterPointStr = valueAfterDecimalSeparator.ToString(format);
 
-			return string.Format("{0}{1}{2}", valueBeforeDecimalSeperator,
+			return string.Format("{0}{1}{2}", valueBeforeDecimalSeparator,
 				decimalSeparator, valueAfterPointStr);
 		}
 
