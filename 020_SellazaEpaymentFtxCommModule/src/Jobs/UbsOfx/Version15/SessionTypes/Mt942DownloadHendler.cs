@@ -15,7 +15,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
     using ZalviRia.ServiceContracts;
 
     /// <summary>
-    /// The mt 942 download hendler.
+    /// The mt 942 download handler.
     /// </summary>
     public class Mt942DownloadHendler : UbsBase, ISessionHandler
     {
