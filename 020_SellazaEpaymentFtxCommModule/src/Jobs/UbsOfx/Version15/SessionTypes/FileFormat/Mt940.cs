@@ -149,10 +149,5 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
             return stringBuilder.ToString();
         }
-
-        private static string GetValueDate(STMTTRN bankTran)
-        {
-            return string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER;
-        }
     }
 }

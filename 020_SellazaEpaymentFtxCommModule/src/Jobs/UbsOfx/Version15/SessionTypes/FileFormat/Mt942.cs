@@ -114,7 +114,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
 
             //========================================================
             var line61 = Get61Line(bankTran.DTPOSTED.Substring(2, 6),//150424 1: 5 YYMMDD 
-                                                (string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER).Substring(4, 4),//0424 
+                                                GetValueDate(bankTran).Substring(4, 4),//0424 
                                                 kreditSoll.ToString(),//D 
                                                 accountCurrency.Substring(2, 1),
                                                 trnamt,//573,38

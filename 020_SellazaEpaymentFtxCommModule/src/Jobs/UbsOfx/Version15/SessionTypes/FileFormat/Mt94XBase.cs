@@ -179,5 +179,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes.Fil
             }
             return mt940InfoList;
         }
+
+        /// <summary>The value date, or the posting date where no value date is given.</summary>
+        protected static string GetValueDate(STMTTRN bankTran)
+        {
+            return string.IsNullOrEmpty(bankTran.DTUSER) ? bankTran.DTPOSTED : bankTran.DTUSER;
+        }
     }
 }
