@@ -3,6 +3,7 @@ using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using Sellaza.Epayment.Common.DataContracts;
 using Sellaza.Epayment.Ftx.CommModule.Common.UI;
 using Sellaza.Epayment.Ftx.CommModule.Common.Util;
@@ -201,7 +202,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
             var url = $"https://{_alsariaParams.BaseUrl}{_alsariaParams.Url}";
             // This is a form-encoded body built by interpolation. Contract number, password and
             // code are percent-encoded in ISO-8859-1; the other values are inserted as they are.
-            var message = $"FUNCTION=LOGON&LANGUAGE={_languageCode}&BANK={_alsariaParams.BankName}&VERTRAG={FormEncode(number, encoding)}&PASSWORT={FormEncode(password, encoding)}&SECURID={FormEncode(code, encoding)}&CLIENTVERSION={"FTX (Ver: 4,0,0,0)"}";
+            var message = $"FUNCTION=LOGON&LANGUAGE={_languageCode}&BANK={_alsariaParams.BankName}&VERTRAG={HttpUtility.UrlEncode(number, encoding)}&PASSWORT={HttpUtility.UrlEncode(password, encoding)}&SECURID={HttpUtility.UrlEncode(code, encoding)}&CLIENTVERSION={"FTX (Ver: 4,0,0,0)"}";
             // This mirrors the request but masks the password as "xxx" so that it never reaches
             // the log. The contract number and list code are still logged in full.
             string logMessage = $"FUNCTION=LOGON&LANGUAGE={_languageCode}&BANK={_alsariaParams.BankName}&VERTRAG={number}&PASSWORT={"xxx"}&SECURID={code}&CLIENTVERSION={"FTX (Ver: 4,0,0,0)"}";
@@ -240,30 +241,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Alsaria.Login
             // A null response becomes an empty string. GetResponse then finds no STATUS and
             // reports code 9.
             return response?.XmlData??string.Empty;
-        }
-
-        private static string FormEncode(string value, Encoding encoding)
-        {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-
-            var sb = new StringBuilder();
-            foreach (byte b in encoding.GetBytes(value))
-            {
-                char c = (char)b;
-                if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '~')
-                {
-                    sb.Append(c);
-                }
-                else
-                {
-                    sb.Append('%').Append(b.ToString("X2"));
-                }
-            }
-
-            return sb.ToString();
         }
 
         private async Task<UserCredentialResponse> GetUsernamePasswordAndStretchlistCode(string logGuid, ContractDetailDTO contractDetailDto, BatchLogDTO batchLogDto, int loginAttemptNo, string password, string lastLoginErrorMessage, BaseLoginResult result)
