@@ -59,7 +59,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         }
 
         // UBS OFX: login with the card reader's response, a pain.001 upload (its payments unsigned, as the
-        // contract signs jointly) and an MT940 download; the item's software version is logged.
+        // contract signs jointly), a DTA upload in a single-byte code page (its bytes reach the bank
+        // unchanged, and its content is not logged) and an MT940 download; the item's software version
+        // is logged.
         [Fact]
         public async Task UbsOfxBatchUploadsPain001AndDownloadsMt940()
         {
@@ -67,18 +69,23 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             {
                 var contract = await BankBatch.NewContract("DEMOUBS", ContractTypeDTO.UbsOfx, AuthModeDTO.HwTokenNotConnected, "100-200300", part => { });
                 var pain = await BankBatch.StoreFile(contract, "pain001.xml", Pain001);
+                var dtaBytes = BankServer.Latin1.GetBytes(Dta.Replace("ABC12", "Z\u00fcrch"));
+                var dta = await new FtxIntraService().StartUploadFile(contract.Id, Guid.Empty, "payments.dta", null, "payments.dta", null, "dta", false, dtaBytes, dtaBytes.Length);
 
                 var batch = await BankBatch.Run(contract, q => ReaderAnswer(bank, q, "100-200300"),
                     new BatchLogItemDTO { Type = SessionTypeDTO.OutP001, FileIds = new List<Guid> { pain } },
+                    new BatchLogItemDTO { Type = SessionTypeDTO.OutDta, FileIds = new List<Guid> { dta } },
                     new BatchLogItemDTO { Type = SessionTypeDTO.InMt940, Parameter = "<Parameter><ubsofxswversion value=\"2.6.1.0\"/></Parameter>" });
 
                 Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
                 var items = await BankBatch.Items(batch);
-                Assert.Equal(new[] { ItemExecStateDTO.Done, ItemExecStateDTO.Done }, items.Select(i => i.State).ToArray());
+                Assert.Equal(new[] { ItemExecStateDTO.Done, ItemExecStateDTO.Done }, new[] { items[0].State, items[2].State });
                 Assert.Contains(" 2 nicht signierte Zahlungen", items[0].DetailInfo);
                 Assert.Contains("InterSystem Communication Version 2.6.1.0", await BankBatch.Log(batch));
-                Assert.Equal(Pain001, File.ReadAllText(bank.Bank.Received().Single()));
-                var statement = await BankBatch.Content(BankBatch.Files(items[1]).First());
+                Assert.Equal(Pain001, File.ReadAllText(bank.Bank.Received().Single(f => !f.EndsWith(".dta"))));
+                Assert.Equal(dtaBytes, File.ReadAllBytes(bank.Bank.Received().Single(f => f.EndsWith(".dta"))));
+                Assert.DoesNotContain("<UBS.DTA>", await BankBatch.Log(batch));
+                var statement = await BankBatch.Content(BankBatch.Files(items[2]).First());
                 Assert.Contains(":61:", statement);
                 Assert.Contains("1250,50", statement);
             }

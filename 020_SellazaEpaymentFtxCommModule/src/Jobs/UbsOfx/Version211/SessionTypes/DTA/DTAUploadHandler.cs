@@ -126,11 +126,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.DT
             // "240524140307"), so two uploads in the same second carry the same name; the same
             // value is passed to the response manager below.
             ubsOfxRequest.UbsDtaMsgsRqV1.DtaUlTrnRq.DtaUlRq.DtaFileName = DateTime.Now.ToString("yyMMddHHmmss");
-            string originalContent = Encoding.UTF8.GetString(fileInfoExt.ContentBytes, 0, fileInfoExt.ContentBytes.Length);
-            // Decoding to a string and re-encoding as UTF-8 means byte sequences that are not
-            // valid UTF-8 are replaced before encoding, so the Base64 payload need not match the
-            // stored file bytes.
-            byte[] base64bytes = Encoding.UTF8.GetBytes(originalContent);
+            // The stored file bytes are sent as they are, whatever the file's encoding.
+            byte[] base64bytes = fileInfoExt.ContentBytes;
             ubsOfxRequest.UbsDtaMsgsRqV1.DtaUlTrnRq.DtaUlRq.DtaFileContent = Convert.ToBase64String(base64bytes);
             // Base64 output holds no '<', '>' or '\', so these replacements leave the content
             // unchanged; an empty file yields an empty string and skips them.
@@ -200,9 +197,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version211.SessionTypes.DT
 
         protected virtual async Task<string> Post2BankTask(string logGuid, string requestContent)
         {
-            // The full request, including the Base64 file content, goes to the info log.
-            await FtxLogger.InfoTask(LogType, "POST Url = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\" RequestMessage = \"{3}\"", 
-                _url, _ubsOfxParams.HttpProxy, _ubsOfxParams.HttpProxyUser, requestContent);
+            // The request itself, with the sign-on and the file content, is not logged.
+            await FtxLogger.InfoTask(LogType, "POST Url = \"{0}\" HttpProxy = \"{1}\" HttpProxyUser = \"{2}\"", 
+                _url, _ubsOfxParams.HttpProxy, _ubsOfxParams.HttpProxyUser);
             XHttpWebRequestPar requestPar = new XHttpWebRequestPar
             {
                 Method = HttpMethod.Post,
