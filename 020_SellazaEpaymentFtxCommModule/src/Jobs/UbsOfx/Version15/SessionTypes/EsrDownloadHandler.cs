@@ -229,6 +229,10 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.UbsOfx.Version15.SessionTypes
                 return exeResult;
             }
 
+            exeResult.Status = ExeStatus.IspContinue;
+            exeResult.Result.ResultCode = 0;
+            exeResult.Result.ResultDescription = string.Format("{0} ESR files are successfully downloaded", besrFileList.Count);
+
             // A confirmation message is appended after "; " rather than replacing the run's
             // description.
             var receiveConfirm = await _fileManager.ConfirmReceivedFile(logGuid, createdFile);
