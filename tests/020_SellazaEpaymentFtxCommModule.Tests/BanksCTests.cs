@@ -181,6 +181,28 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
+        // Finnova (photo-TAN contract): the bank's challenge, a PNG mosaic, is stored as the picture the
+        // code dialog shows, byte for byte; the code read from it logs in.
+        [Fact]
+        public async Task FinnovaPhotoTanShowsTheChallengePicture()
+        {
+            using (var bank = Finnova())
+            {
+                var contract = await FinnovaContract("4715", "geheim1");
+
+                var batch = await BankBatch.Run(contract, q => Fill(q, bank.Bank.LastCode), new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+
+                Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                var png = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 };
+                var files = new List<byte[]>();
+                foreach (var file in BankBatch.Files((await BankBatch.Items(batch)).Single()))
+                {
+                    files.Add(File.ReadAllBytes(await new FtxIntraService().GetFilePath(file)));
+                }
+                Assert.Contains(files, f => f.Take(png.Length).SequenceEqual(png));
+            }
+        }
+
         // DirectNet: user id, password, the SMS code and the contract collection, a DTA upload (a name with a
         // plus sign), the MT940 file (confirmed by its status update) and an e-document (with its
         // modify ticket). A user holding an initial password is asked for a new one, which the bank

@@ -165,14 +165,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             var imagePath = await FtxIntra.GetFilePath(imageFileId);
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" FtxIntraService.GetFilePath returned: ImageFullPath = \"{1}\"", strTransactionId, imagePath);
 
-            // The challenge is Base64; the decoded bytes are turned into a UTF-8 string because
-            // Write2File takes text.
+            // The challenge is Base64; the decoded image bytes are written as they are.
             var imageData = Convert.FromBase64String(challenge);
-            var image = Encoding.UTF8.GetString(imageData, 0, imageData.Length);
 
             var fileMgr = new FileManager(SpecificPlatform, FtxIntra, FtxLogger, LogType);
 
-            var imageSaved = await fileMgr.Write2File(imagePath, image);
+            var imageSaved = await fileMgr.Write2File(imagePath, imageData);
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Write photo tan into file: IsWritten = \"{1}\"", strTransactionId, imageSaved);
 
             await FtxLogger.DebugTask(LogType, "LogGuid = \"{0}\" Call FtxIntraService.UpdateFile", strTransactionId);
