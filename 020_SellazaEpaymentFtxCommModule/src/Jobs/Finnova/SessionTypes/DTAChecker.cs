@@ -116,11 +116,11 @@ public class DtaChecker
             default:
                 break;
         }
-        // Types 828, 829 and 831, and any type that does not parse, have no date offset, so an
-        // empty string is returned.
+        // Types 828, 829 and 831, and any type that does not parse, have no date offset, so the
+        // content is returned as it is.
         if (selectedIndex == 0)
         {
-            return Task.FromResult(string.Empty);
+            return Task.FromResult(dtaContent);
         }
 
         var dateStr = dtaContent.Substring((selectedRowIndx + selectedIndex), 6);

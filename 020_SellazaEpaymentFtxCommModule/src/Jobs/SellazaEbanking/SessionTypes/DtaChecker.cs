@@ -108,10 +108,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.SessionTypes
                 case 831:
                    break;
             }
-            // Types with no known date position yield empty, which DoCorrection returns as the
-            // result when it is the last error handled.
+            // Types with no known date position leave the content as it is.
             if (offset == 0)
-                return Task.FromResult(string.Empty);
+                return Task.FromResult(dtaContent);
 
             // The date is six characters in yyMMdd form, e.g. "240105" for 5 January 2024.
             var wrongDateStr = dtaContent.Substring(selectedRowIndx+ offset, 6);
