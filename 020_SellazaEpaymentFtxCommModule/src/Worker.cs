@@ -186,47 +186,56 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 return;
             }
 
-            await _ftxLog.InfoTask(LogType.Application, "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"",
-                languageCode, batchLog.Id, batchLog.ContractId, batchLog.CreatedAt);
-            await _ftxLog.InfoTask(LogType.Temporary, "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"",
-                languageCode, batchLog.Id, batchLog.ContractId, batchLog.CreatedAt);
+            try {
+                await _ftxLog.InfoTask(LogType.Application, "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"",
+                    languageCode, batchLog.Id, batchLog.ContractId, batchLog.CreatedAt);
+                await _ftxLog.InfoTask(LogType.Temporary, "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"",
+                    languageCode, batchLog.Id, batchLog.ContractId, batchLog.CreatedAt);
 
-            await RunBatchLog(batchLog, languageCode);
+                await RunBatchLog(batchLog, languageCode);
 
-            await _ftxLog.InfoTask(LogType.Application, "BatchLogDTO.State = \"{0}\" BatchLogDTO.FinishedAt = \"{1}\"", batchLog.State, batchLog.FinishedAt);
+                await _ftxLog.InfoTask(LogType.Application, "BatchLogDTO.State = \"{0}\" BatchLogDTO.FinishedAt = \"{1}\"", batchLog.State, batchLog.FinishedAt);
 
-            // The loop repeats until the service reports no pending batch logs for the contract,
-            // so a transfer queued while this loop runs is processed by this call rather than by a
-            // new one.
-            while (hasPendingBatchLogs) {
-                List<BatchLogInternalDTO> list = (await _ftxIntraService.GetPendingBatchLogList(batchLog.ContractId)).List;
+                // The loop repeats until the service reports no pending batch logs for the contract,
+                // so a transfer queued while this loop runs is processed by this call rather than by a
+                // new one.
+                while (hasPendingBatchLogs) {
+                    List<BatchLogInternalDTO> list = (await _ftxIntraService.GetPendingBatchLogList(batchLog.ContractId)).List;
 
-                //reset status...
-                lock (DictLock) {
-                    hasPendingBatchLogs = list.Any();
-                    if (!hasPendingBatchLogs) {
-                        string status;
-                        // This is the only place the marker is removed. If an awaited call above
-                        // throws, Run ends with the marker still set and later calls for this
-                        // contract return at once.
-                        FileTransferStatuses.TryRemove(batchLog.ContractId, out status);
+                    //reset status...
+                    lock (DictLock) {
+                        hasPendingBatchLogs = list.Any();
+                        if (!hasPendingBatchLogs) {
+                            string status;
+                            // The marker is removed here when no batch log is pending, and by the
+                            // catch below when an awaited call throws.
+                            FileTransferStatuses.TryRemove(batchLog.ContractId, out status);
+                        }
+                    }
+
+                    foreach (var x in list) {
+                        await _ftxLog.InfoTask(LogType.Application,
+                            "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"", languageCode,
+                            x.Id, x.ContractId, x.CreatedAt);
+                        await _ftxLog.InfoTask(LogType.Temporary,
+                            "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"", languageCode,
+                            x.Id, x.ContractId, x.CreatedAt);
+
+                        await RunBatchLog(x, languageCode);
+
+                        // This line logs the state of the first batch log passed in, not of the
+                        // current item x.
+                        await _ftxLog.InfoTask(LogType.Application, "BatchLogDTO.State = \"{0}\" BatchLogDTO.FinishedAt = \"{1}\"", batchLog.State, batchLog.FinishedAt);
                     }
                 }
-
-                foreach (var x in list) {
-                    await _ftxLog.InfoTask(LogType.Application,
-                        "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"", languageCode,
-                        x.Id, x.ContractId, x.CreatedAt);
-                    await _ftxLog.InfoTask(LogType.Temporary,
-                        "Entered Sellaza.Epayment.Ftx.CommModule.Worker.Run: LanguageCode = \"{0}\" BatchLogDTO.Id = \"{1}\" BatchLogDTO.ContractId = \"{2}\" BatchLogDTO.CreatedAt = \"{3}\"", languageCode,
-                        x.Id, x.ContractId, x.CreatedAt);
-
-                    await RunBatchLog(x, languageCode);
-
-                    // This line logs the state of the first batch log passed in, not of the
-                    // current item x.
-                    await _ftxLog.InfoTask(LogType.Application, "BatchLogDTO.State = \"{0}\" BatchLogDTO.FinishedAt = \"{1}\"", batchLog.State, batchLog.FinishedAt);
+            } catch {
+                // A run that fails leaves the contract free, so that later runs for it are not
+                // turned away.
+                lock (DictLock) {
+                    string status;
+                    FileTransferStatuses.TryRemove(batchLog.ContractId, out status);
                 }
+                throw;
             }
         }
 
@@ -253,23 +262,33 @@ namespace Sellaza.Epayment.Ftx.CommModule
                 return;
             }
 
-            await RunBatchLog(batchLogId, languageCode);
+            try {
+                await RunBatchLog(batchLogId, languageCode);
 
-            while (hasPendingBatchLogs) {
-                List<BatchLogInternalDTO> list = (await _ftxIntraService.GetPendingBatchLogList(contractId)).List;
+                while (hasPendingBatchLogs) {
+                    List<BatchLogInternalDTO> list = (await _ftxIntraService.GetPendingBatchLogList(contractId)).List;
 
-                //reset status...
-                lock (DictLock) {
-                    hasPendingBatchLogs = list.Any();
-                    if (!hasPendingBatchLogs) {
-                        string status;
-                        FileTransferStatuses.TryRemove(contractId, out status);
+                    //reset status...
+                    lock (DictLock) {
+                        hasPendingBatchLogs = list.Any();
+                        if (!hasPendingBatchLogs) {
+                            string status;
+                            FileTransferStatuses.TryRemove(contractId, out status);
+                        }
+                    }
+
+                    foreach (var x in list) {
+                        await RunBatchLog(x.Id, languageCode);
                     }
                 }
-
-                foreach (var x in list) {
-                    await RunBatchLog(x.Id, languageCode);
+            } catch {
+                // A run that fails leaves the contract free, so that later runs for it are not
+                // turned away.
+                lock (DictLock) {
+                    string status;
+                    FileTransferStatuses.TryRemove(contractId, out status);
                 }
+                throw;
             }
         }
 

@@ -9,6 +9,7 @@ using Sellaza.Epayment.Ftx.DataContracts;
 using Sellaza.Epayment.Ftx.Implementation.ProcessLogic;
 using Sellaza.Epayment.Ftx.Service.ProcessLogic;
 using Xunit;
+using ZalviRia;
 
 namespace Sellaza.Epayment.Ftx.CommModule.Tests
 {
@@ -50,6 +51,22 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             Assert.Contains("Das Recht ist eingeschränkt", File.ReadAllText(await intra.GetFilePath(logId)));
             Assert.Contains("(FS003)", File.ReadAllText(await intra.GetFilePath(logId)));
             Assert.Contains("(FS003)", (await comm.GetBatchLogItemListByBatchLog(batch.Id)).List.Single().DetailInfo);
+        }
+
+        // A run that fails at a service call (here every call of the intra service fails) leaves
+        // its contract free: the next run for the contract runs again instead of returning at once.
+        [Fact]
+        public async Task AFailedRunLeavesTheContractFree()
+        {
+            var intra = new FtxIntraFake();
+            var worker = new Worker(new ZalviRiaManager(), intra.Service);
+            var batch = new BatchLogDTO { Id = Guid.NewGuid(), ContractId = Guid.NewGuid(), LogId = Guid.NewGuid() };
+
+            await Assert.ThrowsAnyAsync<Exception>(() => worker.Run(batch, "de-CH"));
+            intra.Calls.Clear();
+            await Assert.ThrowsAnyAsync<Exception>(() => worker.Run(batch, "de-CH"));
+
+            Assert.Contains(intra.Calls, c => c.Key == "GetFilePath");
         }
     }
 }
