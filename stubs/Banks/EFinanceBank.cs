@@ -12,7 +12,7 @@
 // a file's format is the number its name starts with, e.g. 1-esr.v11 is ESR) and
 // ebill/<account>/<biller>_<transaction>.xml (e-bills). A file counts as new until its download is
 // confirmed. The card reader's answer is computed from the challenge and the card secret; the stand-in
-// prints it, as the reader would show it.
+// prints it, as the reader would show it. A session unused for SessionTimeout (20 minutes) has expired.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +31,7 @@ namespace Banks.StandIn {
         sealed class Session {
             public User User;
             public string Challenge;
+            public DateTime LastUse;
         }
 
         static readonly Encoding Latin9 = Encoding.GetEncoding("ISO-8859-15");
@@ -62,6 +63,9 @@ namespace Banks.StandIn {
         /// <summary>The reader's answer to the challenge last given to the contract.</summary>
         public string LastReaderAnswer { get; private set; }
 
+        /// <summary>A session unused for longer than this has expired.</summary>
+        public TimeSpan SessionTimeout { get; set; } = TimeSpan.FromMinutes(20);
+
         static BankResponse Answer(int nError, string cMessage, string cFields = "") {
             string cText = "BEGIN_ERROR_NUMB\r\n" + nError + "\r\nEND_ERROR_NUMB\r\n" + (nError == 0 ? string.Empty : "BEGIN_ERROR_MSG" + cMessage + "END_ERROR_MSG\r\n") + cFields;
             return BankResponse.Of(cText, "text/plain; charset=ISO-8859-15");
@@ -88,9 +92,10 @@ namespace Banks.StandIn {
                     return LoginB(oFields);
                 }
                 Session oSession;
-                if (!oSessions.TryGetValue(Field(oFields, "p_sess_id") ?? string.Empty, out oSession)) {
+                if (!oSessions.TryGetValue(Field(oFields, "p_sess_id") ?? string.Empty, out oSession) || DateTime.Now - oSession.LastUse > SessionTimeout) {
                     return Answer(10, "Die Sitzung ist ungültig oder abgelaufen.");
                 }
+                oSession.LastUse = DateTime.Now;
                 if (cPath.EndsWith("sw_sess_exit")) {
                     oSessions.Remove(Field(oFields, "p_sess_id"));
                     return Answer(0, null);
@@ -141,6 +146,7 @@ namespace Banks.StandIn {
                 return Answer(2, "Der Code des Lesegeräts ist falsch.", Tag("MSG", string.Empty) + Tag("SESS_ID", string.Empty) + Tag("NBR_OF_EBILL_ACCOUNTS", 0));
             }
             string cId = Guid.NewGuid().ToString("N");
+            oSession.LastUse = DateTime.Now;
             oSessions[cId] = oSession;
             var oFieldsOut = new StringBuilder(Tag("MSG", "Willkommen, Teilnehmer " + oSession.User.Contract + ".") + Tag("SESS_ID", cId));
             oFieldsOut.Append(Tag("NBR_OF_EBILL_ACCOUNTS", oSession.User.EBillAccounts.Count));

@@ -312,6 +312,28 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
+        // A file list the bank refuses (its session has expired after the login) fails the EFinance
+        // download item with the bank's answer.
+        [Fact]
+        public async Task RefusedFileListFailsTheDownload()
+        {
+            using (var bank = Start("EFinance", seed => new EFinanceBank(seed), "9000"))
+            {
+                var efinance = (EFinanceBank)bank.Bank;
+                var contract = await Contract("9000", ContractTypeDTO.EFinance, AuthModeDTO.HwTokenNotConnected, "100200300");
+                var batch = await BankBatch.Run(contract, Answer(new List<string>(), (field, text) =>
+                {
+                    if (field == "pwd") return "Bern-2026";
+                    if (field == "txtB2") return "demo-ef";
+                    efinance.SessionTimeout = TimeSpan.Zero;
+                    return efinance.LastReaderAnswer;
+                }), Item(SessionTypeDTO.InMt940));
+                var item = (await BankBatch.Items(batch)).Single();
+                Assert.Equal(ItemExecStateDTO.Failed, item.State);
+                Assert.Contains("Die Sitzung ist ungültig oder abgelaufen.", item.DetailInfo);
+            }
+        }
+
         // A payment file the bank refuses (a DTA file without its total record, a pain.001 whose
         // count is wrong): the bank keeps it, the item reports the bank's answer, with a warning
         // (CyberIbis, Alsaria) or failed (Sobaco, EFinance).

@@ -246,6 +246,11 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.EFinance.SessionTypes
             // even if the request fails.
             var resultSetDownload = await DownloadTask(logGuid, typeByteMap);
 
+            // A failed list request ends the run with the bank's error (or -1 for an exception);
+            // no file list is saved.
+            if (resultSetDownload.Result.ResultCode != 0)
+                return new ExeResult() { Result = resultSetDownload.Result, Status = ExeStatus.IspFatalError };
+
             // save file list
             fileDef = new FileDef()
             {
