@@ -352,6 +352,10 @@ namespace ZalviRia
 
         protected void extractExceptionDataToResponse(WebException webEx, XHttpWebResponse response)
         {
+            // A request that got no response (timeout, unknown host, refused connection) leaves
+            // the response empty: no data and status 0, which the callers treat as a failure.
+            if (webEx.Response == null)
+                return;
             using (Stream responseStream = webEx.Response.GetResponseStream())
             {
                 using (var reader = new StreamReader(responseStream))

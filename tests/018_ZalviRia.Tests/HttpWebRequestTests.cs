@@ -95,6 +95,15 @@ namespace ZalviRia.Tests
             Assert.Equal("POST  [user=1]", answer.XmlData);
 
             await Assert.ThrowsAsync<WebException>(() => http.Post(Request(HttpMethod.Post, _url + "login", "user=1")));
+
+            // No server at all: Get's answer is empty (no data, no status).
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int closed = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            XHttpWebResponse none = await http.Get(Request(HttpMethod.Post, string.Format("http://127.0.0.1:{0}/statement", closed), null));
+            Assert.Equal((HttpStatusCode)0, none.StatusCode);
+            Assert.Null(none.XmlData);
         }
     }
 }

@@ -214,9 +214,11 @@ namespace ZalviRia.Avaloq.Commands
             return newFilePath;
         }
 
+        /// <summary>
+        /// The base class calls the one-argument overload below, which prefixes COMMAND_URL.
+        /// </summary>
         public override WebRequestHandler BuildRequest(string baseUrl, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
-            COMMAND_URL = baseUrl + COMMAND_URL;
             return base.BuildRequest(baseUrl, certificate);
         }
 

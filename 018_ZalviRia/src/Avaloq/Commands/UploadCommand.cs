@@ -153,9 +153,9 @@ namespace ZalviRia.Avaloq.Commands
 
         public override WebRequestHandler BuildRequest(string baseUrl, X509Certificate2 certificate)
         {
-            // Prefixes the base URL onto COMMAND_URL in place, so calling BuildRequest twice on
-            // one command doubles the prefix.
-            COMMAND_URL = baseUrl + COMMAND_URL;
+            // The base class calls the one-argument overload below, which prefixes the base URL
+            // onto COMMAND_URL in place, so calling BuildRequest twice on one command doubles the
+            // prefix.
             var digitalCertificateWebRequestHandler =  base.BuildRequest(baseUrl, certificate);
             _certificate = certificate;
             return digitalCertificateWebRequestHandler;
