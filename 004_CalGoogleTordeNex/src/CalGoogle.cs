@@ -95,14 +95,20 @@ namespace CalGoogleTordeNex
             return nRet;
         }
 
-        public void CalendarEventUpdate()
+        /// <summary>
+        /// False when no event has nID or the service refused the change.
+        /// </summary>
+        public bool CalendarEventUpdate()
         {
-            _CalendarEventUpdate();
+            return _CalendarEventUpdate();
         }
 
-        public void CalendarEventDelete()
+        /// <summary>
+        /// False when no event has nID or the service refused the deletion.
+        /// </summary>
+        public bool CalendarEventDelete()
         {
-            _CalendarEventDelete();
+            return _CalendarEventDelete();
         }
 
         /// <summary>
@@ -157,8 +163,8 @@ namespace CalGoogleTordeNex
 
         /// <summary>
         /// Returns the first entry whose "TordeNex ID" extended property equals ID, or null when
-        /// none matches; callers below dereference the result inside a try, so a missing record is
-        /// silently ignored.
+        /// none matches; callers below dereference the result inside a try, so a missing record
+        /// makes them return false.
         /// </summary>
         EventEntry _CalendarEventGet(int ID)
         {
@@ -189,8 +195,9 @@ namespace CalGoogleTordeNex
             return null;
         }
 
-        void _CalendarEventUpdate()
+        bool _CalendarEventUpdate()
         {
+            bool lRet = false;
             EventEntry entry = _CalendarEventGet(nID);
             try
             {
@@ -210,20 +217,25 @@ namespace CalGoogleTordeNex
                 entry.Locations.Add(eventLocation);
 
                 entry.Update();
+                lRet = true;
             }
             catch
-            {
-            }
+            { lRet = false; }
+            return lRet;
         }
 
-        void _CalendarEventDelete()
+        bool _CalendarEventDelete()
         {
+            bool lRet = false;
             EventEntry entry = _CalendarEventGet(nID);
             try
-            { entry.Delete(); }
-            catch
             {
+                entry.Delete();
+                lRet = true;
             }
+            catch
+            { lRet = false; }
+            return lRet;
         }
 
     }

@@ -46,11 +46,11 @@ namespace CalGoogleExample
             cal.dDateStart = new DateTime(2026, 12, 16, 9, 0, 0);
             cal.dDateEnd = new DateTime(2026, 12, 16, 10, 30, 0);
             cal.nID = 101;
-            cal.CalendarEventUpdate();
+            Console.WriteLine("CalendarEventUpdate: " + cal.CalendarEventUpdate());
             Print(cal, "after updating nID 101");
 
             cal.nID = 102;
-            cal.CalendarEventDelete();
+            Console.WriteLine("CalendarEventDelete: " + cal.CalendarEventDelete());
             Print(cal, "after deleting nID 102");
         }
 

@@ -60,9 +60,9 @@ namespace CalGoogleTordeNex.Tests
             cal.cTitle = "Meeting moved";
             cal.cLocation = "Zurich";
             cal.dDateStart = cal.dDateStart.AddDays(1);
-            cal.CalendarEventUpdate();
+            Assert.True(cal.CalendarEventUpdate());
             cal.nID = 8;
-            cal.CalendarEventDelete();
+            Assert.True(cal.CalendarEventDelete());
 
             EventEntry entry = Assert.Single(Calendar(cal));
             Assert.Equal("7", Id(entry));
@@ -71,6 +71,7 @@ namespace CalGoogleTordeNex.Tests
             Assert.Equal(16, Assert.Single(entry.Times).StartTime.Day);
         }
 
+        // An update or a deletion of an id that no event has changes nothing and says so.
         [Fact]
         public void UpdateOfAnUnknownIdChangesNothing()
         {
@@ -79,7 +80,8 @@ namespace CalGoogleTordeNex.Tests
 
             cal.nID = 2;
             cal.cTitle = "Other";
-            cal.CalendarEventUpdate();
+            Assert.False(cal.CalendarEventUpdate());
+            Assert.False(cal.CalendarEventDelete());
 
             EventEntry entry = Assert.Single(Calendar(cal));
             Assert.Equal("1", Id(entry));
