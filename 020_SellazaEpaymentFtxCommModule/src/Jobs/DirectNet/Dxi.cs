@@ -529,7 +529,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
 
         /// <summary>
         /// Builds a single contract collection at index 0 whose value is the user id, and sets code
-        /// 5. Together with case 5, this lets the next pass send contract selection index 0.
+        /// 5. Case 5 shows it for confirmation; a single collection chosen at index 0 ends the
+        /// login there, as the bank has already answered the challenge with 0.
         /// </summary>
         void modifyResultForTwoStepLogin(string userId, LoginResult result)
         {
