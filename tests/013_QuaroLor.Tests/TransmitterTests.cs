@@ -1,9 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using Brirelio.Elm.Transmitter.Proxy.Sd20130514.SalaryDeclarationContainer;
 using Elm.StandIn;
 using QuaroLor;
+using QuaroLor.Brirelio.Elm.Transmitter4;
 using Xunit;
 
 namespace QuaroLor.Tests
@@ -135,6 +138,30 @@ namespace QuaroLor.Tests
             Assert.Empty(transmitter.Jobkey);
             Assert.Contains("MUSTER-2024-01", File.ReadAllText(Path.Combine(transmitter.XMLWritePath, "request.xml")));
             Assert.Contains("EncryptedData", File.ReadAllText(Path.Combine(transmitter.XMLWritePath, "requestEncrypted.xml")));
+        }
+
+        [Fact]
+        public void OfflinePingWritesTheRequestWithoutReachingTheServer()
+        {
+            var transmitter = elm.Transmitter();
+            transmitter.Online = false;
+
+            Assert.False(transmitter.Ping());
+            Assert.Contains("SystemDateTime", File.ReadAllText(Path.Combine(transmitter.XMLWritePath, "request.xml")));
+        }
+
+        [Fact]
+        public void OfflineSignedPingWritesASignedRequestWithoutReachingTheServer()
+        {
+            var transmitter = elm.Transmitter();
+            Assert.True(transmitter.InstallCertificates(true));
+            var proxy = new ElmProxy { ProtectionLevel = ProtectionLevel.Sign, Online = false, Uri = new Uri(elm.Distributor.Url), RequestFilename = Path.Combine(elm.Folder, "signed-ping.xml") };
+            proxy.SetClientCertificate(StoreLocation.CurrentUser, StoreName.My, X509FindType.FindByThumbprint, transmitter.ClientCertThumbprint);
+            proxy.SetServiceCertificate(StoreLocation.CurrentUser, StoreName.TrustedPeople, X509FindType.FindByThumbprint, transmitter.ServiceCertThumbprint);
+
+            var reply = proxy.Ping(new PingRequest { SystemDateTime = DateTime.Now });
+            Assert.Contains("SignatureValue", File.ReadAllText(proxy.RequestFilename));
+            Assert.Null(reply);
         }
 
         [Fact]

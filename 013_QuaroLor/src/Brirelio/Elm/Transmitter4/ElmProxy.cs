@@ -346,21 +346,26 @@ namespace QuaroLor.Brirelio.Elm.Transmitter4
             // SOAP 1.1 matches the envelope namespace the signing interceptor looks for.
             binding.Elements.Add(new TextMessageEncodingBindingElement(MessageVersion.Soap11, Encoding.UTF8));
 
-            // Only added for EncryptAndSign; Sign alone passes the checks above but gets no custom
-            // signing here.
-            if (ProtectionLevel == ProtectionLevel.EncryptAndSign)
+            // Added for Sign and EncryptAndSign, which both need the certificates checked above.
+            if (ProtectionLevel != ProtectionLevel.None)
             {
                 // This element signs the messasge in outgoing direction
                 var interceptingOutSignatureBindingElement = new InterceptingBindingElement(new ElmOutSignatureInterceptor(ProtectionLevel, ClientCertificate));
                 binding.Elements.Add(interceptingOutSignatureBindingElement);
             }
 
-            // saves the messages before encryption or signing
+            // saves the messages after signing but before encryption
             // They are stored in their original and unencrypted form
-            var interceptingMessageStoreBindingElementIn = new InterceptingBindingElement(new ElmMessageStoreInterceptor(Online, LogMessages, RequestFilename, ResponseFilename, false));
-            // Added after the signer, so the plain request file is written before encryption. Its
-            // abortSending flag is false, so it never stops the send.
+            var interceptingMessageStoreBindingElementIn = new InterceptingBindingElement(new ElmMessageStoreInterceptor(Online, LogMessages, RequestFilename, ResponseFilename, ProtectionLevel != ProtectionLevel.EncryptAndSign));
+            // Added after the signer, so the plain request file is written before encryption. In
+            // offline mode it stops the send unless EncryptAndSign, whose encrypted copy below does.
             binding.Elements.Add(interceptingMessageStoreBindingElementIn);
+
+            if (ProtectionLevel == ProtectionLevel.Sign)
+            {
+                // Sign replies come unencrypted, so their signature is checked right away.
+                binding.Elements.Add(new InterceptingBindingElement(new ElmInSignatureInterceptor(ProtectionLevel, ServiceCertificate)));
+            }
 
             if (ProtectionLevel == ProtectionLevel.EncryptAndSign)
             {
