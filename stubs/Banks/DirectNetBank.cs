@@ -4,7 +4,8 @@
 // isclnt.config.txt, all to one URL), each answered with a <DxiResponse> (TransactionResult,
 // ResponseContent); an empty POST logs off.
 // - Login: DxiLoginRequest (identification and Base64 password; answers the user's tokens, code 1),
-//   DxiLoginTokenSelectionRequest (sends the code by SMS, code 2 with the challenge),
+//   DxiLoginTokenSelectionRequest (sends the code by SMS, code 2 with the challenge; for a securesign
+//   token the challenge is a PNG image, Base64, that shows the code, which its device reads from it),
 //   DxiLoginChallengeRequest (the code; code 0, or 3 with the contract collections to choose from),
 //   DxiLoginContractCollectionSelectionRequest (code 4 for a user holding an initial password), and
 //   DxiLoginChangeInitialPasswordRequest (the current password and twice the new one, 6 to 30
@@ -15,12 +16,16 @@
 //   DtaUploadFileRequest (DTA or pain.001, kept under received/ unless refused); e-documents
 //   (EDocsGetFilelistRequest, EDocsDownloadFileRequest with the list's modify ticket, the content as
 //   hexadecimal text, EDocsStatusUpdateRequest). Requests of a session that is not logged in get 998.
-// Seed folder: users.txt (identification;password;token type;contract collections separated by
+// Seed folder: users.txt (identification;password;tokens separated by commas, each its type or
+// type:name (the name is the type when none is given);contract collections separated by
 // commas;accounts separated by commas[;initial: the password must be changed]), bookings/<account>.csv
 // (see BankServer.Bookings) and edoc/<account>/ (e-documents, dated by their last write time). The SMS
-// code is made for each login and printed, as the SMS would bring it. The session is kept in a cookie.
+// code (a securesign token's too) is made for each login and printed, as the SMS would bring it. The
+// session is kept in a cookie.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -32,8 +37,10 @@ using System.Xml.Linq;
 namespace Banks.StandIn {
     public sealed class DirectNetBank : BankServer {
         sealed class User {
-            public string Id, Password, Token;
+            public string Id, Password;
             public string[] Collections, Accounts;
+            /// <summary>The tokens in their order (the index), each its type and name.</summary>
+            public KeyValuePair<string, string>[] Tokens;
             public bool Initial;
         }
 
@@ -54,7 +61,8 @@ namespace Banks.StandIn {
         public DirectNetBank(string cFolder) : base(cFolder) {
             foreach (string[] a in Table("users.txt")) {
                 oUsers[a[0]] = new User {
-                    Id = a[0], Password = a[1], Token = a[2],
+                    Id = a[0], Password = a[1],
+                    Tokens = a[2].Split(',').Select(c => c.Trim().Split(':')).Select(t => new KeyValuePair<string, string>(t[0], t[t.Length - 1])).ToArray(),
                     Collections = a[3].Split(',').Select(c => c.Trim()).ToArray(),
                     Accounts = a[4].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray(),
                     Initial = a.Length > 5 && a[5] == "initial"
@@ -159,20 +167,26 @@ namespace Banks.StandIn {
             oSession = new Session { Id = Guid.NewGuid().ToString("N"), User = oUser };
             oSessions[oSession.Id] = oSession;
             return Dxi(oXml, 1, "Bitte wählen Sie ein Sicherheitsmittel.",
-                new XElement("DxiLoginResponse", new XElement("Token", new XAttribute("index", 0), new XAttribute("type", oUser.Token), oUser.Token)))
+                new XElement("DxiLoginResponse", oUser.Tokens.Select((t, i) => new XElement("Token", new XAttribute("index", i), new XAttribute("type", t.Key), t.Value))))
                 .With("Set-Cookie", "DXISESSION=" + oSession.Id + "; Path=/");
         }
 
         BankResponse LoginStep(XElement oXml, Session oSession, XElement oAsked) {
             switch (oAsked.Name.LocalName) {
                 case "DxiLoginTokenSelectionRequest":
-                    if ((string)oAsked.Element("TokenIndex") != "0") {
+                    int nToken;
+                    if (!int.TryParse((string)oAsked.Element("TokenIndex"), out nToken) || nToken < 0 || nToken >= oSession.User.Tokens.Length) {
                         return Dxi(oXml, 13, "Unbekanntes Sicherheitsmittel.");
                     }
+                    string cType = oSession.User.Tokens[nToken].Key;
                     oSession.Code = SendCode(oSession.User.Id);
                     oSession.CodeSent = true;
+                    if (cType == "securesign") {
+                        return Dxi(oXml, 2, "Bitte lesen Sie das Bild mit Ihrem SecureSign-Gerät.",
+                            new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", cType), new XElement("TokenDesc", "SecureSign"), new XElement("TokenChallenge", SecureSignImage(oSession.Code))));
+                    }
                     return Dxi(oXml, 2, "Bitte geben Sie den Code ein, den Sie per SMS erhalten haben.",
-                        new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", oSession.User.Token), new XElement("TokenDesc", "SMS"), new XElement("TokenChallenge", string.Empty)));
+                        new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", cType), new XElement("TokenDesc", "SMS"), new XElement("TokenChallenge", string.Empty)));
                 case "DxiLoginChallengeRequest":
                     if (!oSession.CodeSent || (string)oAsked.Element("Secret") != oSession.Code) {
                         oSessions.Remove(oSession.Id);
@@ -205,6 +219,20 @@ namespace Banks.StandIn {
             oSession.User.Password = cNew;
             oSession.User.Initial = false;
             return Dxi(oXml, 5, "Das Passwort wurde geändert. Bitte wählen Sie eine Vertragssammlung.", Collections(oSession.User));
+        }
+
+        /// <summary>A securesign challenge: a PNG image, as Base64, that shows the code.</summary>
+        static string SecureSignImage(string cCode) {
+            using (var oImage = new Bitmap(160, 48))
+            using (var oPng = new MemoryStream()) {
+                using (Graphics oGraphics = Graphics.FromImage(oImage))
+                using (var oFont = new Font(FontFamily.GenericMonospace, 24, GraphicsUnit.Pixel)) {
+                    oGraphics.Clear(Color.White);
+                    oGraphics.DrawString(cCode, oFont, Brushes.Black, 8, 8);
+                }
+                oImage.Save(oPng, ImageFormat.Png);
+                return Convert.ToBase64String(oPng.ToArray());
+            }
         }
 
         static IEnumerable<XElement> Collections(User oUser) {

@@ -2,11 +2,13 @@
 // types 3 and 4: the paths are taken as they come, by their last parts):
 // - .../offlinetool/ (form posts): contractid and password (CID_NUM and PWD for type 3) open a login
 //   and answer its second step, AuthType 4 for a mTAN contract (the code is sent by SMS) or the
-//   position on the contract's matrix card (ChallengeNoNew, ListNo); TAN (TAN0) is that code. A soft
-//   certificate login (password, new_password, both Base64) comes over TLS with the contract's
-//   certificate as client certificate, which identifies the contract; a certificate not yet activated
-//   (ErrorCode 1) is activated with its codes (codeA, codeB), then logged in with its initial
-//   password, which the new password replaces.
+//   position on the contract's matrix card (ChallengeNoNew, ListNo); TAN (TAN0) is that code. A code
+//   contract whose password is empty gives its initial password: its second step comes with
+//   ErrorCode 5 (a new password must be defined), and TAN with NewPassword (Base64), which takes the
+//   password's place. A soft certificate login (password, new_password, both Base64) comes over TLS
+//   with the contract's certificate as client certificate, which identifies the contract; a
+//   certificate not yet activated (ErrorCode 1) is activated with its codes (codeA, codeB), then
+//   logged in with its initial password, which the new password replaces.
 // - root/extras/sessionstatus (ErrorCode 0 while the session lives), root/extras/logout.
 // - root/datatransfer/mt940download and esrdownload (MT940 statements and ESR records computed from
 //   the bookings of the contract's accounts; DataType new: the days not yet fetched, old: those
@@ -15,11 +17,12 @@
 //   signs it at once, 0 when it waits to be signed); the other downloads find nothing (5000).
 // Answers are <Response> with ErrorCode, StatusMsg or ErrorDescription and the data.
 // Seed folder: contracts.txt (contract;password;MTAN, EMATRIX or SOFTCERT;accounts separated by
-// commas[;initial password;code A;code B] for a soft certificate, whose password is empty until its
-// first login), matrix/<contract>.txt (the matrix card: its number, then one line a row: letter;codes),
-// <contract>.cer (a soft certificate) and bookings/<account>.csv (see BankServer.Bookings). The SMS
-// code is made for each login and printed, as the SMS would bring it. The session is kept in a cookie;
-// each answer closes its connection, so each request shows its own client certificate.
+// commas[;initial password, for a contract whose password is empty until its first login[;code A;code
+// B] for a soft certificate]), matrix/<contract>.txt (the matrix card: its number, then one line a
+// row: letter;codes), <contract>.cer (a soft certificate) and bookings/<account>.csv (see
+// BankServer.Bookings). The SMS code is made for each login and printed, as the SMS would bring it.
+// The session is kept in a cookie; each answer closes its connection, so each request shows its own
+// client certificate.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -111,7 +114,7 @@ namespace Banks.StandIn {
                         return StepOne(oSession, FormData.Fields(cBody));
                     }
                     if (oFields.ContainsKey("TAN") || oFields.ContainsKey("TAN0")) {
-                        return StepTwo(oSession, FormData.Fields(cBody));
+                        return StepTwo(oSession, FormData.Fields(cBody), Base64(Field(oFields, "NewPassword")));
                     }
                     return CertificateLogin(Base64(Field(oFields, "password")), oFields.ContainsKey("new_password") ? Base64(Field(oFields, "new_password")) : null);
                 }
@@ -143,13 +146,16 @@ namespace Banks.StandIn {
             return oSession;
         }
 
-        /// <summary>Contract and password: the second step is a code by SMS (mTAN) or from a position of the matrix card.</summary>
+        /// <summary>Contract and password (the initial one while the password is empty, answered with 5): the second step is a code by SMS (mTAN) or from a position of the matrix card.</summary>
         BankResponse StepOne(Session oSession, Dictionary<string, string> oFields) {
             string cNumber = Field(oFields, "contractid") ?? (Field(oFields, "CID_NUM") + (oFields.ContainsKey("CID_CLEAR") ? "-" + Field(oFields, "CID_CLEAR") : string.Empty));
             Contract oContract;
-            if (!oContracts.TryGetValue(cNumber, out oContract) || oContract.Auth == "SOFTCERT" || oContract.Password != (Field(oFields, "password") ?? Field(oFields, "PWD"))) {
+            if (!oContracts.TryGetValue(cNumber, out oContract) || oContract.Auth == "SOFTCERT"
+                || (oContract.Password.Length > 0 ? oContract.Password : oContract.Initial) != (Field(oFields, "password") ?? Field(oFields, "PWD"))) {
                 return Answer(1, "Vertragsnummer oder Passwort ungültig.");
             }
+            int nError = oContract.Password.Length > 0 ? 0 : 5;
+            string cMessage = nError == 0 ? null : "Bitte definieren Sie ein neues Passwort.";
             if (oSession != null) {
                 oSessions.Remove(oSession.Id);
             }
@@ -157,25 +163,32 @@ namespace Banks.StandIn {
             BankResponse oResponse;
             if (oContract.Auth == "MTAN") {
                 oSession.Code = SendCode("contract " + oContract.Number);
-                oResponse = Answer(0, null, new XElement("AuthType", 4));
+                oResponse = Answer(nError, cMessage, new XElement("AuthType", 4));
             } else {
                 var aCard = Table(Path.Combine("matrix", oContract.Number + ".txt"));
                 string[] aRow = aCard.Skip(1).ElementAt(oRandom.Next(aCard.Count - 1));
                 string cPosition = aRow[0] + oRandom.Next(1, aRow.Length);
                 oSession.Code = MatrixCode(oContract.Number, cPosition);
-                oResponse = Answer(0, null, new XElement("AuthType", 2), new XElement("ChallengeNoNew", cPosition), new XElement("ListNo", aCard[0][0]),
+                oResponse = Answer(nError, cMessage, new XElement("AuthType", 2), new XElement("ChallengeNoNew", cPosition), new XElement("ListNo", aCard[0][0]),
                     new XElement("LastLogin", DateTime.Now.AddDays(-1).ToString("dd.MM.yyyy HH:mm:ss")));
             }
             return oResponse.With("Set-Cookie", "EBSESSION=" + oSession.Id + "; Path=/");
         }
 
-        BankResponse StepTwo(Session oSession, Dictionary<string, string> oFields) {
+        /// <summary>The code; while the contract's password is empty, with the new password (null or empty when none was sent).</summary>
+        BankResponse StepTwo(Session oSession, Dictionary<string, string> oFields, string cNewPassword) {
             if (oSession == null || oSession.Code == null) {
                 return Answer(99, "Keine Anmeldung offen.");
             }
             if ((Field(oFields, "TAN") ?? Field(oFields, "TAN0")) != oSession.Code) {
                 oSessions.Remove(oSession.Id);
                 return Answer(1, "Der Code ist falsch.");
+            }
+            if (oSession.Contract.Password.Length == 0) {
+                if (string.IsNullOrEmpty(cNewPassword)) {
+                    return Answer(5, "Bitte definieren Sie ein neues Passwort.");
+                }
+                oSession.Contract.Password = cNewPassword;
             }
             oSession.LoggedIn = true;
             return Answer(0, null);

@@ -206,7 +206,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         // DirectNet: user id, password, the SMS code and the contract collection, a DTA upload (a name with a
         // plus sign), the MT940 file (confirmed by its status update) and an e-document (with its
         // modify ticket). A user holding an initial password is asked for a new one, which the bank
-        // takes and the next login uses.
+        // takes and the next login uses. A user holding two tokens logs in with the securesign one (its
+        // type, not its name, tells it): its challenge is shown as an image, answered with the code the
+        // image shows.
         [Fact]
         public async Task DirectNetBatchUploadsDtaAndDownloadsMt940AndEDocuments()
         {
@@ -242,6 +244,20 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                     await Items(batch, ItemExecStateDTO.Done);
                 }
                 Assert.Equal(1, asked);
+
+                // The securesign dialog first empties the Tmp folder of the working folder (018's
+                // EmptyTempFolder), which must be there.
+                Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "Tmp"));
+                var tokens = await BankBatch.NewContract("DEMODXI", ContractTypeDTO.DirectNet, AuthModeDTO.MTan, "DN888888", part => ((DirectNetContractDTO)part).Password = "geheim123");
+                var image = new byte[0];
+                batch = await BankBatch.Run(tokens, q =>
+                {
+                    var shown = q.MetaPage.Items.OfType<MetaDataImageDTO>().SingleOrDefault();
+                    image = shown == null ? image : File.ReadAllBytes(shown.Label);
+                    return Fill(q, bank.Bank.LastCode);
+                }, new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                await Items(batch, ItemExecStateDTO.Done);
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, image.Take(4).ToArray());
             }
         }
 
@@ -302,7 +318,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
 
         // SellazaEBanking (mTAN contract): contract, password and the SMS code, a DTA upload (signed at once, a
         // place name with an umlaut) and the new MT940 statements; e-documents have no query of their
-        // own ("Unknown Downloadtype"); no MT571 is waiting.
+        // own ("Unknown Downloadtype"); no MT571 is waiting. A contract holding an initial password must
+        // define a new one (code 5): the SMS code and the new password, asked together, go to the bank
+        // together, and the next login uses the new password.
         [Fact]
         public async Task SellazaEBankingBatchUploadsDtaAndDownloadsMt940()
         {
@@ -325,6 +343,25 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 Assert.Equal(umlaut.Replace("\r", string.Empty), BankServer.Latin1.GetString(File.ReadAllBytes(bank.Bank.Received().Single())).Replace("\r", string.Empty));
                 Assert.Contains(":86:Abonnement", await BankBatch.Content(BankBatch.Files(items[1]).Single()));
                 Assert.Contains("Unknown Downloadtype", items[2].DetailInfo);
+
+                var initial = await BankBatch.NewContract("444", ContractTypeDTO.SellazaEBanking, AuthModeDTO.MTan, "4715", part => ((SellazaEBankingStandardContractDTO)part).Password = "start123");
+                var asked = 0;
+                for (var run = 0; run < 2; run++)
+                {
+                    batch = await BankBatch.Run(initial, q =>
+                    {
+                        var password = q.MetaPage.Items.OfType<MetaDataPasswordDTO>().SingleOrDefault();
+                        Fill(q, bank.Bank.LastCode);
+                        if (password != null)
+                        {
+                            asked++;
+                            password.Data = "neu-4715";
+                        }
+                        return q;
+                    }, new BatchLogItemDTO { Type = SessionTypeDTO.InMt940 });
+                    Assert.True(ExecStateDTO.Done == batch.State, await BankBatch.Log(batch));
+                }
+                Assert.Equal(1, asked);
             }
         }
 

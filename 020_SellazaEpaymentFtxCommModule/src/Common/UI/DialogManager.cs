@@ -698,8 +698,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.UI
         }
 
         /// <summary>
-        /// The new password is read from Response2. This matches the SmsTanAndNewPassword and
-        /// MatrixAndNewPassword dialogs, where field 1 is the code and field 2 is the new password.
+        /// The code is read from Response1 and the new password from Response2. This matches the
+        /// SmsTanAndNewPassword and MatrixAndNewPassword dialogs, where field 1 is the code and field 2
+        /// is the new password.
         /// </summary>
         public async Task<NewPasswordResponse> GetNewPasswordTask(
             QuestionType questionType, 
@@ -715,7 +716,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.UI
                 Guid.Empty);
 
             return dialogResponse != null
-                       ? new NewPasswordResponse { IsCanceled = dialogResponse.IsCanceled, NewPassword = dialogResponse.Response2 }
+                       ? new NewPasswordResponse { IsCanceled = dialogResponse.IsCanceled, Code = dialogResponse.Response1, NewPassword = dialogResponse.Response2 }
                        : null;
         }
 

@@ -242,7 +242,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                                 logGuid);
 
                             // The next loop round skips step 1 and posts straight to the code
-                            // endpoint with the new password.
+                            // endpoint with the code and the new password.
                             context.IsStep1Passed = true;
 
                             // A cancelled new-password dialog sets IspTerminate, but RetryLogin is
@@ -258,6 +258,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.SellazaEBanking.Login
                             }
                             else
                             {
+                                context.Code = newPasswordResponse.Code;
                                 context.NewPassword = newPasswordResponse.NewPassword;
                                 context.RetryLogin = true;
                             }

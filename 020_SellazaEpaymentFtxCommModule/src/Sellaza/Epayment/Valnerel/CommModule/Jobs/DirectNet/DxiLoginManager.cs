@@ -157,9 +157,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.DirectNet
             }
             else
             {
-                // With several tokens only the one whose Value is "securesign" is picked. If none
+                // With several tokens only the one whose Type is "securesign" is picked. If none
                 // matches, token stays null and token.Index below throws a NullReferenceException.
-                token = tokenList.Find(delegate(Token t) { return t.Value == "securesign"; });
+                token = tokenList.Find(delegate(Token t) { return t.Type == "securesign"; });
             }
 
             // select correct token
