@@ -12,6 +12,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -375,6 +377,21 @@ namespace Banks.StandIn {
         /// <summary>The accounts seeded with bookings (bookings/&lt;account&gt;.csv).</summary>
         public string[] Accounts() {
             return Files("bookings", "*.csv").Select(Path.GetFileNameWithoutExtension).ToArray();
+        }
+
+        /// <summary>A challenge that a device reads a code from (photo-TAN, securesign): a PNG image, as
+        /// Base64, that shows the code.</summary>
+        protected static string CodePicture(string cCode) {
+            using (var oImage = new Bitmap(160, 48))
+            using (var oPng = new MemoryStream()) {
+                using (Graphics oGraphics = Graphics.FromImage(oImage))
+                using (var oFont = new Font(FontFamily.GenericMonospace, 24, GraphicsUnit.Pixel)) {
+                    oGraphics.Clear(Color.White);
+                    oGraphics.DrawString(cCode, oFont, Brushes.Black, 8, 8);
+                }
+                oImage.Save(oPng, ImageFormat.Png);
+                return Convert.ToBase64String(oPng.ToArray());
+            }
         }
 
         /// <summary>Sends a new six-digit code by SMS: here it is printed, as the SMS would bring it,

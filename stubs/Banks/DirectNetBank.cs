@@ -24,8 +24,6 @@
 // session is kept in a cookie.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -183,7 +181,7 @@ namespace Banks.StandIn {
                     oSession.CodeSent = true;
                     if (cType == "securesign") {
                         return Dxi(oXml, 2, "Bitte lesen Sie das Bild mit Ihrem SecureSign-Gerät.",
-                            new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", cType), new XElement("TokenDesc", "SecureSign"), new XElement("TokenChallenge", SecureSignImage(oSession.Code))));
+                            new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", cType), new XElement("TokenDesc", "SecureSign"), new XElement("TokenChallenge", CodePicture(oSession.Code))));
                     }
                     return Dxi(oXml, 2, "Bitte geben Sie den Code ein, den Sie per SMS erhalten haben.",
                         new XElement("DxiLoginTokenSelectionResponse", new XElement("TokenType", cType), new XElement("TokenDesc", "SMS"), new XElement("TokenChallenge", string.Empty)));
@@ -219,20 +217,6 @@ namespace Banks.StandIn {
             oSession.User.Password = cNew;
             oSession.User.Initial = false;
             return Dxi(oXml, 5, "Das Passwort wurde geändert. Bitte wählen Sie eine Vertragssammlung.", Collections(oSession.User));
-        }
-
-        /// <summary>A securesign challenge: a PNG image, as Base64, that shows the code.</summary>
-        static string SecureSignImage(string cCode) {
-            using (var oImage = new Bitmap(160, 48))
-            using (var oPng = new MemoryStream()) {
-                using (Graphics oGraphics = Graphics.FromImage(oImage))
-                using (var oFont = new Font(FontFamily.GenericMonospace, 24, GraphicsUnit.Pixel)) {
-                    oGraphics.Clear(Color.White);
-                    oGraphics.DrawString(cCode, oFont, Brushes.Black, 8, 8);
-                }
-                oImage.Save(oPng, ImageFormat.Png);
-                return Convert.ToBase64String(oPng.ToArray());
-            }
         }
 
         static IEnumerable<XElement> Collections(User oUser) {

@@ -8,8 +8,8 @@
 // <STATUS>I...</STATUS> or <STATUS>E...</STATUS> with <ERR_MSG> and the data fields.
 // The seed folder holds contracts.txt (contract;password;token type;accounts separated by commas
 // [;initial]: an empty password is one the contract doesn't need, initial one that must be changed at
-// the next login; a token type starting with O is a photo-TAN, whose challenge is the code drawn as a
-// PNG mosaic), <contract>.cer (the soft certificate of a KEYFILE contract, whose signature of the
+// the next login; a token type starting with O is a photo-TAN, whose challenge is a PNG that shows
+// the code), <contract>.cer (the soft certificate of a KEYFILE contract, whose signature of the
 // challenge is checked), bookings/<account>.csv (see BankServer.Bookings: the statements, ESR records
 // and camt documents are computed from them) and edoc/<account>/ (e-documents, dated by their last
 // write time). What is downloaded is served again until its download is confirmed (or WITH_OLD asks
@@ -17,8 +17,6 @@
 // kept in a cookie.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -174,24 +172,9 @@ namespace Banks.StandIn {
                 oSession.Code = SendCode("contract " + oContract.Number);
             }
             if (oContract.TokenType.StartsWith("O", StringComparison.Ordinal)) {
-                oSession.Challenge = Convert.ToBase64String(Mosaic(oSession.Code));
+                oSession.Challenge = CodePicture(oSession.Code);
             }
             return Answer("I0000", "Bitte bestätigen Sie die Anmeldung.", "<PWD_NEEDED>0</PWD_NEEDED>" + cToken + "<CHALLENGE>" + oSession.Challenge + "</CHALLENGE>");
-        }
-
-        /// <summary>A photo-TAN contract's challenge: a PNG of one coloured square a digit of the code.</summary>
-        static byte[] Mosaic(string cCode) {
-            using (var oImage = new Bitmap(8 * cCode.Length, 8))
-            using (var oPng = new MemoryStream()) {
-                for (int x = 0; x < oImage.Width; x++) {
-                    for (int y = 0; y < oImage.Height; y++) {
-                        int nDigit = cCode[x / 8] - '0';
-                        oImage.SetPixel(x, y, Color.FromArgb(25 * nDigit, 255 - 25 * nDigit, 128));
-                    }
-                }
-                oImage.Save(oPng, ImageFormat.Png);
-                return oPng.ToArray();
-            }
         }
 
         /// <summary>The code sent by SMS, or for a KEYFILE contract the challenge signed with its soft certificate.</summary>

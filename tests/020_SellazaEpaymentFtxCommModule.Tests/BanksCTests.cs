@@ -181,7 +181,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             }
         }
 
-        // Finnova (photo-TAN contract): the bank's challenge, a PNG mosaic, is stored as the picture the
+        // Finnova (photo-TAN contract): the bank's challenge, a PNG of the code, is stored as the picture the
         // code dialog shows, byte for byte; the code read from it logs in.
         [Fact]
         public async Task FinnovaPhotoTanShowsTheChallengePicture()
