@@ -229,12 +229,7 @@ namespace Sellaza.Epayment.Ftx.CommModule
                     }
                 }
             } catch {
-                // A run that fails leaves the contract free, so that later runs for it are not
-                // turned away.
-                lock (DictLock) {
-                    string status;
-                    FileTransferStatuses.TryRemove(batchLog.ContractId, out status);
-                }
+                ReleaseContract(batchLog.ContractId);
                 throw;
             }
         }
@@ -282,13 +277,19 @@ namespace Sellaza.Epayment.Ftx.CommModule
                     }
                 }
             } catch {
-                // A run that fails leaves the contract free, so that later runs for it are not
-                // turned away.
-                lock (DictLock) {
-                    string status;
-                    FileTransferStatuses.TryRemove(contractId, out status);
-                }
+                ReleaseContract(contractId);
                 throw;
+            }
+        }
+
+        /// <summary>
+        ///     Frees the contract of a run that failed, so that later runs for it are not turned away.
+        /// </summary>
+        private static void ReleaseContract(Guid contractId)
+        {
+            lock (DictLock) {
+                string status;
+                FileTransferStatuses.TryRemove(contractId, out status);
             }
         }
 
