@@ -44,8 +44,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         static BankBatch()
         {
             // The jobs' first use of System.Web (HttpUtility, as the Alsaria login encodes its form)
-            // would replace it in the middle of a batch: it happens here, before any batch.
-            System.Web.HttpUtility.UrlEncode("-", System.Text.Encoding.GetEncoding("ISO-8859-1"));
+            // would replace it in the middle of a batch: it happens here, before any batch. Only a
+            // text with a character to encode reads System.Web's configuration.
+            System.Web.HttpUtility.UrlEncode("&", System.Text.Encoding.GetEncoding("ISO-8859-1"));
             KeepConfiguration();
             using (var ctx = new FtxDbContext(Store, new UserInfoContent(), null))
             {
