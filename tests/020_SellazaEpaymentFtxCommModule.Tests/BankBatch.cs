@@ -30,8 +30,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
         public readonly string Seed = Path.Combine(Path.GetTempPath(), "bank-" + Guid.NewGuid().ToString("N"));
         public readonly BankServer Bank;
 
-        // Mono's System.Web, which the Avaloq job's SOAP client loads, replaces the configuration
-        // system of the domain; that one reads the test host's configuration, not this assembly's.
+        // Mono's System.Web, once it reads its own configuration, replaces the configuration system
+        // of the domain; that one reads the test host's configuration, not this assembly's.
         private static readonly FieldInfo ConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly object ClientConfig = ConfigSystem.GetValue(null);
 
@@ -160,7 +160,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
             var started = DateTime.Now;
             while (!worker.IsCompleted)
             {
-                KeepConfiguration();
                 Assert.True(DateTime.Now - started < TimeSpan.FromMinutes(3), "The batch has not ended.");
                 var question = await comm.GetUserInput(batchId);
                 if (question != null)
@@ -169,7 +168,6 @@ namespace Sellaza.Epayment.Ftx.CommModule.Tests
                 }
                 await Task.WhenAny(worker, Task.Delay(200));
             }
-            KeepConfiguration();
             return await comm.GetBatchLogById(batchId);
         }
 
