@@ -130,8 +130,10 @@ namespace ZalviRia
             responseText = string.Empty;
             var objRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}{1}", strPage, strVars));
             objRequest.Method = "GET";
-            var objTempReader = new StreamReader(((HttpWebResponse)objRequest.GetResponse()).GetResponseStream());
-            responseText = objTempReader.ReadToEnd();
+            using (var objResponse = (HttpWebResponse)objRequest.GetResponse())
+            {
+                responseText = new StreamReader(objResponse.GetResponseStream()).ReadToEnd();
+            }
         }
 
         private static void start_post(String protocol, string dns, int port, string pathValue, String strBuffer,
@@ -140,7 +142,7 @@ namespace ZalviRia
             responseText = string.Empty;
 
             // Encode the parameters as form data:
-            byte[] requestBytes = Encoding.ASCII.GetBytes(strBuffer);
+            byte[] requestBytes = Encoding.UTF8.GetBytes(strBuffer);
 
             var uriBuilder = new UriBuilder(protocol, dns, port, pathValue);
 

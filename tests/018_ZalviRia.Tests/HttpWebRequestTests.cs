@@ -85,6 +85,14 @@ namespace ZalviRia.Tests
         }
 
         [Fact]
+        public void TheBlockingPostSendsTheTextAsUtf8()
+        {
+            var uri = new Uri(_url);
+            new XHttpWebRequest().Post("http", uri.Host, uri.Port, uri.AbsolutePath + "upload", "<Name>Zürich</Name>", out string posted);
+            Assert.Equal("POST  [<Name>Zürich</Name>]", posted);
+        }
+
+        [Fact]
         public async Task PostWithCustomHttpCodesReturnsTheErrorAnswerWherePostThrows()
         {
             _status = HttpStatusCode.Forbidden;
