@@ -173,6 +173,7 @@ namespace CalGoogleTordeNex
             string FeedUri = cUrlPrefix + cUser + "/private/full";
 
             EventQuery myQuery = new EventQuery(FeedUri);
+            myQuery.NumberOfResults = int.MaxValue;
 
             EventFeed calFeed = myService.Query(myQuery);
             for (int i = 0; i < calFeed.Entries.Count; i++)

@@ -62,6 +62,9 @@ namespace Google.GData.Calendar
         }
 
         public Uri Uri { get; set; }
+
+        /// <summary>The most entries one answer holds; the service answered 25 unless asked for more.</summary>
+        public int NumberOfResults { get; set; } = 25;
     }
 
     /// <summary>
@@ -107,7 +110,7 @@ namespace Google.GData.Calendar
                 entry.Read(XDocument.Load(file).Root, file);
                 entries.Add(entry);
             }
-            feed.Entries.AddRange(entries.OrderBy(e => e.Published));
+            feed.Entries.AddRange(entries.OrderBy(e => e.Published).Take(feedQuery.NumberOfResults));
             return feed;
         }
 

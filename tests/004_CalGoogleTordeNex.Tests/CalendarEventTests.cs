@@ -71,6 +71,19 @@ namespace CalGoogleTordeNex.Tests
             Assert.Equal(16, Assert.Single(entry.Times).StartTime.Day);
         }
 
+        // A calendar with more events than one answer holds by default: the last one is found too.
+        [Fact]
+        public void EventsBeyondTheFirstAnswerAreFound()
+        {
+            CalGoogle cal = LoggedIn();
+            for (int id = 1; id <= 26; id++)
+            {
+                Add(cal, id, "Meeting " + id);
+            }
+
+            Assert.True(cal.CalendarEventDelete());
+        }
+
         // An update or a deletion of an id that no event has changes nothing and says so.
         [Fact]
         public void UpdateOfAnUnknownIdChangesNothing()
