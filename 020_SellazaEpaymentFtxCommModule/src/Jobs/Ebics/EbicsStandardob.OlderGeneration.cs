@@ -471,12 +471,12 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
             string bodyReturnCode;
 
-            // The header and body codes are parsed with Convert.ToInt16. A null code counts as 0,
+            // The header and body codes are parsed with Convert.ToInt32. A null code counts as 0,
             // and non-numeric text throws.
             responseParser.GetResultDetails(out string headerReturnCode, out string headerReportText, out bodyReturnCode);
 
             // A non-zero header code shows the bank text and lets the user confirm or cancel.
-            if (Convert.ToInt16(headerReturnCode) != 0)
+            if (Convert.ToInt32(headerReturnCode) != 0)
             {
                 using (dynamic dialog = new Globals.ReportMessage(orderType, headerReturnCode, headerReportText, _specificPlatform))
                 {
@@ -488,7 +488,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Ebics
 
             // The body code dialog appears only if the header step did not end in Cancel. It shows
             // an empty report text.
-            if (result == DisplayRespDetRc.OK && Convert.ToInt16(bodyReturnCode) != 0)
+            if (result == DisplayRespDetRc.OK && Convert.ToInt32(bodyReturnCode) != 0)
             {
                 using (dynamic dialog = new Globals.ReportMessage(orderType, bodyReturnCode, st, _specificPlatform))
                 {
