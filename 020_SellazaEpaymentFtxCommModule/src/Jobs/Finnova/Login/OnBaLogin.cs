@@ -575,7 +575,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
             var bytes = Encoding.UTF8.GetBytes(finnovaIni);
             var base64Ini = System.Convert.ToBase64String(bytes);
 
-            string post_data1 = string.Format("<RTC_3000_XA_newPassword><FINNOVA_INI>{0}</FINNOVA_INI><PWD_NEW>{1}</PWD_NEW>", base64Ini, newPassword);
+            string post_data1 = string.Format("<RTC_3000_XA_newPassword><FINNOVA_INI>{0}</FINNOVA_INI><PWD_NEW>{1}</PWD_NEW>", base64Ini, System.Security.SecurityElement.Escape(newPassword));
             string post_data2 = "</RTC_3000_XA_newPassword>";
             string base64post = String.Concat(post_data1, post_data2);
             string url = "https://www.onlinebank.example/lt/auth/getData.jsp?FINNOVA_EXEC=user_logon.pp";
@@ -731,7 +731,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Finnova.Login
 
             String combine1 = Constants.Request.LOGIN_CERT_PW;
             String combine2 = Constants.Request.LOGIN_CRYPTO;
-            String xml = combine1 + "<FINNOVA_INI>" + base64Ini + "</FINNOVA_INI><VERTRAG>" + contractId + "</VERTRAG><PWD>" + password + "</PWD><SSL_VALUE>" + sslValue + "</SSL_VALUE><SSL_INHABER>" + cert + "</SSL_INHABER>" + combine2;
+            String xml = combine1 + "<FINNOVA_INI>" + base64Ini + "</FINNOVA_INI><VERTRAG>" + contractId + "</VERTRAG><PWD>" + System.Security.SecurityElement.Escape(password) + "</PWD><SSL_VALUE>" + sslValue + "</SSL_VALUE><SSL_INHABER>" + cert + "</SSL_INHABER>" + combine2;
             String url = Constants.Request.LOGIN_URL;
             String data = string.Format("TARGET_REQUEST={0}", xml);
 
