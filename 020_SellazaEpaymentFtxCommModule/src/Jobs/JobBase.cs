@@ -444,11 +444,14 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs
 		{
 			Task.Run(async () => {
 			// Create the file record first, write the content to its path, then list the id and
-			// save, so the saved item refers to a written file.
+			// save, so the saved item refers to a written file; an unwritten file is not listed.
 			var fileId = await FtxIntraService.CreateEmptyFile(ContractDetailDto.Id, BatchLogItemDto.Id, fileName, "recData", fileName, "recData", extension);
 			var fileName2 = await FtxIntraService.GetFilePath(fileId);
 
-			await SpecificPlatform.FileManager.Write(fileName2, fileContent);
+			if (!await SpecificPlatform.FileManager.Write(fileName2, fileContent))
+			{
+				return;
+			}
 			
 			BatchLogItemDto.FileIds.Add(fileId);
 

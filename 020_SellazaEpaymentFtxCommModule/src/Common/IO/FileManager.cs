@@ -662,8 +662,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
         /// <returns></returns>
         public async Task<bool> AddFile2BatchLogItem(BatchLogItemDTO batchLogItem, ContractDetailDTO contractDetail, string fileName, string fileContent, string fileType)
         {
-            // Returns true even when the content write reports false. The id is still added and
-            // saved; only an error is logged.
+            // Returns false when the content write reports false; the file is then not added to
+            // the item.
             var logGuid = Guid.NewGuid().ToString();
             ExceptionDispatchInfo ed = null;
             bool result = true;
@@ -682,6 +682,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Common.IO
                 if (!isWritten)
                 {
                     await _ftxLogger.ErrorTask(_logType, "Error in FileManager.AddFile2BatchLogItem: The content is NOT written!");
+                    return false;
                 }
                 // batchLogItem.FileIds must be non-null. The id is added before SaveBatchLogItem
                 // so the saved item references the new file.

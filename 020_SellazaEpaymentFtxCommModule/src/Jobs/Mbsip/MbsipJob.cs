@@ -110,9 +110,9 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                     {
                         case SessionTypeDTO.OutP001: //MBSIP
                             var exeResult = await _MbsipTasks.UploadDownloadP0001(_contract.Contract, item);
-                            // Success is set only after the P0001 session returns without
-                            // throwing; if it throws, the item stays in Processing.
-                            item.State = ItemExecStateDTO.Done;
+                            // Success is set only after the P0001 session returns IspContinue
+                            // without throwing; if it throws, the item stays in Processing.
+                            item.State = exeResult.Status == ExeStatus.IspContinue ? ItemExecStateDTO.Done : ItemExecStateDTO.Failed;
                             break;
 
                         // HELP and AMDNECHG are accepted with no session work, so these items keep

@@ -196,15 +196,21 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                         string strContent = System.Text.Encoding.UTF8.GetString(result02.FileBytes, 0, result02.FileBytes.Length);
 
                         // The response bytes are decoded as UTF-8 and attached under a fixed name.
-                        // The returned flag is not checked, so a failed attach still ends with
-                        // IspContinue.
+                        // A failed attach fails the item, as a failed upload or download does.
                         bool err = await _fileManager.AddFile2BatchLogItem(item, contractDto, "Pain001-response.xml", strContent, "AUTO.PTK.DNT");
+                        if (!err)
+                        {
+                            bankResult.Status = ExeStatus.IspFatalError;
+                            return bankResult;
+                        }
 
                     }
                     else
                     {
                         await FtxLogger.InfoTask(LogType.LogByBatchLogId, "File download failed.");
                         await FtxLogger.InfoTask(LogType.Application, "File download failed.");
+                        bankResult.Status = ExeStatus.IspFatalError;
+                        return bankResult;
 
                     }
                 }
@@ -212,6 +218,8 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                 {
                     await FtxLogger.InfoTask(LogType.LogByBatchLogId, "File upload failed.");
                     await FtxLogger.InfoTask(LogType.Application, "File upload failed.");
+                    bankResult.Status = ExeStatus.IspFatalError;
+                    return bankResult;
                 }
             }
             catch (Exception ex)
@@ -222,8 +230,7 @@ namespace Sellaza.Epayment.Ftx.CommModule.Jobs.Mbsip
                 throw;
             }
 
-            // Reached on upload failure, download failure and success: all report IspContinue.
-            // Callers cannot tell from Status whether the exchange worked.
+            // Reached only when the file was sent, its answer fetched and attached.
             bankResult.Status = ExeStatus.IspContinue;
             return bankResult;
         }
