@@ -30,6 +30,12 @@ namespace NorviVo
                     {
                         foreach (ZipEntry entry in zip)
                         {
+                            // A folder entry has no bytes to concatenate.
+                            if (entry.IsDirectory)
+                            {
+                                continue;
+                            }
+
                             // Rejects entries whose path would resolve outside the target folder
                             // before anything is extracted.
                             EnsureEntryInsideFolder(tmpZipDir, entry);
@@ -52,9 +58,12 @@ namespace NorviVo
             }
             catch (System.Exception zipError)
             {
-                // On failure the error is only logged. The .tmp zip remains and the target may be
-                // partial.
+                // On failure the error is logged, the zip is put back in place of the partial
+                // target, and the error goes on to the caller.
                 WriteLog("ExtractZipArchive(" + sourceZip + "): Cannot extract ZipArchive. Exception\r\n" + zipError.ToString());
+                File.Delete(targetXml);
+                File.Move(sourceZipTemp, sourceZip);
+                throw;
             }
         }
 
@@ -104,6 +113,9 @@ namespace NorviVo
             catch (System.Exception zipError)
             {
                 WriteLog("ExtractZipArchive(" + sourceZip + "): Cannot extract ZipArchive. Exception\r\n" + zipError.ToString());
+                File.Delete(targetXml);
+                File.Move(sourceZipTemp, sourceZip);
+                throw;
             }
         }
 

@@ -78,6 +78,22 @@ namespace NorviVo.Tests
         }
 
         [Fact]
+        public void AZippedStatementThatCannotBeExtractedFailsTheDownloadAndStaysUnderItsName()
+        {
+            using (var bank = new Bank())
+            {
+                bank.SendIniAndHia();
+                bank.FetchAndAcceptBankKeys();
+                // "PK" marks the order data as a zip, but the rest is no archive.
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(bank.Folder, "bank", "download", "STA")).FullName, "statement.zip"), "PK corrupt");
+                string statement = Path.Combine(bank.Folder, "statement.sta");
+                ContractDialogTests.StartNorviVo(bank.Folder, "200", bank.Db, bank.Ftx, bank.Log, statement);
+                Assert.Contains(File.ReadAllLines(Path.Combine(bank.Folder, "Renvonor.txt")), l => l.StartsWith("JobResult\t7\t9\t"));
+                Assert.Equal("PK corrupt", File.ReadAllText(statement));
+            }
+        }
+
+        [Fact]
         public void HpbIsRefusedWhenTheBankNamesAnotherEncryptionKey()
         {
             using (var bank = new Bank())
